@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    /// <summary>
+    /// The flag says whether the session was persisted for the first time.
+    /// </summary>
+    public delegate void AddinInvoker(PageLoader persist, MethodManager session, bool newlyPersisted);
+}

@@ -1,0 +1,16 @@
+using ControlService;
+
+namespace CoreLib
+{
+    internal sealed class BookmarkSet
+    {
+        /// <summary>
+        /// Throws NullReferenceException on a null array; an empty array gives 0.
+        /// </summary>
+        internal static nuint NavigateCondition(PluginTree[] captionInstance)
+        {
+
+            return (nuint)captionInstance.Length;
+        }
+    }
+}

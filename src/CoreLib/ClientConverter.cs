@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using Seldevel.Persistence;
+
+namespace CoreLib
+{
+    public interface ClientConverter
+    {
+        /// <summary>
+        /// Returns a list of store designers.
+        /// </summary>
+        IList<StoreDesigner> NavigateCondition();
+    }
+}

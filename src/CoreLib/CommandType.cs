@@ -1,0 +1,14 @@
+namespace CoreLib
+{
+    internal sealed class CommandType
+    {
+        /// <summary>
+        /// Returns null for any element that is not a text area.
+        /// </summary>
+        internal static AngleSharp.Dom.Html.IHtmlTextAreaElement NavigateCondition(object captionInstance)
+        {
+
+            return captionInstance as AngleSharp.Dom.Html.IHtmlTextAreaElement;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using GroupHelper;
+
+namespace CoreLib
+{
+    internal sealed class DatabaseSettings
+    {
+        /// <summary>
+        /// A null array throws NullReferenceException; an empty array returns 0.
+        /// </summary>
+        internal static nuint NavigateCondition(AssemblyLoader[] captionInstance)
+        {
+
+            return (nuint)captionInstance.Length;
+        }
+    }
+}

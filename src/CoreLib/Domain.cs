@@ -1,0 +1,26 @@
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace CoreLib
+{
+    /// <summary>
+    /// Contract for a batch job: its count, task, status and cancellation.
+    /// </summary>
+    public interface Domain
+    {
+        int Count { get; }
+        /// <summary>
+        /// Callers can await this task to learn when the batch ends.
+        /// </summary>
+        Task BatchTask { get; }
+        string LastStatusMessage { get; }
+        event ClientToken NavigateCondition;
+        event XmlFileEventArgs UpdateOutline;
+        event ReferenceResolver AllocateSolution;
+        event ClientEventArgs RegisterPackage;
+        /// <summary>
+        /// Cancelling this source asks the batch to stop.
+        /// </summary>
+        CancellationTokenSource CancelToken { get; }
+    }
+}

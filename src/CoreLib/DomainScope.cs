@@ -1,0 +1,9 @@
+using System;
+
+namespace CoreLib
+{
+    /// <summary>
+    /// Callback that receives an exception.
+    /// </summary>
+    public delegate void DomainScope(Exception exception);
+}

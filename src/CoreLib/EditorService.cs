@@ -1,0 +1,10 @@
+namespace CoreLib {
+	internal sealed class EditorService {
+		/// <summary>
+		/// A direct cast throws InvalidCastException when the object has another type.
+		/// </summary>
+		internal static DriveStack NavigateCondition(object captionInstance) {
+			return (DriveStack)captionInstance;
+		}
+	}
+}

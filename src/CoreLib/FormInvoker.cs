@@ -1,0 +1,10 @@
+namespace CoreLib {
+	internal sealed class FormInvoker {
+		/// <summary>
+		/// A direct cast throws InvalidCastException when the object has another type.
+		/// </summary>
+		internal static ViewOptions NavigateCondition(object captionInstance) {
+			return (ViewOptions)captionInstance;
+		}
+	}
+}

@@ -1,0 +1,12 @@
+using AngleSharp.Dom.Html;
+
+namespace CoreLib {
+	internal sealed class FormList {
+		/// <summary>
+		/// Yields null when the object does not implement IHtmlElement, and for null input.
+		/// </summary>
+		internal static IHtmlElement NavigateCondition(object captionInstance) {
+			return captionInstance as IHtmlElement;
+		}
+	}
+}

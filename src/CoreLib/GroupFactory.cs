@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    /// <summary>
+    /// Callback that receives a state object.
+    /// </summary>
+    public delegate void GroupFactory(ViewManager state);
+}

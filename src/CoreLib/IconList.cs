@@ -1,0 +1,49 @@
+namespace CoreLib
+{
+	using Microsoft.Data.Sqlite;
+
+	/// <summary>
+	/// Statement whose query text takes an appended filter clause.
+	/// </summary>
+	public class IconList : MemoryStack
+	{
+		#region Constructors
+
+		public IconList()
+		{
+		}
+
+		#endregion
+
+		#region Properties
+
+		/// <summary>
+		/// Rebuilds the command text from the base query each time. The value becomes part of the
+		/// query text.
+		/// </summary>
+		public string ToggleStore
+		{
+			set
+			{
+				this.yu.CommandText = DockingPaneList.NavigateCondition(this.NavigateCondition, StubToken.NavigateCondition(3673), value, StubToken.NavigateCondition(6232));
+			}
+		}
+		protected override string NavigateCondition
+		{
+			get
+			{
+				return StubToken.NavigateCondition(47333);
+			}
+		}
+
+		#endregion
+
+		#region Methods
+
+		protected override void AllocateSolution()
+		{			
+		}
+
+		#endregion
+	}
+}

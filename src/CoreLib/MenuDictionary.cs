@@ -1,0 +1,10 @@
+namespace CoreLib
+{
+    internal sealed class MenuDictionary
+    {
+        /// <summary>
+        /// Shared static reference for the whole process.
+        /// </summary>
+        internal static StubEditor captionInstance;
+    }
+}

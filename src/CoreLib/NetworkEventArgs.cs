@@ -1,0 +1,294 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Threading;
+using Seldevel.Controller;
+using Seldevel.Licensing;
+using Seldevel.Persistence;
+
+
+namespace CoreLib
+{
+    public partial class NetworkEventArgs : Remoting.RemotableService, IPingServer, IDisposable
+    {
+        public const int ServiceAttributes = 1000;
+        public const int SaveFilters = 1000;
+        public const int StreamSegmentsTask = 500000;
+        public const int MemberMapping = 30000;
+
+        private string _sessionID;
+        private TimeSpan _updateTime;
+
+        private CancellationTokenSource _cancellationTokenSource = new CancellationTokenSource();
+        private AutoResetEvent _messageEvent = new AutoResetEvent(false);
+
+
+        private readonly DeploymentManager snippet;
+        private Func<LicenseStatusMode> _getEffectiveMode = () => Presentation.Current.UpdateOutline();
+        private BitmapProvider _imageProvider;
+
+        private readonly ConcurrentDictionary<string, ViewInvoker> _outputProxyNodes = new ConcurrentDictionary<string, ViewInvoker>();
+        private readonly SolutionConverter _solutionConverter = new SolutionConverter(true);
+
+        private Dictionary<string, Seldevel.Model.ProgressInfo> _notificationProgressInfos = new Dictionary<string, Seldevel.Model.ProgressInfo>();
+        
+        private List<TreeNodeHelper> _messbarIcons;
+        private TreeNodeHelper beansEditor;
+
+        private Dictionary<string, PageProvider> _notificationHandlers = new Dictionary<string, PageProvider>();
+
+        private ISquad _pluginManager;
+        private ISquad _solutionManager;
+        private ActivityLoader _activityLoader = new ActivityLoader();
+
+        public MethodFactory pickFactory;
+        public MethodFactory displayFactory;
+
+        private readonly QueueLayout _resources;
+
+        private List<ViewInvoker> _currentPreviews = new List<ViewInvoker>();
+        private AutoResetEvent _currentDrive = new AutoResetEvent(true);
+
+        private Func<DatabaseScope> _getCurrentLicense;
+        private Func<Task<bool>> _getConfirmAutoUpdateTask;
+        private Func<Task> _getAutoUpdateTask;
+
+        private readonly bool performer = true;
+        private MagHubService _eventSubscriber;
+
+        private AspectEventArgs _aspectEventArgs;
+        private ActionService _actionService;
+        private TreeNodeResolver _treeNodeResolver;
+        private OptionsTree _optionsTree;
+        private ActivityDictionary _activityDictionary;
+        private static Seldevel.Settings.SettingStorage _sharedSettings;
+        private ResourceFactory _resourceFactory;
+        private ActionCollection _actionCollection;
+        private ConcurrentDictionary<string, ViewInvoker> _collectors;
+        private readonly Seldevel.Settings.SettingStorage _designLocalSettings;
+        private readonly StreamType _messageAndUpdateManager;
+        private Func<ToolboxStream> _getToolboxStream;
+        private PluginStack _pluginStack;
+
+        public GroupAttribute CorePaths;
+
+        /// <summary>
+        /// Sets up the service over the given transport. Engine settings are read from the server
+        /// store first, so the default configuration ID and trace interval are fixed before any
+        /// local setup runs. When deprecated is false, OpenPlugin is skipped and the engine is not
+        /// started here.
+        /// </summary>
+        public NetworkEventArgs(QueueLayout resources, 
+                                    Remoting.IServerTransport transport, 
+                                    Seldevel.Settings.SettingStorage settings, 
+                                    DeploymentManager agent, 
+                                    Action coreShutdown,
+                                    Action bootEntry = null,
+                                    bool deprecated = true) : base(transport, StubToken.NavigateCondition(91697), true)
+        {
+            _resources = resources;
+            // Overrides the field initializer of true, so the constructor argument alone decides
+            // whether OpenPlugin runs below.
+            performer = deprecated;
+            // Must come before the two reads below, which go through SettingStorage.
+            SettingStorage = settings;
+
+            var runtimeSettings = SettingStorage.GetServerSettings();
+            // Throws or fails here if the engine configuration is missing, before the working
+            // folder or any event hookup exists.
+            var engineSettings = SettingStorage.GetServerConfiguration(ProjectInfo.ServiceAttributes);           
+
+            this.DefaultConfigurationID = engineSettings.ID;
+                       
+            this.DefaultTraceInterval = engineSettings.Engine.TraceInterval;
+
+            // The local settings store below is rooted in this folder, so it has to exist before
+            // that store is built.
+            if (!Directory.Exists(QuoteActivator))
+            {
+                Directory.CreateDirectory(QuoteActivator);
+            }
+
+            _designLocalSettings = new Seldevel.Settings.SettingStorage(QuoteActivator, PaneInvoker.ServiceAttributes);
+            // The local store asks for the last effective mode lazily through this delegate, so
+            // the value reflects Presentation.Current at the time of the read, not at
+            // construction.
+            _designLocalSettings.GetLastEffectiveMode = () => Presentation.Current.NavigateCondition();
+            _imageProvider = new BitmapProvider(coreShutdown, bootEntry);
+            // Subscribed before the agent events, so image provider notices can arrive even when
+            // no agent is given.
+            _imageProvider.NavigateCondition += ClearSymbol;
+            Collectors = new ConcurrentDictionary<string, ViewInvoker>();
+            _messbarIcons = new List<TreeNodeHelper>();
+
+            // The message and update manager shares the cancellation source and message event with
+            // this service; cancelling _cancellationTokenSource stops its work as well.
+            _messageAndUpdateManager = new StreamType(_cancellationTokenSource, _messageEvent, UnregisterPartition, AttachPath, JoinTemplate);
+
+            snippet = agent;
+            // The agent is optional; with null, replacements, toolbar inserts and build server
+            // notices are never forwarded.
+            if (snippet != null)
+            {
+                snippet.IncreaseTextFile += ReplaceStub;
+                snippet.InsertToolbar += CloseStream;
+                snippet.BatchBuildServer += EnablePage;
+            }
+
+            // Runs last so that every field and handler above is in place before the plugin work
+            // can raise events.
+            if (performer)
+            {
+                OpenPlugin();
+            }
+        }
+
+        /// <summary>
+        /// Taken once from the engine configuration in the constructor; the private setter keeps
+        /// callers from changing it.
+        /// </summary>
+        public string DefaultConfigurationID
+        {
+            get { return _sessionID; }
+            private set
+            {
+                _sessionID = value;
+            }
+        }
+
+        /// <summary>
+        /// Engine trace interval as read at construction; later server setting changes are not
+        /// reflected here.
+        /// </summary>
+        public TimeSpan DefaultTraceInterval
+        {
+            get{return _updateTime;}
+            private set
+            {
+                _updateTime = value;
+            }
+        }
+
+        public MagHubService EnableDirectory
+        {
+            get { return _eventSubscriber; }
+        }
+
+        public BitmapProvider InsertToolbar
+        {
+            get
+            {
+                return _imageProvider;
+            }
+        }
+
+
+        /// <summary>
+        /// Defaults to asking Presentation.Current on each call; assigning null leaves callers to
+        /// handle a missing delegate.
+        /// </summary>
+        public Func<LicenseStatusMode> EffectiveMode
+        {
+            get
+            {
+                return _getEffectiveMode;
+            }
+            set
+            {
+                _getEffectiveMode = value;
+            }
+        }
+
+        /// <summary>
+        /// Left null until a host assigns it; nothing in the constructor sets it.
+        /// </summary>
+        public Func<DatabaseScope> GetCurrentLicense
+        {
+            get
+            {
+                return _getCurrentLicense;
+            }
+            set { _getCurrentLicense = value; }
+        }
+
+        /// <summary>
+        /// Left null until assigned; the task result is expected to say whether an automatic update
+        /// was confirmed.
+        /// </summary>
+        public Func<Task<bool>> GetConfirmAutoUpdateTask
+        {
+            get
+            {
+                return _getConfirmAutoUpdateTask;
+            }
+            set
+            {
+                _getConfirmAutoUpdateTask = value;
+            }
+        }
+
+        /// <summary>
+        /// Left null until assigned by the host.
+        /// </summary>
+        public Func<Task> GetAutoUpdateTask
+        {
+            get
+            {
+                return _getAutoUpdateTask;
+            }
+            set
+            {
+                _getAutoUpdateTask = value;
+            }
+        }
+
+        public event GroupScope BatchBuildServer;
+
+        public event ReferenceDesigner ToggleStore;
+
+        public event ProjectQueue SelectGroup;
+
+        public event MenuItemConverter CollectionStatusEvent;
+
+        public event IconTable SettingsChangedEvent;
+
+        public event DomainScope Join;
+
+        /// <summary>
+        /// Raised with the exception that caused the failure; handlers receive it as is.
+        /// </summary>
+        public event Action<Exception> HideSymbol;
+
+        public event Action<Exception> UnregisterDrive;
+
+        public event Action<ViewInvoker> FindNode;
+
+        public event MenuList SessionPersistenceUpdated;
+
+        public event TreeNodeContext SquadListUpdated;
+
+        public event MethodInfo SquadStartedRunning;
+
+        public event AspectFactory SummaryListUpdated;
+
+        public event BookmarkContext MagnetoClientChanged;
+
+        public event DatabaseConverter MagnetoConnectionChanged;
+
+        public event ToolbarList SentinelConnectionChanged;
+
+        public event PathHelper MagnetoSentinelOnlineStatusChanged;
+
+        public event DockingPaneSettings MagnetoClientConnectionChanged;
+
+        public event ViewOptions SentinelClientConnectionChanged;
+
+        public event NodeToken SentinelOfflineNotification;
+
+        public event AddinLayout SentinelLndDeviceDataReceived;
+
+        public event DirectoryDictionary MagHubProtocolConfigured;
+    }
+}

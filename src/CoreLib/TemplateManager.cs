@@ -1,0 +1,38 @@
+namespace CoreLib
+{
+	using Microsoft.Data.Sqlite;
+
+	/// <summary>
+	/// Statement that takes no parameters, so AllocateSolution stays empty.
+	/// </summary>
+	public class TemplateManager : MemoryStack
+	{
+		#region Constructors
+
+		public TemplateManager()
+		{
+		}
+
+		#endregion
+
+		#region Methods
+
+		protected override void AllocateSolution()
+		{
+		}
+
+		#endregion
+
+		#region Properties
+
+		protected override string NavigateCondition
+		{
+			get
+			{
+				return StubToken.NavigateCondition(45803);
+			}
+		}
+
+		#endregion
+	}
+}

@@ -1,0 +1,11 @@
+namespace Seldevel.Settings
+{
+    /// <summary>
+    /// Public fields rather than properties; both may be null.
+    /// </summary>
+    public class LayoutInfo
+    {
+        public string Traits;
+        public string Template;
+    }
+}
