@@ -623,7 +623,7 @@ namespace CoreLib {
                 }
             }
 
-            int topHostDbID = MethodConverter.UpdateOutline<KeyValuePair<int, int>, int>(rowCounts, x => x.Value).Key;
+            int topHostDbID = EnumerableExtensions.MaxBy<KeyValuePair<int, int>, int>(rowCounts, x => x.Value).Key;
             var rowsByHost = new Dictionary<int, List<int>>();
             BitmapEventArgs.NavigateCondition(session).captionInstance.SelectGroup(ReadHostRows);
             // Only a positive host id leads to row lists and a difference mask. Otherwise the mask

@@ -1100,7 +1100,7 @@ namespace CoreLib
                         int trailingItemsRemoved = 0;
                         // Trimming on the left keeps the newest bucket at or before the guard
                         // edge, so the leftmost visible point still has a bucket reaching into it.
-                        var p = MethodConverter.AllocateSolution(
+                        var p = EnumerableExtensions.MaxBy(
                             bucketCache.captionInstance.Where(entry => entry.Key <= viewLeftGuardTicks),
                             entry => entry.Key);
                         while (bucketCache.captionInstance.Count > 0 && bucketCache.captionInstance.Keys[0] < viewLeftGuardTicks)

@@ -161,7 +161,7 @@ namespace CoreLib
 
             List<DateTimeRange> ranges = new List<DateTimeRange>();
 
-            ViewCollection boundarySample = MethodConverter.AllocateSolution<ViewCollection, bool>(ordered, sample => sample.AggregationStart > start);
+            ViewCollection boundarySample = EnumerableExtensions.MaxBy<ViewCollection, bool>(ordered, sample => sample.AggregationStart > start);
 
             if (boundarySample != null)
             {

@@ -146,7 +146,7 @@ namespace CoreLib
             lock (reminderList) {
                 return reminderList.uriPosition
                     ?? (reminderList.uriPosition =
-                        RegisterPackage(MethodConverter.AllocateSolution(reminderList, t => t.CloseDialog.Start)));
+                        RegisterPackage(EnumerableExtensions.MinBy(reminderList, t => t.CloseDialog.Start)));
             }
         }
 
@@ -164,7 +164,7 @@ namespace CoreLib
             lock (reminderList) {
                 return reminderList.captionInstance
                     ?? (reminderList.captionInstance =
-                        this.ExtractTemplate(MethodConverter.UpdateOutline(reminderList, t => t.CloseDialog.End)));
+                        this.ExtractTemplate(EnumerableExtensions.MaxBy(reminderList, t => t.CloseDialog.End)));
             }
         }
 

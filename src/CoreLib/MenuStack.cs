@@ -1,0 +1,9 @@
+using System;
+
+namespace CoreLib
+{
+    internal sealed class MenuStack
+    {
+        internal static Tuple<ContextHelper, DatabaseSet.PageService> captionInstance;
+    }
+}

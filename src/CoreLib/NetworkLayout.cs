@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class NetworkLayout
+    {
+        internal static IComment captionInstance;
+    }
+}

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class PaneTree
+    {
+        internal static TreeNodeSettings captionInstance;
+    }
+}

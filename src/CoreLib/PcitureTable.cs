@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class PcitureTable
+    {
+        internal static QueueSet captionInstance;
+    }
+}

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class ProcessSet
+    {
+        internal static ICollector captionInstance;
+    }
+}

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class ToolboxCollection
+    {
+        internal static ContextEditor captionInstance;
+    }
+}

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class TreeNodeType
+    {
+        internal static NodeEditor captionInstance;
+    }
+}

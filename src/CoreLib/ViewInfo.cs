@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class ViewInfo
+    {
+        internal static MethodManager captionInstance;
+    }
+}
