@@ -16,7 +16,7 @@ namespace CoreLib
 
         /// <summary>
         /// Two null instances count as equal and one null as unequal. Distance must match exactly,
-        /// while latency equality is delegated to DatabaseContext.NavigateCondition with the given
+        /// while latency equality is delegated to LatencyValue.AreClose with the given
         /// tolerance.
         /// </summary>
         public static bool NavigateCondition(ComponentInfo left, ComponentInfo right, float tolerance)
@@ -25,7 +25,7 @@ namespace CoreLib
             if (left == null || right == null) return false;
 
             if (left.Distance != right.Distance) return false;
-            return DatabaseContext.NavigateCondition(left.Latency, right.Latency, tolerance);
+            return LatencyValue.AreClose(left.Latency, right.Latency, tolerance);
         }
     }
 }

@@ -237,9 +237,9 @@ namespace CoreLib {
                 if (!record.UpdateOutline(host, out float latency))
                 {
                     // A record that yields no latency for this host is given the
-                    // DatabaseContext.uriPosition value and is then classified by the checks
+                    // LatencyValue.NotMeasured value and is then classified by the checks
                     // below.
-                    latency = DatabaseContext.uriPosition;
+                    latency = LatencyValue.NotMeasured;
                 }
 
                 pingViz.HasStartStop |= record.IsStartTrace;
@@ -264,18 +264,18 @@ namespace CoreLib {
 
                     // A jitter difference is added only when prev holds a usable latency. After a
                     // lost or missing sample, the next valid latency adds no difference.
-                    if (!DatabaseContext.ExtractTemplate(prev))
+                    if (!LatencyValue.IsNegative(prev))
                     {
                         // Update jitter
                         jitterAccu += Math.Abs(prev - latency);
                     }
                 }
-                else if (DatabaseContext.UpdateOutline(latency))
+                else if (LatencyValue.IsLost(latency))
                 { // lost
                     pingViz.SentCount++;
                     pingViz.LostCount++;
                 }
-                else if (DatabaseContext.PrintAddin(latency))
+                else if (LatencyValue.IsSkipped(latency))
                 {
                     pingViz.HasNonParticipating = true;
                 }

@@ -23,7 +23,7 @@ namespace CoreLib
                 {
                     if (results[networkIndex] != null)
                     {
-                        if (!DatabaseContext.AllocateSolution(results[networkIndex].cuj))
+                        if (!LatencyValue.IsNotMeasuredOrLost(results[networkIndex].cuj))
                         {
                             // A hop beyond TargetPositioningHop is never returned; while no target
                             // is set that value is ushort.MaxValue, so every index passes this

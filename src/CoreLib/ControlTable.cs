@@ -56,7 +56,7 @@ namespace CoreLib
         {
             try
             {
-                using (var ms = new MemoryStream())
+                using (var ms = new System.IO.MemoryStream())
                 {
                     // Truncation is deferred to the returned FileManager, so the log is only
                     // emptied when that object runs these actions after sending.

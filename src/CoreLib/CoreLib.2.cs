@@ -41,7 +41,6 @@ namespace CoreLib
     /// </summary>
     public delegate void AlertActionFiredHandler(Alert alert, AlertAction action, AlertCondition condition, AlertEvaluationState state, bool conditionDidChange, ITraceEventArgs traceEventArgs);
 
-    public delegate void ActionInvoker(Action action);
 
     public delegate void SentinelConnectionChangedHandler(ISentinelConnectionChangedArgs args);
 

@@ -1264,7 +1264,7 @@ namespace CoreLib
                                 point.HasNotParticipating = true;
                                 // The sentinel is written into the cached bucket entry, not into
                                 // the point, so the cache itself is changed by this call.
-                                entry.AverageLatency = DatabaseContext.uriPosition;
+                                entry.AverageLatency = LatencyValue.NotMeasured;
                                 point.BucketNumber = i;
                                 point.captionInstance = true;
                                 continue;
@@ -1285,7 +1285,7 @@ namespace CoreLib
                                 point.AverageLatency = entry.FirstLatency;
                                 point.Jitter = entry.Jitter;
                                 point.LatencyCount = 1;
-                                point.LostPacketCount = (short)(DatabaseContext.UpdateOutline(entry.FirstLatency) ? 1 : 0);
+                                point.LostPacketCount = (short)(LatencyValue.IsLost(entry.FirstLatency) ? 1 : 0);
                                 point.HasNotParticipating = entry.FirstIsNotParticipating;
                             }
 

@@ -29,7 +29,7 @@ namespace CoreLib
         {
             get
             {
-                return DatabaseContext.UpdateOutline(FirstLatency);
+                return LatencyValue.IsLost(FirstLatency);
             }
         }
 
@@ -37,11 +37,11 @@ namespace CoreLib
         {
             get
             {
-                return DatabaseContext.PrintAddin(FirstLatency);
+                return LatencyValue.IsSkipped(FirstLatency);
             }
         }
 
-        private float averageLatency = DatabaseContext.uriPosition;
+        private float averageLatency = LatencyValue.NotMeasured;
         public float AverageLatency
         {
             get
@@ -109,13 +109,13 @@ namespace CoreLib
         {
             short count;
 
-            if (DatabaseContext.UpdateOutline(latency))
+            if (LatencyValue.IsLost(latency))
             {
                 count = LostPacketCount; LostPacketCount = (short)(count + 1);
                 return;
             }
 
-            if (DatabaseContext.PrintAddin(latency))
+            if (LatencyValue.IsSkipped(latency))
             {
                 HasNotParticipating = true;
                 return;
@@ -134,7 +134,7 @@ namespace CoreLib
             AverageLatency = sum / count;
             
             // Resets the average to the same starting value the field is given on construction.
-            if (float.IsNaN(AverageLatency)) { AverageLatency = DatabaseContext.uriPosition; }
+            if (float.IsNaN(AverageLatency)) { AverageLatency = LatencyValue.NotMeasured; }
         }
 
         public int SampleSetIndexEnd { get; set; }

@@ -7,7 +7,7 @@ namespace CoreLib {
     /// </summary>
     public static class DeviceEventArgs {
         public static byte[] NavigateCondition(string entryName, string content) {
-            using (var buffer = new MemoryStream()) {
+            using (var buffer = new System.IO.MemoryStream()) {
                 // The archive leaves the stream open so the buffer can still be read once the
                 // archive is disposed, which writes the central directory.
                 using (var archive = new ZipArchive(buffer, ZipArchiveMode.Create, true)) {
@@ -29,7 +29,7 @@ namespace CoreLib {
         /// content.
         /// </summary>
         public static byte[] UpdateOutline(params string[] entries) {
-            using (var buffer = new MemoryStream()) {
+            using (var buffer = new System.IO.MemoryStream()) {
                 using (var archive = new ZipArchive(buffer, ZipArchiveMode.Create, true)) {
                     for (int i = 0; i < entries.Length; i += 2) {
                         using (Stream entryStream = archive.CreateEntry(entries[i], CompressionLevel.Fastest).Open()) {

@@ -200,14 +200,14 @@ namespace CoreLib
 					if (HostLatencies.TryGetValue(hopNumber, out float latency))
 						return latency;
 					// Unknown hosts and hops without data return the same sentinel value.
-					return DatabaseContext.variableHeader;
+					return LatencyValue.Unknown;
 				}
-				return DatabaseContext.variableHeader;
+				return LatencyValue.Unknown;
 			}
 		}
 		public string RegisterPackage(ushort hopNumber)
 		{
-			return DatabaseContext.RegisterTextFile(HostLatencies[hopNumber], 2, StubToken.NavigateCondition(1919), CommandInfo.captionInstance);
+			return LatencyValue.Format(HostLatencies[hopNumber], 2, StubToken.NavigateCondition(1919), CommandInfo.captionInstance);
 		}
 		void SetHopLatency(ushort hopNumber, float latency)
 		{

@@ -424,12 +424,12 @@ namespace CoreLib
             foreach (var sample in samples)
             {
                 // Only non-null samples that pass the captionInstance flag and whose average is
-                // not the DatabaseContext.childUserData value are plotted.
+                // not the LatencyValue.Skipped value are plotted.
                 if (sample != null)
                 {
                     if (sample.captionInstance)
                     {
-                        if (sample.AverageLatency != DatabaseContext.childUserData)
+                        if (sample.AverageLatency != LatencyValue.Skipped)
                         {
                             // BucketWidth is 1, so each bucket takes one pixel column.
                             double x = sample.BucketNumber / BucketWidth;

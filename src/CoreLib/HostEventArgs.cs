@@ -361,9 +361,9 @@ namespace CoreLib
         public override string UpdateOutline(RegistryResolver host)
         {
             if (host == null) return "";
-            // Latency that passes the DatabaseContext check shows fixed text. A negative latency
+            // Latency that passes the LatencyValue.IsLost check shows fixed text. A negative latency
             // shows as blank. Every other value is formatted with the width-fitted decimals.
-            if (DatabaseContext.UpdateOutline(host.LastLatency))
+            if (LatencyValue.IsLost(host.LastLatency))
             {
                 return StubToken.NavigateCondition(5448);
             }

@@ -273,7 +273,7 @@ namespace CoreLib
                 {
                     MaxCount = variableHeader;
                 }
-                using (var stream = new MemoryStream())
+                using (var stream = new System.IO.MemoryStream())
                 {
                     // The export runs on a worker thread so the caller is not blocked while the
                     // stream is written.

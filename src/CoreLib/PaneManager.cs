@@ -113,7 +113,7 @@ namespace CoreLib
 
                         float lat;
                         if (routeHostId == 0 || !tempTrace.HostLatencies.TryGetValue(routeHostId, out lat)) // routeHostId == 0 -> No host found for hop
-                            lat = DatabaseContext.uriPosition;
+                            lat = LatencyValue.NotMeasured;
                         float latDelta = Single.NaN;
 
                         // Jitter entry is the absolute change from the previous trace; NaN when
@@ -162,7 +162,7 @@ namespace CoreLib
                         // Incomplete traces without a latency for this hop are skipped instead of
                         // counted.
                         if (!tempTrace.IsComplete) continue;
-                        lat = DatabaseContext.uriPosition;
+                        lat = LatencyValue.NotMeasured;
                     }
 
                     DeviceAttribute define;

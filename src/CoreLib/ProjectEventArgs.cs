@@ -168,7 +168,7 @@ namespace CoreLib
 			this.RouteHostSentCount = IconLayout.NavigateCondition(0);
 			this.RouteLength = 0;
 			// AverageLatency starts at a fixed constant, not NaN, unlike the other latency fields.
-			this.AverageLatency = DatabaseContext.uriPosition;
+			this.AverageLatency = LatencyValue.NotMeasured;
 			this.LatencyMinimum = float.NaN;
 			this.LatencyMaximum = float.NaN;
 			this.AverageLatencyConnector = float.NaN;

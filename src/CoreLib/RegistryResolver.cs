@@ -176,7 +176,7 @@ namespace CoreLib
         {
             // Floats within the ProjectHelper.pw tolerance count as equal, so tiny noise is not
             // treated as a change.
-            if (DatabaseContext.NavigateCondition(x, y, ProjectHelper.pw))
+            if (LatencyValue.AreClose(x, y, ProjectHelper.pw))
                 return 0;
             if (x > y)
                 return 1;
@@ -228,7 +228,7 @@ namespace CoreLib
         {
             // Comparing against a NaN starting value counts as a change, unless the tolerance
             // check treats NaN as equal.
-            bool changed = !DatabaseContext.NavigateCondition(max, RouteMaxLatency, ProjectHelper.pw);
+            bool changed = !LatencyValue.AreClose(max, RouteMaxLatency, ProjectHelper.pw);
 
             RouteMaxLatency = max;
 

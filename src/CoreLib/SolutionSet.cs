@@ -495,7 +495,7 @@ namespace CoreLib
                         }
 
                         var hopSampleIndex = sample - host.StartOffset;
-                        var latency = DatabaseContext.avm;
+                        var latency = LatencyValue.Lost;
                         // A sample outside this host's stored range keeps the default latency.
                         if (hopSampleIndex >= 0 && host.Latencies.Count > hopSampleIndex)
                         {
@@ -513,15 +513,15 @@ namespace CoreLib
 
                         // This marker value flags a new trace start and records no latency for the
                         // hop.
-                        if (latency == DatabaseContext.childUserData)
+                        if (latency == LatencyValue.Skipped)
                         {
                             sampleAndSetForGetOrAdd.IsStartTrace = true;
                         }
                         else
                         {
-                            if (latency == DatabaseContext.uriPosition || latency == DatabaseContext.firstName || latency == DatabaseContext.variableHeader)
+                            if (latency == LatencyValue.NotMeasured || latency == LatencyValue.Pending || latency == LatencyValue.Unknown)
                             {
-                                latency = DatabaseContext.avm;
+                                latency = LatencyValue.Lost;
                             }
                             // Hop numbers stored here are one-based.
                             sampleAndSetForGetOrAdd.HostLatencies.UpdateOutline((UInt16)(i + 1), latency);

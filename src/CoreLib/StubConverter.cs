@@ -395,7 +395,7 @@ namespace CoreLib
                 float hopLatency;
                 if (!trace.HostLatencies.TryGetValue(hopNum, out hopLatency))
                 {
-                    hopLatency = DatabaseContext.uriPosition;
+                    hopLatency = LatencyValue.NotMeasured;
                 }
 
                 FileStream fData = hosts[addressIndexes[subKey]];
@@ -416,7 +416,7 @@ namespace CoreLib
                 {
                     fData.NavigateCondition(sampleIndex - 2, ComponentToken.OutlineSettings.childUserData);
                     fData.Latencies.Add(
-                        ComponentToken.ExtractTemplate(DatabaseContext.childUserData));
+                        ComponentToken.ExtractTemplate(LatencyValue.Skipped));
 
                     // Padding adds to Latencies alone, so zero fractions are added here to keep
                     // both lists the same length.

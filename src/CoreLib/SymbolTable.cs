@@ -241,7 +241,7 @@ namespace CoreLib {
 		/// <summary>
 		/// For hops 1..uriPosition-1 that have a usable result, this fills gaps with the generic
 		/// empty host, records the latency, and queues the hop for reverse DNS lookup. Hops that
-		/// already hold a latency failing DatabaseContext.CloneFile are skipped. The list is
+		/// already hold a latency failing LatencyValue.IsNotMeasured are skipped. The list is
 		/// created lazily, so it stays null when nothing is queued.
 		/// </summary>
 		private void RegisterTextFile(ControlService captionInstance, ushort uriPosition, ref List<PluginSite> variableHeader) {
@@ -249,10 +249,10 @@ namespace CoreLib {
 				if (captionInstance.Results[h] == null)
 					continue;
 
-				if (!DatabaseContext.AllocateSolution(captionInstance.Results[h].cuj))
+				if (!LatencyValue.IsNotMeasuredOrLost(captionInstance.Results[h].cuj))
 					continue;
 				if (captionInstance.PrintAddin.ContainsKey(h)) {
-					if (!DatabaseContext.CloneFile(captionInstance.PrintAddin[h]))
+					if (!LatencyValue.IsNotMeasured(captionInstance.PrintAddin[h]))
 						continue;
 				}
 				if (!captionInstance.RegisterTextFile.Hosts.HasHostAtHop(h)) {
@@ -315,8 +315,8 @@ namespace CoreLib {
 
 					if (captionInstance.IsTargetProbe) {
 						// A reply from a different address does not count as the target's latency;
-						// DatabaseContext.avm is stored instead.
-						traceEntry.TargetProbeResult = (captionInstance.IsTargetIP ? captionInstance.Latency : DatabaseContext.avm);
+						// LatencyValue.Lost is stored instead.
+						traceEntry.TargetProbeResult = (captionInstance.IsTargetIP ? captionInstance.Latency : LatencyValue.Lost);
 						if (traceEntry.ExtractTemplate) {
 							traceEntry.PrintAddin[traceEntry.TargetPositioningHop] = traceEntry.TargetProbeResult;
 							lookupTo = traceEntry.TargetPositioningHop;
@@ -454,7 +454,7 @@ namespace CoreLib {
 						bool continueTrace = !traceEntry.ExtractTemplate && !traceEntry.UpdateOutline && !ReferenceEquals(traceEntry.RegisterTextFile.Hosts.LastHost, knownHosts.TargetHost);
 
 						if (!continueTrace) {
-							if (!DatabaseContext.AllocateSolution(traceEntry.TargetProbeResult)) {
+							if (!LatencyValue.IsNotMeasuredOrLost(traceEntry.TargetProbeResult)) {
 								if (!traceEntry.ExtractTemplate) {
 									var previouslyRegisteredRoute = traceEntry.MatchingRoute?.Hosts.HasSameHosts(traceEntry.RegisterTextFile.Hosts) == true;
 

@@ -15,7 +15,7 @@ namespace CoreLib
         public static byte[] NavigateCondition(this ZipFile zip, ZipEntry entry)
         {
             using (var instream = zip.GetInputStream(entry))
-            using (var output = new MemoryStream())
+            using (var output = new System.IO.MemoryStream())
             {
                 instream.CopyTo(output);
                 return output.ToArray();
@@ -45,7 +45,7 @@ namespace CoreLib
         /// </summary>
         public static void AllocateSolution(this ZipFile zip, string filePath, byte[] content)
         {
-            var stream = new MemoryStream(content);
+            var stream = new System.IO.MemoryStream(content);
             try
             {
                 zip.BeginUpdate();

@@ -14,8 +14,8 @@ namespace CoreLib
 		private static readonly object syncRoot = new object();
 		private static readonly int decryptCapacity = 2147483647;
 		private static readonly int inflateCapacity = -2147483648;
-		private static readonly MemoryStream decryptBuffer = new MemoryStream(0);
-		private static readonly MemoryStream inflateBuffer = new MemoryStream(0);
+		private static readonly System.IO.MemoryStream decryptBuffer = new System.IO.MemoryStream(0);
+		private static readonly System.IO.MemoryStream inflateBuffer = new System.IO.MemoryStream(0);
 		private static readonly byte reserved;
 		
 		private static string GetAssemblyShortName(Assembly assembly)
@@ -88,7 +88,7 @@ namespace CoreLib
 		internal static byte[] ExtractTemplate(long id, Stream source)
 		{
 			Stream stream = source;
-			MemoryStream memoryStream = null;
+			System.IO.MemoryStream memoryStream = null;
 			// Skips three header bytes; only the fourth byte carries flags.
 			for (int i = 1; i < 4; i++)
 			{

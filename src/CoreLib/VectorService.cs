@@ -22,20 +22,20 @@ namespace CoreLib
                 hostGroups[hostId] = a;
             }
 
-            if (!DatabaseContext.ExtractTemplate(latency))
+            if (!LatencyValue.IsNegative(latency))
             {
                 a.latencyCount += 1;
                 a.latencySum += latency;
                 return;
             }
 
-            if (DatabaseContext.UpdateOutline(latency))
+            if (LatencyValue.IsLost(latency))
             {
                 a.lostCount += 1;
                 return;
             }
 
-            if (DatabaseContext.PrintAddin(latency))
+            if (LatencyValue.IsSkipped(latency))
             {
                 a.lostCount += 1;
                 return;
@@ -76,13 +76,13 @@ namespace CoreLib
                     if (group.latencyCount == 0 && group.lostCount == 0)
                     {
                         //Invalid
-                        averageLatencies[i] = DatabaseContext.uriPosition;
+                        averageLatencies[i] = LatencyValue.NotMeasured;
                     }
                     else if (group.latencyCount == 0)
                     {
                         //Only lost
                         lostCounts[i] += 1;
-                        averageLatencies[i] = DatabaseContext.avm;
+                        averageLatencies[i] = LatencyValue.Lost;
                     }
                     else
                     {
@@ -92,7 +92,7 @@ namespace CoreLib
                 }
                 else
                 {
-                    averageLatencies[i] = DatabaseContext.uriPosition;
+                    averageLatencies[i] = LatencyValue.NotMeasured;
                     lostCounts[i] += 1;
                 }
                 i++;
