@@ -557,7 +557,7 @@ namespace CoreLib
 
         public bool ContainsCollectorKey(string collectorID)
         {
-            return DoRemoteFunction<bool>( collectorID );
+            return DoRemoteFunction<bool>( GetMemberName( nameof(ContainsCollectorKey) ), collectorID );
         }
 
         /// <summary>
@@ -1082,14 +1082,14 @@ namespace CoreLib
             // and only the server call below runs.
             CollectorStatus status = collector?.GetStatus() ?? CollectorStatus.Closed;
             
-            // Close is called only for collectors that are neither Closed nor NotInitialized, so
+            // Close is called only for collectors that are neither Closed nor Uninitialized, so
             // an already closed or never started collector is not closed a second time.
-            if (collector != null && status != CollectorStatus.Closed && status != CollectorStatus.NotInitialized)
+            if (collector != null && status != CollectorStatus.Closed && status != CollectorStatus.Uninitialized)
             {
                 collector.Close(false);
             }
 
-            DoRemoteFunction( GetMemberName( StubToken.NavigateCondition(88005) ) );
+            DoRemoteFunction( GetMemberName( StubToken.NavigateCondition(88005) ), collectorID );
         }
 
         /// <summary>
@@ -1124,7 +1124,7 @@ namespace CoreLib
                 // skipped.
                 CollectorStatus status = col?.GetStatus() ?? CollectorStatus.Closed;
 
-                if (status != CollectorStatus.Closed && status != CollectorStatus.NotInitialized)
+                if (status != CollectorStatus.Closed && status != CollectorStatus.Uninitialized)
                 {
                     // Close(true) is used here, unlike the single-collector path. Per the summary,
                     // this waits for each collector to acknowledge its shutdown, so the loop can

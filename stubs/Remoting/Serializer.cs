@@ -126,7 +126,9 @@ namespace Remoting
                 TypeNameHandling = TypeNameHandling.Auto,
                 SerializationBinder = new ContractBinder(),
                 ContractResolver = Resolver,
+#pragma warning disable SYSLIB0050 // Newtonsoft.Json takes its context as a StreamingContext
                 Context = new StreamingContext(StreamingContextStates.Remoting, context),
+#pragma warning restore SYSLIB0050
                 Converters = { new IPAddressConverter() }
             });
         }
