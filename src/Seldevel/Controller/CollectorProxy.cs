@@ -10,11 +10,10 @@ using Seldevel.Model;
 using Seldevel.Persistence;
 using Remoting;
 using Seldevel.Controller;
-using Seldevel.Common.Xmlconfig;
 
 namespace Seldevel.Controller {
 	[ConstructClass(ConstructType.Proxy)]
-	public class CollectorProxy : Remotable, ICollector, IRemoteCollector {
+	public class CollectorProxy : Remotable, ICollector {
 		string sentinelID;
 		long hubSentinelID;
 		CollectorStatus? status;
@@ -50,7 +49,7 @@ namespace Seldevel.Controller {
 		/// Keeps its own record of StatusChanged subscribers next to the remote subscription. A
 		/// handler added twice is stored once here.
 		/// </summary>
-		ConcurrentDictionary<CollectorStatusChangedEventHandler, object> statusChangedHandlers = new ConcurrentDictionary<CollectorStatusChangedEventHandler, object>();
+		ConcurrentDictionary<CoreLib.MenuItemConverter, object> statusChangedHandlers = new ConcurrentDictionary<CoreLib.MenuItemConverter, object>();
 
 		public CollectorProxy () {
 		}
@@ -59,7 +58,7 @@ namespace Seldevel.Controller {
 		/// Copies the identifying fields into a new proxy. TargetHostID becomes 0 when the invoker
 		/// has no target host.
 		/// </summary>
-		public static implicit operator CollectorProxy (CollectorInvoker collector) {
+		public static implicit operator CollectorProxy (CoreLib.ViewInvoker collector) {
 			CollectorProxy ret = new CollectorProxy {
 				CollectorID = collector.CollectorID,
 				TargetHostID = collector.TargetHost?.HostID ?? 0,
@@ -73,7 +72,7 @@ namespace Seldevel.Controller {
 			return ret;
 		}
 
-		public static implicit operator CollectorInvoker (CollectorProxy license) {
+		public static implicit operator CoreLib.ViewInvoker (CollectorProxy license) {
 			return null;
 		}
 
@@ -118,7 +117,7 @@ namespace Seldevel.Controller {
 		}
 
 		public async Task<CollectorStatus> GetStatusAsync () {
-			return (CollectorStatus)await this.GetFieldAsync (nameof (IHostPolicyMonitor.InflightCount));
+			return (CollectorStatus)await this.GetFieldAsync (nameof (CoreLib.ViewInvoker.Status));
 		}
 
 		/// <summary>
@@ -198,7 +197,7 @@ namespace Seldevel.Controller {
 			}
 		}
 
-		public event TargetHostChangedEventHandler TargetHostChanged {
+		public event CoreLib.FileService TargetHostChanged {
 			add {
 				this.SubscribeEvent (value, StubIDLookup.ICollector_TargetHostChanged);
 			}
@@ -206,7 +205,7 @@ namespace Seldevel.Controller {
 				this.UnsubscribeEvent (value, StubIDLookup.ICollector_TargetHostChanged);
 			}
 		}
-		public event HostHasAlertChangedEventHandler HostHasAlertChanged {
+		public event CoreLib.HostHasAlertChangedHandler HostHasAlertChanged {
 			add {
 				this.SubscribeEvent (value, StubIDLookup.IHostCollectorWatch_HostHasAlertChanged);
 			}
@@ -214,7 +213,7 @@ namespace Seldevel.Controller {
 				this.UnsubscribeEvent (value, StubIDLookup.IHostCollectorWatch_HostHasAlertChanged);
 			}
 		}
-		public event PersistenceModeChangedEventHandler PersistenceModeChanged {
+		public event CoreLib.DriveLayout PersistenceModeChanged {
 			add {
 				this.SubscribeEvent (value, StubIDLookup.IPersistenceMonitor_PersistenceModeChanged);
 			}
@@ -222,7 +221,7 @@ namespace Seldevel.Controller {
 				this.UnsubscribeEvent (value, StubIDLookup.IPersistenceMonitor_PersistenceModeChanged);
 			}
 		}
-		public event DynamicDnsModeChangedEventHandler DynamicDnsModeChanged {
+		public event CoreLib.DynamicDnsModeChangedHandler DynamicDnsModeChanged {
 			add {
 				this.SubscribeEvent (value, StubIDLookup.IDynamicDnsEvents_DynamicDnsModeChanged);
 			}
@@ -231,7 +230,7 @@ namespace Seldevel.Controller {
 			}
 		}
 
-		public event HostNameChangedEventHandler HostNameChanged {
+		public event CoreLib.HostNameResolvedHandler HostNameChanged {
 			add {
 				this.SubscribeEvent (value, StubIDLookup.IHostNameEvents_HostNameChanged);
 			}
@@ -239,7 +238,7 @@ namespace Seldevel.Controller {
 				this.UnsubscribeEvent (value, StubIDLookup.IHostNameEvents_HostNameChanged);
 			}
 		}
-		public event HopEventHandler TraceHopEvent {
+		public event CoreLib.GroupScope TraceHopEvent {
 			add {
 				this.SubscribeEvent (value, StubIDLookup.ITracing_TraceHopEvent);
 			}
@@ -247,7 +246,7 @@ namespace Seldevel.Controller {
 				this.UnsubscribeEvent (value, StubIDLookup.ITracing_TraceHopEvent);
 			}
 		}
-		public event CollectorStatusChangedEventHandler StatusChanged {
+		public event CoreLib.MenuItemConverter StatusChanged {
 			add {
 				// TryAdd does not add a second entry for the same handler, but SubscribeEvent
 				// below still runs for every add.
@@ -260,7 +259,7 @@ namespace Seldevel.Controller {
 				this.UnsubscribeEvent (value, StubIDLookup.IWorkerControl_StatusChanged);
 			}
 		}
-		public event CommentListChangedEventHandler CommentsChanged {
+		public event CoreLib.BitmapCollection CommentsChanged {
 			add {
 				this.SubscribeEvent (value, StubIDLookup.ICommentMonitor_CommentsChanged);
 			}
@@ -268,7 +267,7 @@ namespace Seldevel.Controller {
 				this.UnsubscribeEvent (value, StubIDLookup.ICommentMonitor_CommentsChanged);
 			}
 		}
-		public event ConfigurationChangedEventHandler ConfigurationChanged {
+		public event CoreLib.MemoryStream ConfigurationChanged {
 			add {
 				this.SubscribeEvent (value, StubIDLookup.ICollectorConfiguration_ConfigurationChanged);
 			}
@@ -276,7 +275,7 @@ namespace Seldevel.Controller {
 				this.UnsubscribeEvent (value, StubIDLookup.ICollectorConfiguration_ConfigurationChanged);
 			}
 		}
-		public event TraceIntervalChangedEventHandler TraceIntervalChanged {
+		public event CoreLib.MemoryTree TraceIntervalChanged {
 			add {
 				this.SubscribeEvent (value, StubIDLookup.ITargetHop_TraceIntervalChanged);
 			}
@@ -284,7 +283,7 @@ namespace Seldevel.Controller {
 				this.UnsubscribeEvent (value, StubIDLookup.ITargetHop_TraceIntervalChanged);
 			}
 		}
-		public event IsTracingFullRouteChangedEventHandler FinalHopOnlyChanged {
+		public event CoreLib.AssemblyDesigner FinalHopOnlyChanged {
 			add {
 				this.SubscribeEvent (value, StubIDLookup.ITargetHop_IsTracingFullRouteChanged);
 			}
@@ -315,7 +314,7 @@ namespace Seldevel.Controller {
 		}
 
 		public async Task<SessionPersistenceMode> GetPersistenceModeAsync () {
-			SessionPersistenceMode persistenceMode = (SessionPersistenceMode)await this.GetFieldAsync (nameof (IPersistenceDataProcessor.PersistenceMode));
+			SessionPersistenceMode persistenceMode = (SessionPersistenceMode)await this.GetFieldAsync (nameof (CoreLib.ViewInvoker.PersistenceMode));
 			return persistenceMode;
 		}
 		public Task SetPersistenceMode (SessionPersistenceMode newMode) {
@@ -345,6 +344,14 @@ namespace Seldevel.Controller {
 
 		public CollectorStatus AdminAppropriation (bool disable) {
 			return this.DoRemoteFunction<CollectorStatus> (this.GetMemberName (StubIDLookup.IAdminControl_AdminAppropriation), disable);
+		}
+
+		/// <summary>
+		/// Forgets the cached target host (the worker's target changed), so the next read of
+		/// TargetHost asks the worker again.
+		/// </summary>
+		public void DisableSymbol () {
+			this.cachedTargetHost = null;
 		}
 
 		public IHost GetTargetHost () {
@@ -381,7 +388,7 @@ namespace Seldevel.Controller {
 			this.DoRemoteFunction (this.GetMemberName (StubIDLookup.ICollectorConfiguration_SetConfiguration), configID);
 		}
 
-		public void AdjustRoute (bool showFullRoute, XNode comment = null) {
+		public void AdjustRoute (bool showFullRoute, CoreLib.TreeNodeDictionary comment = null) {
 			// The local flag changes before the worker is told, and it stays changed if the remote
 			// call fails.
 			this.IsTracingFullRoute = showFullRoute;
@@ -538,6 +545,72 @@ namespace Seldevel.Controller {
 
 		public void ProcessSampleSetAggregation (ProgressInfo progressInfo = null) {
 			this.DoRemoteFunction (this.GetMemberName (StubIDLookup.ICollectorAggregation_ProcessSampleSetAggregation), progressInfo);
+		}
+
+		public CollectorStatus GetStatus () {
+			// The status kept from StatusChanged, Start, Pause and Close is used; the worker is asked
+			// only while none is known.
+			if( this.status==null ) {
+				this.status = this.DoRemoteFunction<CollectorStatus> (this.GetMemberName (nameof (GetStatus)));
+			}
+			return this.status.Value;
+		}
+
+		public CollectorStatus Close (bool allCollectorsClosing) {
+			try {
+				CollectorStatus closed = this.DoRemoteFunction<CollectorStatus> (this.GetMemberName (nameof (Close)), allCollectorsClosing);
+				this.status = closed;
+				return closed;
+			}
+			catch( Exception e ) when( this.HandleRemoteException (e) ) {
+				return CollectorStatus.Closed;
+			}
+		}
+
+		public bool HostHasAlert (int hostID) {
+			// As with host names, the alert flags are followed through HostHasAlertChanged once the
+			// first flag is asked for.
+			if( !this.hostHasAlertChangedSubscribed ) {
+				this.hostHasAlertChangedSubscribed = true;
+				this.HostHasAlertChanged += this.OnHostHasAlertChanged;
+			}
+			if( !this.cachedHostHasAlert.TryGetValue (hostID, out bool hasAlert) ) {
+				hasAlert = this.DoRemoteFunction<bool> (this.GetMemberName (nameof (HostHasAlert)), hostID);
+				this.cachedHostHasAlert[hostID] = hasAlert;
+			}
+			return hasAlert;
+		}
+
+		public SessionPersistenceMode GetPersistenceMode () {
+			return this.DoRemoteFunction<SessionPersistenceMode> (this.GetMemberName (nameof (GetPersistenceMode)));
+		}
+
+		public Task<string> GetConfigurationNameAsync () {
+			return this.DoRemoteFunctionAsync<string> (this.GetMemberName (StubIDLookup.ICollectorConfiguration_GetConfigurationName));
+		}
+
+		public string GetConfigurationID () {
+			return this.DoRemoteFunction<string> (this.GetMemberName (nameof (GetConfigurationID)));
+		}
+
+		public Task<string> GetConfigurationIDAsync () {
+			return this.DoRemoteFunctionAsync<string> (this.GetMemberName (nameof (GetConfigurationID)));
+		}
+
+		public TimeSpan GetTraceInterval () {
+			return this.DoRemoteFunction<TimeSpan> (this.GetMemberName (StubIDLookup.ITracing_GetTraceInterval));
+		}
+
+		public IRouteHostStats GetTraceStatsByHostIDs (int[] hostIDs, DateTime startDatime, DateTime endDatime, int[] StatDefIDs) {
+			return this.DoRemoteFunction<IRouteHostStats> (this.GetMemberName (nameof (GetTraceStatsByHostIDs)), hostIDs, startDatime, endDatime, StatDefIDs);
+		}
+
+		public IRouteHostStats GetTraceStats (DateTime startDatime, DateTime endDatime, int[] StatDefIDs) {
+			return this.DoRemoteFunction<IRouteHostStats> (this.GetMemberName (nameof (GetTraceStats)), startDatime, endDatime, StatDefIDs);
+		}
+
+		public IDataPointBuckets GetDataPointBuckets (int hostID, DateTime startTime, DateTime endTime, long ticksPerPoint, bool includeJitter) {
+			return this.DoRemoteFunction<IDataPointBuckets> (this.GetMemberName (nameof (GetDataPointBuckets)), hostID, startTime, endTime, ticksPerPoint, includeJitter);
 		}
 	}
 }
