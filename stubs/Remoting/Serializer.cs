@@ -42,7 +42,7 @@ namespace Remoting
 
         internal static bool IsAllowed(Assembly assembly)
         {
-            if (assembly == typeof(ContractHelper).Assembly || _assemblies.ContainsKey(assembly))
+            if (assembly == typeof(ContractHelper).Assembly || assembly == typeof(JToken).Assembly || _assemblies.ContainsKey(assembly))
                 return true;
             var location = assembly.Location;
             return !string.IsNullOrEmpty(location) && string.Equals(Path.GetDirectoryName(location), _runtimeDirectory, StringComparison.Ordinal);

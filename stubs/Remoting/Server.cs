@@ -302,7 +302,9 @@ namespace Remoting
         public static async Task<object> Invoke(IServerTransport transport, object service, string member, object[] args)
         {
             var type = service.GetType();
-            foreach (var m in type.GetMethods(Instance).Where(m => NameMatches(m.Name, member, m.IsPublic)))
+            // What object and RemotableService itself declare (GetType, Dispose, ...) is not for clients.
+            foreach (var m in type.GetMethods(Instance).Where(m => NameMatches(m.Name, member, m.IsPublic)
+                && m.GetBaseDefinition().DeclaringType != typeof(object) && m.GetBaseDefinition().DeclaringType != typeof(RemotableService)))
             {
                 if (!TryBind(transport, m.GetParameters(), args, out var bound))
                     continue;
@@ -324,7 +326,8 @@ namespace Remoting
                 }
                 return result;
             }
-            var property = type.GetProperties(Instance).FirstOrDefault(p => NameMatches(p.Name, member, (p.GetGetMethod(false) ?? p.GetSetMethod(false)) != null));
+            var property = type.GetProperties(Instance).FirstOrDefault(p => p.DeclaringType != typeof(RemotableService)
+                && NameMatches(p.Name, member, (p.GetGetMethod(false) ?? p.GetSetMethod(false)) != null));
             if (property != null && args.Length == 0 && property.CanRead)
                 return property.GetValue(service);
             if (property != null && args.Length == 1 && property.CanWrite)

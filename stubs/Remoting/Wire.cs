@@ -114,8 +114,13 @@ namespace Remoting
             try
             {
                 var type = ContractHelper.Resolve(error.Type);
-                if (typeof(Exception).IsAssignableFrom(type) && type.GetConstructor(new[] { typeof(string) }) != null)
-                    result = (Exception)Activator.CreateInstance(type, error.Message);
+                if (typeof(Exception).IsAssignableFrom(type))
+                {
+                    if (type.GetConstructor(new[] { typeof(string), typeof(Exception) }) != null)
+                        result = (Exception)Activator.CreateInstance(type, error.Message, null);
+                    else if (type.GetConstructor(new[] { typeof(string) }) != null)
+                        result = (Exception)Activator.CreateInstance(type, error.Message);
+                }
             }
             catch (Exception)
             {
