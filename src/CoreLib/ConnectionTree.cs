@@ -201,7 +201,7 @@ namespace CoreLib
 
 					// Only registry notifications of type uriPosition queue a lookup, so each host
 					// is looked up when that notification is raised for it, not by polling.
-					SolutionManager handler = item =>
+					ChangeNotificationHandler handler = item =>
 					{
 						if ( item.Type == ConfigStack.uriPosition && !cancellationToken.IsCancellationRequested )
 							lookup.Post( item.Item );

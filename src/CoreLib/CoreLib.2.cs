@@ -261,8 +261,6 @@ namespace CoreLib
 
     public delegate void SampleSetAddedHandler(DirectoryHelper sampleSet, bool createdNewRoute);
 
-    public delegate void ChangeNotificationHandler(TreeNodeEditor args);
-
     /// <summary>
     /// Values are powers of two so they can be combined. Added | Removed is 3, and a test such as
     /// (kind &amp; ChangeKinds.Removed) != 0 still holds for that combined value.

@@ -51,7 +51,7 @@ namespace CoreLib
 
             // The subscription is attached before the start call so that no device event raised at
             // startup is missed.
-            var deviceSubscription = Observable.FromEvent<SolutionManager, TreeNodeEditor>(
+            var deviceSubscription = Observable.FromEvent<ChangeNotificationHandler, TreeNodeEditor>(
                     handler => this._discovery.RegisterPackage += handler,
                     handler => this._discovery.RegisterPackage -= handler)
                 .Select(x => new LndDeviceData()

@@ -36,7 +36,7 @@ namespace CoreLib
 
         public event System.Action AllocateSolution;
 
-        public event SolutionManager RegisterPackage;
+        public event ChangeNotificationHandler RegisterPackage;
 
         public bool IsRunning
         {
@@ -52,7 +52,7 @@ namespace CoreLib
 
         void OnProtocolChanged(ContextToken protocol) { System.Action<ContextToken> handler = this.UpdateOutline; handler?.Invoke(protocol); }
 
-        void OnItemDiscovered(TreeNodeEditor change) { SolutionManager handler = this.RegisterPackage; handler?.Invoke(change); }
+        void OnItemDiscovered(TreeNodeEditor change) { ChangeNotificationHandler handler = this.RegisterPackage; handler?.Invoke(change); }
 
         public void Dispose() => EnableDirectory();
 
@@ -72,72 +72,6 @@ namespace CoreLib
         }
 
         /// <summary>
-        /// Runs discovery on a remote sentinel: results arrive as ping server events filtered to
-        /// this sentinel id, and a poll refreshes every five seconds until cancelled.
-        /// </summary>
-        public async Task CleanComponent(IPingServer pingServer, long sentinelId)
-        {
-            if (!CanStart()) return;
-            IsRunning = true;
-            cancellation = new System.Threading.CancellationTokenSource();
-            results = new WindowSerializer();
-            results.NavigateCondition += new SolutionManager(OnItemDiscovered);
-            this.AllocateSolution?.Invoke();
-            var deviceSubscription = Observable.FromEvent<AddinLayout, ISentinelLndDeviceDataArgs>(handler => pingServer.SentinelLndDeviceDataReceived += handler, handler => pingServer.SentinelLndDeviceDataReceived -= handler).Where(args => args.SentinelID == sentinelId)
-            .Subscribe(evt =>
-            {
-                var ip = IPAddress.Parse(evt.IP);
-                // MAC text is split on colons and each part read as a hex byte; an empty or null
-                // value leaves the MAC null.
-                var mac = string.IsNullOrEmpty(evt.MacAddress) ? null : new PhysicalAddress(evt.MacAddress.Split(':').Select(part => System.Convert.ToByte(part, 16)).ToArray());
-                // Creates the item on first sight of an IP, otherwise overwrites all its fields
-                // with the latest event.
-                results?.UpdateOutline(ip, () => new GroupToken(ip) { CloseDialog = evt.Descriptions, IncreaseTextFile = evt.Hostname, RegisterTextFile = evt.DiscoveryProtocols, RegisterPackage = evt.MacVendorInfo, UpdateOutline = mac, CloneFile = evt.ResponseLatency }, item =>
-                {
-                    item.CloseDialog = evt.Descriptions;
-                    item.IncreaseTextFile = evt.Hostname;
-                    item.RegisterTextFile = evt.DiscoveryProtocols;
-                    item.RegisterPackage = evt.MacVendorInfo;
-                    item.UpdateOutline = mac;
-                    item.CloneFile = evt.ResponseLatency;
-                    return true;
-                }, sentinelId);
-            });
-            // A fresh random value per run is passed to both start and stop, tying the stop to
-            // this run.
-            var password = Guid.NewGuid().ToString();
-            // The event subscription is made before starting so no early device report is missed.
-            try
-            {
-                await pingServer.StartLndOnSentinel(sentinelId, password, childUserData.NavigateCondition, variableHeader.NavigateCondition, this.captionInstance.NavigateCondition, this.uriPosition.NavigateCondition);
-            }
-            catch
-            {
-                // If starting fails, the subscription and running state are released before the
-                // exception is rethrown.
-                deviceSubscription?.Dispose();
-                EnableDirectory();
-                throw;
-            }
-            var pollSubscription = Observable.Interval(System.TimeSpan.FromSeconds(5)).Select(tick => RefreshSentinelAsync(pingServer, sentinelId, password).ToObservable()).Subscribe();
-            // Cancelling tears down both subscriptions and stops the sentinel; errors here go to
-            // listeners, as no caller is awaiting.
-            cancellation.Token.Register(async () =>
-            {
-                try
-                {
-                    deviceSubscription?.Dispose();
-                    pollSubscription?.Dispose();
-                    await pingServer.StopLndOnSentinel(sentinelId, password);
-                }
-                catch (System.Exception ex)
-                {
-                    this.NavigateCondition?.Invoke(ex);
-                }
-            });
-        }
-
-        /// <summary>
         /// Runs discovery from this machine: scanners start before the started notification is
         /// raised.
         /// </summary>
@@ -147,7 +81,7 @@ namespace CoreLib
             IsRunning = true;
             cancellation = new System.Threading.CancellationTokenSource();
             results = new WindowSerializer();
-            results.NavigateCondition += new SolutionManager(OnItemDiscovered);
+            results.NavigateCondition += new ChangeNotificationHandler(OnItemDiscovered);
             StartScanners(results, cancellation.Token);
             this.AllocateSolution?.Invoke();
         }
@@ -170,7 +104,7 @@ namespace CoreLib
                 cancellation = null;
                 // Unhooking before clearing keeps late results from reaching listeners after the
                 // scan has ended.
-                results.NavigateCondition -= new SolutionManager(OnItemDiscovered);
+                results.NavigateCondition -= new ChangeNotificationHandler(OnItemDiscovered);
                 results.AllocateSolution();
                 results = null;
                 this.AllocateSolution?.Invoke();

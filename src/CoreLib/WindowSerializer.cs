@@ -8,7 +8,7 @@ namespace CoreLib
 {
     public class WindowSerializer
     {
-        private SolutionManager tokenChanged;
+        private ChangeNotificationHandler tokenChanged;
         private List<GroupToken> tokens = new List<GroupToken>();
         private Dictionary<IPAddress, int> indexByAddress = new Dictionary<IPAddress, int>();
         private readonly object syncRoot = new object();
@@ -17,29 +17,29 @@ namespace CoreLib
         /// Lock-free add and remove: the swap only commits when no other thread changed the
         /// delegate in between, otherwise the loop retries.
         /// </summary>
-        public event SolutionManager NavigateCondition
+        public event ChangeNotificationHandler NavigateCondition
         {
             add
             {
-                SolutionManager original;
-                SolutionManager newValue;
+                ChangeNotificationHandler original;
+                ChangeNotificationHandler newValue;
                 do
                 {
                     original = this.tokenChanged;
 
-                    newValue = (SolutionManager)Delegate.Combine(original, value);
+                    newValue = (ChangeNotificationHandler)Delegate.Combine(original, value);
                 } while (!ReferenceEquals(original, Interlocked.CompareExchange(ref this.tokenChanged, newValue, original)));
             }
 
             remove
             {
-                SolutionManager original;
-                SolutionManager newValue;
+                ChangeNotificationHandler original;
+                ChangeNotificationHandler newValue;
                 do
                 {
                     original = this.tokenChanged;
 
-                    newValue = (SolutionManager)Delegate.Remove(original, value);
+                    newValue = (ChangeNotificationHandler)Delegate.Remove(original, value);
                 }
                 while (!ReferenceEquals(original, Interlocked.CompareExchange(ref this.tokenChanged, newValue, original)));
             }
@@ -64,7 +64,7 @@ namespace CoreLib
                     // the event is still raised with the existing token.
                     if (updateToken?.Invoke(token) ?? false)
                     {
-                        lifecycle = ConfigStack.Update;
+                        lifecycle = ConfigStack.captionInstance;
                     }
                 }
                 else
@@ -77,7 +77,7 @@ namespace CoreLib
                     // raised.
                     if (token != null)
                     {
-                        lifecycle = ConfigStack.TokenCreated;
+                        lifecycle = ConfigStack.uriPosition;
                         tokens.Add(token);
                         indexByAddress.Add(address, index);
                     }

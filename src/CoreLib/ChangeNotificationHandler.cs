@@ -1,0 +1,4 @@
+namespace CoreLib
+{
+    public delegate void ChangeNotificationHandler(TreeNodeEditor args);
+}
