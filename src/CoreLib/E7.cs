@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using ICSharpCode.SharpZipLib.Zip;
-using Utils;
 
 namespace CoreLib
 {
@@ -26,7 +25,7 @@ namespace CoreLib
     public class MenuItemDesigner
     {
         private readonly Dictionary<string, string> _signatures = new Dictionary<string, string>();
-        public Dictionary<string, MemoryStream> captionInstance;
+        public Dictionary<string, System.IO.MemoryStream> captionInstance;
         private ZipFile _zipFile;
         public bool si;
         public string sj;
@@ -66,12 +65,12 @@ namespace CoreLib
                     throw new Exception(VectorContext.NavigateCondition(StubToken.NavigateCondition(5095), sj));
                 }
 
-                MemoryStream zipStream =
-                    new MemoryStream(data);
+                System.IO.MemoryStream zipStream =
+                    new System.IO.MemoryStream(data);
 
                 // Entry names are read as UTF-8 so non-ASCII paths match the names in the
                 // signature list.
-                ZipConstants.DefaultCodePage = Encoding.UTF8.CodePage;
+                ZipStrings.CodePage = Encoding.UTF8.CodePage;
                 _zipFile = new ZipFile(zipStream);
 
                 if (_verifySignatures)
@@ -108,7 +107,7 @@ namespace CoreLib
         /// </summary>
         public void AllocateSolution(Stream stream, bool verify = true)
         {
-            ZipConstants.DefaultCodePage = Encoding.UTF8.CodePage;
+            ZipStrings.CodePage = Encoding.UTF8.CodePage;
             _zipFile = new ZipFile(stream);
 
             if (_verifySignatures)
@@ -143,8 +142,8 @@ namespace CoreLib
                         return false;
                     }
 
-                    using (MemoryStream originalStream =
-                        new MemoryStream())
+                    using (System.IO.MemoryStream originalStream =
+                        new System.IO.MemoryStream())
                     {
                         Stream zipFileStream =
                             _zipFile.GetInputStream(zipEntry.ZipFileIndex);
@@ -244,8 +243,8 @@ namespace CoreLib
 
             using (Stream fileStream = CleanComponent(entryName))
             {
-                using (MemoryStream originalStream =
-                    new MemoryStream())
+                using (System.IO.MemoryStream originalStream =
+                    new System.IO.MemoryStream())
                 {
                     if (fileStream.CanSeek)
                     {
@@ -353,8 +352,8 @@ namespace CoreLib
                 WriteSignatureFile(sourceDirectory);
             }
 
-            MemoryStream zipStream = new MemoryStream();
-            ZipConstants.DefaultCodePage = Encoding.UTF8.CodePage;
+            System.IO.MemoryStream zipStream = new System.IO.MemoryStream();
+            ZipStrings.CodePage = Encoding.UTF8.CodePage;
             var fz = new FastZip();
 
             fz.CreateZip(zipStream, sourceDirectory, true, null, ProjectInfo.captionInstance);

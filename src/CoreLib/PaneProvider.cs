@@ -1,8 +1,8 @@
 namespace CoreLib {
 	internal sealed class PaneProvider {
-		internal static OptionsStream NavigateCondition(object captionInstance) {
+		internal static ScriptLoadedHandler NavigateCondition(object captionInstance) {
 			// A direct cast throws InvalidCastException when the object has another type.
-			return (OptionsStream)captionInstance;
+			return (ScriptLoadedHandler)captionInstance;
 		}
 	}
 }

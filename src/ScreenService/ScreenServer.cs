@@ -70,7 +70,7 @@ namespace ScreenService
         }
 
 
-        private CoreLib.OptionsStream ig;
+        private CoreLib.ScriptLoadedHandler ig;
         public Dictionary<string, object> ScriptAddins = new Dictionary<string, object>();
         public Dictionary<string, Func<object>> ScriptAddinSetters = new Dictionary<string, Func<object>>();
         private CoreLib.CommandScope _loader;
@@ -81,26 +81,26 @@ namespace ScreenService
             _loader = loader;
         }
 
-        public event CoreLib.OptionsStream OnScriptAboutToLoad
+        public event CoreLib.ScriptLoadedHandler OnScriptAboutToLoad
         {
             add
             {
-                CoreLib.OptionsStream origEvent;
-                CoreLib.OptionsStream wantedEvent;
+                CoreLib.ScriptLoadedHandler origEvent;
+                CoreLib.ScriptLoadedHandler wantedEvent;
                 do
                 {
                     origEvent = this.ig;
-                    wantedEvent = (CoreLib.OptionsStream)Delegate.Combine(origEvent, value);
+                    wantedEvent = (CoreLib.ScriptLoadedHandler)Delegate.Combine(origEvent, value);
                 } while (origEvent != System.Threading.Interlocked.CompareExchange(ref this.ig, wantedEvent, origEvent));
             }
             remove
             {
-                CoreLib.OptionsStream origEvent;
-                CoreLib.OptionsStream wantedEvent;
+                CoreLib.ScriptLoadedHandler origEvent;
+                CoreLib.ScriptLoadedHandler wantedEvent;
                 do
                 {
                     origEvent = this.ig;
-                    wantedEvent = (CoreLib.OptionsStream)Delegate.Remove(origEvent, value);
+                    wantedEvent = (CoreLib.ScriptLoadedHandler)Delegate.Remove(origEvent, value);
                 } while (origEvent != System.Threading.Interlocked.CompareExchange(ref this.ig, wantedEvent, origEvent));
             }
         }
