@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using CoreLib;
+using ScreenService;
+using Xunit;
+
+namespace CoreLib.Tests
+{
+	public class ScreensTests : IDisposable
+	{
+		private readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+
+		// The template markers as the scanner compares them (their first two characters).
+		private static readonly string Open = StubToken.NavigateCondition(7357).Substring(0, 2);
+		private static readonly string Close = StubToken.NavigateCondition(7401).Substring(0, 2);
+
+		public ScreensTests()
+		{
+			Directory.CreateDirectory(folder);
+		}
+
+		public void Dispose()
+		{
+			Directory.Delete(folder, true);
+		}
+
+		// A host function as script reaches it from inside a code block: by name on the global object.
+		private static string Host(int id)
+		{
+			return "this['" + StubToken.NavigateCondition(id).Replace("$", "\\u0024") + "']";
+		}
+
+		private string Render(string page, Dictionary<string, object> globals)
+		{
+			return new FolderCommandScope(folder).ToggleStore(page, globals);
+		}
+
+		[Fact]
+		public void PageWithCodeAndIncludeRenders()
+		{
+			File.WriteAllText(Path.Combine(folder, "part.htm"), Open + " " + Host(7276) + "('<i>part</i>'); " + Close);
+			File.WriteAllText(Path.Combine(folder, "page.htm"),
+				Open + " " + Host(7276) + "('<p>' + modelData + '</p>'); " + Host(7226) + "('part.htm'); " + Close);
+
+			string html = Render("page.htm", new Dictionary<string, object> { { "modelData", "hello" } });
+
+			Assert.Equal("<p>hello</p><i>part</i>", html);
+		}
+
+		[Fact]
+		public void ScriptErrorNamesTheFailingLine()
+		{
+			File.WriteAllText(Path.Combine(folder, "bad.htm"), Open + " missingFunction(); " + Close);
+
+			InvalidOperationException ex = Assert.Throws<InvalidOperationException>(() => Render("bad.htm", null));
+
+			Assert.Contains("missingFunction();", ex.Message);
+		}
+	}
+}
