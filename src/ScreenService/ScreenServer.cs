@@ -158,7 +158,7 @@ namespace ScreenService
             scriptHelper.Result.HTML = scriptHelper.template.IncreaseTextFile(request.Page, jsScript, args, _loader);
             scriptHelper.Result.WorkingStateData = request.WorkingStateData;
 
-            if (string.IsNullOrEmpty(scriptHelper.Result.HTML) || scriptHelper.Result.HTML.Length <= 1)
+            if ((string.IsNullOrEmpty(scriptHelper.Result.HTML) || scriptHelper.Result.HTML.Length <= 1) && request.Page != "AlertTemplate.htm")
             {
                 // Unknown/invalid alert screen -> default to generic dialog
                 request.Page = "AlertTemplate.htm";
