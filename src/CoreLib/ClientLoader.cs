@@ -6,10 +6,10 @@ namespace CoreLib
         /// Needs this exact three-argument Action type, otherwise it throws InvalidCastException;
         /// null passes.
         /// </summary>
-        internal static System.Action<Seldevel.ScriptedDOMPage.ControlHtmlElement, AngleSharp.Dom.Html.IHtmlElement, string> NavigateCondition(object captionInstance)
+        internal static System.Action<Seldevel.ScriptedDOMPage.ControlHtmlElement, AngleSharp.Html.Dom.IHtmlElement, string> NavigateCondition(object captionInstance)
         {
 
-            return (System.Action<Seldevel.ScriptedDOMPage.ControlHtmlElement, AngleSharp.Dom.Html.IHtmlElement, string>)captionInstance;
+            return (System.Action<Seldevel.ScriptedDOMPage.ControlHtmlElement, AngleSharp.Html.Dom.IHtmlElement, string>)captionInstance;
         }
     }
 }

@@ -5,10 +5,10 @@ namespace CoreLib
         /// <summary>
         /// Returns null for any element that is not a text area.
         /// </summary>
-        internal static AngleSharp.Dom.Html.IHtmlTextAreaElement NavigateCondition(object captionInstance)
+        internal static AngleSharp.Html.Dom.IHtmlTextAreaElement NavigateCondition(object captionInstance)
         {
 
-            return captionInstance as AngleSharp.Dom.Html.IHtmlTextAreaElement;
+            return captionInstance as AngleSharp.Html.Dom.IHtmlTextAreaElement;
         }
     }
 }

@@ -1,8 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AngleSharp.Parser.Html;
-using AngleSharp.Dom.Html;
+using AngleSharp;
+using AngleSharp.Html.Parser;
+using AngleSharp.Html.Dom;
 using Seldevel.ScriptedDOMPage;
 using System.IO;
 using System.Xml.XPath;
@@ -40,7 +41,7 @@ namespace CoreLib {
         }
         public const string captionInstance = "data-control-ident";
         HtmlParser m_HtmlParser;
-        AngleSharp.Dom.Html.IHtmlDocument m_Document;
+        AngleSharp.Html.Dom.IHtmlDocument m_Document;
 
         #region private Events
 
@@ -139,7 +140,7 @@ namespace CoreLib {
             LiteHtmlContainer.AnchorClicked += this.OnAnchorClicked;
             // AngleSharp is given an event loop that runs queued work at once. Parsing and
             // mutation callbacks therefore finish before the parse call returns.
-            m_HtmlParser = new HtmlParser(AngleSharp.Configuration.Default.With<AngleSharp.IEventLoop>((c) => new SynchronousEventLoop()));
+            m_HtmlParser = new HtmlParser(new HtmlParserOptions(), AngleSharp.BrowsingContext.New(AngleSharp.Configuration.Default.With<AngleSharp.Browser.IEventLoop>((c) => new SynchronousEventLoop())));
         }
 
         void OnAnchorClicked(string link)
@@ -182,6 +183,19 @@ namespace CoreLib {
             this.m_JsEngine = new DeploymentEventArgs(null, viewTypes, false);
             JSEngine.EngineName = "control";
 
+        }
+
+        /// <summary>
+        /// Loads a page: its controls are registered, later changes to the document are watched,
+        /// and the page is rendered.
+        /// </summary>
+        public void NavigateCondition(string html)
+        {
+            ClearControls();
+            m_Document = m_HtmlParser.ParseDocument(html);
+            RegisterControls(m_Document.DocumentElement);
+            new AngleSharp.Dom.MutationObserver(OnMutation).Connect(m_Document.DocumentElement, childList: true, subtree: true);
+            InsertToolbar();
         }
 
         public void InsertToolbar()
@@ -664,7 +678,7 @@ namespace CoreLib {
         /// cancellation token, and it hands back a handle that already reports completion.
         /// CancelAll, Shutdown and Spin have nothing pending to act on.
         /// </summary>
-        class SynchronousEventLoop : AngleSharp.IEventLoop
+        class SynchronousEventLoop : AngleSharp.Browser.IEventLoop
         {
             public SynchronousEventLoop()
             {
@@ -682,7 +696,7 @@ namespace CoreLib {
             {
             }
 
-            AngleSharp.ICancellable AngleSharp.IEventLoop.Enqueue(Action<System.Threading.CancellationToken> action, AngleSharp.TaskPriority priority)
+            AngleSharp.Common.ICancellable AngleSharp.Browser.IEventLoop.Enqueue(Action<System.Threading.CancellationToken> action, AngleSharp.Browser.TaskPriority priority)
             {
                 action(System.Threading.CancellationToken.None);
                 // The action has already run by this point, so the handle reports IsCompleted true
@@ -690,7 +704,7 @@ namespace CoreLib {
                 return new FinishedCancellable();
             }
 
-            class FinishedCancellable : AngleSharp.ICancellable
+            class FinishedCancellable : AngleSharp.Common.ICancellable
             {
                 public FinishedCancellable()
                 {

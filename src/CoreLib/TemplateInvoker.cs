@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AngleSharp;
-using AngleSharp.Parser.Html;
+using AngleSharp.Html.Parser;
 using Jint;
 using Jint.Runtime.Interop;
 using Seldevel.Types;

@@ -1,4 +1,4 @@
-using AngleSharp.Parser.Html;
+using AngleSharp.Html.Parser;
 using CoreLib;
 using Seldevel.Common;
 using Seldevel.ExceptionManagement;

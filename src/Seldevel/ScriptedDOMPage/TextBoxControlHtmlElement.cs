@@ -1,5 +1,5 @@
 using AngleSharp.Dom;
-using AngleSharp.Dom.Html;
+using AngleSharp.Html.Dom;
 using CoreLib;
 using Newtonsoft.Json.Linq;
 using System;
@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Threading;
-using Seldevel.ScriptedComponents;
 
 namespace Seldevel.ScriptedDOMPage
 {

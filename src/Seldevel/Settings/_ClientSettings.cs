@@ -2,9 +2,8 @@ namespace Seldevel.Settings
 {
 	using System;
 	using AngleSharp;
-	using AngleSharp.Dom.Html;
+	using AngleSharp.Html.Dom;
 	using AngleSharp.Dom;
-	using AngleSharp.Extensions;
 	using Seldevel.Common;
 	using Seldevel.Controller;
 	using Remoting;
