@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using CoreLib;
 using ScreenService;
+using Seldevel.ScriptedDOMPage;
 using Xunit;
 
 namespace CoreLib.Tests
@@ -56,6 +57,23 @@ namespace CoreLib.Tests
 			InvalidOperationException ex = Assert.Throws<InvalidOperationException>(() => Render("bad.htm", null));
 
 			Assert.Contains("missingFunction();", ex.Message);
+		}
+
+		[Fact]
+		public void CheckboxControlFollowsItsElement()
+		{
+			StreamDictionary page = new StreamDictionary(new LiteHtmlSharp.Container(), null, new Type[0]);
+			CheckableControlHtmlElement box = null;
+			page.AllocateSolution += c => box = (CheckableControlHtmlElement)c;
+			page.NavigateCondition("<html><body><input type=\"checkbox\" id=\"remember\"></body></html>");
+			int changes = 0;
+			box.IsCheckedStateChanged += c => changes++;
+
+			box.HtmlElement.SetAttribute("checked", "checked");
+
+			Assert.Equal("remember", box.ID);
+			Assert.True(box.IsChecked);
+			Assert.Equal(1, changes);
 		}
 	}
 }

@@ -7,7 +7,8 @@ using CoreLib;
 namespace Seldevel.ScriptedDOMPage
 {
 	/// <summary>
-	/// A control bound to one element of the page: it marks the element with its own ident, watches
+	/// A control bound to one element of the page: it marks the element with its own ident (the
+	/// attribute StreamDictionary looks controls up by), watches
 	/// the element's changes and reports them through ProcessMutation, and is placed where the
 	/// renderer laid the element out.
 	/// </summary>
@@ -26,7 +27,7 @@ namespace Seldevel.ScriptedDOMPage
 		{
 			HtmlElement = htmlElement;
 			this.invokeOnUIThread = invokeOnUIThread;
-			htmlElement.NavigateCondition(Interlocked.Increment(ref lastIdent));
+			htmlElement.SetAttribute(StreamDictionary.captionInstance, Interlocked.Increment(ref lastIdent).ToString());
 			htmlElement.AddEventListener("click", (sender, ev) => Clicked?.Invoke(this));
 			observer = new MutationObserver((records, o) =>
 			{
@@ -44,7 +45,7 @@ namespace Seldevel.ScriptedDOMPage
 
 		public int LiteHtmlTagIdent
 		{
-			get { return HtmlElement.UpdateOutline(); }
+			get { return int.Parse(HtmlElement.GetAttribute(StreamDictionary.captionInstance)); }
 		}
 
 		public LiteHtmlSharp.Container LiteHtmlContainer { get; set; }
