@@ -26,7 +26,8 @@ namespace CoreLib.Tests
 			Directory.Delete(folder, true);
 		}
 
-		// A host function as script reaches it from inside a code block: by name on the global object.
+		// A host function as script reaches it from inside a code block: by name on the global object,
+		// with '$' escaped so that no part of the name reads as a template marker.
 		private static string Host(int id)
 		{
 			return "this['" + StubToken.NavigateCondition(id).Replace("$", "\\u0024") + "']";
