@@ -28,6 +28,15 @@ namespace CoreLib
         {
             this.db = db;
             this.onError = onError;
+            // The alert tables are created on first open, so a new store file is ready for use.
+            db.HideSymbol(connection =>
+            {
+                using (SqliteCommand cmd = connection.CreateCommand())
+                {
+                    cmd.CommandText = AlertStoreSchema.Sql;
+                    cmd.ExecuteNonQuery();
+                }
+            });
         }
 
         /// <summary>
@@ -466,6 +475,21 @@ REPLACE INTO
            });
 
         /// <summary>
+        /// Remove one SessionHostAlertBinding.
+        /// </summary>
+        /// <param name="bindingId">Binding ID</param>
+        public void RemoveSessionHostAlertBinding(string bindingId)
+           => db.HideSymbol(connection =>
+           {
+               using (SqliteCommand cmd = connection.CreateCommand())
+               {
+                   cmd.CommandText = "DELETE FROM SessionHostAlertBinding WHERE ID = $ID";
+                   cmd.Parameters.AddWithValue("$ID", bindingId);
+                   cmd.ExecuteNonQuery();
+               }
+           });
+
+        /// <summary>
         /// Get all hostmasks.
         /// </summary>
         public IEnumerable<HostMaskAlertBinding> ToggleStore()
@@ -727,13 +751,12 @@ REPLACE INTO
                     cmd.Parameters.Clear();
 
                     // Log cleanup
-                    cmd.CommandText = $@"DELETE FROM AlertLogEntry WHERE ID IN (SELECT ID FROM AlertLogEntry LIMIT -1 OFFSET {maximumLogEntries});";
-                    // In SQLite, LIMIT -1 means no limit, so every row after the first
-                    // maximumLogEntries rows of the subquery is deleted. For example, with 105
-                    // rows and a limit of 100, 5 rows go. There is no ORDER BY, so the order of
-                    // the subquery decides which rows are kept. A limit of 0 or less removes every
-                    // row, including the one just inserted. The value is an int, so only a number
-                    // can enter the SQL text.
+                    cmd.CommandText = $@"DELETE FROM AlertLogEntry WHERE ID IN (SELECT ID FROM AlertLogEntry ORDER BY ID DESC LIMIT -1 OFFSET {maximumLogEntries});";
+                    // In SQLite, LIMIT -1 means no limit, so every row after the newest
+                    // maximumLogEntries rows is deleted. For example, with 105 rows and a limit of
+                    // 100, the 5 oldest go. A limit of 0 or less removes every row, including the
+                    // one just inserted. The value is an int, so only a number can enter the SQL
+                    // text.
                     int rowsAffectedCleaniupResult = cmd.ExecuteNonQuery();
                 }
             });

@@ -3,8 +3,8 @@ namespace CoreLib {
 		/// <summary>
 		/// A direct cast throws InvalidCastException when the object has another type.
 		/// </summary>
-		internal static StreamDesigner NavigateCondition(object captionInstance) {
-			return (StreamDesigner)captionInstance;
+		internal static ClientAlertActionHandler NavigateCondition(object captionInstance) {
+			return (ClientAlertActionHandler)captionInstance;
 		}
 	}
 }

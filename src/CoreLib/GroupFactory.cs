@@ -3,5 +3,5 @@ namespace CoreLib
     /// <summary>
     /// Callback that receives a state object.
     /// </summary>
-    public delegate void GroupFactory(ViewManager state);
+    public delegate void GroupFactory(AlertEvaluationState state);
 }

@@ -33,13 +33,13 @@ namespace CoreLib
         /// Subscriptions are registered with the remote side by event name, so the name must match
         /// the server's event.
         /// </summary>
-        public event ClientAlertActionFiredEventHandler ClientAlertActionFired
+        public event EditorResolver ClientAlertActionFired
         {
             add { base.SubscribeEvent(value, nameof(ClientAlertActionFired)); }
             remove { base.UnsubscribeEvent(value, nameof(ClientAlertActionFired)); }
         }
 
-        public event ClientAlertActionTestedEventHandler ClientAlertActionTested
+        public event ClientAlertActionHandler ClientAlertActionTested
         {
             add { base.SubscribeEvent(value, nameof(ClientAlertActionTested)); }
             remove { base.UnsubscribeEvent(value, nameof(ClientAlertActionTested)); }

@@ -26,7 +26,7 @@ namespace Seldevel.Alerts
 		{
 		}
 
-		public Alert(AlertSystem _alertSystem)
+		public Alert(IAlertSystem _alertSystem)
 		{
 			Actions = new List<AlertAction>();
 			alertSystem = _alertSystem;
@@ -36,7 +36,7 @@ namespace Seldevel.Alerts
 		/// Points the condition and every action back at this alert, so they can reach its name,
 		/// host and log.
 		/// </summary>
-		public Alert(AlertSystem _alertSystem, AlertConfig alertConfig, TraceCollector collector , TraceHost host, AlertCondition condition, List<AlertAction> actions)
+		public Alert(IAlertSystem _alertSystem, AlertConfig alertConfig, ViewInvoker collector , ReferenceContext host, AlertCondition condition, List<AlertAction> actions)
 		{
 			alertSystem = _alertSystem;
 			AlertID = alertConfig.ID;
@@ -75,14 +75,14 @@ namespace Seldevel.Alerts
 		public List<AlertAction> Actions { get; set; }
 
 		[MetaSettingIgnore]
-		public TraceHost Host { get; private set; }
+		public ReferenceContext Host { get; private set; }
 
 		[MetaSettingIgnore]
-		public TraceCollector Collector { get; private set; }
+		public ViewInvoker Collector { get; private set; }
 
-		public event AlertActionFiredEventHandler ClientAlertActionFired;
+		public event AlertActionFiredHandler ClientAlertActionFired;
 
-		public event AlertActionFiredEventHandler AlertActionFired;
+		public event AlertActionFiredHandler AlertActionFired;
 
 		public event AlertLogEventActionEventHandler AlertLogEventAction;
 
@@ -123,7 +123,7 @@ namespace Seldevel.Alerts
 
 				// The first sample only seeds the condition; no action fires while the prior state
 				// was NoState.
-				if (oldConditionState == ConditionState.NoState)
+				if (oldConditionState == AlertEvaluationState.NotEvaluated)
 					return;
 
 				foreach (var action in Actions)
@@ -136,7 +136,7 @@ namespace Seldevel.Alerts
 					{
 						switch (currentConditionState)
 						{
-							case ConditionState.Triggered:
+							case AlertEvaluationState.Failed:
 								shouldFire = true;
 								break;
 							default:
@@ -145,14 +145,14 @@ namespace Seldevel.Alerts
 					}
 					else if (action.StateTrigger == ConditionStateTrigger.EachTimeAlertConditionsPass)
 					{
-						if (currentConditionState == ConditionState.NotTriggered)
+						if (currentConditionState == AlertEvaluationState.Passed)
 							shouldFire = true;
 					}
-					else if (action.StateTrigger == ConditionStateTrigger.WhenAlertConditionsStart && hasStateChanged && currentConditionState == ConditionState.Triggered)
+					else if (action.StateTrigger == ConditionStateTrigger.WhenAlertConditionsStart && hasStateChanged && currentConditionState == AlertEvaluationState.Failed)
 					{
 						shouldFire = true;
 					}
-					else if (action.StateTrigger == ConditionStateTrigger.WhenAlertConditionsEnd && hasStateChanged && currentConditionState == ConditionState.NotTriggered)
+					else if (action.StateTrigger == ConditionStateTrigger.WhenAlertConditionsEnd && hasStateChanged && currentConditionState == AlertEvaluationState.Passed)
 					{
 						shouldFire = true;
 					}

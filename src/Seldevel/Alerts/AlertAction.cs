@@ -101,7 +101,7 @@ public abstract class AlertAction : SettingsBase
     /// such as sending an email.
     /// It is triggered when the alert condition has been met.
     /// </summary>
-    public abstract void PerformAction(ViewManager state, bool didChange, ITraceEventArgs traceEventArgs);
+    public abstract void PerformAction(AlertEvaluationState state, bool didChange, ITraceEventArgs traceEventArgs);
 
     // Alert Actions are executed by the alerting system that is also executed on the server.
     // This value determines whether the server or the Sentinel Host should execute this action.
@@ -256,7 +256,7 @@ public abstract class AlertAction : SettingsBase
     /// <param name="didChange">Did the state change since the last update?</param>
     /// <param name="traceEventArgs"></param>
     public virtual void StubPerformAction(
-        ViewManager state,
+        AlertEvaluationState state,
         bool didChange,
         ITraceEventArgs traceEventArgs
         )

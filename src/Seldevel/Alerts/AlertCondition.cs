@@ -83,7 +83,7 @@ public abstract class AlertCondition : SettingsBase
     /// Not serialised; it holds the latest evaluated state and is set from outside.
     /// </summary>
     [MetaUI.MetaSettingIgnore]
-    public ViewManager CurrentConditionState { get; set; }
+    public AlertEvaluationState CurrentConditionState { get; set; }
 
     #endregion Properties
 

@@ -37,7 +37,7 @@ namespace Seldevel.Alerts
         }
 
         public event EditorResolver ClientAlertActionFired;
-        public event StreamDesigner ClientAlertActionTested;
+        public event ClientAlertActionHandler ClientAlertActionTested;
 
         // get the count of alert configs
         public int GetAlertConfigCount()
@@ -182,7 +182,7 @@ namespace Seldevel.Alerts
                 // message on failure; nothing is thrown.
                 Task.Run(async () =>
                 {
-                    await SmtpUtil.SendEmail(tempEmailSettings, testRecipient, "Peldarex test email", "This is a peldarex test email.");
+                    await SmtpUtil.SendEmail(tempEmailSettings, testRecipient, "Peldarex test email", "This is a peldarex test email.", null);
                 }).Wait();
             }
             catch (Exception ex)
@@ -392,7 +392,7 @@ namespace Seldevel.Alerts
                     var binding = ReadConfigsLocked(c => c.SessionHostAlertBindings.FirstOrDefault(b => b.AlertID == alertID && b.SessionID == collector?.SessionID && b.HostID == host?.HostID));
                     if (binding != null)
                     {
-                        _storage.RegisterTextFile(binding.ID.ToString());
+                        _storage.RemoveSessionHostAlertBinding(binding.ID.ToString());
                         ModifyConfigsLocked(c => {
                         var removed = c.SessionHostAlertBindings.Remove(binding);
                         });
@@ -400,7 +400,7 @@ namespace Seldevel.Alerts
                     var mask = ReadConfigsLocked(c => c.HostMaskAlertBindings.FirstOrDefault(x => x.AlertID == alertID));
                     if (mask != null)
                     {
-                        _storage.PrintAddin(mask.ID.ToString());
+                        _storage.EnableDirectory(mask.AlertID.ToString());
                         ModifyConfigsLocked(c => {
                         var removed = c.HostMaskAlertBindings.Remove(mask);
                         });
@@ -415,7 +415,7 @@ namespace Seldevel.Alerts
             // While FinishAlert is running, alerts built for the new config begin in the
             // uriPosition state, which Alert_ClientAlertActionFired reports as passed.
             if (_addingNewAlertFlag)
-                condition.CurrentConditionState = ViewManager.uriPosition;
+                condition.CurrentConditionState = AlertEvaluationState.Passed;
 
             var actions = this.ReadConfigsLocked(config => config.ActionsConfigs.Where(c => alertConfig.ActionIDs.Contains(c.ID)).ToList()).Select(a => ConstructAlertAction(null, a, collector, host)).ToList();
             var alert = new Alert(this, alertConfig, collector, host, condition, actions);
@@ -457,7 +457,7 @@ namespace Seldevel.Alerts
             ConditionTriggeredState conditionDidChangeToState;
             // The log entry's state comes from the condition's current state. variableHeader
             // counts as a failure and anything else as a pass.
-            if (alert.Condition.CurrentConditionState == ViewManager.variableHeader)
+            if (alert.Condition.CurrentConditionState == AlertEvaluationState.Failed)
                 conditionDidChangeToState = ConditionTriggeredState.FailChanged;
             else
                 conditionDidChangeToState = ConditionTriggeredState.PassChanged;
@@ -477,15 +477,15 @@ namespace Seldevel.Alerts
             _storage.InsertToolbar(ale, 1000);
         }
 
-        private void Alert_AlertActionFired(Alert alert, AlertAction action, AlertCondition condition, ViewManager state, bool conditionDidChange, ITraceEventArgs traceEventArgs)
+        private void Alert_AlertActionFired(Alert alert, AlertAction action, AlertCondition condition, AlertEvaluationState state, bool conditionDidChange, ITraceEventArgs traceEventArgs)
         {
             ConditionTriggeredState conditionDidChangeToState;
             // Records both the direction and whether the state changed. For example, a fail
             // following a fail is FailedToFailed.
-            if (state == ViewManager.variableHeader)
-                conditionDidChangeToState = conditionDidChange ? ConditionTriggeredState.FailChanged : ConditionTriggeredState.FailedToFailed;
+            if (state == AlertEvaluationState.Failed)
+                conditionDidChangeToState = conditionDidChange ? ConditionTriggeredState.FailChanged : ConditionTriggeredState.FailUnchanged;
             else
-                conditionDidChangeToState = conditionDidChange ? ConditionTriggeredState.PassChanged : ConditionTriggeredState.PassedToPassed;
+                conditionDidChangeToState = conditionDidChange ? ConditionTriggeredState.PassChanged : ConditionTriggeredState.PassUnchanged;
             var ale = new AlertLogEntry()
             {
                 AlertID = alert.AlertID,
@@ -502,7 +502,7 @@ namespace Seldevel.Alerts
             _storage.InsertToolbar(ale, 1000);
         }
 
-        private void Alert_ClientAlertActionFired(Alert alert, AlertAction action, AlertCondition condition, ViewManager state, bool conditionChanged, ITraceEventArgs traceEventArgs)
+        private void Alert_ClientAlertActionFired(Alert alert, AlertAction action, AlertCondition condition, AlertEvaluationState state, bool conditionChanged, ITraceEventArgs traceEventArgs)
         {
             var args = new ClientAlertActionFiredArgs()
             {
@@ -513,7 +513,7 @@ namespace Seldevel.Alerts
                 AlertActionID = action.ConfigID,
                 AlertActionType = action.ActionType,
                 SerializedAlertAction = action.Serialize(),
-                ConditionStatePassed = state == ViewManager.uriPosition,
+                ConditionStatePassed = state == AlertEvaluationState.Passed,
                 ConditionStateChanged = conditionChanged,
                 TraceEventArgs = traceEventArgs
             };
@@ -651,7 +651,7 @@ namespace Seldevel.Alerts
             // enumerating the live list.
             foreach (var binding in ReadConfigsLocked(c => c.SessionHostAlertBindings.Where(x => alertID == x.AlertID && targets.Any(y => y.SessionID == x.SessionID && y.HostID == x.HostID)).ToList()))
             {
-                _storage.RegisterTextFile(binding.ID.ToString());
+                _storage.RemoveSessionHostAlertBinding(binding.ID.ToString());
                 ModifyConfigsLocked(c => c.SessionHostAlertBindings.Remove(binding));
                 var host = GetHostByID(binding.SessionID, binding.HostID);
                 if (host != null)
@@ -673,7 +673,7 @@ namespace Seldevel.Alerts
             var binding = ReadConfigsLocked(c => c.SessionHostAlertBindings.FirstOrDefault(b => b.AlertID == alertID && b.SessionID == sessionID && b.HostID == hostID));
             if (binding != null)
             {
-                _storage.RegisterTextFile(binding.ID.ToString());
+                _storage.RemoveSessionHostAlertBinding(binding.ID.ToString());
                 ModifyConfigsLocked(c => c.SessionHostAlertBindings.Remove(binding));
                 var host = GetHostByID(binding.SessionID, binding.HostID);
                 if (host != null)
@@ -773,7 +773,7 @@ namespace Seldevel.Alerts
             var removed = c.ActionsConfigs.RemoveAll(a => a.ID == actionID);
             });
             // remove from storage
-            _storage.EnableDirectory(actionID.ToString());
+            _storage.RegisterTextFile(actionID.ToString());
         }
         public void DeleteAlertByID(int id)
         {
@@ -791,7 +791,7 @@ namespace Seldevel.Alerts
                 ModifyConfigsLocked(c => {
                 var removed = c.AlertConfigs.Remove(config);
                 });
-                _storage.CleanComponent(id.ToString());
+                _storage.PrintAddin(id.ToString());
             }
             // The mask binding is removed even when no alert config was found.
             var maskConfig = ReadConfigsLocked(c => c.HostMaskAlertBindings.FirstOrDefault(x => x.AlertID == id));
@@ -800,7 +800,7 @@ namespace Seldevel.Alerts
                 ModifyConfigsLocked(c => {
                 var removed = c.HostMaskAlertBindings.Remove(maskConfig);
                 });
-                _storage.PrintAddin(maskConfig.ID.ToString());
+                _storage.EnableDirectory(maskConfig.AlertID.ToString());
             }
         }
         /// <summary>
@@ -880,6 +880,32 @@ namespace Seldevel.Alerts
             var mask = ReadConfigsLocked(c => c.HostMaskAlertBindings.FirstOrDefault(x => x.ID == maskId));
             // Returns an empty string when there is no mask with this ID or it has no IPMask.
             return mask?.IPMask?.ToString() ?? "";
+        }
+
+        /// <summary>
+        /// Binds the alert to every host inside the mask, replacing the binding maskID when it
+        /// exists. Returns null on success and the reason when the mask text cannot be read.
+        /// </summary>
+        public string AddMaskToAlert(int alertID, int maskID, string mask)
+        {
+            IPMask ipMask;
+            try
+            {
+                ipMask = BuilderSiteBitmapScope.RegisterTextFile(mask);
+            }
+            catch (FormatException ex)
+            {
+                return ex.Message;
+            }
+            var binding = new HostMaskAlertBinding() { ID = maskID, AlertID = alertID, IPMask = ipMask };
+            // The binding is persisted first, so a new one has its ID before it is kept in memory.
+            _storage.UpdateOutline(binding);
+            ModifyConfigsLocked(c =>
+            {
+                c.HostMaskAlertBindings.RemoveAll(b => b.ID == binding.ID);
+                c.HostMaskAlertBindings.Add(binding);
+            });
+            return null;
         }
 
         public string GetAlertActionName(string alertActionTypeID)

@@ -1,4 +1,5 @@
 using Remoting;
+using CoreLib;
 using Seldevel.Controller;
 using Seldevel.Settings.Server;
 using System;
@@ -55,8 +56,8 @@ namespace Seldevel.Alerts
         EmailSettings EmailSettings { get; }
         ConditionStateTrigger[] ConditionStateTriggers { get; }
 
-        event ClientAlertActionFiredEventHandler ClientAlertActionFired;
-        event ClientAlertActionTestedEventHandler ClientAlertActionTested;
+        event EditorResolver ClientAlertActionFired;
+        event ClientAlertActionHandler ClientAlertActionTested;
 
         string GetAlertActionName(string alertActionTypeID);
 

@@ -1,4 +1,5 @@
 using System;
+using CoreLib;
 using System.IO;
 using System.ComponentModel.DataAnnotations;
 using Newtonsoft.Json.Linq;
@@ -46,7 +47,7 @@ namespace Seldevel.Alerts.Actions
         /// <summary>
         /// Async trigger behavior
         /// </summary>
-        public override void PerformAction(ViewManager state, bool didChange, ITraceEventArgs traceEventArgs)
+        public override void PerformAction(AlertEvaluationState state, bool didChange, ITraceEventArgs traceEventArgs)
         {
             AddCommentToTimegraph();
         }

@@ -1,4 +1,5 @@
 using System;
+using CoreLib;
 using System.Text;
 using System.Collections.Generic;
 using System.IO;
@@ -193,7 +194,7 @@ namespace Seldevel.Alerts.Actions
         /// <summary>
         /// Async trigger behavior
         /// </summary>
-        public override void PerformAction(ViewManager state, bool didChange, ITraceEventArgs traceEventArgs)
+        public override void PerformAction(AlertEvaluationState state, bool didChange, ITraceEventArgs traceEventArgs)
         {
             if (traceEventArgs.TraceComplete)
             {

@@ -1,4 +1,5 @@
 using Newtonsoft.Json.Linq;
+using CoreLib;
 using System;
 using System.ComponentModel.DataAnnotations;
 using Seldevel.Common;
@@ -52,7 +53,7 @@ namespace Seldevel.Alerts.Actions
         [Setting()]
         public string SummaryID { get; set; }
 
-        public override void PerformAction(ViewManager state, bool didChange, ITraceEventArgs traceEventArgs)
+        public override void PerformAction(AlertEvaluationState state, bool didChange, ITraceEventArgs traceEventArgs)
         {
             // Set before the change is attempted, so on success it describes the change; a
             // ModifySummaryException replaces it with the failure reason.

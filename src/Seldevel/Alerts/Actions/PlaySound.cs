@@ -1,4 +1,5 @@
 using Newtonsoft.Json.Linq;
+using CoreLib;
 using System;
 using System.ComponentModel.DataAnnotations;
 using MetaUI;
@@ -57,7 +58,7 @@ namespace Seldevel.Alerts.Actions
             CheckHandlerSet();
         }
 
-        public override void PerformAction(ViewManager state, bool didChange, ITraceEventArgs traceEventArgs)
+        public override void PerformAction(AlertEvaluationState state, bool didChange, ITraceEventArgs traceEventArgs)
         {
             LastPerformResultDescription = "Playing Sound: " + SoundFile;
 

@@ -1,4 +1,5 @@
 using System;
+using CoreLib;
 using System.ComponentModel.DataAnnotations;
 using Newtonsoft.Json.Linq;
 using Seldevel.Common;
@@ -45,7 +46,7 @@ namespace Seldevel.Alerts.Actions
         [Setting("true", notMaxiOnly: true)]
         public bool TraceFullRoute { get; set; }
 
-        public override void PerformAction(ViewManager state, bool didChange, ITraceEventArgs traceEventArgs)
+        public override void PerformAction(AlertEvaluationState state, bool didChange, ITraceEventArgs traceEventArgs)
         {
             // The comment is stamped with the triggering trace time in UTC, not with the current
             // time.

@@ -1,4 +1,5 @@
 using NGraphics;
+using CoreLib;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -74,7 +75,7 @@ namespace Seldevel.Alerts.Actions
         /// <summary>
         /// Async trigger behavior
         /// </summary>
-        public override void PerformAction(ViewManager state, bool didChange, ITraceEventArgs traceEventArgs)
+        public override void PerformAction(AlertEvaluationState state, bool didChange, ITraceEventArgs traceEventArgs)
         {
             SaveImageFile();
         }

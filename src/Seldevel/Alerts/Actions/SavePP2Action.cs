@@ -1,4 +1,5 @@
 using MetaUI;
+using CoreLib;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -130,7 +131,7 @@ namespace Seldevel.Alerts.Actions
 			return msg.ToString();
 		}
 
-		public override void PerformAction(Seldevel.Scanning.ViewManager state, bool didChange, ITraceEventArgs traceEventArgs)
+		public override void PerformAction(Seldevel.Scanning.AlertEvaluationState state, bool didChange, ITraceEventArgs traceEventArgs)
 		{
 			// A completed trace is saved at once; an unfinished one is remembered and saved when
 			// its completion event arrives.

@@ -1,4 +1,5 @@
 using System;
+using CoreLib;
 using System.Dynamic;
 using Jint.Native;
 using MetaUI;
@@ -32,7 +33,7 @@ namespace Seldevel.Alerts.Actions
 		[MetaSettingIgnore]
 		public Engine Engine { get; private set; }
 
-		public override void PerformAction(ViewManager state, bool didChange, ITraceEventArgs traceEventArgs)
+		public override void PerformAction(AlertEvaluationState state, bool didChange, ITraceEventArgs traceEventArgs)
 		{
 			try
 			{

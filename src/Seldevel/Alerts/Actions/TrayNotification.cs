@@ -50,8 +50,8 @@ namespace Seldevel.Alerts.Actions {
         /// Both branches act only when didChange is true, so a repeated call with the same state
         /// does nothing.
         /// </summary>
-        public override void PerformAction (ViewManager state, bool didChange, ITraceEventArgs traceEventArgs) {
-            if (state == ViewManager.variableHeader && didChange) {
+        public override void PerformAction (AlertEvaluationState state, bool didChange, ITraceEventArgs traceEventArgs) {
+            if (state == AlertEvaluationState.Failed && didChange) {
                 if (ChangeIconRed) {
                     _hasRegisteredRedIcon = true;
                     // PerformTrayIconChange is called without a null check, so the host must
@@ -64,7 +64,7 @@ namespace Seldevel.Alerts.Actions {
                     SendTrayNotification (title, message, this.ChangeIconRed);
                 }
             }
-            else if (state == ViewManager.uriPosition && didChange) {
+            else if (state == AlertEvaluationState.Passed && didChange) {
                 if (ChangeIconRed) {
                     _hasRegisteredRedIcon = false;
                     PerformTrayIconChange (false);
@@ -105,7 +105,7 @@ namespace Seldevel.Alerts.Actions {
                 PerformTrayIconChange (false);
             }
         }
-        public override void StubPerformAction (ViewManager state, bool didChange, ITraceEventArgs traceEventArgs) {
+        public override void StubPerformAction (AlertEvaluationState state, bool didChange, ITraceEventArgs traceEventArgs) {
             this.LastPerformResultDescription = "Preview mode";
         }
     }

@@ -336,7 +336,7 @@ namespace Seldevel.Alerts.Actions {
                     }
                 }            }
         }
-        public override void PerformAction (ViewManager state, bool didChange, ITraceEventArgs traceEventArgs) {
+        public override void PerformAction (AlertEvaluationState state, bool didChange, ITraceEventArgs traceEventArgs) {
             LastPerformResultDescription = "No action performed";
 
             // While a request is still queued or retrying, new triggers are dropped rather than

@@ -1,4 +1,5 @@
 using System;
+using CoreLib;
 using Seldevel.Common;
 using Seldevel.Controller;
 using Seldevel.Model;
@@ -105,8 +106,8 @@ namespace Seldevel.Alerts.Conditions
                 var alertThreshold = TimeSpan.FromMilliseconds(performanceBatch.TotalMilliseconds * (PercentOver / 100.0d));
 
                 CurrentConditionState = overMSDuration > alertThreshold
-                    ? ConditionTriggeredState.TriggerActionOnTransition
-                    : ConditionTriggeredState.DontTriggerAction;
+                    ? AlertEvaluationState.Failed
+                    : AlertEvaluationState.Passed;
             }
         }
     }

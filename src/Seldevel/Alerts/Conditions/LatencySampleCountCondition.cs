@@ -1,4 +1,5 @@
 using System;
+using CoreLib;
 using System.Linq;
 using Newtonsoft.Json;
 using Seldevel.Controller;
@@ -93,8 +94,8 @@ namespace Seldevel.Alerts.Conditions
 
                 // Defaults: 5 or more of the last 10 samples above 100 ms trigger.
                 CurrentConditionState = samplesOver < SamplesOver
-                    ? ConditionTriggeredState.DontTriggerAction
-                    : ConditionTriggeredState.TriggerActionOnTransition;
+                    ? AlertEvaluationState.Passed
+                    : AlertEvaluationState.Failed;
             }
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using CoreLib;
 using System.Linq;
 using Seldevel.Common;
 using Seldevel.Controller;
@@ -146,8 +147,8 @@ namespace Seldevel.Alerts.Conditions
                 var alertThreshold = TimeSpan.FromMilliseconds(performanceBatch.TotalMilliseconds * (PercentOver / 100.0d));
 
                 CurrentConditionState = overMSDuration > alertThreshold
-                    ? ConditionTriggeredState.TriggerActionOnTransition
-                    : ConditionTriggeredState.DontTriggerAction;
+                    ? AlertEvaluationState.Failed
+                    : AlertEvaluationState.Passed;
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using CoreLib;
 using System.Linq;
 using Seldevel.Controller;
 using Seldevel.Model;
@@ -87,9 +88,9 @@ namespace Seldevel.Alerts.Conditions
                                     // A new host inside the mask does not trigger; the loop goes
                                     // on to the next host.
                                     CurrentConditionState = mask.Contains(thisRoute.Value.IPAddress)
-                                        ? ConditionTriggeredState.DontTriggerAction
-                                        : ConditionTriggeredState.TriggerActionOnTransition;
-                                    if (CurrentConditionState == ConditionTriggeredState.TriggerActionOnTransition)
+                                        ? AlertEvaluationState.Passed
+                                        : AlertEvaluationState.Failed;
+                                    if (CurrentConditionState == AlertEvaluationState.Failed)
                                     {
                                         // PreviousRoute moves to the new route only when
                                         // triggering; a change that stays inside the mask keeps
@@ -102,18 +103,18 @@ namespace Seldevel.Alerts.Conditions
                                 {
                                     //NO HOST OR MASK, SO ROUTE CHANGE IS UMBRELLA COVERAGE
                                     PreviousRoute = thisSample.RouteContext;
-                                    CurrentConditionState = ConditionTriggeredState.TriggerActionOnTransition;
+                                    CurrentConditionState = AlertEvaluationState.Failed;
                                     return;
                                 }
                             }
                         }
-                        CurrentConditionState = ConditionTriggeredState.DontTriggerAction;
+                        CurrentConditionState = AlertEvaluationState.Passed;
                         return;
                     }
                 }
 
                 //No route saved, or the route is unchanged
-                CurrentConditionState = ConditionTriggeredState.DontTriggerAction;
+                CurrentConditionState = AlertEvaluationState.Passed;
                 // The first route seen is just stored and never triggers.
                 PreviousRoute = thisSample.RouteContext;
             }

@@ -1,4 +1,5 @@
 using System;
+using CoreLib;
 using System.Linq;
 using Seldevel.Controller;
 using Seldevel.Netface;
@@ -73,12 +74,12 @@ namespace Seldevel.Alerts.Conditions
                 { 
                     if (mask != null)
                         CurrentConditionState = thisSample.RouteContext.Hosts.Any(s => mask.Contains(s.Value.IPAddress) || s.Value.IPAddress.Equals(IPForAlert))
-                            ? ConditionTriggeredState.TriggerActionOnTransition
-                            : ConditionTriggeredState.DontTriggerAction;
+                            ? AlertEvaluationState.Failed
+                            : AlertEvaluationState.Passed;
                     else
                         CurrentConditionState = thisSample.RouteContext.Hosts.Any(s => s.Value.IPAddress.Equals(IPForAlert))
-                            ? ConditionTriggeredState.TriggerActionOnTransition
-                            : ConditionTriggeredState.DontTriggerAction;
+                            ? AlertEvaluationState.Failed
+                            : AlertEvaluationState.Passed;
                 }
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using CoreLib;
 using System.Linq;
 using System.ComponentModel.DataAnnotations;
 using System.Threading;
@@ -65,7 +66,7 @@ namespace Seldevel.Alerts.Conditions
         {
             // The state is reset on every sample, so it stays true only for the one sample that
             // crossed the interval.
-            CurrentConditionState = false;
+            CurrentConditionState = AlertEvaluationState.Passed;
 
             // StartTime is milliseconds since DateTime.MinValue, so 0 means "never fired" and the
             // first sample always fires. Example: with SecondsBetween 600 and StartTime at 10:00,
@@ -75,10 +76,10 @@ namespace Seldevel.Alerts.Conditions
             {
                 // Always true here because of the reset above; the interval restarts from this
                 // sample's timestamp, not from the previous StartTime.
-                if (CurrentConditionState == false)
+                if (CurrentConditionState == AlertEvaluationState.Passed)
                 {
                     StartTime = (timeStamp.Subtract(new DateTime(DateTime.MinValue.Ticks))).TotalMilliseconds;
-                    CurrentConditionState = true;
+                    CurrentConditionState = AlertEvaluationState.Failed;
                 }
             }
         }
