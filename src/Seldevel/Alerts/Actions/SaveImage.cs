@@ -88,7 +88,7 @@ namespace Seldevel.Alerts.Actions
             // The timestamp is local time to the second, so two saves within one second for the
             // same host overwrite each other.
             string fileName = PathSanitizer.Sanitize(
-                nameBit + reference.TargetHost.PreferredName + "." + DateTime.Now.ToString("yyyyMMdd-HHmmss.png"), "~", false);
+                nameBit + reference.TargetHost.PreferredName + "." + DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".png", "~", false);
 
             var outPath = Path.Combine(SaveFolder, fileName);
 

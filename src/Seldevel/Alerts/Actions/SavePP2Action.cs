@@ -18,7 +18,7 @@ using Seldevel.Settings;
 namespace Seldevel.Alerts.Actions
 {
 	/// <summary>
-	/// Alert action that writes the last SecondsToSave seconds of an AirViewController collector's
+	/// Alert action that writes the last SecondsToSave seconds of a ViewInvoker collector's
 	/// data to a file under PP2Path, fetched through the ping server.
 	/// </summary>
 	public class SavePP2Action : AlertAction
@@ -58,12 +58,12 @@ namespace Seldevel.Alerts.Actions
 		}
 
 		/// <summary>
-		/// Only AirViewController collectors raise trace-complete events; other collectors get no
+		/// Only ViewInvoker collectors raise trace-complete events; other collectors get no
 		/// subscription.
 		/// </summary>
 		protected override void PerformStart()
 		{
-			AirViewController collector = Collector as AirViewController;
+			ViewInvoker collector = Collector as ViewInvoker;
 			if (collector != null)
 			{
 				collector.TraceCompleteEvent += HardCollector_TraceCompleteEvent;
@@ -76,7 +76,7 @@ namespace Seldevel.Alerts.Actions
 		/// </summary>
 		protected override void PerformStop()
 		{
-			AirViewController hardCollector = Collector as AirViewController;
+			ViewInvoker hardCollector = Collector as ViewInvoker;
 			if (hardCollector != null)
 			{
 				hardCollector.TraceCompleteEvent -= HardCollector_TraceCompleteEvent;
@@ -84,12 +84,12 @@ namespace Seldevel.Alerts.Actions
 		}
 
 		/// <summary>
-		/// Requires Collector to be an AirViewController, since its Host is dereferenced. Creates
+		/// Requires Collector to be a ViewInvoker, since its Host is dereferenced. Creates
 		/// the target directory as a side effect.
 		/// </summary>
 		string GetTemplatedFilePath(AlertTemplateDataSource dataSource)
 		{
-			AirViewController hardCollector = Collector as AirViewController;
+			ViewInvoker hardCollector = Collector as ViewInvoker;
 			
 			var host = hardCollector.GetTargetHost();
 			String name = "ScreenShot";
@@ -112,7 +112,7 @@ namespace Seldevel.Alerts.Actions
 		{
 			var msg = new JObject();
 
-			if (Collector as AirViewController == null)
+			if (Collector as ViewInvoker == null)
 				throw new Exception("No collector configured.");
 			var dataSource = CreateDefaultTemplateDataSource();
 			
@@ -121,7 +121,7 @@ namespace Seldevel.Alerts.Actions
 			msg["dest"] = PP2Path;
 			try
 			{
-				var saveTask = Task.Run(() => createAndWriteToFile(path));
+				Task.Run(() => createAndWriteToFile(path)).GetAwaiter().GetResult();
 			}
 			catch (Exception e)
 			{
@@ -131,7 +131,7 @@ namespace Seldevel.Alerts.Actions
 			return msg.ToString();
 		}
 
-		public override void PerformAction(Seldevel.Scanning.AlertEvaluationState state, bool didChange, ITraceEventArgs traceEventArgs)
+		public override void PerformAction(AlertEvaluationState state, bool didChange, ITraceEventArgs traceEventArgs)
 		{
 			// A completed trace is saved at once; an unfinished one is remembered and saved when
 			// its completion event arrives.
@@ -187,7 +187,7 @@ namespace Seldevel.Alerts.Actions
 		private async Task createAndWriteToFile(string path)
 		{
 			// With no ping server nothing is fetched and no file is created.
-			var pingServer = AlertSystem?.PingServer;
+			var pingServer = this.PingServer;
 			if (pingServer != null)
 			{
 				using (var stream = File.Create(path))
@@ -197,7 +197,7 @@ namespace Seldevel.Alerts.Actions
 					// Window is clamped to the data actually held: with 120 s held and
 					// SecondsToSave 300, it starts at the data start instead of 300 s back.
 					var startTime = (start > end.AddSeconds(-SecondsToSave)) ? start : end.AddSeconds(-SecondsToSave);
-					var pp2Data = await pingServer.SavePP2(Collector.CollectorID, startTime, end, 10000, AlertSystem.LicenseService.GetCurrent());
+					var pp2Data = await pingServer.SavePP2(Collector.CollectorID, startTime, end, 10000, this.LicenseService.GetCurrent());
 					stream.Write(pp2Data, 0, pp2Data.Length);
 
 					stream.Flush();

@@ -356,11 +356,10 @@ namespace Seldevel.Alerts.Actions {
                     this.ConditionFailedCount++;
                     return;
                 }
-                else {
-                    this.ConditionFailedCount = 0;
-                }
             }
             var restRequestItem = this.CreateRestRequestItem();
+            // The count of suppressed triggers is cleared once the request carrying it is built.
+            this.ConditionFailedCount = 0;
             this._restRequestQueue.Enqueue(restRequestItem);
             // Wakes the sending loop. Enqueue must come first so the loop finds the item.
             this._waitEvent.Set();

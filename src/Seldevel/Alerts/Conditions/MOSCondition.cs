@@ -177,7 +177,7 @@ namespace Seldevel.Alerts.Conditions
 
                 var calculatedValue = Engine.Invoke("CalculateValue", new object[] { new MethodCheckResult() });
 
-                if (calculatedValue.IsObject() && calculatedValue.AsObject().ContainsKey(DefaultFunctions.Exception))
+                if (!(calculatedValue.IsObject() && calculatedValue.AsObject().HasOwnProperty(DefaultFunctions.Exception)))
                 {
                     if (calculatedValue.IsNumber())
                         return calculatedValue.AsNumber();
