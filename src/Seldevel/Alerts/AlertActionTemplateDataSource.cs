@@ -216,17 +216,17 @@ namespace Seldevel.Alerts
         /// last route's columns. "*" means the hop is absent from that trace, and "--" means a
         /// negative latency.
         /// </summary>
-        private List<TraceForDisplay> BuildTracesForDisplay(RouteHosts routeHosts, IEnumerable<TraceSample> rawTraces)
+        private List<TraceForDisplay> BuildTracesForDisplay(RouteHosts routeHosts, IEnumerable<DirectoryHelper> rawTraces)
         {
             var tracesForDisplay = new List<TraceForDisplay>();
             // When routeHosts is null and traces exist, the inner loop throws.
-            var traces = rawTraces ?? new TraceSample[0];
+            var traces = rawTraces ?? new DirectoryHelper[0];
             foreach (var trace in traces)
             {
                 var tFD = new TraceForDisplay(trace.TraceDatime);
                 foreach (KeyValuePair<ushort, RouteHost> host in routeHosts)
                 {
-                    var firstHost = trace.Route.Hosts.FirstOrDefault(s => host.Value.Matches(s.Value));
+                    var firstHost = trace.NavigateCondition.Hosts.FirstOrDefault(s => host.Value.Matches(s.Value));
                     string latency;
                     if (firstHost.Equals(default(KeyValuePair<ushort, RouteHost>)))
                     {
@@ -249,8 +249,8 @@ namespace Seldevel.Alerts
         {
             var collector = this.Collector.GetCollector();
             // The most recent sample supplies the route that defines the columns.
-            var lastSample = (collector?.Entities.SampleSets.Samples.Reverse().FirstOrDefault());
-            var routeHosts = lastSample?.Route.Hosts;
+            var lastSample = (collector?.Entities.SampleSets.ShowStore.Reverse().FirstOrDefault());
+            var routeHosts = lastSample?.NavigateCondition.Hosts;
             var rawTraces = this.GetTraceDataFromCollector(collector);
             return new HistoryDataSet
             {
@@ -262,14 +262,14 @@ namespace Seldevel.Alerts
         }
         private struct HistoryDataSet
         {
-            public TraceRoute PreviousRoute;
-            public TraceCollector Collector;
-            public TraceSample LastSample;
+            public ContextEditor PreviousRoute;
+            public ViewInvoker Collector;
+            public DirectoryHelper LastSample;
             public RouteHosts RouteHosts;
             public List<TraceForDisplay> TracesForDisplay;
         }
 
-        private IEnumerable<TraceSample> GetTraceDataFromCollector(TraceCollector collector)
+        private IEnumerable<DirectoryHelper> GetTraceDataFromCollector(ViewInvoker collector)
         {
             if (collector == null)
             {
@@ -279,7 +279,7 @@ namespace Seldevel.Alerts
             // later use does not race with the collector.
             lock (collector.Entities)
             {
-                if (this.AlertConditionType.Equals(nameof(UnreachableCondition)))
+                if (this.AlertConditionType.Equals("UnreachableCondition"))
                 {
                     var utcNow = DateTime.UtcNow;
                     // Unreachable alerts use a time window of AlertConditionQuantity seconds,

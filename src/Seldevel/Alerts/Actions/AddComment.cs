@@ -65,7 +65,7 @@ namespace Seldevel.Alerts.Actions
             // real comment has been set.
             try
             {
-                var newComment = this.Collector.UpdateComment(new CommentEntry(DateTime.UtcNow,
+                var newComment = this.Collector.UpdateComment(new TreeNodeDictionary(DateTime.UtcNow,
                     TestComment), CommentAction.Create);
 
             }
@@ -97,7 +97,7 @@ namespace Seldevel.Alerts.Actions
         /// </summary>
         public void AddCommentToTimegraph()
         {
-            var newComment = this.Collector.UpdateComment(new CommentEntry(DateTime.UtcNow,
+            var newComment = this.Collector.UpdateComment(new TreeNodeDictionary(DateTime.UtcNow,
                 Comment), CommentAction.Create);
         }
     }

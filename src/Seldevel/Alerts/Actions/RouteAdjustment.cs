@@ -71,7 +71,7 @@ namespace Seldevel.Alerts.Actions
 
         private void ToggleTraceFinalHop(DateTime timestamp)
         {
-            Collector.AdjustRoute(TraceFullRoute, new CommentEntry(timestamp,
+            Collector.AdjustRoute(TraceFullRoute, new TreeNodeDictionary(timestamp,
                 "Note: " + CommentContent));
         }
     }

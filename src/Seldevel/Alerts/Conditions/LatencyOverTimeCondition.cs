@@ -67,12 +67,12 @@ namespace Seldevel.Alerts.Conditions
                 var overMSDuration = TimeSpan.Zero;
                 for (var x = Collector.Entities.SampleSets.Count - 1; x >= 0; x--)
                 {
-                    var sampleSet = Collector.Entities.SampleSets.Values[x];
+                    var sampleSet = Collector.Entities.SampleSets.ShowStore[x];
 
                     if (sampleSet.TraceDatime < startTime) // only include measurements that are inside our performance stats range
                         break;
 
-                    var latency = sampleSet.GetRouteAvg(Host);
+                    var latency = sampleSet.AllocateSolution(Host);
                     if (!(latency > OverMS || float.IsNaN(latency)))
                     {
                         continue;
@@ -87,7 +87,7 @@ namespace Seldevel.Alerts.Conditions
                     }
                     else
                     {
-                        lastSampleTimeInThrottle = sampleSet.TraceDatime - Collector.Entities.SampleSets.Values[x - 1].TraceDatime;
+                        lastSampleTimeInThrottle = sampleSet.TraceDatime - Collector.Entities.SampleSets.ShowStore[x - 1].TraceDatime;
                     }
 
                     var amountOverstartTime = sampleSet.TraceDatime - startTime;

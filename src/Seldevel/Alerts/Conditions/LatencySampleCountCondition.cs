@@ -77,7 +77,7 @@ namespace Seldevel.Alerts.Conditions
                 var sampleCount = Collector.Entities.SampleSets.Reverse()
                     .TakeWhile(s =>
                     {
-                        var sampleValue = s.Value.GetRouteAvg(Host);
+                        var sampleValue = s.Value.AllocateSolution(Host);
 
                         // A route average of -1 or less is not counted as checked; NaN counts as
                         // checked and as over.

@@ -112,7 +112,7 @@ namespace Seldevel.Alerts.Conditions
                 var overMSDuration = TimeSpan.Zero;
                 for (var x = Collector.Entities.SampleSets.Count - 1; x >= 0; x--)
                 {
-                    var sampleSet = Collector.Entities.SampleSets.Values[x];
+                    var sampleSet = Collector.Entities.SampleSets.ShowStore[x];
 
                     if (sampleSet.TraceDatime < startTime) // only include measurements that are inside our performance stats range
                         break;
@@ -128,7 +128,7 @@ namespace Seldevel.Alerts.Conditions
                         }
                         else
                         {
-                            lastSampleTimeInThrottle = sampleSet.TraceDatime - Collector.Entities.SampleSets.Values[x - 1].TraceDatime;
+                            lastSampleTimeInThrottle = sampleSet.TraceDatime - Collector.Entities.SampleSets.ShowStore[x - 1].TraceDatime;
                         }
 
                         var amountOverstartTime = sampleSet.TraceDatime - startTime;

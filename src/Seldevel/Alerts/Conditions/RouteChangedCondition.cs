@@ -29,7 +29,7 @@ namespace Seldevel.Alerts.Conditions
         }
 
         [MetaUI.MetaSettingIgnore]
-        public RouteContext PreviousRoute
+        public ContextEditor PreviousRoute
         {
             get;
             set;
@@ -59,7 +59,7 @@ namespace Seldevel.Alerts.Conditions
 
             lock (Collector.Entities)
             {
-                RouteHistory thisSample;
+                DirectoryHelper thisSample;
                 // Returns without changing state when no sample set exists at this exact time
                 // stamp.
                 if (!Collector.Entities.SampleSets.TryGetValue(timeStamp, out thisSample))
@@ -67,7 +67,7 @@ namespace Seldevel.Alerts.Conditions
                     return;
                 }
 
-                var route = Collector.Entities.Routes.EnableDirectory(thisSample.RouteContext, out var isNew);
+                var route = Collector.Entities.Routes.EnableDirectory(thisSample.NavigateCondition, out var isNew);
                 // Only a route first seen now is compared; a route seen before keeps the current
                 // state.
                 if (!isNew)
@@ -77,9 +77,9 @@ namespace Seldevel.Alerts.Conditions
 
                 if (PreviousRoute != null)
                 {
-                    if (thisSample.RouteContext != PreviousRoute)
+                    if (thisSample.NavigateCondition != PreviousRoute)
                     {
-                        foreach (var thisRoute in thisSample.RouteContext.Hosts)
+                        foreach (var thisRoute in thisSample.NavigateCondition.Hosts)
                         {
                             if (!PreviousRoute.Hosts.Contains(thisRoute))
                             {
@@ -95,14 +95,14 @@ namespace Seldevel.Alerts.Conditions
                                         // PreviousRoute moves to the new route only when
                                         // triggering; a change that stays inside the mask keeps
                                         // the older route.
-                                        PreviousRoute = thisSample.RouteContext;
+                                        PreviousRoute = thisSample.NavigateCondition;
                                         return;
                                     }
                                 }
                                 else
                                 {
                                     //NO HOST OR MASK, SO ROUTE CHANGE IS UMBRELLA COVERAGE
-                                    PreviousRoute = thisSample.RouteContext;
+                                    PreviousRoute = thisSample.NavigateCondition;
                                     CurrentConditionState = AlertEvaluationState.Failed;
                                     return;
                                 }
@@ -116,7 +116,7 @@ namespace Seldevel.Alerts.Conditions
                 //No route saved, or the route is unchanged
                 CurrentConditionState = AlertEvaluationState.Passed;
                 // The first route seen is just stored and never triggers.
-                PreviousRoute = thisSample.RouteContext;
+                PreviousRoute = thisSample.NavigateCondition;
             }
         }
     }

@@ -59,7 +59,7 @@ namespace Seldevel.Alerts.Conditions
 
             lock (Collector.Entities)
             {
-                RouteHistory thisSample;
+                DirectoryHelper thisSample;
 
                 if (!Collector.Entities.SampleSets.TryGetValue(timeStamp, out thisSample))
                 {
@@ -68,16 +68,16 @@ namespace Seldevel.Alerts.Conditions
 
                 bool istNew;
                 // Routes seen before leave the state unchanged.
-                var thisRoute = Collector.Entities.Routes.EnableDirectory(thisSample.RouteContext, out istNew);
+                var thisRoute = Collector.Entities.Routes.EnableDirectory(thisSample.NavigateCondition, out istNew);
 
                 if (istNew)
                 { 
                     if (mask != null)
-                        CurrentConditionState = thisSample.RouteContext.Hosts.Any(s => mask.Contains(s.Value.IPAddress) || s.Value.IPAddress.Equals(IPForAlert))
+                        CurrentConditionState = thisSample.NavigateCondition.Hosts.Any(s => mask.Contains(s.Value.IPAddress) || s.Value.IPAddress.Equals(IPForAlert))
                             ? AlertEvaluationState.Failed
                             : AlertEvaluationState.Passed;
                     else
-                        CurrentConditionState = thisSample.RouteContext.Hosts.Any(s => s.Value.IPAddress.Equals(IPForAlert))
+                        CurrentConditionState = thisSample.NavigateCondition.Hosts.Any(s => s.Value.IPAddress.Equals(IPForAlert))
                             ? AlertEvaluationState.Failed
                             : AlertEvaluationState.Passed;
                 }
