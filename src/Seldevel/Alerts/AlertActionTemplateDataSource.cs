@@ -323,7 +323,7 @@ namespace Seldevel.Alerts
                 buffer.AppendLine("\t\t<tr>");
                 buffer.AppendLine("<th>Hop</th><th>Address</th><th>Hostname</th>");
                 buffer.AppendLine("\t\t</tr>");
-                foreach (var host in dataSource.LastSample.Route.Hosts)
+                foreach (var host in dataSource.LastSample.NavigateCondition.Hosts)
                 {
                     buffer.AppendLine($"<tr><td data-label='Hop'>{host.Key}</td><td data-label='Address'>{System.Net.WebUtility.HtmlEncode(host.Value.IPAddress.ToDisplayString())}</td><td data-label='Hostname'>{System.Net.WebUtility.HtmlEncode(host.Value.PreferredName)}</td>");
                 }

@@ -4,15 +4,11 @@ using Jint;
 using Utils;
 using Seldevel.Alerts.Conditions;
 using Seldevel.Model;
-using Seldevel.Model.Interfaces;
 using Jint.Native;
 using Mustache;
 using MimeKit;
 using System.IO;
 using System.Net.Http;
-using Seldevel.Infrastructure;
-using Charting.TimeGraph;
-using DesignInspector.GDI;
 
 namespace Seldevel.Alerts
 {

@@ -96,7 +96,7 @@ namespace Seldevel.Alerts.Actions
         {
             dataSource.TraceStarted = sampleSet.TraceDatime;
 
-            foreach (var host in sampleSet.SampleSet.Hosts)
+            foreach (var host in sampleSet.NavigateCondition.Hosts)
             {
                 dataSource.Route.Add(new RouteHost()
                 {

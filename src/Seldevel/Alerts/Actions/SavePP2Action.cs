@@ -8,11 +8,7 @@ using System.Dynamic;
 using System.IO;
 using System.Threading.Tasks;
 using Utils;
-using Seldevel.Alerts.Deployed;
 using Seldevel.Model;
-using Seldevel.Sampling;
-using Seldevel.Scanning.AccessPoint;
-using Seldevel.Scanning.Device;
 using Seldevel.Settings;
 
 namespace Seldevel.Alerts.Actions
