@@ -28,8 +28,10 @@ namespace Utils
                 for (int i = 0; i < _mask.Length; i++)
                     _mask[i] = 0xFF;
             }
-            else if (int.TryParse(parts[1].Trim(), out var prefix) && prefix >= 0 && prefix <= bytes.Length * 8)
+            else if (int.TryParse(parts[1].Trim(), out var prefix))
             {
+                if (prefix < 0 || prefix > bytes.Length * 8)
+                    throw new FormatException($"'{text}' is not an IP address or subnet mask.");
                 for (int i = 0; i < _mask.Length; i++)
                 {
                     int bits = Math.Max(0, Math.Min(8, prefix - i * 8));

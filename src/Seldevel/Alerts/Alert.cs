@@ -18,7 +18,7 @@ namespace Seldevel.Alerts
 
 		private AlertCondition _alertCondition;
 
-		private HostEvents hostEvents;
+		private BuilderHelper hostEvents;
 
 		public string Name { get; set; } = string.Empty;
 
@@ -107,10 +107,10 @@ namespace Seldevel.Alerts
 
 		private void HostEvents_TraceHop(ITraceEventArgs args)
 		{
-			HostEvents_TraceHop((TraceEventArgs)args);
+			HostEvents_TraceHop((OutlineAttribute)args);
 		}
 
-		private void HostEvents_TraceHop(TraceEventArgs traceEventArgs)
+		private void HostEvents_TraceHop(OutlineAttribute traceEventArgs)
 		{
 			try
 			{
@@ -210,7 +210,7 @@ namespace Seldevel.Alerts
 			}
 			Condition.Start();
 			Collector.SetHostHasAlert(Host.HostID, true);
-			hostEvents = (HostEvents)Collector.GetHostEvents(Host.HostID);
+			hostEvents = (BuilderHelper)Collector.GetHostEvents(Host.HostID);
 			// Subscribing last means no hop reaches the condition before it and the actions are
 			// started.
 			hostEvents.TraceHop += HostEvents_TraceHop;

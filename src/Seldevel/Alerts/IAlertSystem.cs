@@ -1,6 +1,7 @@
 using Remoting;
 using CoreLib;
 using Seldevel.Controller;
+using Seldevel.Model;
 using Seldevel.Settings.Server;
 using System;
 using System.Collections.Generic;
