@@ -32,4 +32,9 @@ namespace Seldevel.Alerts
         public int AlertID { get; set; }
         public int HostID { get; set; }
     }
+
+    /// <summary>
+    /// Raised when an action writes a message to its alert's event log.
+    /// </summary>
+    public delegate void AlertLogEventActionEventHandler(Alert alert, AlertAction action, string message);
 }
