@@ -567,6 +567,7 @@ namespace Seldevel.Alerts
                 throw new ArgumentException($"Cannot create condition of type {conditionType}.");
             }
             alert.Condition = conditionFactory.Constructor();
+            alert.Condition.ConditionType = conditionType;
         }
 
         public Alert CreateNewAlert(string actionType, string conditionType)
@@ -582,6 +583,7 @@ namespace Seldevel.Alerts
                 throw new ArgumentException($"Cannot create action of type {actionType}. Must be one of the following: {actionTypesJoined}");
             }
             var action = actionFactory.Constructor();
+            action.ActionType = actionType;
             action.Alert = alert;
             // Action exceptions are forwarded to this service's ContextException subscribers.
             action.ContextException += (ex) =>
