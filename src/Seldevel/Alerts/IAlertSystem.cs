@@ -1,5 +1,7 @@
 using Remoting;
+using CoreLib;
 using Seldevel.Controller;
+using Seldevel.Model;
 using Seldevel.Settings.Server;
 using System;
 using System.Collections.Generic;
@@ -55,8 +57,8 @@ namespace Seldevel.Alerts
         EmailSettings EmailSettings { get; }
         ConditionStateTrigger[] ConditionStateTriggers { get; }
 
-        event ClientAlertActionFiredEventHandler ClientAlertActionFired;
-        event ClientAlertActionTestedEventHandler ClientAlertActionTested;
+        event EditorResolver ClientAlertActionFired;
+        event ClientAlertActionHandler ClientAlertActionTested;
 
         string GetAlertActionName(string alertActionTypeID);
 

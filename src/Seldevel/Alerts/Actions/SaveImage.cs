@@ -1,4 +1,5 @@
 using NGraphics;
+using CoreLib;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -74,7 +75,7 @@ namespace Seldevel.Alerts.Actions
         /// <summary>
         /// Async trigger behavior
         /// </summary>
-        public override void PerformAction(ViewManager state, bool didChange, ITraceEventArgs traceEventArgs)
+        public override void PerformAction(AlertEvaluationState state, bool didChange, ITraceEventArgs traceEventArgs)
         {
             SaveImageFile();
         }
@@ -87,7 +88,7 @@ namespace Seldevel.Alerts.Actions
             // The timestamp is local time to the second, so two saves within one second for the
             // same host overwrite each other.
             string fileName = PathSanitizer.Sanitize(
-                nameBit + reference.TargetHost.PreferredName + "." + DateTime.Now.ToString("yyyyMMdd-HHmmss.png"), "~", false);
+                nameBit + reference.TargetHost.PreferredName + "." + DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".png", "~", false);
 
             var outPath = Path.Combine(SaveFolder, fileName);
 

@@ -336,7 +336,7 @@ namespace Seldevel.Alerts.Actions {
                     }
                 }            }
         }
-        public override void PerformAction (ViewManager state, bool didChange, ITraceEventArgs traceEventArgs) {
+        public override void PerformAction (AlertEvaluationState state, bool didChange, ITraceEventArgs traceEventArgs) {
             LastPerformResultDescription = "No action performed";
 
             // While a request is still queued or retrying, new triggers are dropped rather than
@@ -356,11 +356,10 @@ namespace Seldevel.Alerts.Actions {
                     this.ConditionFailedCount++;
                     return;
                 }
-                else {
-                    this.ConditionFailedCount = 0;
-                }
             }
             var restRequestItem = this.CreateRestRequestItem();
+            // The count of suppressed triggers is cleared once the request carrying it is built.
+            this.ConditionFailedCount = 0;
             this._restRequestQueue.Enqueue(restRequestItem);
             // Wakes the sending loop. Enqueue must come first so the loop finds the item.
             this._waitEvent.Set();

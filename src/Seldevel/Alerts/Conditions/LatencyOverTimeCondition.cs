@@ -1,4 +1,5 @@
 using System;
+using CoreLib;
 using Seldevel.Common;
 using Seldevel.Controller;
 using Seldevel.Model;
@@ -66,12 +67,12 @@ namespace Seldevel.Alerts.Conditions
                 var overMSDuration = TimeSpan.Zero;
                 for (var x = Collector.Entities.SampleSets.Count - 1; x >= 0; x--)
                 {
-                    var sampleSet = Collector.Entities.SampleSets.Values[x];
+                    var sampleSet = Collector.Entities.SampleSets.ShowStore[x];
 
                     if (sampleSet.TraceDatime < startTime) // only include measurements that are inside our performance stats range
                         break;
 
-                    var latency = sampleSet.GetRouteAvg(Host);
+                    var latency = sampleSet.AllocateSolution(Host);
                     if (!(latency > OverMS || float.IsNaN(latency)))
                     {
                         continue;
@@ -86,7 +87,7 @@ namespace Seldevel.Alerts.Conditions
                     }
                     else
                     {
-                        lastSampleTimeInThrottle = sampleSet.TraceDatime - Collector.Entities.SampleSets.Values[x - 1].TraceDatime;
+                        lastSampleTimeInThrottle = sampleSet.TraceDatime - Collector.Entities.SampleSets.ShowStore[x - 1].TraceDatime;
                     }
 
                     var amountOverstartTime = sampleSet.TraceDatime - startTime;
@@ -105,8 +106,8 @@ namespace Seldevel.Alerts.Conditions
                 var alertThreshold = TimeSpan.FromMilliseconds(performanceBatch.TotalMilliseconds * (PercentOver / 100.0d));
 
                 CurrentConditionState = overMSDuration > alertThreshold
-                    ? ConditionTriggeredState.TriggerActionOnTransition
-                    : ConditionTriggeredState.DontTriggerAction;
+                    ? AlertEvaluationState.Failed
+                    : AlertEvaluationState.Passed;
             }
         }
     }

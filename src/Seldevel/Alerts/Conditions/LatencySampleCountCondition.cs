@@ -1,4 +1,5 @@
 using System;
+using CoreLib;
 using System.Linq;
 using Newtonsoft.Json;
 using Seldevel.Controller;
@@ -76,7 +77,7 @@ namespace Seldevel.Alerts.Conditions
                 var sampleCount = Collector.Entities.SampleSets.Reverse()
                     .TakeWhile(s =>
                     {
-                        var sampleValue = s.Value.GetRouteAvg(Host);
+                        var sampleValue = s.Value.AllocateSolution(Host);
 
                         // A route average of -1 or less is not counted as checked; NaN counts as
                         // checked and as over.
@@ -93,8 +94,8 @@ namespace Seldevel.Alerts.Conditions
 
                 // Defaults: 5 or more of the last 10 samples above 100 ms trigger.
                 CurrentConditionState = samplesOver < SamplesOver
-                    ? ConditionTriggeredState.DontTriggerAction
-                    : ConditionTriggeredState.TriggerActionOnTransition;
+                    ? AlertEvaluationState.Passed
+                    : AlertEvaluationState.Failed;
             }
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using CoreLib;
 using System.Linq;
 using Seldevel.Common;
 using Seldevel.Controller;
@@ -111,7 +112,7 @@ namespace Seldevel.Alerts.Conditions
                 var overMSDuration = TimeSpan.Zero;
                 for (var x = Collector.Entities.SampleSets.Count - 1; x >= 0; x--)
                 {
-                    var sampleSet = Collector.Entities.SampleSets.Values[x];
+                    var sampleSet = Collector.Entities.SampleSets.ShowStore[x];
 
                     if (sampleSet.TraceDatime < startTime) // only include measurements that are inside our performance stats range
                         break;
@@ -127,7 +128,7 @@ namespace Seldevel.Alerts.Conditions
                         }
                         else
                         {
-                            lastSampleTimeInThrottle = sampleSet.TraceDatime - Collector.Entities.SampleSets.Values[x - 1].TraceDatime;
+                            lastSampleTimeInThrottle = sampleSet.TraceDatime - Collector.Entities.SampleSets.ShowStore[x - 1].TraceDatime;
                         }
 
                         var amountOverstartTime = sampleSet.TraceDatime - startTime;
@@ -146,8 +147,8 @@ namespace Seldevel.Alerts.Conditions
                 var alertThreshold = TimeSpan.FromMilliseconds(performanceBatch.TotalMilliseconds * (PercentOver / 100.0d));
 
                 CurrentConditionState = overMSDuration > alertThreshold
-                    ? ConditionTriggeredState.TriggerActionOnTransition
-                    : ConditionTriggeredState.DontTriggerAction;
+                    ? AlertEvaluationState.Failed
+                    : AlertEvaluationState.Passed;
             }
         }
 
@@ -176,7 +177,7 @@ namespace Seldevel.Alerts.Conditions
 
                 var calculatedValue = Engine.Invoke("CalculateValue", new object[] { new MethodCheckResult() });
 
-                if (calculatedValue.IsObject() && calculatedValue.AsObject().ContainsKey(DefaultFunctions.Exception))
+                if (!(calculatedValue.IsObject() && calculatedValue.AsObject().HasOwnProperty(DefaultFunctions.Exception)))
                 {
                     if (calculatedValue.IsNumber())
                         return calculatedValue.AsNumber();

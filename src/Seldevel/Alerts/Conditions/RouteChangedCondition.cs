@@ -1,4 +1,5 @@
 using System;
+using CoreLib;
 using System.Linq;
 using Seldevel.Controller;
 using Seldevel.Model;
@@ -28,7 +29,7 @@ namespace Seldevel.Alerts.Conditions
         }
 
         [MetaUI.MetaSettingIgnore]
-        public RouteContext PreviousRoute
+        public ContextEditor PreviousRoute
         {
             get;
             set;
@@ -58,7 +59,7 @@ namespace Seldevel.Alerts.Conditions
 
             lock (Collector.Entities)
             {
-                RouteHistory thisSample;
+                DirectoryHelper thisSample;
                 // Returns without changing state when no sample set exists at this exact time
                 // stamp.
                 if (!Collector.Entities.SampleSets.TryGetValue(timeStamp, out thisSample))
@@ -66,7 +67,7 @@ namespace Seldevel.Alerts.Conditions
                     return;
                 }
 
-                var route = Collector.Entities.Routes.EnableDirectory(thisSample.RouteContext, out var isNew);
+                var route = Collector.Entities.Routes.EnableDirectory(thisSample.NavigateCondition, out var isNew);
                 // Only a route first seen now is compared; a route seen before keeps the current
                 // state.
                 if (!isNew)
@@ -76,9 +77,9 @@ namespace Seldevel.Alerts.Conditions
 
                 if (PreviousRoute != null)
                 {
-                    if (thisSample.RouteContext != PreviousRoute)
+                    if (thisSample.NavigateCondition != PreviousRoute)
                     {
-                        foreach (var thisRoute in thisSample.RouteContext.Hosts)
+                        foreach (var thisRoute in thisSample.NavigateCondition.Hosts)
                         {
                             if (!PreviousRoute.Hosts.Contains(thisRoute))
                             {
@@ -87,35 +88,35 @@ namespace Seldevel.Alerts.Conditions
                                     // A new host inside the mask does not trigger; the loop goes
                                     // on to the next host.
                                     CurrentConditionState = mask.Contains(thisRoute.Value.IPAddress)
-                                        ? ConditionTriggeredState.DontTriggerAction
-                                        : ConditionTriggeredState.TriggerActionOnTransition;
-                                    if (CurrentConditionState == ConditionTriggeredState.TriggerActionOnTransition)
+                                        ? AlertEvaluationState.Passed
+                                        : AlertEvaluationState.Failed;
+                                    if (CurrentConditionState == AlertEvaluationState.Failed)
                                     {
                                         // PreviousRoute moves to the new route only when
                                         // triggering; a change that stays inside the mask keeps
                                         // the older route.
-                                        PreviousRoute = thisSample.RouteContext;
+                                        PreviousRoute = thisSample.NavigateCondition;
                                         return;
                                     }
                                 }
                                 else
                                 {
                                     //NO HOST OR MASK, SO ROUTE CHANGE IS UMBRELLA COVERAGE
-                                    PreviousRoute = thisSample.RouteContext;
-                                    CurrentConditionState = ConditionTriggeredState.TriggerActionOnTransition;
+                                    PreviousRoute = thisSample.NavigateCondition;
+                                    CurrentConditionState = AlertEvaluationState.Failed;
                                     return;
                                 }
                             }
                         }
-                        CurrentConditionState = ConditionTriggeredState.DontTriggerAction;
+                        CurrentConditionState = AlertEvaluationState.Passed;
                         return;
                     }
                 }
 
                 //No route saved, or the route is unchanged
-                CurrentConditionState = ConditionTriggeredState.DontTriggerAction;
+                CurrentConditionState = AlertEvaluationState.Passed;
                 // The first route seen is just stored and never triggers.
-                PreviousRoute = thisSample.RouteContext;
+                PreviousRoute = thisSample.NavigateCondition;
             }
         }
     }
