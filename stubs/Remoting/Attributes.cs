@@ -62,7 +62,7 @@ namespace Remoting
         public Type SurrogateType { get; }
     }
 
-    [AttributeUsage(AttributeTargets.Interface | AttributeTargets.Class, Inherited = false)]
+    [AttributeUsage(AttributeTargets.Interface | AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Enum, Inherited = false)]
     public sealed class ContractAttribute : Attribute
     {
         public ContractAttribute(int version)
