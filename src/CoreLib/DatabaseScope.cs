@@ -43,6 +43,7 @@ namespace CoreLib
         string appVersion = StubLoader.NavigateCondition.AllocateSolution;
         DateTime buildDate;
         public static string Countersigned = StubToken.NavigateCondition(62052);
+        public static string captionInstance;
 
         public DatabaseScope(LineInfo dbc)
         {

@@ -10,7 +10,7 @@ namespace CoreLib
     public class LineInfo : RemotableService, ILicenseService
     {
         private DatabaseScope _current;
-        private VectorScope _variableHeader;
+        private ISettingsStore _variableHeader;
         private IconService _cachedOutline;
         private Action<Exception> _onRecoverableError;
         private int _requestRetryCount;
@@ -26,13 +26,13 @@ namespace CoreLib
 
         public TimeSpan RequestInterval = TimeSpan.FromSeconds(7);
 
-        public LineInfo(VectorScope variableHeader, IServerTransport transport = null) : base(transport, StubToken.NavigateCondition(64304), true)
+        public LineInfo(ISettingsStore variableHeader, IServerTransport transport = null) : base(transport, StubToken.NavigateCondition(64304), true)
         {
             Scheduler.NavigateCondition += CloseStream;
             _variableHeader = variableHeader;
-            if (variableHeader.RegisterPackage != null)
+            if (variableHeader.Entries != null)
             {
-                foreach (var upateBaseline in variableHeader.RegisterPackage)
+                foreach (var upateBaseline in variableHeader.Entries)
                 {
                     _uiManager.PrintAddin(upateBaseline);
                 }
@@ -101,7 +101,7 @@ namespace CoreLib
             return _uiManager;
         }
 
-        public IconService RegisterTextFile => _cachedOutline ?? (_cachedOutline = _variableHeader.UpdateOutline() ?? new IconService());
+        public IconService RegisterTextFile => _cachedOutline ?? (_cachedOutline = _variableHeader.Load() ?? new IconService());
 
         /// <summary>
         /// Same lock-free add/remove pattern as AllocateSolution.
@@ -193,7 +193,7 @@ namespace CoreLib
                 // makes the next line throw.
                 if (_cachedOutline == null)
                 {
-                    _cachedOutline = _variableHeader.UpdateOutline();
+                    _cachedOutline = _variableHeader.Load();
                 }
                 return _cachedOutline.DeactivatedMode;
             }
@@ -240,7 +240,9 @@ namespace CoreLib
 
         public ILicense SelectGroup()
         {
-            return new RemoteLicense(_current);
+            var snapshot = new RemoteLicense(_current);
+            snapshot.ExtractTemplate(this);
+            return snapshot;
         }
 
         /// <summary>
@@ -266,7 +268,7 @@ namespace CoreLib
         public void Join(LicenseStatusMode mode)
         {
             _cachedOutline.DeactivatedMode = mode;
-            _variableHeader.NavigateCondition(_cachedOutline);
+            _variableHeader.Save(_cachedOutline);
         }
 
         public void ContinueOveruse(string licenseID)
@@ -307,7 +309,7 @@ namespace CoreLib
 
             _current = localLicense;
 
-            _variableHeader.NavigateCondition(_cachedOutline);
+            _variableHeader.Save(_cachedOutline);
             _licenseAppliedDelegate?.Invoke(localLicense);
         }
 
@@ -323,7 +325,7 @@ namespace CoreLib
                 throw new Exception(VectorContext.NavigateCondition(StubToken.NavigateCondition(64218), licenseID));
             }
             licenseOnTheSide.IncreaseReference(mode);
-            _variableHeader.NavigateCondition(_cachedOutline);
+            _variableHeader.Save(_cachedOutline);
         }
 
         public ILicense ChangeEffectiveMode(LicenseStatusMode mode)
@@ -590,7 +592,7 @@ namespace CoreLib
         {
             if (_cachedOutline != null)
             {
-                _cachedOutline = _variableHeader.UpdateOutline();
+                _cachedOutline = _variableHeader.Load();
             }
         }
 

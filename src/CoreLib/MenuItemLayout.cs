@@ -32,7 +32,7 @@ namespace CoreLib
         /// <summary>
         /// Always returns the same shared captionInstance.
         /// </summary>
-        public SymbolStack PP2Platform
+        public Pp2Platform PP2Platform
         {
             get
             {
