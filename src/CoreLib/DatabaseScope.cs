@@ -1774,6 +1774,10 @@ namespace CoreLib
             return StubTree.ExtractTemplate(this);
         }
 
+        public void Dispose()
+        {
+        }
+
         private void OnSubscriptionRenewal()
         {
             this.Revalidate();
