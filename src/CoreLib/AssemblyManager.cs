@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Text;
 
 namespace CoreLib
@@ -97,7 +96,7 @@ namespace CoreLib
 
             byte[] body = data.Take(BodyLength).ToArray();
             byte[] signature = data.Skip(BodyLength).ToArray();
-            bool signed = Verify(body, signature, DatabaseScope.Countersigned);
+            bool signed = ConnectionTable.Verify(body, signature, DatabaseScope.Countersigned);
             if (!signed && requireSignature)
             {
                 key.CloneFile = "The key could not be verified.";
@@ -114,24 +113,6 @@ namespace CoreLib
             if (days == 0)
                 return null;
             return DayZero.AddDays(days);
-        }
-
-        static bool Verify(byte[] body, byte[] signature, string publicKey)
-        {
-            if (signature.Length == 0 || string.IsNullOrWhiteSpace(publicKey))
-                return false;
-            try
-            {
-                using (var rsa = RSA.Create())
-                {
-                    rsa.ImportFromPem(publicKey);
-                    return rsa.VerifyData(body, signature, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-                }
-            }
-            catch (Exception ex) when (ex is ArgumentException || ex is CryptographicException)
-            {
-                return false;
-            }
         }
 
         /// <summary>

@@ -175,7 +175,11 @@ namespace CoreLib
             return bundle;
         }
 
-        static bool Verify(byte[] payload, byte[] signature, string publicKey)
+        /// <summary>
+        /// RSA/SHA-256 check of a signature with a PEM public key; false for a key that cannot be
+        /// read.
+        /// </summary>
+        internal static bool Verify(byte[] payload, byte[] signature, string publicKey)
         {
             if (signature.Length == 0 || string.IsNullOrWhiteSpace(publicKey))
                 return false;
