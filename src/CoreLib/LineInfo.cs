@@ -189,7 +189,7 @@ namespace CoreLib
         {
             get
             {
-                // Unlike RegisterTextFile, this has no fallback, so a null from UpdateOutline
+                // Unlike RegisterTextFile, this has no fallback, so a null from Load
                 // makes the next line throw.
                 if (_cachedOutline == null)
                 {
