@@ -2,11 +2,11 @@ namespace CoreLib
 {
     internal sealed class DiskStream
     {
-        internal static RegistrySite NavigateCondition(object captionInstance)
+        internal static ExceptionBundleHandler NavigateCondition(object captionInstance)
         {
 
-            // Throws InvalidCastException unless the object is a RegistrySite; null passes.
-            return (RegistrySite)captionInstance;
+            // Throws InvalidCastException unless the object is a ExceptionBundleHandler; null passes.
+            return (ExceptionBundleHandler)captionInstance;
         }
     }
 }

@@ -13,7 +13,7 @@ namespace CoreLib
         {
         }
 
-        public event RegistrySite StrandedServerException;
+        public event ExceptionBundleHandler StrandedServerException;
 
         public void NavigateCondition(ExceptionBundle obj)
         {

@@ -16,7 +16,7 @@ namespace CoreLib
         {
         }
 
-        public event RegistrySite StrandedServerException
+        public event ExceptionBundleHandler StrandedServerException
         {
             add
             {
