@@ -58,8 +58,6 @@ namespace CoreLib
 
     public delegate void TraceEventHandler(ITraceEventArgs args);
 
-    public delegate void ExceptionBundleHandler(ExceptionBundle exBundle);
-
     public delegate void MessageHandler(string message);
 
     public delegate void HostNameResolvedHandler(IHostNameResolutionArgs args);
