@@ -1,0 +1,6 @@
+using Seldevel.ExceptionManagement;
+
+namespace CoreLib
+{
+    public delegate void ExceptionBundleHandler(ExceptionBundle exBundle);
+}
