@@ -40,8 +40,8 @@ namespace CoreLib
 		}
 		public SqliteConnection BatchBuildServer
 		{
-			get{return this.yw;}
-			set{this.yw=value;}
+			get{return this.connection;}
+			set{this.connection=value;}
 		}
 		/// <summary>
 		/// Column positions in the read result; they must match the select order in the SQL text.

@@ -3,7 +3,7 @@ namespace CoreLib
 	using Microsoft.Data.Sqlite;
 
 	/// <summary>
-	/// Statement with session and route parameters. It has no AllocateSolution override, so both
+	/// Statement with session and route parameters. Its AllocateSolution adds none, so both
 	/// properties stay null until a caller assigns them.
 	/// </summary>
 	internal class ActionSettings : MemoryStack
@@ -19,6 +19,14 @@ namespace CoreLib
 		#region Constructors
 
 		public ActionSettings()
+		{
+		}
+
+		#endregion
+
+		#region Methods
+
+		protected override void AllocateSolution()
 		{
 		}
 

@@ -89,11 +89,11 @@ namespace CoreLib
 		{
 			get
 			{
-				return this.yw;
+				return this.connection;
 			}
 			set
 			{
-				this.yw = value;
+				this.connection = value;
 			}
 		}
 		

@@ -20,7 +20,7 @@ namespace CoreLib
 			{
 				throw new System.Exception(string.Format(StubToken.NavigateCondition(28321), this.GetType().Name, num));
 			}
-			return ReferenceLayout.NavigateCondition(yw);
+			return ReferenceLayout.NavigateCondition(connection);
 		}
 
 		public long InsertToolbar()
@@ -30,7 +30,7 @@ namespace CoreLib
 			{
 				throw new System.Exception(string.Format(StubToken.NavigateCondition(28321), this.GetType().Name, num));
 			}
-			return ReferenceLayout.UpdateOutline(yw);
+			return ReferenceLayout.UpdateOutline(connection);
 		}
 	}
 }

@@ -28,7 +28,7 @@ namespace CoreLib
 		}
 
 		/// <summary>
-		/// Alternate command text, used in place of the main one only when yx is set.
+		/// Alternate command text, used in place of the main one only when isOptimized is set.
 		/// </summary>
 		protected override string UpdateOutline
 		{
@@ -56,9 +56,9 @@ namespace CoreLib
 		{
 			// The text is swapped before the base runs, so the switch must happen here and not
 			// after.
-			if(yx)
+			if(isOptimized)
 			{
-				yu.CommandText = this.UpdateOutline;
+				command.CommandText = this.UpdateOutline;
 			}
 			return base.CloneFile();
 

@@ -16,12 +16,12 @@ namespace CoreLib
 			set{this.captionInstance=value;}
 		}
 		/// <summary>
-		/// Gives callers direct access to the base connection yw used to run this command.
+		/// Gives callers direct access to the base connection connection used to run this command.
 		/// </summary>
 		public SqliteConnection BatchBuildServer
 		{
-			get{return this.yw;}
-			set{this.yw=value;}
+			get{return this.connection;}
+			set{this.connection=value;}
 		}
 		private SqliteParameter captionInstance;
 		
