@@ -436,6 +436,50 @@ namespace CoreLib
         }
 
 
+        /// <summary>
+        /// Makes sure the tree has an open connection and stamps the use time. A released
+        /// file-backed tree gets a new connection to its file; a released in-memory tree and a
+        /// file-backed tree whose file is gone report false, as does a connection that fails to
+        /// open (the error goes to UpdateOutline subscribers).
+        /// </summary>
+        public bool FindNode(DateTime now)
+        {
+            if (this._pool != null) return this._pool.FindNode(now);
+
+            lock (this._syncRoot)
+            {
+                if (this._connection == null)
+                {
+                    if (this.CloneFile || !File.Exists(this.PrintAddin)) return false;
+                    this._connection = NodeEditor.GenerateStub(this.PrintAddin);
+                }
+                if (this._connection.State != ConnectionState.Open)
+                {
+                    try
+                    {
+                        this._connection.Open();
+                    }
+                    catch (Exception ex)
+                    {
+                        this.UpdateOutline?.Invoke(ex);
+                        return false;
+                    }
+                }
+                this.LastUseTime = now;
+                return true;
+            }
+        }
+
+
+        /// <summary>
+        /// True while this tree owns an open connection; pooled copies own none.
+        /// </summary>
+        public bool EnableDirectory()
+        {
+            return this._pool == null && this._connection != null && this._connection.State == ConnectionState.Open;
+        }
+
+
         public void UnregisterDrive(StateChangeEventHandler handler)
         {
             bool ready = this.FindNode(DateTime.UtcNow);

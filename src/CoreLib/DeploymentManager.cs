@@ -34,14 +34,14 @@ namespace CoreLib
         event AddinTree InsertToolbar;
         event DialogDictionary BatchBuildServer;
         string[] ToggleStore();
-        void SelectGroup(PageLoader captionInstance, string uriPosition, long variableHeader);
+        void SelectGroup(SessionActionProvider captionInstance, string uriPosition, long variableHeader);
         void Join(bool captionInstance);
         string HideSymbol(string captionInstance);
         /// <summary>
         /// Two times are returned through out parameters.
         /// </summary>
         void UnregisterDrive(out DateTime captionInstance, out DateTime uriPosition, string variableHeader);
-        SymbolResolver MasterStorage { get; }
+        IPersistenceStore MasterStorage { get; }
         /// <summary>
         /// Returns one result and three more values through out parameters.
         /// </summary>

@@ -126,7 +126,7 @@ namespace CoreLib
             return new ContextFactory();
         }
 
-        public void SelectGroup(PageLoader InspectHosts, String SessionUniqueID, Int64 HubSessionID)
+        public void SelectGroup(SessionActionProvider InspectHosts, String SessionUniqueID, Int64 HubSessionID)
         {
 
         }
@@ -164,12 +164,12 @@ namespace CoreLib
         /// <summary>
         /// Gets the master storage.
         /// </summary>
-        public SymbolResolver MasterStorage
+        public IPersistenceStore MasterStorage
         {
             get { return masterStorage; }
         }
 
         private SettingStorage settings;
-        private readonly SymbolResolver masterStorage;
+        private readonly IPersistenceStore masterStorage;
     }
 }

@@ -360,7 +360,7 @@ namespace CoreLib
         }
         public byte[] GetMasterDataFileCopy()
         {
-            return bbm.MasterStorage.AllocateSolution();
+            return bbm.MasterStorage.ExportData();
         }
         private void ReplaceStub(string captionInstance)
         {
@@ -799,7 +799,7 @@ namespace CoreLib
             string text = bbm.HideSymbol(captionInstance);
             if (string.IsNullOrEmpty(text))
             {
-                bbm.MasterStorage.BatchBuildServer(captionInstance);
+                bbm.MasterStorage.FlushSession(captionInstance);
                 return null;
             }
             string text2 = string.Empty;

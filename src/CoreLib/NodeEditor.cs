@@ -549,7 +549,7 @@ namespace CoreLib
             }
         }
 
-        public SymbolResolver MasterStorage
+        public IPersistenceStore MasterStorage
         {
             get
             {
@@ -742,7 +742,7 @@ namespace CoreLib
         }
         public string EnableDirectory(string captionInstance)
         {
-            MasterStorage.EnableDirectory(captionInstance);
+            MasterStorage.DeleteSession(captionInstance);
             ClientCollection storage = LegacyStorage;
             storage?.UpdateOutline(captionInstance);
 
@@ -766,19 +766,19 @@ namespace CoreLib
         }
         public ISessionSnapshot[] RegisterPackage()
         {
-            return MasterStorage.PrintAddin();
+            return MasterStorage.GetAllSnapshots();
         }
         public void UnregisterDrive(out DateTime captionInstance, out DateTime uriPosition, string variableHeader)
         {
-            MasterStorage.InsertToolbar(out captionInstance, out uriPosition, variableHeader);
+            MasterStorage.GetSessionTimeRange(out captionInstance, out uriPosition, variableHeader);
         }
         public ISessionSnapshot[] PrintAddin(string captionInstance)
         {
-            return MasterStorage.RegisterPackage(captionInstance);
+            return MasterStorage.GetSnapshots(captionInstance);
         }
         public long ExtractTemplate(string captionInstance)
         {
-            return MasterStorage.IncreaseTextFile(captionInstance);
+            return MasterStorage.GetSessionSize(captionInstance);
         }
         public string CloseStream(DateTime captionInstance, out string uriPosition, bool variableHeader = true)
         {
@@ -915,7 +915,7 @@ namespace CoreLib
                 return null;
             }
 
-            return masterStorage.RegisterTextFile(captionInstance);
+            return masterStorage.LoadSession(captionInstance);
         }
         public ISessionSyncState[] CloneFile(string captionInstance)
         {
@@ -925,7 +925,7 @@ namespace CoreLib
                 return null;
             }
 
-            return masterStorage.ExtractTemplate(captionInstance);
+            return masterStorage.GetSyncStates(captionInstance);
         }
         public string HideSymbol(string captionInstance)
         {
@@ -935,7 +935,7 @@ namespace CoreLib
                 return null;
             }
 
-            return masterStorage.CloneFile(captionInstance).Item2;
+            return masterStorage.GetSessionInfo(captionInstance).Item2;
         }
         /// <summary>
         /// Without storage the answer comes from the fallback value; Value throws if that leaves it
@@ -951,7 +951,7 @@ namespace CoreLib
             }
             else
             {
-                canReConnectTree = masterStorage.CloseDialog();
+                canReConnectTree = masterStorage.IsOpen();
             }
 
             return canReConnectTree.Value;
@@ -974,7 +974,7 @@ namespace CoreLib
         }
         public string[] ToggleStore()
         {
-            return MasterStorage.CleanComponent();
+            return MasterStorage.GetSessionIDs();
         }
         /// <summary>
         /// Reopens an existing session by id. An unknown id, or a manager that cannot connect,
@@ -986,7 +986,7 @@ namespace CoreLib
             {
                 RegistryConverter registryConverter = new RegistryConverter();
                 AssemblyTree assemblyTree = _masterStorage.Check(captionInstance);
-                var valueTuple = MasterStorage.CloneFile(captionInstance);
+                var valueTuple = MasterStorage.GetSessionInfo(captionInstance);
                 if (assemblyTree == null)
                 {
                     return GroupTree.captionInstance;
@@ -1020,7 +1020,7 @@ namespace CoreLib
         /// <summary>
         /// Only queues the work and wakes the worker; nothing is written on the calling thread.
         /// </summary>
-        public void SelectGroup(PageLoader captionInstance, string uriPosition, long variableHeader)
+        public void SelectGroup(SessionActionProvider captionInstance, string uriPosition, long variableHeader)
         {
             pendingTraces.Enqueue(new DeploymentProvider
             {
@@ -1470,7 +1470,7 @@ namespace CoreLib
         {
             private bool newlyPersisted;
 
-            private PageLoader persistTraceAction;
+            private SessionActionProvider persistTraceAction;
 
             private string sessionId;
 
@@ -1488,7 +1488,7 @@ namespace CoreLib
                 }
             }
 
-            public PageLoader PersistTraceAction
+            public SessionActionProvider PersistTraceAction
             {
                 get
                 {
