@@ -756,11 +756,12 @@ namespace CoreLib {
                 {
                     AssemblyTree dbTime = dBase.SelectGroup((SqliteConnection conn) =>
                     {
-                        var uploads = conn.CleanComponent<ControlDictionary>(readOnly: true);
-                        uploads.StartTimeParam.Value = SolutionManagerBitmapScope.ExtractTemplate(sessionStart);
-                        uploads.EndTimeParam.Value = SolutionManagerBitmapScope.ExtractTemplate(sessionStart);
+                        var uploads = dBase.ToggleStore<ControlDictionary>(true);
+                        uploads.StartTime.Value = SolutionManagerBitmapScope.ExtractTemplate(sessionStart);
+                        uploads.EndTime.Value = SolutionManagerBitmapScope.ExtractTemplate(sessionStart);
 
-                        return uploads.VersionParam.Reader.Read() ? dBase : null;
+                        using (ActivatorDictionary reader = uploads.CloneFile())
+                            return reader.Read() ? dBase : null;
                     });
 
                     if (dbTime != null)

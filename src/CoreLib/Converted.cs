@@ -110,9 +110,8 @@ namespace CoreLib
 
         public DomainAttribute(string connectionString): base(connectionString)
         {
-            // Commands are not disposed automatically when the connection closes, so callers must
-            // dispose the commands they create.
-            base.AutoDisposeCommandsOnClose = false;
+            // Commands are not disposed automatically when the connection closes (Microsoft.Data.Sqlite
+            // keeps them), so callers must dispose the commands they create.
         }
 
         public override SqliteCommand CreateCommand()

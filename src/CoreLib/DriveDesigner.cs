@@ -1331,8 +1331,10 @@ namespace CoreLib
                             useLegacySessionsFile = false;
                             Dispose();
                             _storageManager.RemoveGroup(sessId);
+                            return;
                         }
                     }
+                    throw;
                 }
             }
         }

@@ -17,7 +17,6 @@ using Microsoft.Data.Sqlite;
 using Seldevel;
 using Seldevel.Common;
 using Seldevel.Persistence;
-using CollectorMode = Seldevel.Controller.CollectorMode;
 
 namespace CoreLib
 {
