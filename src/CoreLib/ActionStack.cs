@@ -14,8 +14,8 @@ namespace CoreLib
     /// </summary>
     public interface ActionStack
     {
-        event OutlineEditor NavigateCondition;
-        event StubOptions UpdateOutline;
+        event DriveLayout NavigateCondition;
+        event DynamicDnsModeChangedHandler UpdateOutline;
         /// <summary>
         /// Database identity. It is read-only here, unlike the other identifiers.
         /// </summary>

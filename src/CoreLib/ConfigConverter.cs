@@ -3,12 +3,12 @@ namespace CoreLib
     internal sealed class ConfigConverter
     {
         /// <summary>
-        /// Throws InvalidCastException unless the object is an OutlineEditor; null passes.
+        /// Throws InvalidCastException unless the object is a DriveLayout; null passes.
         /// </summary>
-        internal static OutlineEditor NavigateCondition(object captionInstance)
+        internal static DriveLayout NavigateCondition(object captionInstance)
         {
 
-            return (OutlineEditor)captionInstance;
+            return (DriveLayout)captionInstance;
         }
     }
 }

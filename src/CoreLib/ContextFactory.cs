@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Seldevel.Core.Databases;
 using Seldevel.Model;
 using Seldevel.ExceptionManagement;
 using Seldevel.Settings;
-using Seldevel.Api;
 using Seldevel.Controller;
 using Seldevel.Persistence;
 
@@ -54,9 +52,9 @@ namespace CoreLib
 
         public event Action AllocateSolution;
 
-        public event OutlineEditor NavigateCondition;
+        public event DriveLayout NavigateCondition;
 
-        public event StubOptions UpdateOutline;
+        public event DynamicDnsModeChangedHandler UpdateOutline;
 
         public event Action<DirectoryHelper> RegisterPackage;
 
@@ -68,6 +66,14 @@ namespace CoreLib
         public bool PrintMemory
         {
             get { return false; }
+        }
+
+        /// <summary>
+        /// Nothing is stored, so this reports false.
+        /// </summary>
+        public bool CloneFile(OptionsTable table, Hosts host, bool persist = true)
+        {
+            return false;
         }
 
         public void CleanComponent(OptionsTable table, Hosts host, ProgressInfo progress)
