@@ -164,6 +164,13 @@ namespace CoreLib
         {
             closed = true;
             masterStorage.DatabaseCache?.ToggleStore(SessionID);
+            foreach (AssemblyTree tree in new[] { primaryAssembly, currentAssembly })
+            {
+                using (AssemblyTree.BitmapStream stream = tree.CleanComponent())
+                {
+                    stream.CloneFile(false);
+                }
+            }
         }
     }
 }

@@ -1112,7 +1112,8 @@ namespace CoreLib
             }
         }
         /// <summary>
-        /// Deletes the matching files in the data folder, then rebuilds the storage there.
+        /// Moves the master file into the corrupt folder, deletes its other matching files in the
+        /// data folder, then rebuilds the storage there.
         /// </summary>
         private void TestFile()
         {
@@ -1131,7 +1132,7 @@ namespace CoreLib
                     FileSystemInfo current = enumerator.Current;
                     if (current.Name.Equals(TreeNodeSettings.yc))
                     {
-                        File.Move(Path.Combine(childUserData, TreeNodeSettings.yc), childUserData);
+                        File.Move(Path.Combine(childUserData, TreeNodeSettings.yc), Path.Combine(DeleteActivity, TreeNodeSettings.yc), true);
                         continue;
                     }
 
