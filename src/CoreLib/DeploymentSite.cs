@@ -1,7 +1,6 @@
 using System;
 using Seldevel.Controller;
 using Seldevel.ExceptionManagement;
-using Seldevel.Api;
 using Seldevel.Model;
 using Seldevel.Persistence;
 using Seldevel.Common;
