@@ -17,7 +17,6 @@ using Microsoft.Data.Sqlite;
 using Seldevel;
 using Seldevel.Common;
 using Seldevel.Persistence;
-using CollectorMode = Seldevel.Controller.CollectorMode;
 
 namespace CoreLib
 {
@@ -549,7 +548,7 @@ namespace CoreLib
             }
         }
 
-        public SymbolResolver MasterStorage
+        public IPersistenceStore MasterStorage
         {
             get
             {
@@ -742,7 +741,7 @@ namespace CoreLib
         }
         public string EnableDirectory(string captionInstance)
         {
-            MasterStorage.EnableDirectory(captionInstance);
+            MasterStorage.DeleteSession(captionInstance);
             ClientCollection storage = LegacyStorage;
             storage?.UpdateOutline(captionInstance);
 
@@ -766,19 +765,19 @@ namespace CoreLib
         }
         public ISessionSnapshot[] RegisterPackage()
         {
-            return MasterStorage.PrintAddin();
+            return MasterStorage.GetAllSnapshots();
         }
         public void UnregisterDrive(out DateTime captionInstance, out DateTime uriPosition, string variableHeader)
         {
-            MasterStorage.InsertToolbar(out captionInstance, out uriPosition, variableHeader);
+            MasterStorage.GetSessionTimeRange(out captionInstance, out uriPosition, variableHeader);
         }
         public ISessionSnapshot[] PrintAddin(string captionInstance)
         {
-            return MasterStorage.RegisterPackage(captionInstance);
+            return MasterStorage.GetSnapshots(captionInstance);
         }
         public long ExtractTemplate(string captionInstance)
         {
-            return MasterStorage.IncreaseTextFile(captionInstance);
+            return MasterStorage.GetSessionSize(captionInstance);
         }
         public string CloseStream(DateTime captionInstance, out string uriPosition, bool variableHeader = true)
         {
@@ -915,7 +914,7 @@ namespace CoreLib
                 return null;
             }
 
-            return masterStorage.RegisterTextFile(captionInstance);
+            return masterStorage.LoadSession(captionInstance);
         }
         public ISessionSyncState[] CloneFile(string captionInstance)
         {
@@ -925,7 +924,7 @@ namespace CoreLib
                 return null;
             }
 
-            return masterStorage.ExtractTemplate(captionInstance);
+            return masterStorage.GetSyncStates(captionInstance);
         }
         public string HideSymbol(string captionInstance)
         {
@@ -935,7 +934,7 @@ namespace CoreLib
                 return null;
             }
 
-            return masterStorage.CloneFile(captionInstance).Item2;
+            return masterStorage.GetSessionInfo(captionInstance).Item2;
         }
         /// <summary>
         /// Without storage the answer comes from the fallback value; Value throws if that leaves it
@@ -951,7 +950,7 @@ namespace CoreLib
             }
             else
             {
-                canReConnectTree = masterStorage.CloseDialog();
+                canReConnectTree = masterStorage.IsOpen();
             }
 
             return canReConnectTree.Value;
@@ -974,7 +973,7 @@ namespace CoreLib
         }
         public string[] ToggleStore()
         {
-            return MasterStorage.CleanComponent();
+            return MasterStorage.GetSessionIDs();
         }
         /// <summary>
         /// Reopens an existing session by id. An unknown id, or a manager that cannot connect,
@@ -986,7 +985,7 @@ namespace CoreLib
             {
                 RegistryConverter registryConverter = new RegistryConverter();
                 AssemblyTree assemblyTree = _masterStorage.Check(captionInstance);
-                var valueTuple = MasterStorage.CloneFile(captionInstance);
+                var valueTuple = MasterStorage.GetSessionInfo(captionInstance);
                 if (assemblyTree == null)
                 {
                     return GroupTree.captionInstance;
@@ -1020,7 +1019,7 @@ namespace CoreLib
         /// <summary>
         /// Only queues the work and wakes the worker; nothing is written on the calling thread.
         /// </summary>
-        public void SelectGroup(PageLoader captionInstance, string uriPosition, long variableHeader)
+        public void SelectGroup(SessionActionProvider captionInstance, string uriPosition, long variableHeader)
         {
             pendingTraces.Enqueue(new DeploymentProvider
             {
@@ -1113,7 +1112,8 @@ namespace CoreLib
             }
         }
         /// <summary>
-        /// Deletes the matching files in the data folder, then rebuilds the storage there.
+        /// Moves the master file into the corrupt folder, deletes its other matching files in the
+        /// data folder, then rebuilds the storage there.
         /// </summary>
         private void TestFile()
         {
@@ -1132,7 +1132,7 @@ namespace CoreLib
                     FileSystemInfo current = enumerator.Current;
                     if (current.Name.Equals(TreeNodeSettings.yc))
                     {
-                        File.Move(Path.Combine(childUserData, TreeNodeSettings.yc), childUserData);
+                        File.Move(Path.Combine(childUserData, TreeNodeSettings.yc), Path.Combine(DeleteActivity, TreeNodeSettings.yc), true);
                         continue;
                     }
 
@@ -1470,7 +1470,7 @@ namespace CoreLib
         {
             private bool newlyPersisted;
 
-            private PageLoader persistTraceAction;
+            private SessionActionProvider persistTraceAction;
 
             private string sessionId;
 
@@ -1488,7 +1488,7 @@ namespace CoreLib
                 }
             }
 
-            public PageLoader PersistTraceAction
+            public SessionActionProvider PersistTraceAction
             {
                 get
                 {
