@@ -148,7 +148,7 @@ namespace MagHubShared.Messaging.Messages.SentinelMessages
 
     public class RouteMessageData
     {
-        public int ObjectID { get; set; }
+        public long ObjectID { get; set; }
         public int[] HostIDs { get; set; }
     }
 
@@ -159,7 +159,7 @@ namespace MagHubShared.Messaging.Messages.SentinelMessages
         public bool IsStartTrace { get; set; }
         /// <summary>4-byte floats, one per hop.</summary>
         public byte[] Latencies { get; set; }
-        public int RouteID { get; set; }
+        public long RouteID { get; set; }
         /// <summary>Milliseconds.</summary>
         public uint TraceInterval { get; set; }
     }

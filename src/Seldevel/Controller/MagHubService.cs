@@ -22,8 +22,6 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Threading.Tasks.Dataflow;
 using Utils;
-using Seldevel.Credentials;
-using Seldevel.EmailForm;
 using Seldevel.Model;
 using Seldevel.Settings;
 using Seldevel.Settings.Server;
@@ -60,15 +58,15 @@ namespace Seldevel.Controller
 
         public event DockingPaneSettings MagnetoClientConnectionChanged;
 
-        public event ViewOptions SentinelClientConnectionChanged;
+        public event SentinelClientConnectionChangedHandler SentinelClientConnectionChanged;
 
         public event Action<BetaEndedMessage> BetaHasEnded;
 
         public Func<Exception, ExceptionBundle> CreateBundleFromException { get; set; }
 
-        public event NodeToken NotificationAboutOfflineSentinelMessage;
+        public event SentinelOfflineNotificationHandler NotificationAboutOfflineSentinelMessage;
 
-        public event PathHelper MagnetoSentinelOnlineStatusChanged;
+        public event MagnetoSentinelOnlineStatusChangedHandler MagnetoSentinelOnlineStatusChanged;
 
         public event Action<LndRequestMessage> LndRequest;
 
@@ -88,21 +86,21 @@ namespace Seldevel.Controller
 
         readonly Seldevel.Settings.SettingStorage _settingStorage;
         readonly Seldevel.Settings.SettingStorage _sentinelSettingStorage;
-        readonly ReferenceInvoker _createNewTraceDelegate;
+        readonly CollectorFactory _createNewTraceDelegate;
         readonly GetRegisteredSessionSyncStatesDelegate _getRegisteredSessionSyncStates;
         readonly List<PacketGenerator.PacketGenInfo> _packetGenInfos;
         readonly LineContext _magHubSettingSaveThrottler;
         readonly ResourceFactory _dnsResolver;
         readonly HttpClient _httpClient;
 
-        const string CLOUDCONNECT_URL = "https://connect.tracehub.example/";
+        string CLOUDCONNECT_URL => _settingStorage.GetServerSettings().CloudServerSettings.CloudConnectUrl;
 
         public MagHubService(
             ResourceFactory dnsResolver,
             List<PacketGenerator.PacketGenInfo> packetGenInfos,
             SettingStorage settingStorage,
             SettingStorage sentinelSettingStorage,
-            ReferenceInvoker createNewTraceDelegate,
+            CollectorFactory createNewTraceDelegate,
             GetRegisteredSessionSyncStatesDelegate getRegisteredSessionSyncStates)
         {
             _dnsResolver = dnsResolver;
@@ -802,7 +800,7 @@ namespace Seldevel.Controller
                     bndl.CloudID = GetNextSentinelExceptionBundleID();
                     if (_sentinelClient.IsConnected)
                     {
-                        _sentinelClient?.SendOutboundMessage(bndl.ToMessage());
+                        _sentinelClient?.SendOutboundMessage(DirectoryOptions.NavigateCondition(bndl));
                     }
                     else
                     {
@@ -877,7 +875,7 @@ namespace Seldevel.Controller
             {
                 foreach (var bundle in GetExceptionBundlesAfterCloudID(cltr, syncStateSentinel.LastExceptionBundleID))
                 {
-                    var bundleMsgData = bundle.ToMessage();
+                    var bundleMsgData = DirectoryOptions.NavigateCondition(bundle);
                     syncStateSentinel.LastExceptionBundleID = bundleMsgData.ObjectID;
                     yield return new BatchUpdateMessage
                     {
@@ -892,7 +890,7 @@ namespace Seldevel.Controller
                 var hostsToSend = cltr.Hosts.GetHostsAfterUpdateNumber(syncStateSentinel.LastHostUpdateID);
                 for (var j = 0; j < hostsToSend.Length; j++)
                 {
-                    var hostMd = hostsToSend[j].ToHostMessage();
+                    var hostMd = DirectoryOptions.NavigateCondition(hostsToSend[j]);
                     syncStateSentinel.LastHostUpdateID = hostMd.ObjectID;
                     yield return new BatchUpdateMessage
                     {
@@ -906,7 +904,7 @@ namespace Seldevel.Controller
             {
                 foreach (var route in cltr.ClearTreeNode(syncStateSentinel.LastRouteID, syncState.LastRouteID))
                 {
-                    var routeMd = route.ToRouteMessage();
+                    var routeMd = DirectoryOptions.NavigateCondition(route);
                     syncStateSentinel.LastRouteID = routeMd.ObjectID;
                     yield return new BatchUpdateMessage
                     {
@@ -920,7 +918,7 @@ namespace Seldevel.Controller
             {
                 foreach (var comment in cltr.IncreaseCommand(syncStateSentinel.LastCommentUpdateID))
                 {
-                    var commentMd = comment.ToCommentMessage();
+                    var commentMd = DirectoryOptions.NavigateCondition(comment);
                     syncStateSentinel.LastCommentUpdateID = commentMd.ObjectID;
                     yield return new BatchUpdateMessage
                     {
@@ -946,7 +944,7 @@ namespace Seldevel.Controller
                     // twice and never sent ahead of the local state.
                     if (set.DbID <= syncStateSentinel.LastSampleSetID || set.DbID > syncState.LastSampleSetID)
                         continue;
-                    var ssd = set.ToSampleMessage();
+                    var ssd = DirectoryOptions.NavigateCondition(set);
                     // The sentinel-side cursor advances as each item is produced, before the
                     // consumer sends it. Each category below follows this same pattern.
                     syncStateSentinel.LastSampleSetID = ssd.ObjectID;

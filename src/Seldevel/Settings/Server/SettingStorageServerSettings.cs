@@ -51,6 +51,12 @@ namespace Seldevel.Settings.Server
 
         [Setting("")]
         public string BetaEnablementProtocolUrl { get; set; }
+
+        /// <summary>
+        /// Address of the Cloud Connect web service (licence activation, agent links); by default this machine.
+        /// </summary>
+        [Setting("http://localhost/")]
+        public string CloudConnectUrl { get; set; }
     }
 
     public class DynamicDnsSettings : SettingsBase
