@@ -72,6 +72,7 @@ namespace CoreLib
                 CommentID = captionInstance.CommentID,
                 CommentValue = captionInstance.Contents,
                 DateTime = captionInstance.Date.ExtractTemplate(),
+                Deleted = captionInstance.Deleted,
                 ObjectID = captionInstance.UpdateNumber
             };
         }
