@@ -48,9 +48,10 @@ namespace CoreLib.Tests
         public void MagnetoLinkIsKeptAndItsClientReportsNotConnected()
         {
             EnableCloudConnect();
-            storage.UseMagHubConfigUrl(MagnetoUrl);
             var hub = NewService();
 
+            // As the ping server does it: the link goes into the settings, then the clients are rebuilt.
+            storage.UseMagHubConfigUrl(MagnetoUrl);
             hub.UpdateMagHubClients(true);
 
             Assert.False(hub.MagnetoClient.IsConnected);
