@@ -1,5 +1,3 @@
-using ControlService;
-
 namespace CoreLib
 {
     internal sealed class BookmarkSet
@@ -7,10 +5,10 @@ namespace CoreLib
         /// <summary>
         /// Throws NullReferenceException on a null array; an empty array gives 0.
         /// </summary>
-        internal static nuint NavigateCondition(PluginTree[] captionInstance)
+        internal static int NavigateCondition(ControlService.PluginTree[] captionInstance)
         {
 
-            return (nuint)captionInstance.Length;
+            return captionInstance.Length;
         }
     }
 }

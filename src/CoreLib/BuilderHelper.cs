@@ -13,7 +13,7 @@ namespace CoreLib
     {
         public event GroupScope TraceHop;
 
-        public event SelectionEditor HostNameChanged;
+        public event HostNameResolvedHandler HostNameChanged;
 
         /// <summary>
         /// The final false is passed to the remotable service base.

@@ -3,8 +3,8 @@ namespace CoreLib {
 		/// <summary>
 		/// Throws NullReferenceException on a null array; an empty array gives zero.
 		/// </summary>
-		internal static nuint NavigateCondition(int[] captionInstance) {
-			return (nuint)captionInstance.Length;
+		internal static int NavigateCondition(int[] captionInstance) {
+			return captionInstance.Length;
 		}
 	}
 }

@@ -248,7 +248,7 @@ namespace CoreLib
 
         public event ReferenceDesigner ToggleStore;
 
-        public event ProjectQueue SelectGroup;
+        public event NextTraceStartedHandler SelectGroup;
 
         public event MenuItemConverter CollectionStatusEvent;
 

@@ -1,8 +1,8 @@
 namespace CoreLib {
 	internal sealed class PageConverter {
-		internal static nuint NavigateCondition(byte[] captionInstance) {
+		internal static int NavigateCondition(byte[] captionInstance) {
 			// Throws NullReferenceException on a null array; an empty array gives zero.
-			return (nuint)captionInstance.Length;
+			return captionInstance.Length;
 		}
 	}
 }

@@ -73,34 +73,34 @@ namespace CoreLib
                 return HostID > -1;
             }
         }
-        private SelectionEditor updateOutline;
-        public event SelectionEditor UpdateOutline
+        private HostNameResolvedHandler updateOutline;
+        public event HostNameResolvedHandler UpdateOutline
         {
             add
             {
-                SelectionEditor selectionEditor = this.updateOutline;
-                SelectionEditor selectionEditor2;
+                HostNameResolvedHandler selectionEditor = this.updateOutline;
+                HostNameResolvedHandler selectionEditor2;
                 // Lock-free subscribe: retries until no other thread replaced the handler list
                 // between the read and the CompareExchange, so concurrent adds are never lost.
                 do
                 {
                     selectionEditor2 = selectionEditor;
-                    SelectionEditor value2 = (SelectionEditor)Delegate.Combine(selectionEditor2, value);
-                    selectionEditor = System.Threading.Interlocked.CompareExchange<SelectionEditor>(ref this.updateOutline, value2, selectionEditor2);
+                    HostNameResolvedHandler value2 = (HostNameResolvedHandler)Delegate.Combine(selectionEditor2, value);
+                    selectionEditor = System.Threading.Interlocked.CompareExchange<HostNameResolvedHandler>(ref this.updateOutline, value2, selectionEditor2);
                 }
                 while (selectionEditor != selectionEditor2);
             }
             remove
             {
-                SelectionEditor selectionEditor = this.updateOutline;
-                SelectionEditor selectionEditor2;
+                HostNameResolvedHandler selectionEditor = this.updateOutline;
+                HostNameResolvedHandler selectionEditor2;
                 // Same retry loop as add; Delegate.Remove returns the list unchanged when the
                 // handler was never subscribed.
                 do
                 {
                     selectionEditor2 = selectionEditor;
-                    SelectionEditor value2 = (SelectionEditor)Delegate.Remove(selectionEditor2, value);
-                    selectionEditor = System.Threading.Interlocked.CompareExchange<SelectionEditor>(ref this.updateOutline, value2, selectionEditor2);
+                    HostNameResolvedHandler value2 = (HostNameResolvedHandler)Delegate.Remove(selectionEditor2, value);
+                    selectionEditor = System.Threading.Interlocked.CompareExchange<HostNameResolvedHandler>(ref this.updateOutline, value2, selectionEditor2);
                 }
                 while (selectionEditor != selectionEditor2);
             }

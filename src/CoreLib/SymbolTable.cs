@@ -12,10 +12,10 @@ namespace CoreLib {
 	public class SymbolTable {
 		private readonly ConcurrentDictionary<DateTime, ControlService> runningTraces = new ConcurrentDictionary<DateTime, ControlService>();
 
-		public event ResourceInvoker NavigateCondition;
+		public event SampleSetAddedHandler NavigateCondition;
 		public event Action<Exception> UpdateOutline;
 		public event EventHandler<DirectoryHelper> AllocateSolution;
-		public ProjectQueue ayo;
+		public NextTraceStartedHandler ayo;
 		public GroupScope ayp;
 
 		private readonly Func<CollectorSettings> getCollectorSettings;
@@ -229,7 +229,7 @@ namespace CoreLib {
 		public MenuItemContext PrintAddin(bool captionInstance) {
 			return new MenuItemContext() {
 				IsStartTrace = captionInstance,
-				Callback = new ViewResolver(CloneFile),
+				Callback = new TraceScheduledHandler(CloneFile),
 				CollectorID = collectorId,
 				TraceInterval = getTraceInterval(),
 				MostRecentHopCount = ControlService.captionInstance,

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class PackageLoader
+    {
+        internal static bool AllocateSolution;
+    }
+}

@@ -1,0 +1,272 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Threading;
+using Remoting;
+using Seldevel.Controller;
+using Seldevel.Model;
+using Seldevel.PacketGenerator;
+
+namespace CoreLib
+{
+    /// <summary>
+    /// The server collector: one per traced target. It owns the trace engine (SymbolTable), the
+    /// hosts, routes, samples and comments of its session, and its start/pause/close state.
+    /// The code also calls it TraceCollector and CollectorInvoker.
+    /// </summary>
+    public class ViewInvoker
+    {
+        private readonly Func<string, CollectorSettings> getConfiguration;
+        private readonly BitmapProvider scheduler;
+        private readonly IServerTransport transport;
+        private readonly OptionsTable entities = new OptionsTable();
+        private readonly Hosts hosts = new Hosts();
+        private readonly List<ContextEditor> recentRoutes = new List<ContextEditor>();
+        private readonly ResourceFactory dnsResolver = new ResourceFactory();
+        private readonly CancellationTokenSource cancellation = new CancellationTokenSource();
+        private readonly SymbolTable engine;
+        private readonly object statusLock = new object();
+        private CollectorSettings configuration;
+        private string configurationID;
+        private TimeSpan traceInterval;
+        private CollectorStatus status = CollectorStatus.Uninitialized;
+        private bool finalHopOnly;
+        private int traceNumber;
+
+        public event MenuItemConverter StatusChanged;
+        public event Action<ICollectorStatusEventArgs, ViewInvoker> BatchBuildServer;
+        public event GroupScope TraceHopEvent;
+        public event NextTraceStartedHandler HideSymbol;
+        public event GroupScope InsertToolbar;
+        public event SampleSetAddedHandler SampleSetAdded;
+        public event Action<Exception> UnregisterDrive;
+        public event Action<Exception> FindNode;
+        public event MemoryStream ConfigurationChanged;
+        public event MemoryTree TraceIntervalChanged;
+        public event AssemblyDesigner FinalHopOnlyChanged;
+        public event FileService TargetHostChanged;
+        public event Action<ViewInvoker> ToggleStore;
+        public event Action<ViewInvoker, ReferenceContext> SelectGroup;
+        public event Action<ViewInvoker, Hosts> Join;
+
+        /// <summary>
+        /// getConfiguration gives the engine settings of a configuration ID; scheduler is the
+        /// probe scheduler shared by all collectors.
+        /// </summary>
+        public ViewInvoker(Func<string, CollectorSettings> getConfiguration, BitmapProvider scheduler, IServerTransport transport, CollectorMode mode, string sessionID, long hubSessionID)
+        {
+            this.getConfiguration = getConfiguration;
+            this.scheduler = scheduler;
+            this.transport = transport;
+            axq = mode;
+            CollectorID = Guid.NewGuid().ToString();
+            SessionID = string.IsNullOrEmpty(sessionID) ? Guid.NewGuid().ToString() : sessionID;
+            HubSessionID = hubSessionID;
+
+            engine = new SymbolTable(entities, hosts, recentRoutes, scheduler, CollectorID, dnsResolver, () => TraceInterval, GetStatus, () => configuration, () => finalHopOnly, cancellation.Token, () => Interlocked.Increment(ref traceNumber));
+            engine.ayo = OnNextTraceStarted;
+            engine.ayp = OnTraceHop;
+            engine.NavigateCondition += OnSampleSetAdded;
+            engine.UpdateOutline += OnEngineException;
+            hosts.HostCreated += host => SelectGroup?.Invoke(this, host);
+            scheduler.RegisterCollector(CollectorID, engine.CleanComponent);
+        }
+
+        public string CollectorID { get; private set; }
+        public string SessionID { get; private set; }
+        public long HubSessionID { get; private set; }
+        public CollectorMode axq { get; private set; }
+        public string SentinelID { get; set; }
+        public long HubSentinelID { get; set; }
+        public string MagnetoID { get; set; }
+        public string OriginalTarget { get; private set; }
+        public DateTime FirstStartedAt { get; private set; }
+        public DateTime StoppedAt { get; private set; }
+
+        public OptionsTable Entities
+        {
+            get { return entities; }
+        }
+
+        public Hosts Hosts
+        {
+            get { return hosts; }
+        }
+
+        public ReferenceContext TargetHost
+        {
+            get { return hosts.TargetHost; }
+        }
+
+        public bool IsTracingFullRoute
+        {
+            get { return !finalHopOnly; }
+        }
+
+        public CollectorStatus Status
+        {
+            get { return GetStatus(); }
+        }
+
+        public CollectorStatus GetStatus()
+        {
+            return status;
+        }
+
+        public TimeSpan TraceInterval
+        {
+            get { return traceInterval; }
+            set
+            {
+                if (traceInterval == value)
+                    return;
+                traceInterval = value;
+                TraceIntervalChanged?.Invoke(new TraceIntervalChangedArgs { CollectorID = CollectorID, Interval = value });
+            }
+        }
+
+        public void SetTraceInterval(TimeSpan interval)
+        {
+            TraceInterval = interval;
+        }
+
+        public TimeSpan GetTraceInterval()
+        {
+            return TraceInterval;
+        }
+
+        /// <summary>
+        /// Takes the engine settings of the configuration; final-hop-only follows them.
+        /// </summary>
+        public void SetConfiguration(string configID)
+        {
+            CollectorSettings settings = getConfiguration(configID);
+            configurationID = configID;
+            configuration = settings;
+            SetFinalHopOnly(settings.FinalHopOnly);
+            ConfigurationChanged?.Invoke(new ConfigurationChangedArgs { CollectorID = CollectorID, ConfigurationID = configID });
+        }
+
+        public string GetConfigurationID()
+        {
+            return configurationID;
+        }
+
+        /// <summary>
+        /// Switches between tracing the full route and probing the target only.
+        /// </summary>
+        public void AdjustRoute(bool showFullRoute, TreeNodeDictionary comment = null)
+        {
+            SetFinalHopOnly(!showFullRoute);
+            if (comment != null)
+                entities.Comments.Merge(comment);
+        }
+
+        private void SetFinalHopOnly(bool value)
+        {
+            if (finalHopOnly == value)
+                return;
+            finalHopOnly = value;
+            FinalHopOnlyChanged?.Invoke(new FinalHopOnlyChangedArgs { CollectorID = CollectorID, FinalHopOnly = value });
+        }
+
+        /// <summary>
+        /// Sets the target: the description as typed, its address and host name.
+        /// </summary>
+        public void ResolveStream(string targetDescription, IPAddress targetIP, string targetHostname)
+        {
+            OriginalTarget = targetDescription;
+            var target = new ReferenceContext(1, targetHostname ?? string.Empty, targetIP);
+            hosts.SetTargetHost(target);
+            TargetHostChanged?.Invoke(new TargetHostChangedArgs { CollectorID = CollectorID, HostID = target.HostID, IPAddress = targetIP });
+        }
+
+        public ReferenceContext GetHost(int hostID)
+        {
+            return hosts.GetHostByHostID(hostID);
+        }
+
+        /// <summary>
+        /// Starts tracing; the first trace is scheduled at once. A closed collector stays closed.
+        /// </summary>
+        public CollectorStatus Start()
+        {
+            bool firstTime;
+            lock (statusLock)
+            {
+                if (status == CollectorStatus.Closed || status == CollectorStatus.Running)
+                    return status;
+                firstTime = FirstStartedAt == default(DateTime);
+                if (firstTime)
+                    FirstStartedAt = DateTime.UtcNow;
+                status = CollectorStatus.Running;
+            }
+            scheduler.RegisterPackage(engine.PrintAddin(true));
+            RaiseStatus(CollectorAction.Started, firstTime);
+            return status;
+        }
+
+        /// <summary>
+        /// Stops scheduling new traces; traces already sent still complete.
+        /// </summary>
+        public CollectorStatus Pause()
+        {
+            lock (statusLock)
+            {
+                if (status != CollectorStatus.Running)
+                    return status;
+                status = CollectorStatus.Paused;
+                StoppedAt = DateTime.UtcNow;
+            }
+            RaiseStatus(CollectorAction.Paused, false);
+            return status;
+        }
+
+        public CollectorStatus Close(bool allCollectorsClosing)
+        {
+            lock (statusLock)
+            {
+                if (status == CollectorStatus.Closed)
+                    return status;
+                status = CollectorStatus.Closed;
+                if (StoppedAt == default(DateTime))
+                    StoppedAt = DateTime.UtcNow;
+            }
+            engine.RegisterPackage();
+            scheduler.UnregisterCollector(CollectorID);
+            cancellation.Cancel();
+            RaiseStatus(CollectorAction.Closed, false);
+            return status;
+        }
+
+        private void RaiseStatus(CollectorAction action, bool firstTime)
+        {
+            var args = new CollectorStatusEventArgs { CollectorID = CollectorID, Action = action, NewStatus = status, FirstTimeStarted = firstTime };
+            StatusChanged?.Invoke(args);
+            BatchBuildServer?.Invoke(args, this);
+        }
+
+        private void OnNextTraceStarted(INextTraceStartedEventArgs args)
+        {
+            args.CollectorID = CollectorID;
+            HideSymbol?.Invoke(args);
+        }
+
+        private void OnTraceHop(ITraceEventArgs args)
+        {
+            TraceHopEvent?.Invoke(args);
+            if (args.TraceComplete)
+                InsertToolbar?.Invoke(args);
+        }
+
+        private void OnSampleSetAdded(DirectoryHelper sampleSet, bool createdNewRoute)
+        {
+            SampleSetAdded?.Invoke(sampleSet, createdNewRoute);
+        }
+
+        private void OnEngineException(Exception exception)
+        {
+            UnregisterDrive?.Invoke(exception);
+        }
+    }
+}
