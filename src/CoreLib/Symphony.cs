@@ -626,7 +626,7 @@ namespace CoreLib
                     Engine.SetValue(moduleName ?? "", value);
                     }
 
-                var result = Engine.Invoke("function()\r\n{\r\n    return (DeltaEWMA > 0);\r\n}\r\n", new DatabaseFactory());
+                var result = Engine.Invoke("CalculateValue", new DatabaseFactory());
                 if (AddinAttribute.NavigateCondition(result, TemplateSite.captionInstance))
                     {
                     // Jint's AsNumber returns a double, and strings come back as string. Any other

@@ -22,7 +22,7 @@ namespace CoreLib
         private readonly OptionsTable entities = new OptionsTable();
         private readonly Hosts hosts = new Hosts();
         private readonly List<ContextEditor> recentRoutes = new List<ContextEditor>();
-        private readonly ResourceFactory dnsResolver = new ResourceFactory();
+        private readonly ResourceFactory dnsResolver = ReferenceTable.instance;
         private readonly CancellationTokenSource cancellation = new CancellationTokenSource();
         private readonly SymbolTable engine;
         private readonly object statusLock = new object();

@@ -99,8 +99,8 @@ namespace Seldevel.Model
 
         private void ResolveName(ResourceFactory resolver, ReferenceContext host)
         {
-            string[] names = resolver.GetHostNames(host.IPAddress, true);
-            if (names != null && names.Length > 0)
+            string[] names = resolver.NavigateCondition(host.IPAddress, false);
+            if (names != null && names.Length > 0 && !string.IsNullOrEmpty(names[0]))
                 SetDnsHostName(host, names[0]);
         }
 
