@@ -27,9 +27,9 @@ namespace CoreLib
 		private CancellationTokenSource cancelToken = new CancellationTokenSource();
 		private int importedTargetCount;
 		private ClientEventArgs registerPackage;
-		private ReferenceResolver allocateSolution;
+		private ErrorHandler allocateSolution;
 		private ClientToken navigateCondition;
-		private XmlFileEventArgs updateOutline;
+		private MessageHandler updateOutline;
 		private string lastStatusMessage;
 
 		public AssistantLayout(string serverUniqueID, DriveStack newWorkspaceInfo, IPingServer server, bool addToLastWorkspace)
@@ -89,28 +89,28 @@ namespace CoreLib
 			}
 		}
 
-		public event ReferenceResolver AllocateSolution
+		public event ErrorHandler AllocateSolution
 		{
 			add
 			{
-				ReferenceResolver _tmp = allocateSolution;
-				ReferenceResolver _oldValue;
+				ErrorHandler _tmp = allocateSolution;
+				ErrorHandler _oldValue;
 				do
 				{
 					_oldValue = _tmp;
-					ReferenceResolver _newValue = (ReferenceResolver)System.Delegate.Combine(_oldValue, value);
+					ErrorHandler _newValue = (ErrorHandler)System.Delegate.Combine(_oldValue, value);
 					_tmp = System.Threading.Interlocked.CompareExchange(ref allocateSolution, _newValue, _oldValue);
 				}
 				while ((object)_tmp != (object)_oldValue);
 			}
 			remove
 			{
-				ReferenceResolver _tmp = allocateSolution;
-				ReferenceResolver _oldValue;
+				ErrorHandler _tmp = allocateSolution;
+				ErrorHandler _oldValue;
 				do
 				{
 					_oldValue = _tmp;
-					ReferenceResolver _newValue = (ReferenceResolver)System.Delegate.Remove(_oldValue, value);
+					ErrorHandler _newValue = (ErrorHandler)System.Delegate.Remove(_oldValue, value);
 					_tmp = System.Threading.Interlocked.CompareExchange(ref allocateSolution, _newValue, _oldValue);
 				}
 				while ((object)_tmp != (object)_oldValue);
@@ -145,28 +145,28 @@ namespace CoreLib
 			}
 		}
 
-		public event XmlFileEventArgs UpdateOutline
+		public event MessageHandler UpdateOutline
 		{
 			add
 			{
-				XmlFileEventArgs _tmp = updateOutline;
-				XmlFileEventArgs _oldValue;
+				MessageHandler _tmp = updateOutline;
+				MessageHandler _oldValue;
 				do
 				{
 					_oldValue = _tmp;
-					XmlFileEventArgs _newValue = (XmlFileEventArgs)System.Delegate.Combine(_oldValue, value);
+					MessageHandler _newValue = (MessageHandler)System.Delegate.Combine(_oldValue, value);
 					_tmp = System.Threading.Interlocked.CompareExchange(ref updateOutline, _newValue, _oldValue);
 				}
 				while ((object)_tmp != (object)_oldValue);
 			}
 			remove
 			{
-				XmlFileEventArgs _tmp = updateOutline;
-				XmlFileEventArgs _oldValue;
+				MessageHandler _tmp = updateOutline;
+				MessageHandler _oldValue;
 				do
 				{
 					_oldValue = _tmp;
-					XmlFileEventArgs _newValue = (XmlFileEventArgs)System.Delegate.Remove(_oldValue, value);
+					MessageHandler _newValue = (MessageHandler)System.Delegate.Remove(_oldValue, value);
 					_tmp = System.Threading.Interlocked.CompareExchange(ref updateOutline, _newValue, _oldValue);
 				}
 				while ((object)_tmp != (object)_oldValue);
@@ -227,7 +227,7 @@ namespace CoreLib
 				bool flag2 = tr.Exception != null;
 				if (flag2)
 				{
-					ReferenceResolver allocateSolution = this.allocateSolution;
+					ErrorHandler allocateSolution = this.allocateSolution;
 					allocateSolution?.Invoke(VectorContext.NavigateCondition(StubToken.NavigateCondition(4619), tr.LegacyTarget.TargetName), tr.Exception);
 				}
 			}

@@ -144,12 +144,12 @@ namespace CoreLib
 		/// <summary>
 		/// Occurs when the status message changes.
 		/// </summary>
-		public event XmlFileEventArgs UpdateOutline;
+		public event MessageHandler UpdateOutline;
 
 		/// <summary>
 		/// Occurs when an error happens.
 		/// </summary>
-		public event ReferenceResolver AllocateSolution;
+		public event ErrorHandler AllocateSolution;
 
 		/// <summary>
 		/// Occurs when a message is posted.

@@ -15,8 +15,8 @@ namespace CoreLib
         Task BatchTask { get; }
         string LastStatusMessage { get; }
         event ClientToken NavigateCondition;
-        event XmlFileEventArgs UpdateOutline;
-        event ReferenceResolver AllocateSolution;
+        event MessageHandler UpdateOutline;
+        event ErrorHandler AllocateSolution;
         event ClientEventArgs RegisterPackage;
         /// <summary>
         /// Cancelling this source asks the batch to stop.

@@ -1,8 +1,8 @@
 namespace CoreLib {
 	internal sealed class PackageSet {
-		internal static XmlFileEventArgs NavigateCondition(object captionInstance) {
+		internal static MessageHandler NavigateCondition(object captionInstance) {
 			// A direct cast throws InvalidCastException when the object has another type.
-			return (XmlFileEventArgs)captionInstance;
+			return (MessageHandler)captionInstance;
 		}
 	}
 }

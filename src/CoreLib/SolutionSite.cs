@@ -17,8 +17,8 @@ namespace CoreLib
         private Task it;
         private CancellationTokenSource iy = new CancellationTokenSource();
         private ClientToken iu;
-        private XmlFileEventArgs iv;
-        private ReferenceResolver iw;
+        private MessageHandler iv;
+        private ErrorHandler iw;
         private ClientEventArgs ix;
         private string iz;
 
@@ -75,50 +75,50 @@ namespace CoreLib
             }
         }
 
-        public event XmlFileEventArgs UpdateOutline
+        public event MessageHandler UpdateOutline
         {
             add
             {
-                XmlFileEventArgs origEvent;
-                XmlFileEventArgs wantedEvent;
+                MessageHandler origEvent;
+                MessageHandler wantedEvent;
                 do
                 {
                     origEvent = this.iv;
-                    wantedEvent = (XmlFileEventArgs)Delegate.Combine(origEvent, value);
+                    wantedEvent = (MessageHandler)Delegate.Combine(origEvent, value);
                 } while (origEvent != System.Threading.Interlocked.CompareExchange(ref this.iv, wantedEvent, origEvent));
             }
             remove
             {
-                XmlFileEventArgs origEvent;
-                XmlFileEventArgs wantedEvent;
+                MessageHandler origEvent;
+                MessageHandler wantedEvent;
                 do
                 {
                     origEvent = this.iv;
-                    wantedEvent = (XmlFileEventArgs)Delegate.Remove(origEvent, value);
+                    wantedEvent = (MessageHandler)Delegate.Remove(origEvent, value);
                 } while (origEvent != System.Threading.Interlocked.CompareExchange(ref this.iv, wantedEvent, origEvent));
             }
         }
 
-        public event ReferenceResolver AllocateSolution
+        public event ErrorHandler AllocateSolution
         {
             add
             {
-                ReferenceResolver origEvent;
-                ReferenceResolver wantedEvent;
+                ErrorHandler origEvent;
+                ErrorHandler wantedEvent;
                 do
                 {
                     origEvent = this.iw;
-                    wantedEvent = (ReferenceResolver)Delegate.Combine(origEvent, value);
+                    wantedEvent = (ErrorHandler)Delegate.Combine(origEvent, value);
                 } while (origEvent != System.Threading.Interlocked.CompareExchange(ref this.iw, wantedEvent, origEvent));
             }
             remove
             {
-                ReferenceResolver origEvent;
-                ReferenceResolver wantedEvent;
+                ErrorHandler origEvent;
+                ErrorHandler wantedEvent;
                 do
                 {
                     origEvent = this.iw;
-                    wantedEvent = (ReferenceResolver)Delegate.Remove(origEvent, value);
+                    wantedEvent = (ErrorHandler)Delegate.Remove(origEvent, value);
                 } while (origEvent != System.Threading.Interlocked.CompareExchange(ref this.iw, wantedEvent, origEvent));
             }
         }

@@ -22,11 +22,11 @@ namespace CoreLib
             {
                 throw new DeploymentQueue("No DNS entry for this device has ben resolved.");
             }
-            if (settings.IPDirective != AddressType.UseBoth)
+            if (settings.IPDirective != IPAddressPrefix.unknown)
             {
-                // The cast works only while AddressType values line up with the AddressFamily
+                // The cast works only while IPAddressPrefix values line up with the AddressFamily
                 // numbers for InterNetwork and InterNetworkV6.
-                if (!addresses.Any(address => (AddressType)address.AddressFamily == settings.IPDirective))
+                if (!addresses.Any(address => (IPAddressPrefix)address.AddressFamily == settings.IPDirective))
                 {
                     // No matching family
                     throw new DeploymentQueue($"No DNS entry for this device with {settings.ExtractTemplate} protocol has been resolved.");
@@ -34,13 +34,13 @@ namespace CoreLib
             }
             // With UseBoth, or a single remaining address, the resolver's order decides the
             // result.
-            if (settings.IPDirective == AddressType.UseBoth || addresses.Length == 1)
+            if (settings.IPDirective == IPAddressPrefix.unknown || addresses.Length == 1)
             {
                 return addresses[0];
             }
             foreach (IPAddress address in addresses)
             {
-                if ((AddressType)address.AddressFamily == settings.IPDirective)
+                if ((IPAddressPrefix)address.AddressFamily == settings.IPDirective)
                 {
                     return address;
                 }
