@@ -23,6 +23,7 @@ namespace CoreLib
         /// </summary>
         public static List<PacketGenInfo> PacketGenerators = new List<PacketGenInfo>
         {
+            new PacketGenInfo(IcmpSocketsPInvoke.captionInstance, info => new ProcessCollection(), info => new IcmpSocketsPInvoke()),
             new PacketGenInfo(MenuSerializer.captionInstance, info => new ProcessCollection(), info => new MenuSerializer()),
             new PacketGenInfo(OsPingCommand, info => new DeviceSite(), info => new DeploymentScope()),
             new PacketGenInfo(OsTracerouteCommand, info => new ProcessCollection(), info => new MenuItemSite()),

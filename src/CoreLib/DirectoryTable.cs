@@ -462,11 +462,12 @@ namespace CoreLib
         }
 
         /// <summary>
-        /// StoreHandler and TabHeaderView return 0; every other value, listed or not, returns 0x30.
+        /// Echo request and reply (firstName, syncObjectList) return 0; every other value, listed or
+        /// not, returns 0x30.
         /// </summary>
         public static short QuoteTemplate(QueueSerializer.ActionLoader type)
-        => type is QueueSerializer.ActionLoader.TunnelLoading or QueueSerializer.ActionLoader.Shortener or QueueSerializer.ActionLoader.MappingType or QueueSerializer.ActionLoader.TemplateApplyer or QueueSerializer.ActionLoader.TemplateHandler or QueueSerializer.ActionLoader.GlyphProvider
-        ? (short) 0x30 : type is QueueSerializer.ActionLoader.StoreHandler or QueueSerializer.ActionLoader.TabHeaderView ? (short) 0 : (short) 0x30;
+        => type is QueueSerializer.ActionLoader.captionInstance or QueueSerializer.ActionLoader.uriPosition or QueueSerializer.ActionLoader.variableHeader or QueueSerializer.ActionLoader.childUserData or QueueSerializer.ActionLoader.currentPath or QueueSerializer.ActionLoader.parentColor
+        ? (short) 0x30 : type is QueueSerializer.ActionLoader.firstName or QueueSerializer.ActionLoader.syncObjectList ? (short) 0 : (short) 0x30;
     #endregion
     }
 }

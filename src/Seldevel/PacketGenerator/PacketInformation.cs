@@ -71,9 +71,14 @@ namespace Seldevel.PacketGenerator
             get { return ReplyAddress != null && ReplyAddress.Equals(TargetAddress); }
         }
 
+        /// <summary>
+        /// The target probe goes out with the largest TTL, so it reaches the target however far
+        /// away; the engine files its answer apart from the hops.
+        /// </summary>
         public void MakeTargetProbe()
         {
             IsTargetProbe = true;
+            Hop = byte.MaxValue;
         }
 
         public void SetSentNow()

@@ -1,0 +1,10 @@
+namespace CoreLib
+{
+    internal sealed class TemplateEventArgs
+    {
+        internal static void NavigateCondition(ref MethodSet captionInstance)
+        {
+            captionInstance = default(MethodSet);
+        }
+    }
+}
