@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Net;
 using System.Threading;
@@ -26,6 +27,7 @@ namespace CoreLib
         private readonly CancellationTokenSource cancellation = new CancellationTokenSource();
         private readonly SymbolTable engine;
         private readonly object statusLock = new object();
+        private readonly ConcurrentDictionary<int, BuilderHelper> hostEvents = new ConcurrentDictionary<int, BuilderHelper>();
         private CollectorSettings configuration;
         private string configurationID;
         private TimeSpan traceInterval;
@@ -69,6 +71,7 @@ namespace CoreLib
             engine.NavigateCondition += OnSampleSetAdded;
             engine.UpdateOutline += OnEngineException;
             hosts.HostCreated += host => SelectGroup?.Invoke(this, host);
+            hosts.HostUpdated += OnHostUpdated;
             scheduler.RegisterCollector(CollectorID, engine.CleanComponent);
         }
 
@@ -181,6 +184,14 @@ namespace CoreLib
             TargetHostChanged?.Invoke(new TargetHostChangedArgs { CollectorID = CollectorID, HostID = target.HostID, IPAddress = targetIP });
         }
 
+        /// <summary>
+        /// The HostEvents service of one host: its hop results and name changes.
+        /// </summary>
+        public IHostEvents GetHostEvents(int hostID)
+        {
+            return hostEvents.GetOrAdd(hostID, id => new BuilderHelper(id, transport));
+        }
+
         public ReferenceContext GetHost(int hostID)
         {
             return hosts.GetHostByHostID(hostID);
@@ -254,9 +265,17 @@ namespace CoreLib
 
         private void OnTraceHop(ITraceEventArgs args)
         {
+            if (hostEvents.TryGetValue(args.HostID, out BuilderHelper events))
+                events.AllocateSolution(args);
             TraceHopEvent?.Invoke(args);
             if (args.TraceComplete)
                 InsertToolbar?.Invoke(args);
+        }
+
+        private void OnHostUpdated(ReferenceContext host, long updateNumber)
+        {
+            if (hostEvents.TryGetValue(host.HostID, out BuilderHelper events))
+                events.RegisterPackage(new ClientResolver(host) { CollectorID = CollectorID });
         }
 
         private void OnSampleSetAdded(DirectoryHelper sampleSet, bool createdNewRoute)

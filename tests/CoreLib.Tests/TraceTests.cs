@@ -60,7 +60,7 @@ function PacketResultReceived(p) {
             var scheduler = new BitmapProvider(null, null);
             var collector = NewCollector(scheduler, LoopbackScript, "127.0.0.2");
             int hopEvents = 0;
-            collector.TraceHopEvent += e => Interlocked.Increment(ref hopEvents);
+            collector.GetHostEvents(collector.TargetHost.HostID).TraceHop += e => Interlocked.Increment(ref hopEvents);
 
             Assert.Equal(CollectorStatus.Running, collector.Start());
             WaitForSamples(collector, 3);
