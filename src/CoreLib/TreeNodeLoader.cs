@@ -1082,9 +1082,9 @@ namespace CoreLib
             // and only the server call below runs.
             CollectorStatus status = collector?.GetStatus() ?? CollectorStatus.Closed;
             
-            // Close is called only for collectors that are neither Closed nor NotInitialized, so
+            // Close is called only for collectors that are neither Closed nor Uninitialized, so
             // an already closed or never started collector is not closed a second time.
-            if (collector != null && status != CollectorStatus.Closed && status != CollectorStatus.NotInitialized)
+            if (collector != null && status != CollectorStatus.Closed && status != CollectorStatus.Uninitialized)
             {
                 collector.Close(false);
             }
@@ -1124,7 +1124,7 @@ namespace CoreLib
                 // skipped.
                 CollectorStatus status = col?.GetStatus() ?? CollectorStatus.Closed;
 
-                if (status != CollectorStatus.Closed && status != CollectorStatus.NotInitialized)
+                if (status != CollectorStatus.Closed && status != CollectorStatus.Uninitialized)
                 {
                     // Close(true) is used here, unlike the single-collector path. Per the summary,
                     // this waits for each collector to acknowledge its shutdown, so the loop can

@@ -13,9 +13,10 @@ namespace CoreLib
     /// <summary>
     /// The server collector: one per traced target. It owns the trace engine (SymbolTable), the
     /// hosts, routes, samples and comments of its session, and its start/pause/close state.
-    /// The code also calls it TraceCollector and CollectorInvoker.
+    /// The code also calls it TraceCollector and CollectorInvoker. It is served to clients under
+    /// its collector ID, which CollectorProxy reads as its contract ID.
     /// </summary>
-    public class ViewInvoker
+    public class ViewInvoker : RemotableService
     {
         private readonly Func<string, CollectorSettings> getConfiguration;
         private readonly BitmapProvider scheduler;
@@ -56,12 +57,12 @@ namespace CoreLib
         /// probe scheduler shared by all collectors.
         /// </summary>
         public ViewInvoker(Func<string, CollectorSettings> getConfiguration, BitmapProvider scheduler, IServerTransport transport, CollectorMode mode, string sessionID, long hubSessionID)
+            : base(transport, Guid.NewGuid().ToString(), true)
         {
             this.getConfiguration = getConfiguration;
             this.scheduler = scheduler;
             this.transport = transport;
             axq = mode;
-            CollectorID = Guid.NewGuid().ToString();
             SessionID = string.IsNullOrEmpty(sessionID) ? Guid.NewGuid().ToString() : sessionID;
             HubSessionID = hubSessionID;
 
@@ -75,7 +76,10 @@ namespace CoreLib
             scheduler.RegisterCollector(CollectorID, engine.CleanComponent);
         }
 
-        public string CollectorID { get; private set; }
+        public string CollectorID
+        {
+            get { return ContractID; }
+        }
         public string SessionID { get; private set; }
         public long HubSessionID { get; private set; }
         public CollectorMode axq { get; private set; }
@@ -247,6 +251,7 @@ namespace CoreLib
             scheduler.UnregisterCollector(CollectorID);
             cancellation.Cancel();
             RaiseStatus(CollectorAction.Closed, false);
+            Dispose();
             return status;
         }
 
