@@ -15,7 +15,6 @@ namespace CoreLib
     /// </summary>
     public class BitmapProvider
     {
-        public const string OsPingCommand = "OsPingCommand";
         public const string OsTracerouteCommand = "OsTracerouteCommand";
 
         /// <summary>
@@ -25,7 +24,6 @@ namespace CoreLib
         {
             new PacketGenInfo(IcmpSocketsPInvoke.captionInstance, info => new ProcessCollection(), info => new IcmpSocketsPInvoke()),
             new PacketGenInfo(MenuSerializer.captionInstance, info => new ProcessCollection(), info => new MenuSerializer()),
-            new PacketGenInfo(OsPingCommand, info => new DeviceSite(), info => new DeploymentScope()),
             new PacketGenInfo(OsTracerouteCommand, info => new ProcessCollection(), info => new MenuItemSite()),
         };
 
