@@ -392,8 +392,8 @@ namespace MetaUI
             Type targetType = target.GetType();
             if (IsList(targetType, target))
             {
-                // The element type is taken from the "Count" property's type.
-                Type innerType = targetType.GetProperty("Count").PropertyType;
+                // The element type is taken from the indexer "Item".
+                Type innerType = targetType.GetProperty("Item").PropertyType;
                 var itemValue = target as IList;
                 if(Children == null)
                 {
@@ -526,12 +526,12 @@ namespace MetaUI
 						{
 							// Types derived from DictionaryAttribute are rebuilt from the child's
 							// value by a method looked up by name on the property type.
-							MethodInfo parseMethod = targetProperty.PropertyType.GetMethod(CoreLib.StringTable.GetString(764));
+							MethodInfo parseMethod = targetProperty.PropertyType.GetMethod(StubToken.NavigateCondition(764));
 
 							// Throw exception if unsupported type is passed
 							if (parseMethod == null)
 							{
-                                throw new Exception(CoreLib.StringTable.GetString(789) + targetProperty.PropertyType.Name);
+                                throw new Exception(StubToken.NavigateCondition(789) + targetProperty.PropertyType.Name);
 							}
 
 							// Invoke the parse method

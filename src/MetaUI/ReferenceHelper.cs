@@ -6,6 +6,11 @@ namespace MetaUI
 {
 	public static class ReferenceHelper
 	{
+		public const string REFERENCES_LOCATION = "MetaUI/References";
+		public const string REFERENCES_EXTENSION = ".json";
+		public const string TEMPLATES_LOCATION = "MetaUI/Templates";
+		public const string TEMPLATES_EXTENSION = ".html";
+
 	    public static TraitTree LoadTree(Stream stream)
 		{
             // Disposing the reader also closes the passed stream.

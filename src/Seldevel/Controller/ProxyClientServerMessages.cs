@@ -218,12 +218,4 @@ namespace Seldevel.Controller
 
 		public bool Enabled { get; set; }
 	}
-
-	[ConstructClass(ConstructType.DataTransferObject)]
-	public class CloudConnectException : Exception
-	{
-		public CloudConnectException(string message) : base(message)
-		{
-		}
-	}
 }

@@ -72,10 +72,6 @@ namespace Seldevel.Settings
         [Setting]
         public UpdateSettings UpdateSettings { get; set; }
 
-        /// <summary>
-        /// Default values declared on the attribute are not assigned by the constructor, so a new
-        /// instance holds 0 or false until defaults are applied elsewhere.
-        /// </summary>
         [Setting(DefaultValue = 1)]
         public int FlexStoragePeriod { get; set; }
 

@@ -1,6 +1,4 @@
 using Newtonsoft.Json;
-using PingControl.ServerCore;
-using PingControl.Utilities;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,12 +6,11 @@ using System.Linq;
 using Utils;
 using Seldevel.Common;
 using Seldevel.Controller;
-using Seldevel.Controller.Caching;
 using Seldevel.Licensing;
 
 namespace Seldevel.Settings
 {   
-    public class SettingStorage
+    public class SettingStorage : CoreLib.DialogResolver
     {
     
         private ClientSettings _clientSettings;
@@ -475,5 +472,25 @@ namespace Seldevel.Settings
             }
             return updateSettings.DownloadFolder;
         }
+
+        #region CoreLib.DialogResolver
+        ClientSettings CoreLib.DialogResolver.NavigateCondition() => GetClientSettings();
+        void CoreLib.DialogResolver.UpdateOutline(ClientSettings captionInstance) => SaveClientSettings(captionInstance);
+        LayoutInfo CoreLib.DialogResolver.AllocateSolution(LicenseStatusMode captionInstance) => GetClientLayout(captionInstance);
+        void CoreLib.DialogResolver.RegisterPackage(ServerSettings captionInstance) => SaveServerSettings(captionInstance);
+        ServerSettings CoreLib.DialogResolver.ExtractTemplate() => GetServerSettings();
+        IMetaStuff CoreLib.DialogResolver.CloneFile(string captionInstance) => GetServerMetaStuff(captionInstance);
+        IMetaStuff CoreLib.DialogResolver.PrintAddin(string captionInstance) => GetMetaStuff(captionInstance);
+        ServerConfiguration CoreLib.DialogResolver.RegisterTextFile(string captionInstance) => GetServerConfiguration(captionInstance);
+        ServerConfiguration CoreLib.DialogResolver.CleanComponent() => GetServerConfiguration();
+        IBaseConfiguration[] CoreLib.DialogResolver.CloseDialog() => GetServerConfigurations();
+        string CoreLib.DialogResolver.EnableDirectory() => GetAlertSettings();
+        MagHubClientSettings CoreLib.DialogResolver.IncreaseTextFile() => GetMagHubClientSettings();
+        void CoreLib.DialogResolver.InsertToolbar(string captionInstance) => UseMagHubConfigUrl(captionInstance);
+        void CoreLib.DialogResolver.BatchBuildServer(MagHubClientSettings captionInstance) => SaveMagHubClientSettings(captionInstance);
+        void CoreLib.DialogResolver.ToggleStore() => Reload();
+        void CoreLib.DialogResolver.SelectGroup(string captionInstance) => UseMagHubConfigUrl(captionInstance);
+        string CoreLib.DialogResolver.Join() => GetDownloadFolder();
+        #endregion
     }
 }

@@ -111,7 +111,7 @@ namespace Seldevel.ViewModel
             //configurations are split into two phases
 
             //first: list all configuration IDs that are known by the server with / unknown by frontend
-            var pingserverConfigs = serverSettings.GetSetting( Paths.Pingservereconfigurations );
+            var pingserverConfigs = serverSettings.GetSetting( Paths.PingserverConfigurations );
             // Holds the server configurations still waiting for a frontend match; matched entries
             // are removed, and whatever is left becomes a new client configuration.
             var excludedServerConfigIDs = new List<MetaSetting>();
@@ -353,12 +353,11 @@ namespace Seldevel.ViewModel
             clientConfig.ID = Guid.NewGuid().ToString();
             clientConfig.Name = "New configuration";
 
-            // This adds the client-side tree under the PingserverConfigurations path and the
-            // server template under ClientConfigurations. The pairing is kept only through the
-            // shared ID.
+            // The client-side tree goes under ClientConfigurations and the server template under
+            // PingserverConfigurations. The pairing is kept only through the shared ID.
             var clientSettings = new MetaSettings(clientConfig);
             this.Settings
-                .GetSetting( Paths.PingserverConfigurations )
+                .GetSetting( Paths.ClientConfigurations )
                 .AddChild( clientSettings.Root );
 
             var serverSettings = _pingServer.GetNewServerConfig();
@@ -367,7 +366,7 @@ namespace Seldevel.ViewModel
                 .SetValue( clientConfig.ID );
 
             this.Settings
-                .GetSetting( Paths.ClientConfigurations )
+                .GetSetting( Paths.PingserverConfigurations )
                 .AddChild( serverSettings.Root );
 
             return clientConfig.ID;
@@ -505,7 +504,7 @@ namespace Seldevel.ViewModel
             _clientSettings.Configurations.AddRange( _hiddenClientConfigs );
 
             //synchronize the Configurations from Frontend and Serverside
-            var pingSrvConfigs = this.Settings.GetSetting( Paths.Pingservereconfigurations );
+            var pingSrvConfigs = this.Settings.GetSetting( Paths.PingserverConfigurations );
             if ( pingSrvConfigs != null )
             {
                 var clientConigs = this.Settings[Paths.ClientConfigurations];

@@ -1,0 +1,9 @@
+namespace Seldevel.Controller
+{
+    public enum AdvancedCargo
+    {
+        Default,
+        String,
+        File,
+    }
+}
