@@ -540,8 +540,10 @@ namespace Seldevel.ViewModel
                 // Without it, nothing at all is persisted.
                 _storage.SaveClientSettings( _clientSettings );
 
+                // The ping server rebuilds a whole ServerSettings from the tree it gets, so it is
+                // sent the server section that holds the configuration list.
                 var serverConfigs = new MetaSettings();
-                serverConfigs.Root = pingSrvConfigs;
+                serverConfigs.Root = pingSrvConfigs.Parent;
                 _pingServer.SaveMetaSettings( serverConfigs );
             }
         }
