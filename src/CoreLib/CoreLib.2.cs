@@ -326,64 +326,6 @@ namespace CoreLib
     public delegate void TraceScheduledHandler(TimeSpan interhopDelay, bool isStartTrace, DateTime forcePausedTreshold);
 }
 
-namespace MetaUI
-{
-    public enum DisplayFormat
-    {
-        NotSpecified,
-        Milliseconds,
-        DisplayTime
-    }
-
-    /// <summary>
-    /// This interface declares GetEnumerator without implementing IEnumerable. foreach still works
-    /// through the pattern-based lookup, but LINQ and other APIs that take IEnumerable do not
-    /// accept it directly.
-    /// </summary>
-    public interface ISettingCollection
-    {
-        string ElementName { get; }
-        void Clear();
-        void Insert(object item);
-        object CreateElement();
-        System.Collections.IEnumerator GetEnumerator();
-    }
-
-    /// <summary>
-    /// OptIn is 0 and is therefore what an unset value means.
-    /// </summary>
-    public enum MemberInclusion : int
-    {
-        OptIn = 0,
-        OptOut = 1
-    }
-
-    /// <summary>
-    /// Only None has a fixed value. Every later member's number comes from its position, so
-    /// inserting a type in the middle renumbers all the types that follow.
-    /// </summary>
-    public enum MetaSettingType
-    {
-        None,
-        String,
-        Bool,
-        Int16,
-        Int32,
-        Int64,
-        UInt16,
-        UInt32,
-        UInt64,
-        Float,
-        Double,
-        Decimal,
-        DateTime,
-        Timespan,
-        List
-    }
-
-    public delegate void SettingChangedHandler(MetaSetting setting);
-}
-
 namespace ScreenService
 {
     public interface IScreenService
@@ -546,43 +488,6 @@ namespace Seldevel.Alerts
         ConditionTriggeredState ConditionState { get; set; }
         [Member(10)]
         string ActionDesc { get; set; }
-    }
-}
-
-namespace Seldevel.Common
-{
-    [Contract(1)]
-    public interface IDateTimeRange
-    {
-        [Member(1)]
-        DateTime Start { get; set; }
-        [Member(2)]
-        DateTime End { get; set; }
-    }
-
-    [Contract(1)]
-    public interface ITemporalRange
-    {
-        [Member(1)]
-        TimeSpan Period { get; }
-        [Member(2)]
-        DateTime StartDatime { get; }
-        [Member(3)]
-        DateTime EndDatime { get; }
-    }
-
-    /// <summary>
-    /// NotSpecified is 0 and is therefore the default value. This list differs from Pp2Platform: it
-    /// has no Linux or Web, and the members sit in a different order, so the numeric values do not
-    /// line up between the two enums.
-    /// </summary>
-    public enum ProductOS
-    {
-        NotSpecified,
-        Windows,
-        Mac,
-        iOS,
-        Android
     }
 }
 
@@ -754,12 +659,5 @@ namespace Seldevel.Controller
     {
         Off,
         Auto,
-    }
-
-    public enum AdvancedCargo
-    {
-        Default,
-        String,
-        File,
     }
 }
