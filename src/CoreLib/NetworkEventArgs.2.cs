@@ -31,7 +31,7 @@ namespace CoreLib
         {
             add
             {
-                AspectEventArgs basseAspectEventArgs = bcz;
+                AspectEventArgs basseAspectEventArgs = _aspectEventArgs;
                 AspectEventArgs compareAndswapAspectEventArgs;
                 do
                 {
@@ -39,20 +39,20 @@ namespace CoreLib
                     AspectEventArgs newAspectEventArgs = (AspectEventArgs)Delegate.Combine(compareAndswapAspectEventArgs, value);
                     // CompareExchange returns the value it found, so the loop exits exactly when
                     // that value still equals the snapshot the new list was built from.
-                    basseAspectEventArgs = Interlocked.CompareExchange(ref this.bcz, newAspectEventArgs, compareAndswapAspectEventArgs);
+                    basseAspectEventArgs = Interlocked.CompareExchange(ref this._aspectEventArgs, newAspectEventArgs, compareAndswapAspectEventArgs);
                 } while (basseAspectEventArgs != compareAndswapAspectEventArgs);
             }
             // Remove uses the same compare-and-swap retry; removing a handler that was never added
             // leaves the list unchanged and the loop ends after one pass.
             remove
             {
-                AspectEventArgs basseAspectEventArgs = bcz;
+                AspectEventArgs basseAspectEventArgs = _aspectEventArgs;
                 AspectEventArgs compareAndswapAspectEventArgs;
                 do
                 {
                     compareAndswapAspectEventArgs = basseAspectEventArgs;
                     AspectEventArgs newAspectEventArgs = (AspectEventArgs)Delegate.Remove(compareAndswapAspectEventArgs, value);
-                    basseAspectEventArgs = Interlocked.CompareExchange(ref this.bcz, newAspectEventArgs, compareAndswapAspectEventArgs);
+                    basseAspectEventArgs = Interlocked.CompareExchange(ref this._aspectEventArgs, newAspectEventArgs, compareAndswapAspectEventArgs);
                 } while (basseAspectEventArgs != compareAndswapAspectEventArgs);
             }
         }
@@ -60,24 +60,24 @@ namespace CoreLib
         {
             add
             {
-                ActionService basseActionService = bda;
+                ActionService basseActionService = _actionService;
                 ActionService compareAndswapActionService;
                 do
                 {
                     compareAndswapActionService = basseActionService;
                     ActionService newActionService = (ActionService)Delegate.Combine(compareAndswapActionService, value);
-                    basseActionService = Interlocked.CompareExchange(ref this.bda, newActionService, compareAndswapActionService);
+                    basseActionService = Interlocked.CompareExchange(ref this._actionService, newActionService, compareAndswapActionService);
                 } while (basseActionService != compareAndswapActionService);
             }
             remove
             {
-                ActionService basseActionService = bda;
+                ActionService basseActionService = _actionService;
                 ActionService compareAndswapActionService;
                 do
                 {
                     compareAndswapActionService = basseActionService;
                     ActionService newActionService = (ActionService)Delegate.Remove(compareAndswapActionService, value);
-                    basseActionService = Interlocked.CompareExchange(ref this.bda, newActionService, compareAndswapActionService);
+                    basseActionService = Interlocked.CompareExchange(ref this._actionService, newActionService, compareAndswapActionService);
                 } while (basseActionService != compareAndswapActionService);
             }
         }
@@ -85,24 +85,24 @@ namespace CoreLib
         {
             add
             {
-                TreeNodeResolver basseTreeNodeResolver = bdb;
+                TreeNodeResolver basseTreeNodeResolver = _treeNodeResolver;
                 TreeNodeResolver compareAndswapTreeNodeResolver;
                 do
                 {
                     compareAndswapTreeNodeResolver = basseTreeNodeResolver;
                     TreeNodeResolver newTreeNodeResolver = (TreeNodeResolver)Delegate.Combine(compareAndswapTreeNodeResolver, value);
-                    basseTreeNodeResolver = Interlocked.CompareExchange(ref this.bdb, newTreeNodeResolver, compareAndswapTreeNodeResolver);
+                    basseTreeNodeResolver = Interlocked.CompareExchange(ref this._treeNodeResolver, newTreeNodeResolver, compareAndswapTreeNodeResolver);
                 } while (basseTreeNodeResolver != compareAndswapTreeNodeResolver);
             }
             remove
             {
-                TreeNodeResolver basseTreeNodeResolver = bdb;
+                TreeNodeResolver basseTreeNodeResolver = _treeNodeResolver;
                 TreeNodeResolver compareAndswapTreeNodeResolver;
                 do
                 {
                     compareAndswapTreeNodeResolver = basseTreeNodeResolver;
                     TreeNodeResolver newTreeNodeResolver = (TreeNodeResolver)Delegate.Remove(compareAndswapTreeNodeResolver, value);
-                    basseTreeNodeResolver = Interlocked.CompareExchange(ref this.bdb, newTreeNodeResolver, compareAndswapTreeNodeResolver);
+                    basseTreeNodeResolver = Interlocked.CompareExchange(ref this._treeNodeResolver, newTreeNodeResolver, compareAndswapTreeNodeResolver);
                 } while (basseTreeNodeResolver != compareAndswapTreeNodeResolver);
             }
         }
@@ -110,24 +110,24 @@ namespace CoreLib
         {
             add
             {
-                OptionsTree basseOptionsTree = bdc;
+                OptionsTree basseOptionsTree = _optionsTree;
                 OptionsTree compareAndswapOptionsTree;
                 do
                 {
                     compareAndswapOptionsTree = basseOptionsTree;
                     OptionsTree newOptionsTree = (OptionsTree)Delegate.Combine(compareAndswapOptionsTree, value);
-                    basseOptionsTree = Interlocked.CompareExchange(ref this.bdc, newOptionsTree, compareAndswapOptionsTree);
+                    basseOptionsTree = Interlocked.CompareExchange(ref this._optionsTree, newOptionsTree, compareAndswapOptionsTree);
                 } while (basseOptionsTree != compareAndswapOptionsTree);
             }
             remove
             {
-                OptionsTree basseOptionsTree = bdc;
+                OptionsTree basseOptionsTree = _optionsTree;
                 OptionsTree compareAndswapOptionsTree;
                 do
                 {
                     compareAndswapOptionsTree = basseOptionsTree;
                     OptionsTree newOptionsTree = (OptionsTree)Delegate.Remove(compareAndswapOptionsTree, value);
-                    basseOptionsTree = Interlocked.CompareExchange(ref this.bdc, newOptionsTree, compareAndswapOptionsTree);
+                    basseOptionsTree = Interlocked.CompareExchange(ref this._optionsTree, newOptionsTree, compareAndswapOptionsTree);
                 } while (basseOptionsTree != compareAndswapOptionsTree);
             }
         }
@@ -135,24 +135,24 @@ namespace CoreLib
         {
             add
             {
-                ActivityDictionary basseActivityDictionary = bdd;
+                ActivityDictionary basseActivityDictionary = _activityDictionary;
                 ActivityDictionary compareAndswapActivityDictionary;
                 do
                 {
                     compareAndswapActivityDictionary = basseActivityDictionary;
                     ActivityDictionary newActivityDictionary = (ActivityDictionary)Delegate.Combine(compareAndswapActivityDictionary, value);
-                    basseActivityDictionary = Interlocked.CompareExchange(ref this.bdd, newActivityDictionary, compareAndswapActivityDictionary);
+                    basseActivityDictionary = Interlocked.CompareExchange(ref this._activityDictionary, newActivityDictionary, compareAndswapActivityDictionary);
                 } while (basseActivityDictionary != compareAndswapActivityDictionary);
             }
             remove
             {
-                ActivityDictionary basseActivityDictionary = bdd;
+                ActivityDictionary basseActivityDictionary = _activityDictionary;
                 ActivityDictionary compareAndswapActivityDictionary;
                 do
                 {
                     compareAndswapActivityDictionary = basseActivityDictionary;
                     ActivityDictionary newActivityDictionary = (ActivityDictionary)Delegate.Remove(compareAndswapActivityDictionary, value);
-                    basseActivityDictionary = Interlocked.CompareExchange(ref this.bdd, newActivityDictionary, compareAndswapActivityDictionary);
+                    basseActivityDictionary = Interlocked.CompareExchange(ref this._activityDictionary, newActivityDictionary, compareAndswapActivityDictionary);
                 } while (basseActivityDictionary != compareAndswapActivityDictionary);
             }
         }
@@ -163,47 +163,47 @@ namespace CoreLib
         {
             get
             {
-                return bde;
+                return _sharedSettings;
             }
             private set
             {
-                bde = value;
+                _sharedSettings = value;
             }
         }
         public ResourceFactory DnsResolver
         {
             get
             {
-                return bdf;
+                return _resourceFactory;
             }
             set
             {
-                bdf = value;
+                _resourceFactory = value;
             }
         }
         public ActionCollection SetExceptionBundleSystemStates
         {
             get
             {
-                return bdg;
+                return _actionCollection;
             }
             set
             {
-                bdg = value;
+                _actionCollection = value;
             }
         }
         private void ClearSymbol(Exception captionInstance)
         {
-            if (bci != null)
+            if (HideSymbol != null)
             {
-                bci(captionInstance);
+                HideSymbol(captionInstance);
             }
         }
         private void DeleteActivity(Exception captionInstance)
         {
             // Copy the delegate to a local first so a concurrent unsubscribe between the null
             // check and the call cannot cause a null invocation.
-            Action<Exception> basseBubbleSaveException = bck;
+            Action<Exception> basseBubbleSaveException = UnregisterDrive;
             if (basseBubbleSaveException != null)
             {
                 basseBubbleSaveException(captionInstance);
@@ -216,15 +216,15 @@ namespace CoreLib
         /// </summary>
         protected virtual void NavigateCondition(ITraceEventArgs captionInstance)
         {
-            if (bcd != null)
+            if (BatchBuildServer != null)
             {
-                bcd(captionInstance);
+                BatchBuildServer(captionInstance);
             }
-            // bce is read into a local here, unlike the bcd check above, so the call cannot hit a
+            // ToggleStore is read into a local here, unlike the BatchBuildServer check above, so the call cannot hit a
             // handler removed after the check.
             if (captionInstance.TraceComplete)
             {
-                ReferenceDesigner basseOnTraceComplete = bce;
+                ReferenceDesigner basseOnTraceComplete = ToggleStore;
                 if (basseOnTraceComplete != null)
                 {
                     basseOnTraceComplete(captionInstance);
@@ -233,30 +233,30 @@ namespace CoreLib
         }
         protected virtual void UpdateOutline(INextTraceStartedEventArgs captionInstance)
         {
-            if (bcf != null)
+            if (SelectGroup != null)
             {
-                bcf(captionInstance);
+                SelectGroup(captionInstance);
             }
         }
         protected virtual void AllocateSolution(ITraceEventArgs captionInstance)
         {
-            if (bce != null)
+            if (ToggleStore != null)
             {
-                bce(captionInstance);
+                ToggleStore(captionInstance);
             }
         }
         protected ConcurrentDictionary<string, ViewInvoker> Collectors
         {
             get
             {
-                return bdh;
+                return _collectors;
             }
             private set
             {
-                bdh = value;
+                _collectors = value;
             }
         }
-        public SolutionConverter StatDefs => bdj;
+        public SolutionConverter StatDefs => _solutionConverter;
         public string QuoteActivator
         {
             get
@@ -264,14 +264,14 @@ namespace CoreLib
                 return Path.Combine(StubLoader.ProductInfo.AppDataFolder, StubToken.NavigateCondition(89796));
             }
         }
-        public Seldevel.Settings.SettingStorage HideDatabase => bdk;
+        public Seldevel.Settings.SettingStorage HideDatabase => _designLocalSettings;
         public void DisposeToolbar(Func<ToolboxStream> captionInstance)
         {
-            bdm = captionInstance;
+            _getToolboxStream = captionInstance;
         }
         public ICollection<ViewInvoker> PrintMemory()
         {
-            return bdi.Values;
+            return _outputProxyNodes.Values;
         }
         /// <summary>
         /// Resolution order matters: a parseable hub config URL wins; otherwise an exact match
@@ -286,8 +286,8 @@ namespace CoreLib
                 // Settings are stored before the hub clients are refreshed so UpdateMagHubClients
                 // reads the new URL.
                 SettingStorage.UseMagHubConfigUrl(url);
-                bbn.UpdateMagHubClients(true);
-                DirectoryDictionary basseDataStorageMagHubServerConfigurationChanged = bcy;
+                _eventSubscriber.UpdateMagHubClients(true);
+                DirectoryDictionary basseDataStorageMagHubServerConfigurationChanged = MagHubProtocolConfigured;
                 if (basseDataStorageMagHubServerConfigurationChanged != null)
                 {
                     basseDataStorageMagHubServerConfigurationChanged(new MaghubProtocolConfiguredArgs
@@ -309,12 +309,12 @@ namespace CoreLib
                 }
                 // The task runs without being awaited; failures are routed to DeployGroup instead
                 // of the caller.
-                SolutionEditorBitmapScope.UpdateOutline(this.EnableCloudConnectBeta(url), new Action<Exception>(DeployGroup));
+                SolutionEditorBitmapScope.UpdateOutline(this.ActivateMagneto(url), new Action<Exception>(ExtractToolbox));
                 return;
             }
             if (url.StartsWith(StubToken.NavigateCondition(8785)))
             {
-                SolutionEditorBitmapScope.UpdateOutline(this.GenerateStub(url), new Action<Exception>(HideAddin));
+                SolutionEditorBitmapScope.UpdateOutline(this.EnableCloudConnectFromLicense(url), new Action<Exception>(ShowRegistry));
                 return;
             }
         }
@@ -360,7 +360,7 @@ namespace CoreLib
         }
         public byte[] GetMasterDataFileCopy()
         {
-            return bbm.MasterStorage.ExportData();
+            return snippet.MasterStorage.ExportData();
         }
         private void ReplaceStub(string captionInstance)
         {
@@ -391,7 +391,7 @@ namespace CoreLib
         }
         private void SearchPane(string captionInstance, SessionPersistenceUpdateType uriPosition)
         {
-            MenuList basseSessionPersistenceUpdate = bcm;
+            MenuList basseSessionPersistenceUpdate = SessionPersistenceUpdated;
             if (basseSessionPersistenceUpdate != null)
             {
                 basseSessionPersistenceUpdate(new SessionPersistenceUpdateArgs
@@ -437,7 +437,7 @@ namespace CoreLib
         /// </summary>
         private ViewInvoker ShowStore(CollectorMode captionInstance, string uriPosition = null, long variableHeader = 0L, string childUserData = null, string firstName = null, long syncObjectList = 0L)
         {
-            ViewInvoker bbeViewInvoker = new ViewInvoker(this, bbo, base.Transport, captionInstance, uriPosition, variableHeader);
+            ViewInvoker bbeViewInvoker = new ViewInvoker(this, _imageProvider, base.Transport, captionInstance, uriPosition, variableHeader);
             bbeViewInvoker.TraceInterval = DefaultTraceInterval;
             bbeViewInvoker.SetConfiguration(DefaultConfigurationID);
             bbeViewInvoker.BatchBuildServer += UncheckDialog;
@@ -450,11 +450,11 @@ namespace CoreLib
             bbeViewInvoker.TraceIntervalChanged += QuoteTemplate;
             bbeViewInvoker.FinalHopOnlyChanged += TestFile;
             bbeViewInvoker.ToggleStore += FormatCondition;
-            // Sentinel collectors go to bdi, all others to Collectors. TryAdd silently keeps the
+            // Sentinel collectors go to _outputProxyNodes, all others to Collectors. TryAdd silently keeps the
             // existing entry on a duplicate CollectorID.
             if (captionInstance == CollectorMode.Sentinel)
             {
-                bdi.TryAdd(bbeViewInvoker.CollectorID, bbeViewInvoker);
+                _outputProxyNodes.TryAdd(bbeViewInvoker.CollectorID, bbeViewInvoker);
             }
             else
             {
@@ -469,7 +469,7 @@ namespace CoreLib
             {
                 bbeViewInvoker.Entities.Routes.RegisterPackage(0L);
             }
-            Action<ViewInvoker> basseCollectorCreated = bcl;
+            Action<ViewInvoker> basseCollectorCreated = FindNode;
             if (basseCollectorCreated != null)
             {
                 basseCollectorCreated(bbeViewInvoker);
@@ -489,7 +489,7 @@ namespace CoreLib
                 bbeViewInvoker.SentinelID = firstName;
                 bbeViewInvoker.HubSentinelID = syncObjectList;
                 bbeViewInvoker.MagnetoID = childUserData;
-                bbn.SetupCollectorAsMagneto(bbeViewInvoker);
+                _eventSubscriber.SetupCollectorAsMagneto(bbeViewInvoker);
             }
             else if (captionInstance == CollectorMode.Sentinel)
             {
@@ -499,7 +499,7 @@ namespace CoreLib
                 }
                 bbeViewInvoker.SentinelID = firstName;
                 bbeViewInvoker.HubSentinelID = syncObjectList;
-                bbn.SetupCollectorAsSentinel(bbeViewInvoker);
+                _eventSubscriber.SetupCollectorAsSentinel(bbeViewInvoker);
             }
             return bbeViewInvoker;
         }
@@ -548,7 +548,7 @@ namespace CoreLib
             }
             catch (Exception basseException_)
             {
-                bci(basseException_);
+                HideSymbol(basseException_);
             }
         }
         public int CollectorCount()
@@ -571,17 +571,17 @@ namespace CoreLib
         }
         /// <summary>
         /// Writes the collector's current state to squad storage. Non-sentinel collectors are
-        /// skipped while bbr is unset; sentinel ones always use bbs, so bbs must be set before any
+        /// skipped while _pluginManager is unset; sentinel ones always use _solutionManager, so _solutionManager must be set before any
         /// sentinel collector saves.
         /// </summary>
         private void ListToolbox(ViewInvoker captionInstance)
         {
-            if (captionInstance.axq != CollectorMode.Sentinel && bbr == null)
+            if (captionInstance.axq != CollectorMode.Sentinel && _pluginManager == null)
             {
                 return;
             }
-            // The squad DB ID comes from bbs for sentinel collectors and from bbr for all others.
-            int num = (captionInstance.axq != CollectorMode.Sentinel) ? bbr.DbID : bbs.DbID;
+            // The squad DB ID comes from _solutionManager for sentinel collectors and from _pluginManager for all others.
+            int num = (captionInstance.axq != CollectorMode.Sentinel) ? _pluginManager.DbID : _solutionManager.DbID;
             SquadSession blackberrySquadSession = new SquadSession
             {
                 ConfigID = (captionInstance.ConfigurationID ?? Guid.Empty.ToString()),
@@ -594,7 +594,7 @@ namespace CoreLib
             {
                 blackberrySquadSession.RunningState = 2;
             }
-            bbm.MasterStorage.SquadStorage.CloneFile(blackberrySquadSession);
+            snippet.MasterStorage.SquadStorage.CloneFile(blackberrySquadSession);
         }
         public ICollector GetCollectorByID(string collectorID)
         {
@@ -658,7 +658,7 @@ namespace CoreLib
             }
             if (IsPersistenceInitialized())
             {
-                ActionStack traceSession = bbm.AllocateSolution(bbeViewInvoker.SessionID, captionInstance, activeNames, parentSyncObject, propStoreList, currentPath, parentColor, !bbeViewInvoker.IsTracingFullRoute);
+                ActionStack traceSession = snippet.AllocateSolution(bbeViewInvoker.SessionID, captionInstance, activeNames, parentSyncObject, propStoreList, currentPath, parentColor, !bbeViewInvoker.IsTracingFullRoute);
                 // The original target is the description up to its first space; with no space the
                 // whole description is used.
                 traceSession.OriginalTarget = captionInstance.Split(new char[] { ' ' }, 2).FirstOrDefault();
@@ -700,7 +700,7 @@ namespace CoreLib
             // same collector.
             if (parentColor != CollectorMode.Sentinel)
             {
-                TreeNodeHelper treeNodeHelper = bbq;
+                TreeNodeHelper treeNodeHelper = beansEditor;
                 if (treeNodeHelper != null)
                 {
                     treeNodeHelper.RegisterPackage(bbeViewInvoker, bbeViewInvoker.IncreaseTextFile, 0);
@@ -730,19 +730,19 @@ namespace CoreLib
             }
             // Both dictionaries are searched; a session that is already live is returned as is,
             // without reloading.
-            foreach (KeyValuePair<string, ViewInvoker> bbeKeyValuePairStringBbe in Collectors.Concat(bdi))
+            foreach (KeyValuePair<string, ViewInvoker> bbeKeyValuePairStringBbe in Collectors.Concat(_outputProxyNodes))
             {
                 if (string.Equals(bbeKeyValuePairStringBbe.Value.SessionID, captionInstance))
                 {
                     return bbeKeyValuePairStringBbe.Value;
                 }
             }
-            ActionStack blackberrySession = bbm.UpdateOutline(captionInstance, false);
+            ActionStack blackberrySession = snippet.UpdateOutline(captionInstance, false);
             if (blackberrySession != null)
             {
                 if (blackberrySession.CollectorMode == CollectorMode.Sentinel)
                 {
-                    SentinelClient sentinelClient = bbn?.SentinelClient;
+                    SentinelClient sentinelClient = _eventSubscriber?.SentinelClient;
                     string localSentinelID = sentinelClient == null ? ProjectInfo.captionInstance : sentinelClient.SentinelUniqueID;
                     // A stored sentinel or magneto session owned by a different local identity is
                     // not loaded here and yields null. With no client, ProjectInfo.captionInstance
@@ -754,7 +754,7 @@ namespace CoreLib
                 }
                 if (blackberrySession.CollectorMode == CollectorMode.Magneto)
                 {
-                    MagnetoClient magnetoClient = bbn?.MagnetoClient;
+                    MagnetoClient magnetoClient = _eventSubscriber?.MagnetoClient;
                     string localMagnetoID = magnetoClient == null ? ProjectInfo.captionInstance : magnetoClient.MagnetoUniqueID;
                     if (DeploymentToken.NavigateCondition(blackberrySession.MagnetoID, localMagnetoID))
                     {
@@ -771,19 +771,19 @@ namespace CoreLib
                     ListToolbox(bbeViewInvoker);
                 }
                 // A stored aggregate request is applied when present; otherwise AddResource runs
-                // only when bcc is set.
+                // only when performer is set.
                 GroupEventArgs blackberryAggregateSampleRequest = blackberrySession.AggregateSampleRequests.RegisterPackage(bbeViewInvoker.RegisterPackage.DbID, bbeViewInvoker.UpdateOutline.AggregationBucketSize);
                 if (blackberryAggregateSampleRequest != null)
                 {
                     bbeViewInvoker.ShowStore(blackberryAggregateSampleRequest);
                 }
-                else if (bcc)
+                else if (performer)
                 {
                     AddResource(bbeViewInvoker);
                 }
                 if (blackberrySession.CollectorMode != CollectorMode.Sentinel)
                 {
-                    TreeNodeHelper treeNodeHelper = bbq;
+                    TreeNodeHelper treeNodeHelper = beansEditor;
                     if (treeNodeHelper != null)
                     {
                         treeNodeHelper.RegisterPackage(bbeViewInvoker, bbeViewInvoker.IncreaseTextFile, 0);
@@ -796,10 +796,10 @@ namespace CoreLib
             }
             // No stored session: fall back to a stored target string. If none exists either, the
             // leftover master-storage entry is removed and null is returned.
-            string text = bbm.HideSymbol(captionInstance);
+            string text = snippet.HideSymbol(captionInstance);
             if (string.IsNullOrEmpty(text))
             {
-                bbm.MasterStorage.FlushSession(captionInstance);
+                snippet.MasterStorage.FlushSession(captionInstance);
                 return null;
             }
             string text2 = string.Empty;
@@ -837,16 +837,16 @@ namespace CoreLib
                     // Closed event does not delete twice.
                     if (Collectors.TryRemove(captionInstance.CollectorID, out _))
                     {
-                        if (bbr != null)
+                        if (_pluginManager != null)
                         {
-                            bbm.MasterStorage.SquadStorage.PrintAddin(uriPosition.SessionID, bbr.DbID);
+                            snippet.MasterStorage.SquadStorage.PrintAddin(uriPosition.SessionID, _pluginManager.DbID);
                         }
                     }
                 }
                 else
                 {
-                    bdi.TryRemove(captionInstance.CollectorID, out _);
-                    bbm.MasterStorage.SquadStorage.PrintAddin(uriPosition.SessionID, bbs.DbID);
+                    _outputProxyNodes.TryRemove(captionInstance.CollectorID, out _);
+                    snippet.MasterStorage.SquadStorage.PrintAddin(uriPosition.SessionID, _solutionManager.DbID);
                 }
             }
             else
@@ -856,7 +856,7 @@ namespace CoreLib
             // Status changes of sentinel collectors are never raised to outside subscribers.
             if (uriPosition.axq != CollectorMode.Sentinel)
             {
-                MenuItemConverter basseOnCollectorChanged = bcg;
+                MenuItemConverter basseOnCollectorChanged = CollectionStatusEvent;
                 if (basseOnCollectorChanged != null)
                 {
                     basseOnCollectorChanged(captionInstance);
@@ -866,7 +866,7 @@ namespace CoreLib
         }
         public void StartFlexMigration(bool bEnabled)
         {
-            bbm.Join(bEnabled);
+            snippet.Join(bEnabled);
         }
         public void SaveCsv(string collectorID, Stream csvDataStream, bool wideFormat = false, string dateFormat = "u", ContextHelper focusRange = null)
         {
@@ -879,9 +879,9 @@ namespace CoreLib
             ProgressInfo blackberryProgressInfo = new ProgressInfo(base.Transport);
             // The registry is locked because progress objects can be created from several threads
             // at once.
-            lock (bdn)
+            lock (_notificationProgressInfos)
             {
-                bdn.Add(blackberryProgressInfo.LoaderID, blackberryProgressInfo);
+                _notificationProgressInfos.Add(blackberryProgressInfo.LoaderID, blackberryProgressInfo);
             }
             blackberryProgressInfo.CurrentOperationsCompleted += NavigateCondition;
             // Cancelling the token runs UpdateOutline; it is registered after the object is added

@@ -5,29 +5,18 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Seldevel.Common;
-using Seldevel.Common.Net;
 using Seldevel.Controller;
 using Seldevel.ImportExport;
-using Seldevel.Miscellaneous;
 using Seldevel.Model;
-using Seldevel.Packets.Protocol;
 using Seldevel.Persistence;
-using Seldevel.Portability;
 using Seldevel.Settings;
-using Seldevel.Transport;
-using Remoting = Seldevel.Remoting;
-using Seldevel.Dataflow;
-using Seldevel.Dataflow.Payload;
 using Seldevel.Logging;
 using Logger = Seldevel.Logging.Logger;
 using System.CodeDom;
 using System.Net.Http;
 using MagHubClient;
 using Seldevel.Licensing;
-using Seldevel.Common.Sports;
 using HttpResponseMessage = System.Net.Http.HttpResponseMessage;
-using Seldevel.ImportExport.Shared;
-using Seldevel.Common.Utlis;
 
 namespace CoreLib
 {
@@ -49,10 +38,10 @@ namespace CoreLib
             Seldevel.Model.ProgressInfo localProgress = null;
 
             // A caller-supplied loaderID lets progress go to a tracker the caller already
-            // registered in bdn. Unknown or null IDs fall back to a private tracker.
+            // registered in _notificationProgressInfos. Unknown or null IDs fall back to a private tracker.
             if (loaderID != null)
             {
-                bdn.TryGetValue(loaderID, out localProgress);
+                _notificationProgressInfos.TryGetValue(loaderID, out localProgress);
             }
 
             if (localProgress == null)
@@ -69,9 +58,9 @@ namespace CoreLib
                 // FindNode reports the device tree, a reason string, the recorded target name and
                 // the time range covered by the file. The reason string is then passed to
                 // UpdateOutline to look up the configuration.
-                AssemblyTree device = bbm.FindNode(filePath, out string failureReason, out string targetName, out timeInterval);
+                AssemblyTree device = snippet.FindNode(filePath, out string failureReason, out string targetName, out timeInterval);
 
-                ActionStack configInfo = bbm.UpdateOutline(failureReason, false);
+                ActionStack configInfo = snippet.UpdateOutline(failureReason, false);
                 if (configInfo == null)
                 {
                     return string.Empty; // Cannot find a matcing configuration.
@@ -122,8 +111,8 @@ namespace CoreLib
                 collector.RequiresImportToStart = true;
 
                 collector.Status = CollectorStatus.Paused;
-                // bbq is optional; when it is null the collector is simply not registered there.
-                bbq?.RegisterPackage(collector, collector.IncreaseTextFile, 0);
+                // beansEditor is optional; when it is null the collector is simply not registered there.
+                beansEditor?.RegisterPackage(collector, collector.IncreaseTextFile, 0);
 
                 ListToolbox(collector);
 
@@ -134,11 +123,11 @@ namespace CoreLib
             finally
             {
                 // The progress tracker is released on every exit path, including errors and the
-                // early empty return, but only when bci is set. The release runs as a background
-                // task handed to bci.Invoke.
-                if (bci != null)
+                // early empty return, but only when HideSymbol is set. The release runs as a background
+                // task handed to HideSymbol.Invoke.
+                if (HideSymbol != null)
                 {
-                    Utils.SolutionEditorBitmapScope.UpdateOutline(Task.Run(() => ReleaseProgressAsync(localProgress)), bci.Invoke);
+                    Utils.SolutionEditorBitmapScope.UpdateOutline(Task.Run(() => ReleaseProgressAsync(localProgress)), HideSymbol.Invoke);
                 }
             }
         }
@@ -149,7 +138,7 @@ namespace CoreLib
         public ProgressInfo ClearTreeNode(string loaderID)
         {
             ProgressInfo? progress;
-            bdn.TryGetValue(loaderID, out progress);
+            _notificationProgressInfos.TryGetValue(loaderID, out progress);
             return progress;
         }
 
@@ -164,7 +153,7 @@ namespace CoreLib
 
             if (loaderID != null)
             {
-                bdn.TryGetValue(loaderID, out localProgress);
+                _notificationProgressInfos.TryGetValue(loaderID, out localProgress);
             }
 
             if (localProgress == null)
@@ -185,7 +174,7 @@ namespace CoreLib
 
                     // Load sample set from file & insert to collector.
                     // Won't import to DB.
-                    SolutionSet.EnableDirectory(collector, ms, localProgress, EffectiveMode() == LicenseStatusMode.LicenseExpired ? bbx?.AllocateSolution : String.Empty, numOfSamples);
+                    SolutionSet.EnableDirectory(collector, ms, localProgress, EffectiveMode() == LicenseStatusMode.LicenseExpired ? _resources?.AllocateSolution : String.Empty, numOfSamples);
                 }
 
                 if (string.IsNullOrEmpty(targetDescription))
@@ -210,7 +199,7 @@ namespace CoreLib
                 // keeps the one given by ShowStore.
                 if (IsPersistenceInitialized())
                 {
-                    var configInfo = bbm.AllocateSolution(collector.RegisterTextFile(), targetDescription);
+                    var configInfo = snippet.AllocateSolution(collector.RegisterTextFile(), targetDescription);
                     configInfo.OriginalTarget = collector.RegisterPackage.OriginalTarget;
                     // The ad hoc server setting decides whether the new session is kept or treated
                     // as ad hoc.
@@ -295,7 +284,7 @@ namespace CoreLib
 
                 collector.Status = CollectorStatus.Paused;
 
-                bbq?.RegisterPackage(collector, collector.IncreaseTextFile, 0);
+                beansEditor?.RegisterPackage(collector, collector.IncreaseTextFile, 0);
 
                 localProgress.UpdateProgress(1F, string.Empty);
 
@@ -303,9 +292,9 @@ namespace CoreLib
             }
             finally
             {
-                if (bci != null)
+                if (HideSymbol != null)
                 {
-                    Utils.SolutionEditorBitmapScope.UpdateOutline(Task.Run(() => ReleaseProgressAsync(localProgress)), bci.Invoke);
+                    Utils.SolutionEditorBitmapScope.UpdateOutline(Task.Run(() => ReleaseProgressAsync(localProgress)), HideSymbol.Invoke);
                 }
             }
         }
@@ -332,7 +321,7 @@ namespace CoreLib
         }
 
         /// <summary>
-        /// Looks up the ID in Collectors first, then in bdi. Returns null when neither holds it.
+        /// Looks up the ID in Collectors first, then in _outputProxyNodes. Returns null when neither holds it.
         /// </summary>
         public ViewInvoker AttachConnection(string collectorID)
         {
@@ -340,7 +329,7 @@ namespace CoreLib
             Collectors.TryGetValue(collectorID, out collector);
             if (collector == null)
             {
-                bdi.TryGetValue(collectorID, out collector);
+                _outputProxyNodes.TryGetValue(collectorID, out collector);
             }
 
             return collector;
@@ -363,9 +352,9 @@ namespace CoreLib
                 return;
             }
 
-            if (bdi.ContainsKey(collectorID))
+            if (_outputProxyNodes.ContainsKey(collectorID))
             {
-                CollectorStatus status = bdi[collectorID].Close(false);
+                CollectorStatus status = _outputProxyNodes[collectorID].Close(false);
                 return;
             }
 
@@ -374,7 +363,7 @@ namespace CoreLib
 
         public long GetSampleCountForSession(string sessionID)
         {
-            return bbm.ExtractTemplate(sessionID);
+            return snippet.ExtractTemplate(sessionID);
         }
 
         public ISessionSnapshot[] GetAllStoredSessions()
@@ -393,10 +382,10 @@ namespace CoreLib
             {
                 throw new Exception("Internal Server Error");
             }
-            ISessionSnapshot[] sessions = bbm.RegisterPackage();
+            ISessionSnapshot[] sessions = snippet.RegisterPackage();
             // The dictionary is keyed by session ID, so ToDictionary throws if two live collectors
             // share a session ID.
-            Dictionary<string, ViewInvoker> collReg = Collectors.Values.Concat(bdi.Values).ToDictionary(c => c.RegisterTextFile(), c => c.CloneFile());
+            Dictionary<string, ViewInvoker> collReg = Collectors.Values.Concat(_outputProxyNodes.Values).ToDictionary(c => c.RegisterTextFile(), c => c.CloneFile());
             foreach (ISessionSnapshot session in sessions)
             {
                 // Running and paused collectors map to Active and Pause. Sessions with no live
@@ -428,7 +417,7 @@ namespace CoreLib
 
         public bool HasStoredSessions()
         {
-            return bbm.RegisterTextFile();
+            return snippet.RegisterTextFile();
         }
 
         /// <summary>
@@ -443,7 +432,7 @@ namespace CoreLib
             }
             if (blocking)
             {
-                bbm.CloseDialog(deleteThreshold);
+                snippet.CloseDialog(deleteThreshold);
             }
             else
             {
@@ -453,11 +442,11 @@ namespace CoreLib
 
         public void SearchControl()
         {
-            bbo.Join();
+            _imageProvider.Join();
         }
 
         /// <summary>
-        /// Only collectors in Collectors are checked; the ones in bdi are left out.
+        /// Only collectors in Collectors are checked; the ones in _outputProxyNodes are left out.
         /// </summary>
         public ICollector[] DisableSymbol()
         {
@@ -511,7 +500,7 @@ namespace CoreLib
                 RemoveMemory(collector.CollectorID);
             }
 
-            return bbm.EnableDirectory(sessionID);
+            return snippet.EnableDirectory(sessionID);
         }
 
         public IMetaStuff GetSettingMetaUI(string metaUIType)
@@ -555,13 +544,13 @@ namespace CoreLib
                 }
             }
 
-            if (bch != null)
+            if (SettingsChangedEvent != null)
             {
                 var args = new SettingsChangedEventArgs();
-                bch(args);
+                SettingsChangedEvent(args);
             }
 
-            bbn.UpdateMagHubClients(true);
+            _eventSubscriber.UpdateMagHubClients(true);
 
             bool isFlexEnabled = SettingStorage.GetServerSettings().FlexMigrationEnabled;
             StartFlexMigration(isFlexEnabled);
@@ -583,11 +572,11 @@ namespace CoreLib
 
             // A missing relay client reports Disabled with an empty error message instead of
             // throwing.
-            sentinelConnectionInfo.ConnectionState = bbn?.SentinelClient?.ConnectionState ?? MagHubClientConnectionState.Disabled;
-            sentinelConnectionInfo.LastConnectionErrorMessage = bbn?.SentinelClient?.LastConnectionErrorMessage ?? string.Empty;
-            // The sentinel session count is the number of entries in bdi, while the Magneto count
+            sentinelConnectionInfo.ConnectionState = _eventSubscriber?.SentinelClient?.ConnectionState ?? MagHubClientConnectionState.Disabled;
+            sentinelConnectionInfo.LastConnectionErrorMessage = _eventSubscriber?.SentinelClient?.LastConnectionErrorMessage ?? string.Empty;
+            // The sentinel session count is the number of entries in _outputProxyNodes, while the Magneto count
             // below is the number of cloud-connect collectors in Collectors.
-            sentinelConnectionInfo.OpenSentinelSessions = bdi.Count;
+            sentinelConnectionInfo.OpenSentinelSessions = _outputProxyNodes.Count;
 
             return Task.FromResult<ISentinelConnectionInfo>(sentinelConnectionInfo);
         }
@@ -596,8 +585,8 @@ namespace CoreLib
         {
             var magnetoConnectionInfo = new MagnetoConnectionInfo();
 
-            magnetoConnectionInfo.ConnectionState = bbn?.MagnetoClient?.ConnectionState ?? MagHubClientConnectionState.Disabled;
-            magnetoConnectionInfo.LastConnectionErrorMessage = bbn?.MagnetoClient?.LastConnectionErrorMessage ?? string.Empty;
+            magnetoConnectionInfo.ConnectionState = _eventSubscriber?.MagnetoClient?.ConnectionState ?? MagHubClientConnectionState.Disabled;
+            magnetoConnectionInfo.LastConnectionErrorMessage = _eventSubscriber?.MagnetoClient?.LastConnectionErrorMessage ?? string.Empty;
             magnetoConnectionInfo.OpenMagnetoSessions = Collectors.Count(c => c.Value.IsCloudConnect());
 
             return Task.FromResult<IMagnetoConnectionInfo>(magnetoConnectionInfo);
@@ -615,7 +604,7 @@ namespace CoreLib
             ServerSettings settings = SettingStorage.GetServerSettings();
             Logger.Info($"Updating Cloud Agent with new configuration received from server.");
 
-            // The license is saved and pushed to bbn only when a license is returned for the new
+            // The license is saved and pushed to _eventSubscriber only when a license is returned for the new
             // config. Otherwise the current settings stay as they are.
             var fs = await LicenseCreator.PrintAddin(config);
             if (fs != null)
@@ -623,7 +612,7 @@ namespace CoreLib
                 settings.License.License = fs;
                 SettingStorage.SaveServerSettings(settings);
 
-                bbn.TemplateInfoScope(fs);
+                _eventSubscriber.TemplateInfoScope(fs);
             }
             else
             {
@@ -643,13 +632,13 @@ namespace CoreLib
                 return Task.FromResult(new ISessionSnapshot[0]);
             }
 
-            string? magnetoId = bbn?.MagnetoClient?.MagnetoUniqueID;
+            string? magnetoId = _eventSubscriber?.MagnetoClient?.MagnetoUniqueID;
             if (magnetoId == null)
             {
                 return Task.FromResult(new ISessionSnapshot[0]);
             }
 
-            return Task.FromResult(bbm.PrintAddin(magnetoId).Where(UncheckComponent).ToArray());
+            return Task.FromResult(snippet.PrintAddin(magnetoId).Where(UncheckComponent).ToArray());
         }
 
         public Task<bool> IsMagnetoEnabledAsync()
@@ -682,8 +671,8 @@ namespace CoreLib
             {
                 try
                 {
-                    var sentinels = bbn.SentinelClient.CreateGetSentinelsRequest();
-                    return await sentinels.Send();
+                    var sentinels = _eventSubscriber.SentinelClient.CreateGetSentinelsRequest();
+                    return (await sentinels.Send()).Select(ClientSentinelInfo.FromSentinelInfo);
                 }
                 catch (Exception exception)
                 {
@@ -701,7 +690,7 @@ namespace CoreLib
             {
                 try
                 {
-                    var sentinelCount = bbn.SentinelClient.CreateGetSentinelCountRequest();
+                    var sentinelCount = _eventSubscriber.SentinelClient.CreateGetSentinelCountRequest();
                     return await sentinelCount.Send();
                 }
                 catch (Exception exception)
@@ -720,7 +709,7 @@ namespace CoreLib
             {
                 try
                 {
-                    var startLNDRequest = bbn.SentinelClient.CreateStartSlaveLanDiscoveryRequest(sentinelID, requestGuid, useArp, useSsdp, useSubnetping, useZeroconf);
+                    var startLNDRequest = _eventSubscriber.SentinelClient.CreateStartSlaveLanDiscoveryRequest(sentinelID, requestGuid, useArp, useSsdp, useSubnetping, useZeroconf);
                     // if a sentinel was not found, the request throws a prompt.
                     return await startLNDRequest.Send();
                 }
@@ -741,7 +730,7 @@ namespace CoreLib
         {
             if (SettingStorage.GetServerSettings().CloudServerSettings.IsSentinelClient)
             {
-                var stopLNDRequest = bbn.SentinelClient.CreateStopSlaveLanDiscoveryRequest(sentinelID, requestGuid);
+                var stopLNDRequest = _eventSubscriber.SentinelClient.CreateStopSlaveLanDiscoveryRequest(sentinelID, requestGuid);
                 // if a sentinel was not found, the request throws a prompt.
                 return await stopLNDRequest.Send();
             }
@@ -756,9 +745,9 @@ namespace CoreLib
         {
             if (SettingStorage.GetServerSettings().CloudServerSettings.IsSentinelClient)
             {
-                var sentinel = bbn.SentinelClient.CreateRegisterSentinelRequest(sentinelName);
+                var sentinel = _eventSubscriber.SentinelClient.CreateRegisterSentinelRequest(sentinelName);
                 await sentinel.Send();
-                return sentinel.ClientSentinelInfo;
+                return ClientSentinelInfo.FromSentinelInfo(sentinel.ClientSentinelInfo);
             }
             return null;
         }

@@ -41,7 +41,7 @@ namespace CoreLib
             DateTime LicenseLoader;
             DateTime productOutline;
             // Only the second out value is used to build the session info; the first is discarded.
-            bbm.UnregisterDrive(out LicenseLoader, out productOutline, captionInstance.SessionID);
+            snippet.UnregisterDrive(out LicenseLoader, out productOutline, captionInstance.SessionID);
             return captionInstance.PrintAddin(productOutline);
         }
 
@@ -55,39 +55,39 @@ namespace CoreLib
 
         private bool ExitBitmap(Seldevel.Persistence.ISquad captionInstance)
         {
-            // When bbr is null the comparison is against null, so this returns false for any squad
+            // When _pluginManager is null the comparison is against null, so this returns false for any squad
             // whose Guid is non-null.
-            return captionInstance.Guid == bbr?.Guid;
+            return captionInstance.Guid == _pluginManager?.Guid;
         }
 
         private void ExtractToolbox(Exception captionInstance)
         {
-            bci?.Invoke(captionInstance);
+            HideSymbol?.Invoke(captionInstance);
         }
 
         private void ShowRegistry(Exception captionInstance)
         {
-            bcj?.Invoke(captionInstance);
+            Join?.Invoke(captionInstance);
         }
 
         private void RemoveCondition(IMagnetoClientConnectionChangedArgs captionInstance)
         {
-            bcu?.Invoke(captionInstance);
+            MagnetoClientConnectionChanged?.Invoke(captionInstance);
         }
 
         private void AttachMemory()
         {
-            bcq?.Invoke();
+            MagnetoClientChanged?.Invoke();
         }
 
         private void ClearPath()
         {
-            bcr?.Invoke(new MagnetoConnectionChangedArgs { Connected = true });
+            MagnetoConnectionChanged?.Invoke(new MagnetoConnectionChangedArgs { Connected = true });
         }
 
         private void DeployMenuItem(StreamConnectionResult captionInstance)
         {
-            bcr?.Invoke(new MagnetoConnectionChangedArgs { Connected = false });
+            MagnetoConnectionChanged?.Invoke(new MagnetoConnectionChangedArgs { Connected = false });
         }
 
         private void ShowMemory()
@@ -97,20 +97,20 @@ namespace CoreLib
             {
                 // Blocks until the signal is set, then drains every queued collector before
                 // waiting again, so one signal can cover several enqueues.
-                bds.WaitOne();
+                _currentDrive.WaitOne();
                 while (true)
                 {
                     // The lock is held only while taking the head item; processing runs outside it
                     // so producers are not blocked during aggregation.
-                    lock (bdr)
+                    lock (_currentPreviews)
                     {
                         // An empty queue ends the drain pass and returns to waiting on the signal.
-                        if (bdr.Count == 0)
+                        if (_currentPreviews.Count == 0)
                         {
                             break;
                         }
-                        latest = bdr[0];
-                        bdr.RemoveAt(0);
+                        latest = _currentPreviews[0];
+                        _currentPreviews.RemoveAt(0);
                     }
                     // A null entry in the queue is skipped rather than stopping the worker loop.
                     latest?.ProcessSampleSetAggregation(TemplateOptions.captionInstance);
@@ -146,16 +146,16 @@ namespace CoreLib
 
             // Listeners are told the resulting enablement state whether or not enablement
             // succeeded.
-            bda?.Invoke(IsCloudConnectBetaEnabled());
+            _actionService?.Invoke(IsCloudConnectBetaEnabled());
         }
 
-        public async Task<string> CreateNewSession(long SentinelID, string profileEntity, string AdapterDescription = null, TimeSpan TraceInterval = default(TimeSpan), bool WaitForFirstTrace = false)
+        public async Task<string> CreateNewTraceOnSentinel(string AdapterDescription, string profileEntity, TimeSpan TraceInterval, long SentinelID, bool WaitForFirstTrace)
         {
             if (!GetCurrentLicense().IsCloudConnectEnabled())
             {
                 throw new Exception("CloudConnect must be enabled to use this feature.");
             }
-            if (bbn.MagnetoClient == null)
+            if (_eventSubscriber.MagnetoClient == null)
             {
                 throw new Exception("MagHub settings have not been provided.");
             }
@@ -180,16 +180,16 @@ namespace CoreLib
                 {
                     SentinelID = SentinelID,
                     RequestUniqueID = RequestUniqueID,
-                    MagnetoUniqueID = bbn.MagnetoClient.MagnetoUniqueID,
+                    MagnetoUniqueID = _eventSubscriber.MagnetoClient.MagnetoUniqueID,
                     ConfigID = profileEntity,
                     ConfigJson = serverConfiguration.Serialize(),
-                    GenericPacketType = DomainConverter.NavigateCondition(BitmapProvider.aen, serverConfiguration.Engine.PingTypeID),
+                    GenericPacketType = DomainConverter.NavigateCondition(BitmapProvider.PacketGenerators, serverConfiguration.Engine.PingTypeID),
                     TargetDescription = AdapterDescription,
                     TraceInterval = (uint)Math.Ceiling(TraceInterval.TotalMilliseconds)
                 };
                 // The reply filter needs both the sentinel and the request ID, so replies meant
                 // for other concurrent requests to the same sentinel are ignored.
-                result = await bbn.MagnetoClient.SendMessageWithExpectedResponse<CreateNewSessionResultMessage>(token, Android, response => response.SentinelID == SentinelID && response.RequestUniqueID == RequestUniqueID);
+                result = await _eventSubscriber.MagnetoClient.SendMessageWithExpectedResponse<CreateNewSessionResultMessage>(token, Android, response => response.SentinelID == SentinelID && response.RequestUniqueID == RequestUniqueID);
             }
             catch (OperationCanceledException)
             {
@@ -201,7 +201,7 @@ namespace CoreLib
             {
                 throw new Exception(VectorContext.NavigateCondition(StubToken.NavigateCondition(155710), result.ErrorMessage));
             }
-            ViewInvoker collector = RemoveGroup(AdapterDescription, IPAddress.Parse(result.TargetIPAddress), result.TargetHostname, profileEntity, TraceInterval, result.SessionUniqueID.Replace(StubToken.NavigateCondition(91595), ""), result.SessionID, CollectorMode.Magneto, bbn.MagnetoClient.MagnetoUniqueID, result.SentinelUniqueID, SentinelID, true);
+            ViewInvoker collector = RemoveGroup(AdapterDescription, IPAddress.Parse(result.TargetIPAddress), result.TargetHostname, profileEntity, TraceInterval, result.SessionUniqueID.Replace(StubToken.NavigateCondition(91595), ""), result.SessionID, CollectorMode.Magneto, _eventSubscriber.MagnetoClient.MagnetoUniqueID, result.SentinelUniqueID, SentinelID, true);
             if (WaitForFirstTrace)
             {
                 // Waits without a time limit for the first trace event from the new collector.
@@ -234,21 +234,21 @@ namespace CoreLib
             }
             else
             {
-                // Falls back to the license username, then to bbx.NavigateCondition when there is
+                // Falls back to the license username, then to _resources.NavigateCondition when there is
                 // no license or username.
-                email = GetCurrentLicense()?.Username ?? bbx.NavigateCondition;
+                email = GetCurrentLicense()?.Username ?? _resources.NavigateCondition;
             }
 
-            if (await bbn.ActivateMagneto(query[StubToken.NavigateCondition(154810)], email, bbx.AllocateSolution))
+            if (await _eventSubscriber.ActivateMagneto(query[StubToken.NavigateCondition(154810)], email, _resources.AllocateSolution))
             {
-                bda?.Invoke(IsCloudConnectBetaEnabled());
+                _actionService?.Invoke(IsCloudConnectBetaEnabled());
             }
         }
 
-        public async Task<byte[]> ExportCollectorData(int MaxCount, ILicense License, DateTime Start, DateTime End, string CollectorID)
+        public async Task<byte[]> SavePP2(string CollectorID, DateTime Start, DateTime End, int MaxCount, ILicense License)
         {
-            string allocateSolution = bbx.AllocateSolution;
-            // The value from bbx.AllocateSolution is passed to the export only in free mode; other
+            string allocateSolution = _resources.AllocateSolution;
+            // The value from _resources.AllocateSolution is passed to the export only in free mode; other
             // licenses pass an empty string.
             if (!License.IsFreeMode())
             {
@@ -268,16 +268,16 @@ namespace CoreLib
             ViewInvoker collector = AttachConnection(CollectorID);
             try
             {
-                // -1 or anything above variableHeader is clamped to variableHeader.
-                if (MaxCount == -1 || MaxCount > variableHeader)
+                // -1 or anything above StreamSegmentsTask is clamped to StreamSegmentsTask.
+                if (MaxCount == -1 || MaxCount > StreamSegmentsTask)
                 {
-                    MaxCount = variableHeader;
+                    MaxCount = StreamSegmentsTask;
                 }
                 using (var stream = new System.IO.MemoryStream())
                 {
                     // The export runs on a worker thread so the caller is not blocked while the
                     // stream is written.
-                    await Task.Run(() => StubConverter.NavigateCondition(collector, stream, allocateSolution, bbx.PP2Platform, bbx.AboutInfo.Platform, bbx.AboutInfo.AllocateSolution, MaxCount, range));
+                    await Task.Run(() => StubConverter.NavigateCondition(collector, stream, allocateSolution, _resources.PP2Platform, _resources.AboutInfo.Platform, _resources.AboutInfo.AllocateSolution, MaxCount, range));
                     return stream.ToArray();
                 }
             }
@@ -289,7 +289,7 @@ namespace CoreLib
                 {
                     collector.axt.Clear();
                 }
-                bdl.UpdateOutline(collector);
+                _messageAndUpdateManager.UpdateOutline(collector);
             }
         }
     }

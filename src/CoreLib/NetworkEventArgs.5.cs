@@ -1,12 +1,10 @@
 using Seldevel.Model;
 using System;
-using System.Data.SqlClient;
 using System.Linq;
 using System.Threading.Tasks;
 using MagHubShared.SessionData;
 using MagHubShared.Data_Transfer_Objects;
 using Seldevel;
-using Seldevel.Monitor;
 using Seldevel.Controller;
 using System.Runtime.Remoting;
 using Remoting;
@@ -29,11 +27,11 @@ namespace CoreLib
             return "<config-file-prefix>" + fileName;
         }
 
-        public async Task<string> BitmapConverter()
+        public async Task<string> GetAutoSentinelConfigLink()
         {
             // The '?.' chain can yield a null Task here, and awaiting a null Task throws
             // NullReferenceException instead of the explicit messages used by the other members.
-            var configLink = await MagHubService?.MagnetoClient?.GetAutoSentinelConfigLink();
+            var configLink = await EnableDirectory?.MagnetoClient?.GetAutoSentinelConfigLink();
             if (!configLink.success)
                 throw new Exception(configLink.result);
             return configLink.result;
@@ -41,7 +39,7 @@ namespace CoreLib
 
         public async Task<string> IconSet(string uri_uriPosition)
         {
-            var configLink = await MagHubService?.MagnetoClient?.GetSentinelConfigLink(uri_uriPosition);
+            var configLink = await EnableDirectory?.MagnetoClient?.GetSentinelConfigLink(uri_uriPosition);
             if (!configLink.success)
                 throw new Exception(configLink.result);
             return configLink.result;
@@ -49,7 +47,7 @@ namespace CoreLib
 
         public async Task<string> StoreQueue(string hubMessagingPath)
         {
-            var sendResult = await MagHubService?.MagnetoClient?.SendSentinelAutoConfigLink(hubMessagingPath);
+            var sendResult = await EnableDirectory?.MagnetoClient?.SendSentinelAutoConfigLink(hubMessagingPath);
             if (!sendResult.success)
                 throw new Exception(sendResult.result);
             return sendResult.result;
@@ -61,11 +59,11 @@ namespace CoreLib
         /// </summary>
         public async Task<string> XmlFileSet(string brandName, string uriPosition)
         {
-            if (MagHubService == null)
+            if (EnableDirectory == null)
                 throw new Exception("Connection to the MagHub database server can no longer be made.");
-            if (MagHubService.MagnetoClient == null)
+            if (EnableDirectory.MagnetoClient == null)
                 throw new Exception("Connection to the MagHub server can no longer be made.");
-            var magicLink = await MagHubService.MagnetoClient.SendMagicLink(brandName, uriPosition);
+            var magicLink = await EnableDirectory.MagnetoClient.SendMagicLink(brandName, uriPosition);
             return magicLink.result;
         }
 
@@ -74,10 +72,10 @@ namespace CoreLib
             MagHubClient.MagnetoClient magnetoClient;
             // The client is fetched again after the update because UpdateMagHubClients may replace
             // it. If MagHubService itself is null, the call below throws.
-            if ((magnetoClient = MagHubService?.MagnetoClient) == null)
+            if ((magnetoClient = EnableDirectory?.MagnetoClient) == null)
             {
-                MagHubService.UpdateMagHubClients(clientIsOk: true);
-                magnetoClient = MagHubService?.MagnetoClient;
+                EnableDirectory.UpdateMagHubClients(clientIsOk: true);
+                magnetoClient = EnableDirectory?.MagnetoClient;
             }
             if (!magnetoClient.IsConnected)
                 magnetoClient.StartConnectionMaintainer();
@@ -93,10 +91,10 @@ namespace CoreLib
         {
             MagHubClient.SentinelClient sentinelClient;
             // The steps are the same as in TemplateContext, applied to the sentinel client.
-            if ((sentinelClient = MagHubService?.SentinelClient) == null)
+            if ((sentinelClient = EnableDirectory?.SentinelClient) == null)
             {
-                MagHubService.UpdateMagHubClients(clientIsOk: true);
-                sentinelClient = MagHubService?.SentinelClient;
+                EnableDirectory.UpdateMagHubClients(clientIsOk: true);
+                sentinelClient = EnableDirectory?.SentinelClient;
             }
             if (!sentinelClient.IsConnected)
                 sentinelClient.StartConnectionMaintainer();
@@ -107,21 +105,21 @@ namespace CoreLib
 
         public async Task MenuTable(string sentinelID)
         {
-            if (MagHubService == null)
+            if (EnableDirectory == null)
                 throw new Exception("Connection to the MagHub database server can no longer be made.");
-            if (MagHubService.MagnetoClient == null)
+            if (EnableDirectory.MagnetoClient == null)
                 throw new Exception("Connection to the MagHub server can no longer be made.");
-            await MagHubService.MagnetoClient.DeleteSentinel(sentinelID);
+            await EnableDirectory.MagnetoClient.DeleteSentinel(sentinelID);
         }
 
         public async Task<SentinelInfoWithSessionCounts> WindowDictionary(long deploymentSentinelID)
         {
-            if (MagHubService == null)
+            if (EnableDirectory == null)
                 throw new Exception("Connection to the MagHub database server can no longer be made.");
-            if (MagHubService.MagnetoClient == null)
+            if (EnableDirectory.MagnetoClient == null)
                 throw new Exception("Connection to the MagHub server can no longer be made.");
 
-            var (AllSessions, AssociatedSessions, SentinelInfo) = await MagHubService.MagnetoClient.GetSentinelInfo(deploymentSentinelID);
+            var (AllSessions, AssociatedSessions, SentinelInfo) = await EnableDirectory.MagnetoClient.GetSentinelInfo(deploymentSentinelID);
             return new SentinelInfoWithSessionCounts
             {
                 AllSessions = AllSessions,
@@ -136,7 +134,7 @@ namespace CoreLib
 
         /// <summary>
         /// This is async void, so the try block is the only place its exceptions are caught. Any
-        /// failure is sent to MagHubService_SymbolSiteError and never reaches the caller.
+        /// failure is sent to HideSymbol and never reaches the caller.
         /// </summary>
         private async void SymbolSite(MagHubShared.StreamConnectionResult magHubResult, MagHubClient.SentinelClient SentinelClient)
         {
@@ -144,7 +142,7 @@ namespace CoreLib
             {
                 if (magHubResult == MagHubShared.StreamConnectionResult.AgentConfigRequired)  //50: Agent config
                 {
-                    var cfgProtocol = await MagHubService.GetNewAgentConfigLink(SettingStorage.GetServerSettings().CloudServerSettings.SentinelConfigProtocolUrl);
+                    var cfgProtocol = await EnableDirectory.GetNewAgentConfigLink(SettingStorage.GetServerSettings().CloudServerSettings.SentinelConfigProtocolUrl);
                     UseMagHubConfigUrl(cfgProtocol, false);
                 }
                 if (magHubResult == MagHubShared.StreamConnectionResult.ThirdPartyConflict) //70: Third party conflict. Pull from hub.
@@ -156,11 +154,11 @@ namespace CoreLib
                     SelectView(SentinelClient.SentinelUniqueID);  //this should automatically connect.
                 }
                 // Disconnection is raised for every result, including the two handled above.
-                MagHubService_ConnectionChanged?.Invoke(new SentinelConnectionChangedArgs { Connected = false });
+                SentinelConnectionChanged?.Invoke(new SentinelConnectionChangedArgs { Connected = false });
             }
             catch (Exception ex)
             {
-                MagHubService_SymbolSiteError?.Invoke(ex);
+                HideSymbol?.Invoke(ex);
             }
         }
 

@@ -4,8 +4,11 @@ using System.Threading.Tasks;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Threading;
+using System.Linq;
+using MetaUI;
 using Seldevel.Controller;
 using Seldevel.Licensing;
+using Seldevel.Model;
 using Seldevel.Persistence;
 
 
@@ -125,7 +128,7 @@ namespace CoreLib
 
             // The message and update manager shares the cancellation source and message event with
             // this service; cancelling _cancellationTokenSource stops its work as well.
-            _messageAndUpdateManager = new StreamType(_cancellationTokenSource, _messageEvent, UnregisterPartition, AttachPath, JoinTemplate);
+            _messageAndUpdateManager = new StreamType(_cancellationTokenSource, _messageEvent, ClearSymbol, AttachPath, JoinTemplate);
 
             snippet = agent;
             // The agent is optional; with null, replacements, toolbar inserts and build server
@@ -143,6 +146,145 @@ namespace CoreLib
             {
                 OpenPlugin();
             }
+        }
+
+        /// <summary>
+        /// Starts the aggregation worker that AddResource feeds.
+        /// </summary>
+        private void OpenPlugin()
+        {
+            Task.Factory.StartNew(ShowMemory, TaskCreationOptions.LongRunning);
+        }
+
+        public bool IsPersistenceInitialized()
+        {
+            return snippet?.MasterStorage != null;
+        }
+
+        private void AddResource(ViewInvoker collector)
+        {
+            lock (_currentPreviews)
+            {
+                _currentPreviews.Add(collector);
+            }
+            _currentDrive.Set();
+        }
+
+        private LicenseStatusMode AttachPath()
+        {
+            return EffectiveMode();
+        }
+
+        private ViewInvoker[] JoinTemplate()
+        {
+            return Collectors.Values.ToArray();
+        }
+
+        private void NavigateCondition(Seldevel.Model.ProgressInfo progressInfo)
+        {
+            lock (_notificationProgressInfos)
+            {
+                _notificationProgressInfos.Remove(progressInfo.LoaderID);
+            }
+        }
+
+        private void UpdateOutline()
+        {
+            lock (_notificationProgressInfos)
+            {
+                foreach (var cancelled in _notificationProgressInfos.Values.Where(p => p.CancelTokenSource.IsCancellationRequested).ToList())
+                {
+                    _notificationProgressInfos.Remove(cancelled.LoaderID);
+                }
+            }
+        }
+
+        private Task ReleaseProgressAsync(Seldevel.Model.ProgressInfo progressInfo)
+        {
+            progressInfo.SetCurrentOperationCompleted();
+            return Task.CompletedTask;
+        }
+
+        public Task<ISquad> StartNewSquad(string description)
+        {
+            ISquad squad = new Squad { Guid = Guid.NewGuid(), Description = description, CreatedTimestamp = DateTime.UtcNow, IsCurrentlyRunning = true };
+            snippet?.MasterStorage?.SquadStorage.AllocateSolution(squad);
+            _pluginManager = squad;
+            return Task.FromResult(squad);
+        }
+
+        public ISquad GetRunningSquad()
+        {
+            return _pluginManager;
+        }
+
+        public ISummary GetAllTargetsSummary()
+        {
+            return beansEditor;
+        }
+
+        public ISummary CreateNewSummary(string name)
+        {
+            TreeNodeHelper summary = new TreeNodeHelper(this, false, Transport, name, Guid.NewGuid().ToString());
+            lock (_messbarIcons)
+            {
+                _messbarIcons.Add(summary);
+            }
+            SummaryListUpdated?.Invoke();
+            return summary;
+        }
+
+        public ISummary FindSummaryByUniqueID(string summaryUniqueID)
+        {
+            lock (_messbarIcons)
+            {
+                return _messbarIcons.FirstOrDefault(s => s.UniqueID == summaryUniqueID);
+            }
+        }
+
+        public Task<Seldevel.Model.IHostStatDef[]> GetAllHostStatDefs()
+        {
+            return Task.FromResult(StatDefs.RegisterPackage());
+        }
+
+        public ICollectorSessionData[] GetCollectorSessionData()
+        {
+            return Collectors.Values.Select(c => new CollectorSessionData { CollectorID = c.CollectorID, SessionID = c.SessionID }).ToArray<ICollectorSessionData>();
+        }
+
+        /// <summary>
+        /// Runs the SQLite integrity check on each file of the database folder.
+        /// </summary>
+        public string[] GetDatabaseIntegrity()
+        {
+            return Directory.GetFiles(GetCustomDataFolder()).Select(f => Path.GetFileName(f) + ": " + new MenuFactory().NavigateCondition<SQLitePCL.SQLite3Provider_e_sqlite3>(f)).ToArray();
+        }
+
+        public IMetaStuff GetPacketTypeMeta(string genName)
+        {
+            return SettingStorage.GetMetaStuff(genName);
+        }
+
+        public MetaSettings GetNewServerConfig()
+        {
+            return new MetaSettings(SettingStorage.CreateServerConfiguration());
+        }
+
+        public string ClearMaghubClientSettings()
+        {
+            return SettingStorage.ClearMaghubClientSettings();
+        }
+
+        private async void SelectView(string sentinelUniqueID)
+        {
+            UseMagHubConfigUrl(await IconSet(sentinelUniqueID), false);
+        }
+
+        public override void Dispose()
+        {
+            _cancellationTokenSource.Cancel();
+            _messageEvent.Set();
+            base.Dispose();
         }
 
         /// <summary>
