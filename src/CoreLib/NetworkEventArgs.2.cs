@@ -81,52 +81,52 @@ namespace CoreLib
                 } while (basseActionService != compareAndswapActionService);
             }
         }
-        public event TreeNodeResolver AgentEnablementChanged
+        public event AgentEnablementChangedHandler AgentEnablementChanged
         {
             add
             {
-                TreeNodeResolver basseTreeNodeResolver = _treeNodeResolver;
-                TreeNodeResolver compareAndswapTreeNodeResolver;
+                AgentEnablementChangedHandler basseTreeNodeResolver = _treeNodeResolver;
+                AgentEnablementChangedHandler compareAndswapTreeNodeResolver;
                 do
                 {
                     compareAndswapTreeNodeResolver = basseTreeNodeResolver;
-                    TreeNodeResolver newTreeNodeResolver = (TreeNodeResolver)Delegate.Combine(compareAndswapTreeNodeResolver, value);
+                    AgentEnablementChangedHandler newTreeNodeResolver = (AgentEnablementChangedHandler)Delegate.Combine(compareAndswapTreeNodeResolver, value);
                     basseTreeNodeResolver = Interlocked.CompareExchange(ref this._treeNodeResolver, newTreeNodeResolver, compareAndswapTreeNodeResolver);
                 } while (basseTreeNodeResolver != compareAndswapTreeNodeResolver);
             }
             remove
             {
-                TreeNodeResolver basseTreeNodeResolver = _treeNodeResolver;
-                TreeNodeResolver compareAndswapTreeNodeResolver;
+                AgentEnablementChangedHandler basseTreeNodeResolver = _treeNodeResolver;
+                AgentEnablementChangedHandler compareAndswapTreeNodeResolver;
                 do
                 {
                     compareAndswapTreeNodeResolver = basseTreeNodeResolver;
-                    TreeNodeResolver newTreeNodeResolver = (TreeNodeResolver)Delegate.Remove(compareAndswapTreeNodeResolver, value);
+                    AgentEnablementChangedHandler newTreeNodeResolver = (AgentEnablementChangedHandler)Delegate.Remove(compareAndswapTreeNodeResolver, value);
                     basseTreeNodeResolver = Interlocked.CompareExchange(ref this._treeNodeResolver, newTreeNodeResolver, compareAndswapTreeNodeResolver);
                 } while (basseTreeNodeResolver != compareAndswapTreeNodeResolver);
             }
         }
-        public event OptionsTree CloudConnectExceptionEvent
+        public event ExceptionHandler CloudConnectExceptionEvent
         {
             add
             {
-                OptionsTree basseOptionsTree = _optionsTree;
-                OptionsTree compareAndswapOptionsTree;
+                ExceptionHandler basseOptionsTree = _optionsTree;
+                ExceptionHandler compareAndswapOptionsTree;
                 do
                 {
                     compareAndswapOptionsTree = basseOptionsTree;
-                    OptionsTree newOptionsTree = (OptionsTree)Delegate.Combine(compareAndswapOptionsTree, value);
+                    ExceptionHandler newOptionsTree = (ExceptionHandler)Delegate.Combine(compareAndswapOptionsTree, value);
                     basseOptionsTree = Interlocked.CompareExchange(ref this._optionsTree, newOptionsTree, compareAndswapOptionsTree);
                 } while (basseOptionsTree != compareAndswapOptionsTree);
             }
             remove
             {
-                OptionsTree basseOptionsTree = _optionsTree;
-                OptionsTree compareAndswapOptionsTree;
+                ExceptionHandler basseOptionsTree = _optionsTree;
+                ExceptionHandler compareAndswapOptionsTree;
                 do
                 {
                     compareAndswapOptionsTree = basseOptionsTree;
-                    OptionsTree newOptionsTree = (OptionsTree)Delegate.Remove(compareAndswapOptionsTree, value);
+                    ExceptionHandler newOptionsTree = (ExceptionHandler)Delegate.Remove(compareAndswapOptionsTree, value);
                     basseOptionsTree = Interlocked.CompareExchange(ref this._optionsTree, newOptionsTree, compareAndswapOptionsTree);
                 } while (basseOptionsTree != compareAndswapOptionsTree);
             }
@@ -224,7 +224,7 @@ namespace CoreLib
             // handler removed after the check.
             if (captionInstance.TraceComplete)
             {
-                ReferenceDesigner basseOnTraceComplete = ToggleStore;
+                TraceEventHandler basseOnTraceComplete = ToggleStore;
                 if (basseOnTraceComplete != null)
                 {
                     basseOnTraceComplete(captionInstance);
@@ -391,7 +391,7 @@ namespace CoreLib
         }
         private void SearchPane(string captionInstance, SessionPersistenceUpdateType uriPosition)
         {
-            MenuList basseSessionPersistenceUpdate = SessionPersistenceUpdated;
+            SessionPersistenceUpdateHandler basseSessionPersistenceUpdate = SessionPersistenceUpdated;
             if (basseSessionPersistenceUpdate != null)
             {
                 basseSessionPersistenceUpdate(new SessionPersistenceUpdateArgs

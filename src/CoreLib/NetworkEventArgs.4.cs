@@ -205,7 +205,7 @@ namespace CoreLib
             if (WaitForFirstTrace)
             {
                 // Waits without a time limit for the first trace event from the new collector.
-                await Observable.FromEvent<ReferenceDesigner, ITraceEventArgs>(handler => collector.InsertToolbar += handler, handler => collector.InsertToolbar -= handler).FirstOrDefaultAsync();
+                await Observable.FromEvent<GroupScope, ITraceEventArgs>(handler => collector.InsertToolbar += handler, handler => collector.InsertToolbar -= handler).FirstOrDefaultAsync();
             }
             return collector.CollectorID;
         }

@@ -10,6 +10,7 @@ using Seldevel.Controller;
 using Seldevel.Licensing;
 using Seldevel.Model;
 using Seldevel.Persistence;
+using Seldevel.Settings;
 
 
 namespace CoreLib
@@ -63,8 +64,8 @@ namespace CoreLib
 
         private AspectEventArgs _aspectEventArgs;
         private ActionService _actionService;
-        private TreeNodeResolver _treeNodeResolver;
-        private OptionsTree _optionsTree;
+        private AgentEnablementChangedHandler _treeNodeResolver;
+        private ExceptionHandler _optionsTree;
         private ActivityDictionary _activityDictionary;
         private static Seldevel.Settings.SettingStorage _sharedSettings;
         private ResourceFactory _resourceFactory;
@@ -73,9 +74,7 @@ namespace CoreLib
         private readonly Seldevel.Settings.SettingStorage _designLocalSettings;
         private readonly StreamType _messageAndUpdateManager;
         private Func<ToolboxStream> _getToolboxStream;
-        private PluginStack _pluginStack;
-
-        public GroupAttribute CorePaths;
+        private AggregationProcessStateHandler _pluginStack;
 
         /// <summary>
         /// Sets up the service over the given transport. Engine settings are read from the server
@@ -388,9 +387,9 @@ namespace CoreLib
 
         public event GroupScope BatchBuildServer;
 
-        public event ReferenceDesigner ToggleStore;
+        public event TraceEventHandler ToggleStore;
 
-        public event ProjectQueue SelectGroup;
+        public event NextTraceStartedHandler SelectGroup;
 
         public event MenuItemConverter CollectionStatusEvent;
 
@@ -407,11 +406,11 @@ namespace CoreLib
 
         public event Action<ViewInvoker> FindNode;
 
-        public event MenuList SessionPersistenceUpdated;
+        public event SessionPersistenceUpdateHandler SessionPersistenceUpdated;
 
-        public event TreeNodeContext SquadListUpdated;
+        public event RefreshHandler SquadListUpdated;
 
-        public event MethodInfo SquadStartedRunning;
+        public event RunningSquadHandler SquadStartedRunning;
 
         public event AspectFactory SummaryListUpdated;
 
@@ -419,15 +418,15 @@ namespace CoreLib
 
         public event DatabaseConverter MagnetoConnectionChanged;
 
-        public event ToolbarList SentinelConnectionChanged;
+        public event SentinelConnectionChangedHandler SentinelConnectionChanged;
 
-        public event PathHelper MagnetoSentinelOnlineStatusChanged;
+        public event MagnetoSentinelOnlineStatusChangedHandler MagnetoSentinelOnlineStatusChanged;
 
         public event DockingPaneSettings MagnetoClientConnectionChanged;
 
-        public event ViewOptions SentinelClientConnectionChanged;
+        public event SentinelClientConnectionChangedHandler SentinelClientConnectionChanged;
 
-        public event NodeToken SentinelOfflineNotification;
+        public event SentinelOfflineNotificationHandler SentinelOfflineNotification;
 
         public event AddinLayout SentinelLndDeviceDataReceived;
 
