@@ -1,0 +1,107 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Threading.Tasks;
+using CoreLib;
+using Remoting;
+using Seldevel.Controller;
+using Seldevel.ImportExport;
+using Seldevel.Licensing;
+using Seldevel.Settings;
+using Xunit;
+
+namespace CoreLib.Tests
+{
+    public class PingServerTests : IDisposable
+    {
+        class TestProfile : QueueLayout
+        {
+            public string Folder;
+            public MenuItemService AboutInfo => new MenuItemService("1.0", "test", DateTime.UtcNow);
+            public string AppDataFolder => Folder;
+            public string NavigateCondition => Folder;
+            public Seldevel.Common.ProductOS ProductOS => Seldevel.Common.ProductOS.NotSpecified;
+            public string UpdateOutline => Folder;
+            public string AllocateSolution => "machine";
+            public Pp2Platform PP2Platform => default(Pp2Platform);
+        }
+
+        readonly string folder = Path.Combine(Path.GetTempPath(), "ping-" + Guid.NewGuid().ToString("N"));
+        readonly TcpServerTransport transport;
+        readonly LineInfo licence;
+        readonly NetworkEventArgs server;
+
+        public PingServerTests()
+        {
+            ContractHelper.Init(ConstructType.ServerAndClient, new[] { typeof(NetworkEventArgs).Assembly });
+            Directory.CreateDirectory(folder);
+            StubLoader.UpdateOutline(new TestProfile { Folder = folder });
+            transport = new TcpServerTransport(0);
+            transport.Start();
+            licence = new LineInfo(new LicenseStateStore(Path.Combine(folder, "licence")));
+            licence.RequestInterval = TimeSpan.Zero;
+            var settings = new SettingStorage(folder, null);
+            settings.EnsureDefaultSettingsCreated(LicenseStatusMode.Professional);
+            server = new NetworkEventArgs(StubLoader.ProductInfo, transport, settings, new DeploymentSite(), () => { });
+            server.GetCurrentLicense = () => (DatabaseScope)licence.GetCurrent();
+            server.EffectiveMode = () => licence.GetCurrent().EffectiveMode;
+        }
+
+        public void Dispose()
+        {
+            server.Dispose();
+            transport.Dispose();
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
+        }
+
+        void FreeMode()
+        {
+            licence.InsertToolbar(false);
+            licence.ApplyLicense(licence.ValidateLicense().ID, LicenseStatusMode.None);
+        }
+
+        [Fact]
+        public async Task ClientCreatesTraceOverTransportAndSeesItsStatusChangeUntilClosed()
+        {
+            var running = new TaskCompletionSource<ICollectorStatusEventArgs>();
+            var closed = new TaskCompletionSource<ICollectorStatusEventArgs>();
+            server.CollectionStatusEvent += s =>
+            {
+                if (s.NewStatus == CollectorStatus.Running) running.TrySetResult(s);
+                if (s.NewStatus == CollectorStatus.Closed) closed.TrySetResult(s);
+            };
+
+            using (var client = new TcpClientTransport(transport.Port))
+            {
+                var proxy = new Remotable(server.ContractID, client);
+                var collectorID = proxy.DoRemoteFunction<string>(nameof(NetworkEventArgs.CreateNewTrace),
+                    "127.0.0.1", IPAddress.Loopback, "localhost", string.Empty, TimeSpan.FromSeconds(1), null, true);
+
+                Assert.Equal(collectorID, (await running.Task.WaitAsync(TimeSpan.FromSeconds(10))).CollectorID);
+                Assert.Equal(1, server.RunningCollectorCount());
+
+                server.GetCollectorByID(collectorID).Close(false);
+                await closed.Task.WaitAsync(TimeSpan.FromSeconds(10));
+                Assert.False(server.ContainsCollectorKey(collectorID));
+            }
+        }
+
+        [Fact]
+        public void FreeModeRefusesSampleFileLoading()
+        {
+            FreeMode();
+            Assert.Throws<CrcValidationFailedException>(() => server.LoadPPSample(Path.Combine(folder, "none.pp2"), null));
+            Assert.Equal(0, server.CollectorCount());
+        }
+
+        [Fact]
+        public async Task FreeModeRefusesCloudConnect()
+        {
+            FreeMode();
+            await Assert.ThrowsAsync<CloudConnectLicenseException>(() => server.ActivateMagneto("link"));
+            var e = await Assert.ThrowsAsync<Exception>(() => server.CreateNewTraceOnSentinel("target", null, TimeSpan.FromSeconds(1), 1, false));
+            Assert.Equal("CloudConnect must be enabled to use this feature.", e.Message);
+        }
+    }
+}
