@@ -74,7 +74,7 @@ namespace CoreLib
             // it. If MagHubService itself is null, the call below throws.
             if ((magnetoClient = EnableDirectory?.MagnetoClient) == null)
             {
-                EnableDirectory.UpdateMagHubClients(clientIsOk: true);
+                EnableDirectory.UpdateMagHubClients(startConnections: true);
                 magnetoClient = EnableDirectory?.MagnetoClient;
             }
             if (!magnetoClient.IsConnected)
@@ -93,7 +93,7 @@ namespace CoreLib
             // The steps are the same as in TemplateContext, applied to the sentinel client.
             if ((sentinelClient = EnableDirectory?.SentinelClient) == null)
             {
-                EnableDirectory.UpdateMagHubClients(clientIsOk: true);
+                EnableDirectory.UpdateMagHubClients(startConnections: true);
                 sentinelClient = EnableDirectory?.SentinelClient;
             }
             if (!sentinelClient.IsConnected)
