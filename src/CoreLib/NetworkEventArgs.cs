@@ -148,10 +148,20 @@ namespace CoreLib
         }
 
         /// <summary>
-        /// Starts the aggregation worker that AddResource feeds.
+        /// Creates the cloud hub link with its handlers and starts the aggregation worker that
+        /// AddResource feeds.
         /// </summary>
         private void OpenPlugin()
         {
+            _eventSubscriber = new MagHubService(DnsResolver, BitmapProvider.PacketGenerators, SettingStorage, HideDatabase, RemoveGroup, null);
+            _eventSubscriber.UseMagHubConfigUrlRequest = UseMagHubConfigUrl;
+            _eventSubscriber.ContextException += ExtractToolbox;
+            _eventSubscriber.LogSilentException += ShowRegistry;
+            _eventSubscriber.MagnetoClientChanged += AttachMemory;
+            _eventSubscriber.MagnetoClientConnectionChanged += RemoveCondition;
+            _eventSubscriber.MagnetoConnectionEstablished += ClearPath;
+            _eventSubscriber.MagnetoConnectionRejected += DeployMenuItem;
+            _eventSubscriber.SentinelConnectionRejected += SymbolSite;
             Task.Factory.StartNew(ShowMemory, TaskCreationOptions.LongRunning);
         }
 
@@ -283,6 +293,7 @@ namespace CoreLib
         {
             _cancellationTokenSource.Cancel();
             _messageEvent.Set();
+            _eventSubscriber?.Dispose();
             base.Dispose();
         }
 
