@@ -454,7 +454,7 @@ namespace CoreLib
             foreach (KeyValuePair<string, ViewInvoker> kvp in Collectors)
             {
                 var collector = kvp.Value;
-                if (collector.Status != CollectorStatus.Idle)
+                if (collector.Status != CollectorStatus.Uninitialized)
                 {
                     collList.Add(collector);
                 }
