@@ -4,9 +4,13 @@ using System.Threading.Tasks;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Threading;
+using System.Linq;
+using MetaUI;
 using Seldevel.Controller;
 using Seldevel.Licensing;
+using Seldevel.Model;
 using Seldevel.Persistence;
+using Seldevel.Settings;
 
 
 namespace CoreLib
@@ -60,8 +64,8 @@ namespace CoreLib
 
         private AspectEventArgs _aspectEventArgs;
         private ActionService _actionService;
-        private TreeNodeResolver _treeNodeResolver;
-        private OptionsTree _optionsTree;
+        private AgentEnablementChangedHandler _treeNodeResolver;
+        private ExceptionHandler _optionsTree;
         private ActivityDictionary _activityDictionary;
         private static Seldevel.Settings.SettingStorage _sharedSettings;
         private ResourceFactory _resourceFactory;
@@ -70,9 +74,7 @@ namespace CoreLib
         private readonly Seldevel.Settings.SettingStorage _designLocalSettings;
         private readonly StreamType _messageAndUpdateManager;
         private Func<ToolboxStream> _getToolboxStream;
-        private PluginStack _pluginStack;
-
-        public GroupAttribute CorePaths;
+        private AggregationProcessStateHandler _pluginStack;
 
         /// <summary>
         /// Sets up the service over the given transport. Engine settings are read from the server
@@ -125,7 +127,7 @@ namespace CoreLib
 
             // The message and update manager shares the cancellation source and message event with
             // this service; cancelling _cancellationTokenSource stops its work as well.
-            _messageAndUpdateManager = new StreamType(_cancellationTokenSource, _messageEvent, UnregisterPartition, AttachPath, JoinTemplate);
+            _messageAndUpdateManager = new StreamType(_cancellationTokenSource, _messageEvent, ClearSymbol, AttachPath, JoinTemplate);
 
             snippet = agent;
             // The agent is optional; with null, replacements, toolbar inserts and build server
@@ -143,6 +145,156 @@ namespace CoreLib
             {
                 OpenPlugin();
             }
+        }
+
+        /// <summary>
+        /// Creates the cloud hub link with its handlers and starts the aggregation worker that
+        /// AddResource feeds.
+        /// </summary>
+        private void OpenPlugin()
+        {
+            _eventSubscriber = new MagHubService(DnsResolver, BitmapProvider.PacketGenerators, SettingStorage, HideDatabase, RemoveGroup, null);
+            _eventSubscriber.UseMagHubConfigUrlRequest = UseMagHubConfigUrl;
+            _eventSubscriber.ContextException += ExtractToolbox;
+            _eventSubscriber.LogSilentException += ShowRegistry;
+            _eventSubscriber.MagnetoClientChanged += AttachMemory;
+            _eventSubscriber.MagnetoClientConnectionChanged += RemoveCondition;
+            _eventSubscriber.MagnetoConnectionEstablished += ClearPath;
+            _eventSubscriber.MagnetoConnectionRejected += DeployMenuItem;
+            _eventSubscriber.SentinelConnectionRejected += SymbolSite;
+            Task.Factory.StartNew(ShowMemory, TaskCreationOptions.LongRunning);
+        }
+
+        public bool IsPersistenceInitialized()
+        {
+            return snippet?.MasterStorage != null;
+        }
+
+        private void AddResource(ViewInvoker collector)
+        {
+            lock (_currentPreviews)
+            {
+                _currentPreviews.Add(collector);
+            }
+            _currentDrive.Set();
+        }
+
+        private LicenseStatusMode AttachPath()
+        {
+            return EffectiveMode();
+        }
+
+        private ViewInvoker[] JoinTemplate()
+        {
+            return Collectors.Values.ToArray();
+        }
+
+        private void NavigateCondition(Seldevel.Model.ProgressInfo progressInfo)
+        {
+            lock (_notificationProgressInfos)
+            {
+                _notificationProgressInfos.Remove(progressInfo.LoaderID);
+            }
+        }
+
+        private void UpdateOutline()
+        {
+            lock (_notificationProgressInfos)
+            {
+                foreach (var cancelled in _notificationProgressInfos.Values.Where(p => p.CancelTokenSource.IsCancellationRequested).ToList())
+                {
+                    _notificationProgressInfos.Remove(cancelled.LoaderID);
+                }
+            }
+        }
+
+        private Task ReleaseProgressAsync(Seldevel.Model.ProgressInfo progressInfo)
+        {
+            progressInfo.SetCurrentOperationCompleted();
+            return Task.CompletedTask;
+        }
+
+        public Task<ISquad> StartNewSquad(string description)
+        {
+            ISquad squad = new Squad { Guid = Guid.NewGuid(), Description = description, CreatedTimestamp = DateTime.UtcNow, IsCurrentlyRunning = true };
+            snippet?.MasterStorage?.SquadStorage.AllocateSolution(squad);
+            _pluginManager = squad;
+            return Task.FromResult(squad);
+        }
+
+        public ISquad GetRunningSquad()
+        {
+            return _pluginManager;
+        }
+
+        public ISummary GetAllTargetsSummary()
+        {
+            return beansEditor;
+        }
+
+        public ISummary CreateNewSummary(string name)
+        {
+            TreeNodeHelper summary = new TreeNodeHelper(this, false, Transport, name, Guid.NewGuid().ToString());
+            lock (_messbarIcons)
+            {
+                _messbarIcons.Add(summary);
+            }
+            SummaryListUpdated?.Invoke();
+            return summary;
+        }
+
+        public ISummary FindSummaryByUniqueID(string summaryUniqueID)
+        {
+            lock (_messbarIcons)
+            {
+                return _messbarIcons.FirstOrDefault(s => s.UniqueID == summaryUniqueID);
+            }
+        }
+
+        public Task<Seldevel.Model.IHostStatDef[]> GetAllHostStatDefs()
+        {
+            return Task.FromResult(StatDefs.RegisterPackage());
+        }
+
+        public ICollectorSessionData[] GetCollectorSessionData()
+        {
+            return Collectors.Values.Select(c => new CollectorSessionData { CollectorID = c.CollectorID, SessionID = c.SessionID }).ToArray<ICollectorSessionData>();
+        }
+
+        /// <summary>
+        /// Runs the SQLite integrity check on each file of the database folder.
+        /// </summary>
+        public string[] GetDatabaseIntegrity()
+        {
+            return Directory.GetFiles(GetCustomDataFolder()).Select(f => Path.GetFileName(f) + ": " + new MenuFactory().NavigateCondition<SQLitePCL.SQLite3Provider_e_sqlite3>(f)).ToArray();
+        }
+
+        public IMetaStuff GetPacketTypeMeta(string genName)
+        {
+            return SettingStorage.GetMetaStuff(genName);
+        }
+
+        public MetaSettings GetNewServerConfig()
+        {
+            return new MetaSettings(SettingStorage.CreateServerConfiguration());
+        }
+
+        public string ClearMaghubClientSettings()
+        {
+            return SettingStorage.ClearMaghubClientSettings();
+        }
+
+        private async void SelectView(string sentinelUniqueID)
+        {
+            UseMagHubConfigUrl(await IconSet(sentinelUniqueID), false);
+        }
+
+        public override void Dispose()
+        {
+            _cancellationTokenSource.Cancel();
+            _messageEvent.Set();
+            _eventSubscriber?.Dispose();
+            base.Dispose();
         }
 
         /// <summary>
@@ -246,7 +398,7 @@ namespace CoreLib
 
         public event GroupScope BatchBuildServer;
 
-        public event ReferenceDesigner ToggleStore;
+        public event TraceEventHandler ToggleStore;
 
         public event NextTraceStartedHandler SelectGroup;
 
@@ -265,11 +417,11 @@ namespace CoreLib
 
         public event Action<ViewInvoker> FindNode;
 
-        public event MenuList SessionPersistenceUpdated;
+        public event SessionPersistenceUpdateHandler SessionPersistenceUpdated;
 
-        public event TreeNodeContext SquadListUpdated;
+        public event RefreshHandler SquadListUpdated;
 
-        public event MethodInfo SquadStartedRunning;
+        public event RunningSquadHandler SquadStartedRunning;
 
         public event AspectFactory SummaryListUpdated;
 
@@ -277,15 +429,15 @@ namespace CoreLib
 
         public event DatabaseConverter MagnetoConnectionChanged;
 
-        public event ToolbarList SentinelConnectionChanged;
+        public event SentinelConnectionChangedHandler SentinelConnectionChanged;
 
-        public event PathHelper MagnetoSentinelOnlineStatusChanged;
+        public event MagnetoSentinelOnlineStatusChangedHandler MagnetoSentinelOnlineStatusChanged;
 
         public event DockingPaneSettings MagnetoClientConnectionChanged;
 
-        public event ViewOptions SentinelClientConnectionChanged;
+        public event SentinelClientConnectionChangedHandler SentinelClientConnectionChanged;
 
-        public event NodeToken SentinelOfflineNotification;
+        public event SentinelOfflineNotificationHandler SentinelOfflineNotification;
 
         public event AddinLayout SentinelLndDeviceDataReceived;
 
