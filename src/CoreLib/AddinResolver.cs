@@ -3,12 +3,12 @@ namespace CoreLib
     internal sealed class AddinResolver
     {
         /// <summary>
-        /// Throws InvalidCastException on other stream types; null is returned as null.
+        /// Throws InvalidCastException unless the object is a MemoryStream (the configuration-changed delegate); null passes.
         /// </summary>
-        internal static System.IO.MemoryStream NavigateCondition(object captionInstance)
+        internal static MemoryStream NavigateCondition(object captionInstance)
         {
 
-            return (System.IO.MemoryStream)captionInstance;
+            return (MemoryStream)captionInstance;
         }
     }
 }

@@ -25,8 +25,8 @@ namespace CoreLib
     public class AssistantStack : EmulatorSite
     {
         public delegate void PaneQueue(System.Action scheduleActionInRenderQueue);
-        public delegate void DatabaseLayout(EmulatorService summaryItemChange);
-        public delegate void ToolboxQueue(EmulatorService itemChange);
+        public delegate void DatabaseLayout(SummaryChange summaryItemChange);
+        public delegate void ToolboxQueue(SummaryChange itemChange);
 
         //===============================================================================
 
@@ -38,7 +38,7 @@ namespace CoreLib
         private System.Threading.CancellationTokenSource cancellationToken =
             new System.Threading.CancellationTokenSource();
 
-        private System.Collections.Concurrent.ConcurrentQueue<EmulatorService> syncQueue;
+        private System.Collections.Concurrent.ConcurrentQueue<SummaryChange> syncQueue;
 
         /// <summary>
         /// Events are added and removed with a compare-and-swap loop, so no lock is needed. If
@@ -167,27 +167,27 @@ namespace CoreLib
             }
         }
 
-        public event PathInfo HideSymbol
+        public event SummaryRenamedHandler HideSymbol
         {
             add
             {
                 var oldHandler = updateQueueChange;
-                PathInfo assumed;
+                SummaryRenamedHandler assumed;
                 do
                 {
                     assumed = oldHandler;
-                    var newHandler = (PathInfo)Delegate.Combine(assumed, value);
+                    var newHandler = (SummaryRenamedHandler)Delegate.Combine(assumed, value);
                     oldHandler = System.Threading.Interlocked.CompareExchange(ref updateQueueChange, newHandler, assumed);
                 } while (oldHandler != assumed);
             }
             remove
             {
                 var oldHandler = updateQueueChange;
-                PathInfo assumed;
+                SummaryRenamedHandler assumed;
                 do
                 {
                     assumed = oldHandler;
-                    var newHandler = (PathInfo)Delegate.Remove(assumed, value);
+                    var newHandler = (SummaryRenamedHandler)Delegate.Remove(assumed, value);
                     oldHandler = System.Threading.Interlocked.CompareExchange(ref updateQueueChange, newHandler, assumed);
                 } while (oldHandler != assumed);
             }
@@ -259,7 +259,7 @@ namespace CoreLib
         private TimeSpan _activityTime;
         public float _currentMaxMax = 0f;
         private ToolboxQueue syncHandler;
-        private PathInfo updateQueueChange;
+        private SummaryRenamedHandler updateQueueChange;
         private FileService gotTargetHostChanged;
         private Action<IConfigurationChangedArgs> configChanged;
         
@@ -419,7 +419,7 @@ namespace CoreLib
             {
                 managedServer.MemberHost.IPAddress = configEvent.IPAddress;
 
-                var stubEventArgs = new EmulatorService
+                var stubEventArgs = new SummaryChange
                 {
                     TargetItem = managedServer,
                     Change = SummaryChangeType.HostIPChanged
@@ -455,7 +455,7 @@ namespace CoreLib
             renderQueueScheduler = ctx;
             itemChangeHandler = fn;
             changesProcessed = en;
-            syncQueue = new ConcurrentQueue<EmulatorService>();
+            syncQueue = new ConcurrentQueue<SummaryChange>();
             Join += HideDatabase;
         }
 
@@ -463,7 +463,7 @@ namespace CoreLib
         /// A null argument only reschedules a drain without queuing anything. CopyTreeNode uses
         /// this when items arrived late.
         /// </summary>
-        private void HideDatabase(EmulatorService arg)
+        private void HideDatabase(SummaryChange arg)
         {
             if (arg != null) { syncQueue.Enqueue(arg); }
 
@@ -616,7 +616,7 @@ namespace CoreLib
                 // The list may hold a null entry from HostAdded. It is passed on as is.
                 if (this.syncHandler != null) {
                     foreach (StubEditor managedServer in list) {
-                        this.syncHandler?.Invoke(new EmulatorService { TargetItem = managedServer, Change = config.ChangeType });
+                        this.syncHandler?.Invoke(new SummaryChange { TargetItem = managedServer, Change = config.ChangeType });
                     }
                 }
             }
@@ -1126,7 +1126,7 @@ namespace CoreLib
 
         private void SaveActivity(StubEditor targetItem)
         {
-            syncHandler?.Invoke(new EmulatorService { TargetItem = targetItem, Change = SummaryChangeType.HostUpdated });
+            syncHandler?.Invoke(new SummaryChange { TargetItem = targetItem, Change = SummaryChangeType.HostUpdated });
         }
 
 

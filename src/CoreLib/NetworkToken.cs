@@ -1,8 +1,8 @@
 namespace CoreLib {
 	internal sealed class NetworkToken {
-		internal static XmlFileSettings NavigateCondition(object captionInstance) {
+		internal static SummaryChangedHandler NavigateCondition(object captionInstance) {
 			// A direct cast throws InvalidCastException when the object has another type.
-			return (XmlFileSettings)captionInstance;
+			return (SummaryChangedHandler)captionInstance;
 		}
 	}
 }

@@ -32,10 +32,10 @@ namespace CoreLib
         private string name;
         private string configurationID;
         private GroupScope traceHopHandler;
-        private SelectionEditor hostNameResolvedHandler;
+        private HostNameResolvedHandler hostNameResolvedHandler;
         private FileService targetHostChangedHandler;
-        private XmlFileSettings summaryChangedHandler;
-        private PathInfo summaryRenamedHandler;
+        private SummaryChangedHandler summaryChangedHandler;
+        private SummaryRenamedHandler summaryRenamedHandler;
         private MemoryStream configurationChangedHandler;
         private DiskContext statusChangedHandler;
         private MemoryTree traceIntervalChangedHandler;
@@ -172,30 +172,30 @@ namespace CoreLib
             }
         }
 
-        public event SelectionEditor HostNameResolved
+        public event HostNameResolvedHandler HostNameResolved
         {
             add
             {
-                SelectionEditor originalHandler;
-                SelectionEditor newHandler;
+                HostNameResolvedHandler originalHandler;
+                HostNameResolvedHandler newHandler;
 
                 do
                 {
                     originalHandler = hostNameResolvedHandler;
-                    newHandler = (SelectionEditor)SymbolStream.NavigateCondition(Delegate.Combine(originalHandler, value));
+                    newHandler = (HostNameResolvedHandler)SymbolStream.NavigateCondition(Delegate.Combine(originalHandler, value));
                 }
                 while (!ReferenceEquals(System.Threading.Interlocked.CompareExchange(ref hostNameResolvedHandler, newHandler, originalHandler), originalHandler));
             }
 
             remove
             {
-                SelectionEditor originalHandler;
-                SelectionEditor newHandler;
+                HostNameResolvedHandler originalHandler;
+                HostNameResolvedHandler newHandler;
 
                 do
                 {
                     originalHandler = hostNameResolvedHandler;
-                    newHandler = (SelectionEditor)SymbolStream.NavigateCondition(Delegate.Remove(originalHandler, value));
+                    newHandler = (HostNameResolvedHandler)SymbolStream.NavigateCondition(Delegate.Remove(originalHandler, value));
                 }
                 while (!ReferenceEquals(System.Threading.Interlocked.CompareExchange(ref hostNameResolvedHandler, newHandler, originalHandler), originalHandler));
             }
@@ -230,59 +230,59 @@ namespace CoreLib
             }
         }
 
-        public event XmlFileSettings SummaryChanged
+        public event SummaryChangedHandler SummaryChanged
         {
             add
             {
-                XmlFileSettings originalHandler;
-                XmlFileSettings newHandler;
+                SummaryChangedHandler originalHandler;
+                SummaryChangedHandler newHandler;
 
                 do
                 {
                     originalHandler = summaryChangedHandler;
-                    newHandler = (XmlFileSettings)NetworkToken.NavigateCondition(Delegate.Combine(originalHandler, value));
+                    newHandler = (SummaryChangedHandler)NetworkToken.NavigateCondition(Delegate.Combine(originalHandler, value));
                 }
                 while (!ReferenceEquals(System.Threading.Interlocked.CompareExchange(ref summaryChangedHandler, newHandler, originalHandler), originalHandler));
             }
 
             remove
             {
-                XmlFileSettings originalHandler;
-                XmlFileSettings newHandler;
+                SummaryChangedHandler originalHandler;
+                SummaryChangedHandler newHandler;
 
                 do
                 {
                     originalHandler = summaryChangedHandler;
-                    newHandler = (XmlFileSettings)NetworkToken.NavigateCondition(Delegate.Remove(originalHandler, value));
+                    newHandler = (SummaryChangedHandler)NetworkToken.NavigateCondition(Delegate.Remove(originalHandler, value));
                 }
                 while (!ReferenceEquals(System.Threading.Interlocked.CompareExchange(ref summaryChangedHandler, newHandler, originalHandler), originalHandler));
             }
         }
 
-        public event PathInfo SummaryRenamed
+        public event SummaryRenamedHandler SummaryRenamed
         {
             add
             {
-                PathInfo originalHandler;
-                PathInfo newHandler;
+                SummaryRenamedHandler originalHandler;
+                SummaryRenamedHandler newHandler;
 
                 do
                 {
                     originalHandler = summaryRenamedHandler;
-                    newHandler = (PathInfo)TextFileToken.NavigateCondition(Delegate.Combine(originalHandler, value));
+                    newHandler = (SummaryRenamedHandler)TextFileToken.NavigateCondition(Delegate.Combine(originalHandler, value));
                 }
                 while (!ReferenceEquals(System.Threading.Interlocked.CompareExchange(ref summaryRenamedHandler, newHandler, originalHandler), originalHandler));
             }
 
             remove
             {
-                PathInfo originalHandler;
-                PathInfo newHandler;
+                SummaryRenamedHandler originalHandler;
+                SummaryRenamedHandler newHandler;
 
                 do
                 {
                     originalHandler = summaryRenamedHandler;
-                    newHandler = (PathInfo)TextFileToken.NavigateCondition(Delegate.Remove(originalHandler, value));
+                    newHandler = (SummaryRenamedHandler)TextFileToken.NavigateCondition(Delegate.Remove(originalHandler, value));
                 }
                 while (!ReferenceEquals(System.Threading.Interlocked.CompareExchange(ref summaryRenamedHandler, newHandler, originalHandler), originalHandler));
             }
@@ -704,7 +704,7 @@ namespace CoreLib
         {
             lock (hosts)
             {
-                return hosts.Any(available => ProjectService.NavigateCondition(available.Collector).EntireDataAggregationRequired);
+                return hosts.Any(available => available.Collector.RequiresEntireDataAggregation());
             }
         }
 
