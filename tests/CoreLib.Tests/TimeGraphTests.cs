@@ -1,0 +1,65 @@
+using System;
+using CoreLib;
+using Xunit;
+
+namespace CoreLib.Tests
+{
+    public class TimeGraphTests
+    {
+        static readonly long Minute = TimeSpan.FromMinutes(1).Ticks;
+        static readonly DateTime T0 = new DateTime(2026, 1, 1, 12, 0, 0, DateTimeKind.Utc);
+
+        [Fact]
+        public void BucketCountsLostAndSkippedSamplesApartFromLatencyStats()
+        {
+            var bucket = new DeviceAttribute();
+            bucket.RegisterPackage(10f);
+            bucket.RegisterPackage(LatencyValue.Lost);
+            bucket.RegisterPackage(30f);
+            bucket.RegisterPackage(20f);
+
+            Assert.Equal(3, bucket.LatencyCount);
+            Assert.Equal(1, bucket.LostPacketCount);
+            Assert.Equal(20f, bucket.AverageLatency, 3);
+            Assert.Equal(10f, bucket.LatencyMinimum);
+            Assert.Equal(30f, bucket.LatencyMaximum);
+            Assert.Equal(25f, bucket.LostPacketPc);
+            Assert.True(bucket.HasData);
+
+            bucket.RegisterPackage(LatencyValue.Skipped);
+            Assert.Equal(3, bucket.LatencyCount);
+            Assert.False(bucket.HasData);
+        }
+
+        [Fact]
+        public void EmptyCacheLoadsTheRequestPaddedByAFifthOnEachSide()
+        {
+            var cache = new MenuOptions();
+            var range = cache.UpdateOutline(TimeSpan.FromMinutes(10), 100, false, false,
+                T0, T0.AddMinutes(10), T0.AddHours(-1), T0.AddHours(1), Minute);
+
+            Assert.Equal(T0.Ticks - 2 * Minute, range.Start);
+            Assert.Equal(T0.AddMinutes(10).Ticks + 2 * Minute, range.End);
+        }
+
+        [Fact]
+        public void CachedDataLoadsOnlyTheMissingLeftSplitOrNothing()
+        {
+            var period = TimeSpan.FromMinutes(10);
+            var cache = new MenuOptions { ViewPeriod = period, PlotPointCount = 100 };
+            for (int i = 0; i <= 10; i++)
+            {
+                cache.captionInstance.Add(T0.AddMinutes(i).Ticks, new DeviceAttribute());
+            }
+
+            var left = cache.UpdateOutline(period, 100, false, false,
+                T0.AddMinutes(-5), T0.AddMinutes(5), T0.AddHours(-1), T0.AddHours(1), Minute);
+            Assert.Equal(T0.AddMinutes(-5).Ticks - 2 * Minute, left.Start);
+            Assert.Equal(T0.Ticks, left.End);
+
+            var none = cache.UpdateOutline(period, 100, false, false,
+                T0.AddMinutes(2), T0.AddMinutes(8), T0.AddHours(-1), T0.AddHours(1), Minute);
+            Assert.True(none.UpdateOutline());
+        }
+    }
+}
