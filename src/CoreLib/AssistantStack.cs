@@ -82,8 +82,8 @@ namespace CoreLib
             float maxMax = 0f;
             foreach (var server in BatchBuildServer())
             {
-                // Only the collector's own target host is queried here, not MemberHost.
-                var traceStats = server.Collector.GetTraceStatsByHostIDs(new[] { server.Collector.TargetHost.HostID }, ih.FocusLeftTime, ih.FocusRightTime, ColDefs.StatDefs.CleanComponent());
+                // Only the collector's own target host is queried here, not the row's host.
+                var traceStats = server.Collector.GetTraceStatsByHostIDs(new[] { server.Collector.TargetHost.HostID }, Records.FocusLeftTime, Records.FocusRightTime, ColDefs.StatDefs.CleanComponent());
                 if (traceStats == null) {
                     continue;
                 }
@@ -339,14 +339,14 @@ namespace CoreLib
 
         /// <summary>
         /// The constructor wires the summary and view events. Dispose removes the summary handlers,
-        /// but the ih handlers and ih.CleanComponent are not removed there.
+        /// but the Records handlers and Records.CleanComponent are not removed there.
         /// </summary>
         public AssistantStack(IPingServer owner, ISummary targetItem, DisplaySettings coreSettings,
             GeneralSettings parentUserData, MethodService graphColumnDefinition,
             LicenseStatusMode effectiveMode, bool IsMockBuilder = false)
             : base(owner, coreSettings, parentUserData)
         {
-            iq = owner;
+            _controller = owner;
             summary = targetItem;
             EffectiveMode = effectiveMode;
             SessionID = summary.ConfigurationID;
@@ -373,9 +373,9 @@ namespace CoreLib
             summary.CollectorConfigurationChanged += ReplaceStub;
             summary.CollectorStatusChanged += CloseStream;
             
-            ih.CleanComponent += ListToolbox;
-            ih.AllocateSolution += CopyDatabase;
-            ih.PrintAddin += RemoveGroup;
+            Records.CleanComponent += ListToolbox;
+            Records.AllocateSolution += CopyDatabase;
+            Records.PrintAddin += RemoveGroup;
         }
 
         public ReadOnlyCollection<StubEditor> BatchBuildServer()
@@ -391,15 +391,15 @@ namespace CoreLib
             return _graphs.ExtractTemplate(servers => servers.Count, out maxHopCount);
         }
 
-        public bool HasItems => _graphs.RegisterTextFile(server => server.ServerRelayData != null) != null;
+        public bool HasItems => _graphs.RegisterTextFile(server => server.collectorEvaluator != null) != null;
 
         public bool HasSentinelRows
         {
             get
             {
-                // The null-conditional applies only to server. A row whose ServerRelayData is null
+                // The null-conditional applies only to server. A row whose collectorEvaluator is null
                 // would still throw here.
-                return _graphs.CloseDialog(server => !string.IsNullOrEmpty(server?.ServerRelayData.SentinelName));
+                return _graphs.CloseDialog(server => !string.IsNullOrEmpty(server?.collectorEvaluator.SentinelName));
             }
         }
         public bool SelectGroup()
@@ -413,11 +413,11 @@ namespace CoreLib
         /// </summary>
         private void ClearSymbol(ITargetHostChangedArgs configEvent)
         {
-            StubEditor managedServer = _graphs.RegisterTextFile(server => { return server.CollectorID == configEvent.CollectorID && server.MemberHost.HostID == configEvent.HostID; });
+            StubEditor managedServer = _graphs.RegisterTextFile(server => { return server.CollectorID == configEvent.CollectorID && server.host.HostID == configEvent.HostID; });
 
             if (managedServer != null)
             {
-                managedServer.MemberHost.IPAddress = configEvent.IPAddress;
+                managedServer.host.IPAddress = configEvent.IPAddress;
 
                 var stubEventArgs = new SummaryChange
                 {
@@ -493,7 +493,7 @@ namespace CoreLib
         {
             StubEditor managedServer = ConnectPath(config, host.HostID);
 
-            RegistryResolver serverResultsTable = managedServer?.ServerRelayData;
+            RegistryResolver serverResultsTable = managedServer?.collectorEvaluator;
             var hops = serverResultsTable == null ? null : (int?) serverResultsTable.Hop;
             return hops ?? 0;
         }
@@ -506,13 +506,13 @@ namespace CoreLib
         {
             if (!TgvmCollection.HasTimeGraphs)
             {
-                if (ih.InteractionMode == GroupSet.NetworkManager.UseRangeScopeInView)
+                if (Records.InteractionMode == GroupSet.NetworkManager.childUserData)
                 {
-                    ih.InteractionMode = GroupSet.NetworkManager.UseTimeScopeInView;
+                    Records.InteractionMode = GroupSet.NetworkManager.variableHeader;
                 }
-                else if (ih.InteractionMode == GroupSet.NetworkManager.UseProportionalScopeInView)
+                else if (Records.InteractionMode == GroupSet.NetworkManager.captionInstance)
                 {
-                    ih.IsLiveScrolling = true;
+                    Records.IsLiveScrolling = true;
                 }
             }
         }
@@ -535,9 +535,9 @@ namespace CoreLib
         /// </summary>
         private void ReplaceStub(IConfigurationChangedArgs configEvent)
         {
-            foreach (var server in _graphs.IncreaseTextFile(server => server.CollectorID == configEvent.CollectorID && server.ServerRelayData.ConfigName != configEvent.ConfigurationName))
+            foreach (var server in _graphs.IncreaseTextFile(server => server.CollectorID == configEvent.CollectorID && server.collectorEvaluator.ConfigName != configEvent.ConfigurationName))
             {
-                server.ServerRelayData.ConfigName = configEvent.ConfigurationName;
+                server.collectorEvaluator.ConfigName = configEvent.ConfigurationName;
                 SaveActivity(server);
             }
             configChanged?.Invoke(configEvent);
@@ -548,9 +548,9 @@ namespace CoreLib
         /// </summary>
         private void CloseStream(ICollectorStatusEventArgs e)
         {
-            foreach (var server in _graphs.IncreaseTextFile(server => server.CollectorID == e.CollectorID && server.ServerRelayData.CollectorStatus != e.NewStatus))
+            foreach (var server in _graphs.IncreaseTextFile(server => server.CollectorID == e.CollectorID && server.collectorEvaluator.CollectorStatus != e.NewStatus))
             {
-                server.ServerRelayData.CollectorStatus = e.NewStatus;
+                server.collectorEvaluator.CollectorStatus = e.NewStatus;
 
                 SaveActivity(server);
             }
@@ -593,7 +593,7 @@ namespace CoreLib
                    // Matching rows are removed without closing the collector, but are still
                    // reported so the view can drop them.
                    _graphs.NavigateCondition().ForEach(server => {
-                       if (server.MemberHost.HostID == config.HostID && server.CollectorID == config.CollectorID) {
+                       if (server.host.HostID == config.HostID && server.CollectorID == config.CollectorID) {
                            TestFile(server, false);
                            list.Add(server);
                        }
@@ -601,7 +601,7 @@ namespace CoreLib
                 }
                 else if (config.HostID > 0)
                 {
-                    StubEditor managedServer = _graphs.RegisterTextFile(server => { return server.MemberHost.HostID == config.HostID && server.CollectorID == config.CollectorID; });
+                    StubEditor managedServer = _graphs.RegisterTextFile(server => { return server.host.HostID == config.HostID && server.CollectorID == config.CollectorID; });
 
                     if (managedServer != null)
                     {
@@ -644,7 +644,7 @@ namespace CoreLib
         /// <param name="targetItem">The server to remove from the configuration</param>
         public void QuoteTemplate(StubEditor targetItem)
         {
-            if (targetItem != null) summary.RemoveHost(targetItem.CollectorID, targetItem.MemberHost.HostID);
+            if (targetItem != null) summary.RemoveHost(targetItem.CollectorID, targetItem.host.HostID);
             // No need to remove the server from ourself; that's taken care of by ShowStore().
         }
 
@@ -666,9 +666,9 @@ namespace CoreLib
         /// </summary>
         private void ListToolbox()
         {
-            if (ih.InteractionMode == GroupSet.NetworkManager.UseRateScopeInView ||
-                ((ih.InteractionMode == GroupSet.NetworkManager.UseRangeScopeInView || ih.InteractionMode == GroupSet.NetworkManager.UseProportionalScopeInView || ih.InteractionMode == GroupSet.NetworkManager.UseTimeScopeInView)
-                    && !ih.IsLiveScrolling))
+            if (Records.InteractionMode == GroupSet.NetworkManager.uriPosition ||
+                ((Records.InteractionMode == GroupSet.NetworkManager.childUserData || Records.InteractionMode == GroupSet.NetworkManager.captionInstance || Records.InteractionMode == GroupSet.NetworkManager.variableHeader)
+                    && !Records.IsLiveScrolling))
             {
                 // TryAdd fails if a refresh-all is already pending, which is fine because one is
                 // enough.
@@ -685,7 +685,7 @@ namespace CoreLib
 
         private void RemoveGroup()
         {
-            if (ih.IsLiveScrolling)
+            if (Records.IsLiveScrolling)
             {
                 var bag = pendingServers.TryAdd(this.refreshAllKey, null); // wake up the consumer
                 var setResult = this.updateSignal.Set();
@@ -703,14 +703,14 @@ namespace CoreLib
                 StubEditor server = ConnectPath(traceEvent.CollectorID, traceEvent.HostID);
                 if (server != null)
                 {
-                    if (ih.MostRecentTrace < traceEvent.TraceDate)
+                    if (Records.MostRecentTrace < traceEvent.TraceDate)
                     {
-                        ih.MostRecentTrace = traceEvent.TraceDate;
+                        Records.MostRecentTrace = traceEvent.TraceDate;
                     }
 
                     // In instant mode the host is queued and the loop is woken right away.
                     // Otherwise its row is refreshed only by later refresh-all requests.
-                    if (ih.InstantTraceGraphHostUpdates)
+                    if (Records.InstantTraceGraphHostUpdates)
                     {
                         bool good = this.pendingServers.TryAdd(server.UniqueID, server);
                         this.updateSignal.Set();
@@ -728,9 +728,9 @@ namespace CoreLib
         public async Task<ICollector> UncheckDialog(string name, string uriFilter, TimeSpan duration,
             long overrideMaxFileSize)
         {
-            var configID = await iq.CreateNewTraceOnSentinel(name, uriFilter, duration, overrideMaxFileSize, false).ConfigureAwait(false);
+            var configID = await _controller.CreateNewTraceOnSentinel(name, uriFilter, duration, overrideMaxFileSize, false).ConfigureAwait(false);
 
-            var collector = await iq.GetCollectorByIDAsync(configID).ConfigureAwait(false);
+            var collector = await _controller.GetCollectorByIDAsync(configID).ConfigureAwait(false);
 
             var newCollector = await RemoveClient(collector.CollectorID, collector.TargetHost.HostID).ConfigureAwait(false);
 
@@ -740,9 +740,9 @@ namespace CoreLib
         public async Task<ICollector> ClearTreeNode(string name, string coid, IPAddress ipAddress, string uriFilter, 
             TimeSpan duration, bool switchPane = true)
         {
-            var configID = await iq.CreateNewTraceAsync(name, ipAddress, coid, uriFilter, duration, null, switchPane).ConfigureAwait(false);
+            var configID = await _controller.CreateNewTraceAsync(name, ipAddress, coid, uriFilter, duration, null, switchPane).ConfigureAwait(false);
 
-            var collector = await iq.GetCollectorByIDAsync(configID).ConfigureAwait(false);
+            var collector = await _controller.GetCollectorByIDAsync(configID).ConfigureAwait(false);
 
             var newCollector = await RemoveClient(collector.CollectorID, collector.TargetHost.HostID).ConfigureAwait(false);
 
@@ -768,7 +768,7 @@ namespace CoreLib
         private async Task<StubEditor> IncreaseCommand(string configId, int hostId)
         {
             StubEditor managedServer = null;
-            var collector = await iq.GetCollectorByIDAsync(configId).ConfigureAwait(false);
+            var collector = await _controller.GetCollectorByIDAsync(configId).ConfigureAwait(false);
 
             if (collector != null)
             {
@@ -823,14 +823,14 @@ namespace CoreLib
 
                     // Get-or-add keyed by collector SessionID and HostID. An existing row is
                     // returned instead of a duplicate being added.
-                    managedServer = _graphs.AllocateSolution(server => server.SessionID == collector.SessionID && server.MemberHost.HostID == targetHost.HostID,
+                    managedServer = _graphs.AllocateSolution(server => server.SessionID == collector.SessionID && server.host.HostID == targetHost.HostID,
                         () => new[] { new StubEditor(targetHost, collector, primaryHost, sessionId, status, sentinelName) }).FirstOrDefault();
 
                     // GetDataTemporals is called twice. The value read the second time is the one
                     // stored.
-                    if (ih.MostRecentTrace < collector.GetDataTemporals().End)
+                    if (Records.MostRecentTrace < collector.GetDataTemporals().End)
                     {
-                        ih.MostRecentTrace = collector.GetDataTemporals().End;
+                        Records.MostRecentTrace = collector.GetDataTemporals().End;
                     }
                 }
             }
@@ -851,7 +851,7 @@ namespace CoreLib
 
             try
             {
-                managedServer = _graphs.RegisterTextFile(server => server.CollectorID == coid && server.MemberHost.HostID == hostId);
+                managedServer = _graphs.RegisterTextFile(server => server.CollectorID == coid && server.host.HostID == hostId);
             }
             catch (InvalidOperationException e)
             {
@@ -880,7 +880,7 @@ namespace CoreLib
         {
             CollectorStatus result = targetItem.Collector.Close(false);
             
-            TgvmCollection.HideDatabase(targetItem.MemberHost);
+            TgvmCollection.HideDatabase(targetItem.host);
         }
 
         public bool SearchControl(string coid)
@@ -919,7 +919,7 @@ namespace CoreLib
 
         public DatabaseSet DisableSymbol(StubEditor ss)
         {
-            return DisableSymbol(ss.Collector, ss.MemberHost);
+            return DisableSymbol(ss.Collector, ss.host);
         }
 
         /// <summary>
@@ -970,10 +970,10 @@ namespace CoreLib
             if (IsAllTargets)
             {
                 // First, remove the servers whose collectors are closed.
-                _graphs.IncreaseTextFile(server => server.ServerRelayData.CollectorStatus == CollectorStatus.Closed).ForEach(ToggleAssembly);
+                _graphs.IncreaseTextFile(server => server.collectorEvaluator.CollectorStatus == CollectorStatus.Closed).ForEach(ToggleAssembly);
 
                 // Next, add any running collectors we are missing.
-                var runningCollectors = iq.GetRunningCollectorsIDs();
+                var runningCollectors = _controller.GetRunningCollectorsIDs();
 
                 for (int cindex = 0; cindex < runningCollectors.Length; cindex++)
                 {
@@ -984,7 +984,7 @@ namespace CoreLib
 
                     if (managedServer == null)
                     {
-                        ICollector collector = iq.GetCollectorByID(coid);
+                        ICollector collector = _controller.GetCollectorByID(coid);
                         if (collector != null)
                         {
                             IncreaseCommand(collector, collector.TargetHost);
@@ -1039,16 +1039,16 @@ namespace CoreLib
             
             foreach (StubEditor managedServer in updateList)
             {
-                DateTime start = ih.FocusLeftTime;
-                DateTime end = ih.FocusRightTime;
+                DateTime start = Records.FocusLeftTime;
+                DateTime end = Records.FocusRightTime;
 
-                if (ih.InteractionMode == GroupSet.NetworkManager.UseRateScopeInView)
+                if (Records.InteractionMode == GroupSet.NetworkManager.uriPosition)
                 {
                     // Rate mode uses all data from the start, so only the right edge of the focus
                     // window applies.
                     start = DateTime.MinValue;
                 }
-                IRouteHostStats traceNode = managedServer.Collector.GetTraceStatsByHostIDs(new[] { managedServer.MemberHost.HostID }, start, end, ColDefs.StatDefs.CleanComponent());
+                IRouteHostStats traceNode = managedServer.Collector.GetTraceStatsByHostIDs(new[] { managedServer.host.HostID }, start, end, ColDefs.StatDefs.CleanComponent());
                 // A closed collector with no stats is skipped. A running one with no stats still
                 // reaches the cancellation check.
                 if (traceNode == null && managedServer.Collector.GetStatus() == CollectorStatus.Closed)
@@ -1076,7 +1076,7 @@ namespace CoreLib
                 // After the stats change, the shared maximum is recomputed before SelectView
                 // compares each row against it. Rows it selects are reported as updated, and then
                 // the sort is reapplied.
-                var currentMaxMax = _graphs.ToggleStore(server => server.ServerRelayData.Maximum);
+                var currentMaxMax = _graphs.ToggleStore(server => server.collectorEvaluator.Maximum);
 
                 if (currentMaxMax != _currentMaxMax)
                 {
@@ -1107,7 +1107,7 @@ namespace CoreLib
                 if (StatUpdateDebounceWait.Ticks > 0)
                 {
                     // Instant mode skips the delay so queued hosts show without lag.
-                    if (!ih.InstantTraceGraphHostUpdates) {
+                    if (!Records.InstantTraceGraphHostUpdates) {
                         bool worked = recentWakeUp.WaitOne(StatUpdateDebounceWait);
                     }
                 }
@@ -1139,11 +1139,11 @@ namespace CoreLib
             var serverHasChanged = false;
             var sourceHasChanged = false;
 
-            RegistryResolver serverResultsTable = server.ServerRelayData;
+            RegistryResolver serverResultsTable = server.collectorEvaluator;
             var hop = (ushort)(traceEvent?.StatDefs?.HostHopNumber[traceEvent, 0] ?? 0);
-            if (server.MemberHost != null)
+            if (server.host != null)
             {
-                sourceHasChanged = serverResultsTable.NavigateCondition(hop, server.ConfigurationID, server.MemberHost);
+                sourceHasChanged = serverResultsTable.NavigateCondition(hop, server.ConfigurationID, server.host);
             }
 
             if (traceEvent != null)
@@ -1230,7 +1230,7 @@ namespace CoreLib
                 new List<string>
                 {
                     "Timespan",
-                    $"{ih.FocusLeftTime.ToLocalTime().ToString("yyyy-MM-ddTHH:mm:ss")} - {ih.FocusRightTime.ToLocalTime().ToString("yyyy-MM-ddTHH:mm:ss")}"
+                    $"{Records.FocusLeftTime.ToLocalTime().ToString("yyyy-MM-ddTHH:mm:ss")} - {Records.FocusRightTime.ToLocalTime().ToString("yyyy-MM-ddTHH:mm:ss")}"
                 }
             };
 
@@ -1300,7 +1300,7 @@ namespace CoreLib
         /// Row-level test against the shared maximum. Rows it selects are re-reported after each
         /// refresh.
         /// </summary>
-        private bool SelectView(StubEditor server) => server.ServerRelayData.PrintAddin(_currentMaxMax);
+        private bool SelectView(StubEditor server) => server.collectorEvaluator.PrintAddin(_currentMaxMax);
 
         private void ClearEditor(StubEditor server) => SaveActivity(server);
     }

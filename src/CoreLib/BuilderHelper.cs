@@ -1,4 +1,3 @@
-using CoreLib.Communication;
 using Remoting;
 using Seldevel.Controller;
 using Seldevel.Model;
@@ -13,7 +12,7 @@ namespace CoreLib
     {
         public event GroupScope TraceHop;
 
-        public event SelectionEditor HostNameChanged;
+        public event HostNameResolvedHandler HostNameChanged;
 
         /// <summary>
         /// The final false is passed to the remotable service base.

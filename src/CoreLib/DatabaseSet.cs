@@ -837,7 +837,7 @@ namespace CoreLib
         {
             this.Collector = collector;
             this._hosteEvents = this.Collector.GetHostEvents(host.HostID);
-            this._hosteEvents.HostNameChanged += new SelectionEditor(this.DeleteActivity);
+            this._hosteEvents.HostNameChanged += new HostNameResolvedHandler(this.DeleteActivity);
             this.Collector.CommentsChanged += new BitmapCollection(this.PrintMemory);
             this.EffectiveMode = effectiveMode;
             this.TickMarks = new StoreEventArgs(this, tickSettings);
@@ -1673,7 +1673,7 @@ namespace CoreLib
         {
             // The handlers are removed through new delegate instances, which works because
             // delegate removal compares by target and method.
-            this._hosteEvents.HostNameChanged -= new SelectionEditor(this.DeleteActivity);
+            this._hosteEvents.HostNameChanged -= new HostNameResolvedHandler(this.DeleteActivity);
             this.Collector.CommentsChanged -= new BitmapCollection(this.PrintMemory);
             this.ViewChanged -= new StreamService(this.HideDatabase);
             // Cancel first, then set the event, so the waiting loader wakes, sees the cancellation

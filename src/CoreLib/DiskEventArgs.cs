@@ -36,7 +36,7 @@ namespace CoreLib
 		/// <summary>
 		/// Event which gets fired when host name is resolved.
 		/// </summary>
-		public event SelectionEditor ConnectPlugin;
+		public event HostNameResolvedHandler ConnectPlugin;
 		/// <summary>
 		/// Event which gets fired when target host has changed.
 		/// </summary>
@@ -88,7 +88,7 @@ namespace CoreLib
 			: base(iplocProvider, displaySettings, generalSettings)
 		{
 			UIThreadRunner = uiThreadRunner;
-			iq = iplocProvider;
+			_controller = iplocProvider;
 			captionInstance = licenseService;
 			ColDefs = referenceFactory.AllocateSolution();
 			DefaultColDefs = referenceFactory;
@@ -96,12 +96,12 @@ namespace CoreLib
 			TraceGraphViewModel.GetTargetHost = GetTargetHostImpl;
 			TraceGraphViewModel.HostHasTimegraph = IsTraceGraphInRange;
 			TraceGraphViewModel.AllocateSolution += OnSolutionCollectionException;
-			TgvmCollection = new VectorHelper(iq, this, false, captionInstance.GetCurrent().EffectiveMode);
+			TgvmCollection = new VectorHelper(_controller, this, false, captionInstance.GetCurrent().EffectiveMode);
 			TgvmCollection.RegisterPackage += OnTgvmCollectionStatusFatalityOccurred;
 			TgvmCollection.UpdateOutline += OnTgvmCollectionUpdateOutline;
 			TgvmCollection.mc = InsertInDatabase;
-			ih.CleanComponent += OnSelectionChange;
-			traceInterval = iq.GetDefaultTraceInterval();
+			Records.CleanComponent += OnSelectionChange;
+			traceInterval = _controller.GetDefaultTraceInterval();
 		}
 
 		/// <summary>
@@ -142,11 +142,11 @@ namespace CoreLib
 					// Live scrolling is only turned back on if it was on when the tab was hidden.
 					// If the tab was hidden while scrolling was off, it stays off.
 					if (ganttChartWasLive)
-						ih.IsLiveScrolling = true;
+						Records.IsLiveScrolling = true;
 				}
 				else
 				{
-					ganttChartWasLive = ih.IsLiveScrolling;
+					ganttChartWasLive = Records.IsLiveScrolling;
 				}
 
 				// DisableNetwork is raised only on a real change, because the early return above
@@ -393,13 +393,13 @@ namespace CoreLib
 			TraceGraphViewModel.ToggleStore();
 			if (!TgvmCollection.HasTimeGraphs)
 			{
-				if (ih.InteractionMode == GroupSet.NetworkManager.childUserData)
+				if (Records.InteractionMode == GroupSet.NetworkManager.childUserData)
 				{
-					ih.InteractionMode = GroupSet.NetworkManager.variableHeader;
+					Records.InteractionMode = GroupSet.NetworkManager.variableHeader;
 				}
-				else if (ih.InteractionMode == default(GroupSet.NetworkManager))
+				else if (Records.InteractionMode == default(GroupSet.NetworkManager))
 				{
-					ih.IsLiveScrolling = true;
+					Records.IsLiveScrolling = true;
 				}
 			}
 		}
@@ -409,12 +409,12 @@ namespace CoreLib
 			// The focus time is pushed to the graph in the uriPosition and childUserData modes. In
 			// the default and variableHeader modes it is pushed only when the tab is not both live
 			// scrolling and running, since live updates already move the view.
-			if (ih.InteractionMode == GroupSet.NetworkManager.uriPosition
-				|| ih.InteractionMode == GroupSet.NetworkManager.childUserData
-				|| ((ih.InteractionMode == default(GroupSet.NetworkManager) || ih.InteractionMode == GroupSet.NetworkManager.variableHeader)
-					&& !(ih.IsLiveScrolling && IsRunning)))
+			if (Records.InteractionMode == GroupSet.NetworkManager.uriPosition
+				|| Records.InteractionMode == GroupSet.NetworkManager.childUserData
+				|| ((Records.InteractionMode == default(GroupSet.NetworkManager) || Records.InteractionMode == GroupSet.NetworkManager.variableHeader)
+					&& !(Records.IsLiveScrolling && IsRunning)))
 			{
-				TraceGraphViewModel.UnregisterDrive(ih.FocusRightTime);
+				TraceGraphViewModel.UnregisterDrive(Records.FocusRightTime);
 			}
 		}
 
@@ -458,16 +458,16 @@ namespace CoreLib
 			// Hop data is always forwarded to the data sets; IsVisible only tells the collection
 			// whether the tab is on screen.
 			TgvmCollection.GenerateStub(e, IsVisible);
-			if (ih.MostRecentTrace < e.TraceDate)
+			if (Records.MostRecentTrace < e.TraceDate)
 			{
 				// Only a newer trace date moves MostRecentTrace forward. The UI update waits at
 				// most 500 ms, and a timeout or cancellation is ignored, so hop processing is
 				// never blocked by the UI thread.
-				try { UIThreadRunner.Invoke(() => { ih.MostRecentTrace = e.TraceDate; }, TimeSpan.FromMilliseconds(500)); }
+				try { UIThreadRunner.Invoke(() => { Records.MostRecentTrace = e.TraceDate; }, TimeSpan.FromMilliseconds(500)); }
 				catch (OperationCanceledException) { }
 				catch (TimeoutException) { }
 			}
-			if (ih.InstantTraceGraphHostUpdates)
+			if (Records.InstantTraceGraphHostUpdates)
 				TraceGraphViewModel.HideSymbol(e.HostID, e.TraceDate, e.RouteHosts);
 		}
 
@@ -526,9 +526,9 @@ namespace CoreLib
 			// 5-minute graph period and live scrolling.
 			if (this.collector.RequiresEntireDataAggregation())
 			{
-				ih.InteractionMode = GroupSet.NetworkManager.captionInstance;
-				ih.TimeGraphPeriod = TimeSpan.FromMinutes(5);
-				ih.IsLiveScrolling = true;
+				Records.InteractionMode = GroupSet.NetworkManager.captionInstance;
+				Records.TimeGraphPeriod = TimeSpan.FromMinutes(5);
+				Records.IsLiveScrolling = true;
 			}
 
 			IDateTimeRange dataRange;
@@ -543,8 +543,8 @@ namespace CoreLib
 			// The oldest and most recent trace times are seeded from the collector's stored data
 			// range, so exports and focus clamping start from real bounds.
 			dataRange = collector.GetDataTemporals();
-			ih.OldestTrace = dataRange.Start;
-			ih.MostRecentTrace = dataRange.End;
+			Records.OldestTrace = dataRange.Start;
+			Records.MostRecentTrace = dataRange.End;
 
 			// When false, no collector events reach this tab. QuoteTextFile still unsubscribes,
 			// which is harmless for handlers never added.
@@ -624,8 +624,8 @@ namespace CoreLib
 		/// </summary>
 		public async Task<ICollector> UncheckDialog(string targetHost, string ownerID, TimeSpan traceDelay, long dataSize)
 		{
-			var id = await iq.CreateNewTraceOnSentinel(targetHost, ownerID, traceDelay, dataSize, false);
-			var collector = iq.GetCollectorByID(id);
+			var id = await _controller.CreateNewTraceOnSentinel(targetHost, ownerID, traceDelay, dataSize, false);
+			var collector = _controller.GetCollectorByID(id);
 			// A null collector ID lookup leaves the tab unattached and returns null to the caller.
 			if (collector != null)
 				DeployGroup(collector, true);
@@ -638,8 +638,8 @@ namespace CoreLib
 		public async Task RemoveCondition(string targetHostName, IPAddress targetHost, string ownerID, string targetHostAlias,
 			TimeSpan traceDelay, bool flag)
 		{
-			var id = await iq.CreateNewTraceAsync(targetHostName, targetHost, ownerID, targetHostAlias, traceDelay, null, flag);
-			var collector = await iq.GetCollectorByIDAsync(id);
+			var id = await _controller.CreateNewTraceAsync(targetHostName, targetHost, ownerID, targetHostAlias, traceDelay, null, flag);
+			var collector = await _controller.GetCollectorByIDAsync(id);
 			if (collector != null)
 				DeployGroup(collector, true);
 		}
@@ -655,18 +655,18 @@ namespace CoreLib
 			// from 10:30 to 11:45 exports 10:30 to 11:45.
 			if (firstDateTime == default(DateTime) && lastDateTime == default(DateTime))
 			{
-				firstDateTime = ih.FocusLeftTime;
-				lastDateTime = ih.FocusRightTime;
+				firstDateTime = Records.FocusLeftTime;
+				lastDateTime = Records.FocusRightTime;
 			}
-			if (lastDateTime > ih.MostRecentTrace)
+			if (lastDateTime > Records.MostRecentTrace)
 			{
-				lastDateTime = ih.MostRecentTrace;
+				lastDateTime = Records.MostRecentTrace;
 			}
-			if (firstDateTime < ih.OldestTrace)
+			if (firstDateTime < Records.OldestTrace)
 			{
-				firstDateTime = ih.OldestTrace;
+				firstDateTime = Records.OldestTrace;
 			}
-			var bytesArchivePP2 = await iq.SavePP2(CollectorID, firstDateTime, lastDateTime, lastHopNumber,
+			var bytesArchivePP2 = await _controller.SavePP2(CollectorID, firstDateTime, lastDateTime, lastHopNumber,
 				captionInstance.GetCurrent());
 			stream.Write(bytesArchivePP2, 0, bytesArchivePP2.Length);
 		}
@@ -677,7 +677,7 @@ namespace CoreLib
 		public async Task ClearPath(Stream stream)
 		{
 			// Default dates and hop number -1 ask SavePP2 for the whole archive, with no clamping.
-			var bytesArchivePP2 = await iq.SavePP2(CollectorID, default(DateTime), default(DateTime), -1,
+			var bytesArchivePP2 = await _controller.SavePP2(CollectorID, default(DateTime), default(DateTime), -1,
 				captionInstance.GetCurrent());
 			stream.Write(bytesArchivePP2, 0, bytesArchivePP2.Length);
 		}
@@ -717,8 +717,8 @@ namespace CoreLib
 		/// <returns>Average latency.</returns>
 		public float RegisterDialog(out TimeSpan timeGraphPeriod)
 		{
-			timeGraphPeriod = ih.TimeGraphPeriod;
-			return collector.GetTargetHostAverageLatency(ih.TimeGraphLeftTime, ih.TimeGraphRightTime);
+			timeGraphPeriod = Records.TimeGraphPeriod;
+			return collector.GetTargetHostAverageLatency(Records.TimeGraphLeftTime, Records.TimeGraphRightTime);
 		}
 
 		/// <summary>
@@ -793,7 +793,7 @@ namespace CoreLib
 				// The collector is looked up again by ID, so handlers are removed from the
 				// registered instance. If the lookup fails, the field is still cleared and nothing
 				// is unsubscribed or closed.
-				var collector = iq.GetCollectorByID(CollectorID);
+				var collector = _controller.GetCollectorByID(CollectorID);
 				if (collector != null)
 				{
 					collector.TraceHopEvent -= PrintAddin;
@@ -867,12 +867,12 @@ namespace CoreLib
 				AllocateSolution(collector.GetConfigurationID());
 				ExtractTemplate(collector.GetTraceInterval());
 			}
-			ih.IsLiveScrolling = true;
-			ih.InteractionMode = GroupSet.NetworkManager.captionInstance;
+			Records.IsLiveScrolling = true;
+			Records.InteractionMode = GroupSet.NetworkManager.captionInstance;
 			DeployGroup(collector, true);
 
 			// After attaching, the graph is moved to the current focus time and refreshed.
-			TraceGraphViewModel.UnregisterDrive(ih.FocusRightTime);
+			TraceGraphViewModel.UnregisterDrive(Records.FocusRightTime);
 			TraceGraphViewModel.RegisterPackage();
 		}
 

@@ -32,7 +32,7 @@ namespace CoreLib
             project = projectHelper;
             site = emulatorSite;
             viewModel = site.TgvmCollection;
-            displaySettings = site.ij;
+            displaySettings = site.Appearance;
         }
 
         const double BucketWidth = 1;

@@ -33,7 +33,7 @@ namespace CoreLib
         /// Consulted by FindNode before a new graph is created; the default lets every host and
         /// collector through.
         /// </summary>
-        public StubList CanShowTimegraph { get; set; } = (host, id) => true;
+        public HostFilter CanShowTimegraph { get; set; } = (host, id) => true;
 
         private Method? viewChanged;
         private Action<ActionInvoker>? timeGraphsChanged;
@@ -299,14 +299,14 @@ namespace CoreLib
         {
             DatabaseSet timegraph = new DatabaseSet
             {
-                IsJitterEnabled = () => EffectiveMode == LicenseStatusMode.Professional && site.ij.ShowJitterGraphs && GetControlHeight() / (timeGraphs.Count + 1) >= site.ij.JitterHideHeight,
-                IsRouteGraphEnabled = () => EffectiveMode == LicenseStatusMode.Professional && site.ij.ShowRouteGraph && GetControlHeight() / (timeGraphs.Count + 1) >= site.ij.RouteHideHeight && ForSummary == false,
+                IsJitterEnabled = () => EffectiveMode == LicenseStatusMode.Professional && site.Appearance.ShowJitterGraphs && GetControlHeight() / (timeGraphs.Count + 1) >= site.Appearance.JitterHideHeight,
+                IsRouteGraphEnabled = () => EffectiveMode == LicenseStatusMode.Professional && site.Appearance.ShowRouteGraph && GetControlHeight() / (timeGraphs.Count + 1) >= site.Appearance.RouteHideHeight && ForSummary == false,
                 ns = EnableDirectory,
             };
             var collector = pingServer.GetCollectorByID(collectorId);
             if (collector == null)
                 return null;
-            timegraph.QuoteActivator(collector, host, toolboxSet, site.ih, EffectiveMode);
+            timegraph.QuoteActivator(collector, host, toolboxSet, site.Records, EffectiveMode);
             // The height factory is asked again for every existing graph below, because adding a
             // graph can change the layout of the others. A result of zero leaves a graph's
             // HopNumber unchanged.
@@ -363,7 +363,7 @@ namespace CoreLib
         /// </summary>
         public float EnableDirectory(DatabaseSet timeGraph)
         {
-            if (!(site is null) && site.ij.ScaleSampleTimesMS == -2 && !ForSummary)
+            if (!(site is null) && site.Appearance.ScaleSampleTimesMS == -2 && !ForSummary)
             {
                 float num = 0f;
 
@@ -395,8 +395,8 @@ namespace CoreLib
 
                 return num;
             }
-            if (!(site is null) && site.ij.ScaleSampleTimesMS > 0)
-                return (float)site.ij.ScaleSampleTimesMS;
+            if (!(site is null) && site.Appearance.ScaleSampleTimesMS > 0)
+                return (float)site.Appearance.ScaleSampleTimesMS;
             var f = timeGraph.MaxLatency;
             if (f > 0)
                 return f;
@@ -474,14 +474,14 @@ namespace CoreLib
             this.isUpdating = true;
             // In live mode the stored right time is not overwritten, because the view follows the
             // newest samples.
-            if (!site.ih.IsLiveScrolling)
-                site.ih.TimeGraphRightTime = rightTime;
-            site.ih.TimeGraphPeriod = period;
+            if (!site.Records.IsLiveScrolling)
+                site.Records.TimeGraphRightTime = rightTime;
+            site.Records.TimeGraphPeriod = period;
             try
             {
                 foreach (var timegraph in timeGraphs)
                 {
-                    if (site.ih.IsLiveScrolling)
+                    if (site.Records.IsLiveScrolling)
                     {
                         if (timegraph.Value.MostRecentTime != DateTime.MinValue)
                             timegraph.Value.ViewRightTime = timegraph.Value.MostRecentTime;
@@ -522,7 +522,7 @@ namespace CoreLib
             // check is skipped while either time is still MinValue.
             if (source.MostRecentTime != DateTime.MinValue)
                 if (source.ViewRightTime != DateTime.MinValue)
-                    site.ih.IsLiveScrolling = source.ViewRightTime >= source.MostRecentTime;
+                    site.Records.IsLiveScrolling = source.ViewRightTime >= source.MostRecentTime;
             // Changing the period clears the toolbox cache before the graphs are realigned.
             toolboxSet.ForTimeSpan = period;
             SelectGroup(source, rightTime, period);
@@ -661,7 +661,7 @@ namespace CoreLib
                 return;
             if (!timeGraphs.TryGetValue(host, out timegraph))
                 return;
-            if (live && site.ih.IsLiveScrolling)
+            if (live && site.Records.IsLiveScrolling)
             {
                 // Seeds the hop number from the first live sample if the height factory gave none.
                 if (timegraph.HopNumber == 0)

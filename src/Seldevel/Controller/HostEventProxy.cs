@@ -31,7 +31,7 @@ namespace Seldevel.Controller
             }
         }
 
-        public event SelectionEditor HostNameChanged
+        public event HostNameResolvedHandler HostNameChanged
         {
             add
             {
