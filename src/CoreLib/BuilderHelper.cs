@@ -1,4 +1,3 @@
-using CoreLib.Communication;
 using Remoting;
 using Seldevel.Controller;
 using Seldevel.Model;
