@@ -19,7 +19,7 @@ namespace CoreLib
 	{
 		private readonly string workspaceDirectory;
 		private readonly Queue<DialogHelper> pendingTargets;
-		private readonly Queue<SymbolQueue> pendingSummaries;
+		private readonly Queue<CollectorState> pendingSummaries;
 		private readonly IPingServer pingServer;
 		private readonly bool addToLastWorkspace;
 		private Lazy<Task<DirectorySet>> importTask;
@@ -32,13 +32,13 @@ namespace CoreLib
 		private XmlFileEventArgs updateOutline;
 		private string lastStatusMessage;
 
-		public AssistantLayout(string serverUniqueID, DriveStack newWorkspaceInfo, IPingServer server, bool addToLastWorkspace)
+		public AssistantLayout(string serverUniqueID, LegacyWorkspaceState newWorkspaceInfo, IPingServer server, bool addToLastWorkspace)
 		{
 			pingServer = server;
 			workspaceDirectory = serverUniqueID;
 			Count = newWorkspaceInfo.Targets.Count();
 			pendingTargets = new Queue<DialogHelper>(newWorkspaceInfo.Targets);
-			pendingSummaries = new Queue<SymbolQueue>(newWorkspaceInfo.Summaries);
+			pendingSummaries = new Queue<CollectorState>(newWorkspaceInfo.Summaries);
 			this.addToLastWorkspace = addToLastWorkspace;
 
 			ImportTask = new Lazy<Task<DirectorySet>>(StartImport);
@@ -243,7 +243,7 @@ namespace CoreLib
 				}
 				CancellationToken cancellationToken2 = this.CancelToken.Token;
 				cancellationToken2.ThrowIfCancellationRequested();
-				SymbolQueue sum = this.pendingSummaries.Dequeue();
+				CollectorState sum = this.pendingSummaries.Dequeue();
 				ISummary summary;
 				bool flag4 = sum.AllTargets == 1;
 				if (flag4)
@@ -454,11 +454,11 @@ namespace CoreLib
 
 	public class DiskFactory
 	{
-		private SymbolQueue legacySummary;
+		private CollectorState legacySummary;
 		private ISummary summary;
 		private List<(ICollector, IHost)> summaryItems = new List<(ICollector, IHost)>();
 		private List<(ICollector, IHost)> visibleTimeGraphs = new List<(ICollector collector, IHost host)>();
-		public SymbolQueue LegacySummary
+		public CollectorState LegacySummary
 		{
 			get => legacySummary;
 			set => legacySummary = value;

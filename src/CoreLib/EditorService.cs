@@ -3,8 +3,8 @@ namespace CoreLib {
 		/// <summary>
 		/// A direct cast throws InvalidCastException when the object has another type.
 		/// </summary>
-		internal static DriveStack NavigateCondition(object captionInstance) {
-			return (DriveStack)captionInstance;
+		internal static LegacyWorkspaceState NavigateCondition(object captionInstance) {
+			return (LegacyWorkspaceState)captionInstance;
 		}
 	}
 }

@@ -593,7 +593,7 @@ namespace CoreLib
                 {
                     var toTime = PptSampleTimes[traceComment.SampleNum + 1];
                     var commentText = traceComment.Comment;
-                    dataManager.Entities.Comments.CloseDialog(toTime, commentText);
+                    dataManager.Entities.Comments.Add(toTime, commentText);
                 }
             }
         }

@@ -27,7 +27,7 @@ namespace CoreLib
         /// never kept. Callers go through NavigateCondition, which holds the entities lock for the
         /// duration.
         /// </summary>
-        StubConverter(ViewInvoker removeOpt, Stream ms, string hash, SymbolStack os, string osName, string osBuild, int extractTo,
+        StubConverter(ViewInvoker removeOpt, Stream ms, string hash, Pp2Platform os, string osName, string osBuild, int extractTo,
             ContextHelper beginAt = null)
         {
             // An empty or null hash stores a checksum of 0 rather than hashing nothing.
@@ -131,7 +131,7 @@ namespace CoreLib
                 originalDeflateStream.Dispose();
         }
 
-        public static void NavigateCondition(ViewInvoker removeOpt, Stream ms, string hash, SymbolStack os, string osName, string osBuild, int extractTo, ContextHelper beginAt = null)
+        public static void NavigateCondition(ViewInvoker removeOpt, Stream ms, string hash, Pp2Platform os, string osName, string osBuild, int extractTo, ContextHelper beginAt = null)
         {
             // Locks on the entities collection so it is not changed while the export is being
             // collected and written.
@@ -152,7 +152,7 @@ namespace CoreLib
             };
         }
 
-        void InitializeExportInfo(OptionsTable removeOpt, Hosts initView, SymbolStack os, string osName, string osBuild)
+        void InitializeExportInfo(OptionsTable removeOpt, Hosts initView, Pp2Platform os, string osName, string osBuild)
         {
             // The local time-zone offset is taken at this moment. Because of daylight saving it
             // can differ from the BaseUtcOffset used for TimeZone.
@@ -227,7 +227,7 @@ namespace CoreLib
 
         void CollectComments(ViewInvoker removeOpt)
         {
-            foreach (TreeNodeDictionary comment in removeOpt.Entities.Comments.PrintAddin(x => !x.Deleted))
+            foreach (TreeNodeDictionary comment in removeOpt.Entities.Comments.FindAll(x => !x.Deleted))
             {
                 BuilderDesigner com = new BuilderDesigner();
 
