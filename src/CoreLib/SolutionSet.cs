@@ -367,9 +367,9 @@ namespace CoreLib
 
             // When the store already has a first host with an address, the trace target must match
             // it.
-            if (dataManager.IncreaseTextFile?.IPAddress != null)
+            if (dataManager.TargetHost?.IPAddress != null)
             {
-                if (!dataManager.IncreaseTextFile.IPAddress.Equals(traceAddress))
+                if (!dataManager.TargetHost.IPAddress.Equals(traceAddress))
                 {
                     throw new Exception(StubToken.NavigateCondition(65727));
                 }
@@ -393,7 +393,7 @@ namespace CoreLib
                 throw new Exception(StubToken.NavigateCondition(66082));
             }
 
-            var firstHost = dataManager.IncreaseTextFile;
+            var firstHost = dataManager.TargetHost;
 
             foreach (var traceHost in PptHosts)
             {
