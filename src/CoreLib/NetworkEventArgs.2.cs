@@ -703,7 +703,7 @@ namespace CoreLib
                 TreeNodeHelper treeNodeHelper = bbq;
                 if (treeNodeHelper != null)
                 {
-                    treeNodeHelper.RegisterPackage(bbeViewInvoker, bbeViewInvoker.IncreaseTextFile, 0);
+                    treeNodeHelper.RegisterPackage(bbeViewInvoker, bbeViewInvoker.TargetHost, 0);
                 }
                 return bbeViewInvoker;
             }
@@ -786,7 +786,7 @@ namespace CoreLib
                     TreeNodeHelper treeNodeHelper = bbq;
                     if (treeNodeHelper != null)
                     {
-                        treeNodeHelper.RegisterPackage(bbeViewInvoker, bbeViewInvoker.IncreaseTextFile, 0);
+                        treeNodeHelper.RegisterPackage(bbeViewInvoker, bbeViewInvoker.TargetHost, 0);
                     }
                 }
                 // Full-route tracing is forced unless the license is Professional and the session

@@ -93,12 +93,12 @@ namespace CoreLib
                 // used.
                 if (string.IsNullOrEmpty(targetName))
                 {
-                    if (!string.IsNullOrWhiteSpace(collector.IncreaseTextFile.HostName) && DeploymentToken.NavigateCondition(collector.IncreaseTextFile.HostName, StubToken.NavigateCondition(3637)))
+                    if (!string.IsNullOrWhiteSpace(collector.TargetHost.HostName) && DeploymentToken.NavigateCondition(collector.TargetHost.HostName, StubToken.NavigateCondition(3637)))
                     {
-                        targetName = collector.IncreaseTextFile.HostName;
+                        targetName = collector.TargetHost.HostName;
                     }
                     else
-                        targetName = collector.IncreaseTextFile.IPAddress.ToString();
+                        targetName = collector.TargetHost.IPAddress.ToString();
                 }
 
                 collector.RegisterPackage.OriginalTarget = targetName;
@@ -106,7 +106,7 @@ namespace CoreLib
                 var alias = metadata.Alias;
                 if (!string.IsNullOrEmpty(alias))
                 {
-                    collector.IncreaseTextFile.AliasName = alias;
+                    collector.TargetHost.AliasName = alias;
                 }
 
                 // First() and Last() throw on an empty sample set, so the file must have produced
@@ -123,7 +123,7 @@ namespace CoreLib
 
                 collector.Status = CollectorStatus.Paused;
                 // bbq is optional; when it is null the collector is simply not registered there.
-                bbq?.RegisterPackage(collector, collector.IncreaseTextFile, 0);
+                bbq?.RegisterPackage(collector, collector.TargetHost, 0);
 
                 ListToolbox(collector);
 
@@ -190,20 +190,20 @@ namespace CoreLib
 
                 if (string.IsNullOrEmpty(targetDescription))
                 {
-                    if (!string.IsNullOrWhiteSpace(collector.IncreaseTextFile.HostName) && DeploymentToken.NavigateCondition(collector.IncreaseTextFile.HostName, StubToken.NavigateCondition(3637)))
+                    if (!string.IsNullOrWhiteSpace(collector.TargetHost.HostName) && DeploymentToken.NavigateCondition(collector.TargetHost.HostName, StubToken.NavigateCondition(3637)))
                     {
-                        targetDescription = collector.IncreaseTextFile.HostName;
+                        targetDescription = collector.TargetHost.HostName;
                     }
                     else
-                        targetDescription = collector.IncreaseTextFile.IPAddress.ToString();
+                        targetDescription = collector.TargetHost.IPAddress.ToString();
                 }
 
                 collector.RegisterPackage.OriginalTarget = targetDescription;
                 // From here on, targetDescription includes the alias, e.g. "host1 (Lab)".
                 // OriginalTarget keeps the bare name.
-                if (!string.IsNullOrEmpty(collector.IncreaseTextFile.AliasName))
+                if (!string.IsNullOrEmpty(collector.TargetHost.AliasName))
                 {
-                    targetDescription = $"{targetDescription} ({collector.IncreaseTextFile.AliasName})";
+                    targetDescription = $"{targetDescription} ({collector.TargetHost.AliasName})";
                 }
 
                 // Without initialized persistence no configuration is created, and the collector
@@ -227,7 +227,7 @@ namespace CoreLib
                 var alias = metadata.Alias;
                 if (!string.IsNullOrEmpty(alias))
                 {
-                    collector.IncreaseTextFile.AliasName = alias;
+                    collector.TargetHost.AliasName = alias;
                 }
 
                 collector.FirstStartedAt = collector.Entities.SampleSets.First().Key;
@@ -295,7 +295,7 @@ namespace CoreLib
 
                 collector.Status = CollectorStatus.Paused;
 
-                bbq?.RegisterPackage(collector, collector.IncreaseTextFile, 0);
+                bbq?.RegisterPackage(collector, collector.TargetHost, 0);
 
                 localProgress.UpdateProgress(1F, string.Empty);
 

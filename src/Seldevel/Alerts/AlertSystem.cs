@@ -254,10 +254,10 @@ namespace Seldevel.Alerts
                     .Where(binding => binding.SessionID == collector.SessionID && binding.HostID == host.HostID)
                     .Select(binding => binding.AlertID)
                     .ToList();
-                // Address-mask bindings apply only when the collector has no IncreaseTextFile
+                // Address-mask bindings apply only when the collector has no target
                 // host, or when this host is that one. For any other host only explicit
                 // session/host bindings count.
-                if (collector.IncreaseTextFile == null || host.HostID == collector.IncreaseTextFile.HostID)
+                if (collector.TargetHost == null || host.HostID == collector.TargetHost.HostID)
                 {
                     matchedBindings = matchedBindings.Concat(c.HostMaskAlertBindings.Where(binding => !runningAlerts.Any(alert => alert.AlertID == binding.AlertID && ((alert.Collector.SessionID == collector.SessionID && alert.Host.HostID == host.HostID))))
                         .Where(binding => binding.IPMask.AllocateSolution(host.IPAddress)).Select(binding => binding.AlertID)).ToList();
@@ -804,11 +804,11 @@ namespace Seldevel.Alerts
             }
         }
         /// <summary>
-        /// True only when the session's collector has an IncreaseTextFile host with this ID.
+        /// True only when the session's collector has a target host with this ID.
         /// </summary>
         public bool IsTargetHost(string sessionID, int hostID)
         {
-            var hostsCopy = GetCollectorBySessionID(sessionID)?.IncreaseTextFile;
+            var hostsCopy = GetCollectorBySessionID(sessionID)?.TargetHost;
             if (hostsCopy == null)
                 return false;
             return hostsCopy.HostID == hostID;
