@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Threading;
+using System.Threading.Tasks;
 using Remoting;
+using Seldevel.Common;
 using Seldevel.Controller;
 using Seldevel.Model;
 using Seldevel.PacketGenerator;
@@ -29,6 +32,7 @@ namespace CoreLib
         private readonly SymbolTable engine;
         private readonly object statusLock = new object();
         private readonly ConcurrentDictionary<int, BuilderHelper> hostEvents = new ConcurrentDictionary<int, BuilderHelper>();
+        private readonly ConcurrentDictionary<int, bool> hostsWithAlert = new ConcurrentDictionary<int, bool>();
         private CollectorSettings configuration;
         private string configurationID;
         private TimeSpan traceInterval;
@@ -51,6 +55,10 @@ namespace CoreLib
         public event Action<ViewInvoker> ToggleStore;
         public event Action<ViewInvoker, ReferenceContext> SelectGroup;
         public event Action<ViewInvoker, Hosts> Join;
+        public event HostHasAlertChangedHandler HostHasAlertChanged;
+        public event BitmapCollection CommentsChanged;
+        public event HostNameResolvedHandler HostNameChanged;
+        public event Action<string> UINotice;
 
         /// <summary>
         /// getConfiguration gives the engine settings of a configuration ID; scheduler is the
@@ -120,6 +128,11 @@ namespace CoreLib
             return status;
         }
 
+        public Task<CollectorStatus> GetStatusAsync()
+        {
+            return Task.FromResult(GetStatus());
+        }
+
         public TimeSpan TraceInterval
         {
             get { return traceInterval; }
@@ -142,6 +155,11 @@ namespace CoreLib
             return TraceInterval;
         }
 
+        public Task<TimeSpan> GetTraceIntervalAsync()
+        {
+            return Task.FromResult(GetTraceInterval());
+        }
+
         /// <summary>
         /// Takes the engine settings of the configuration; final-hop-only follows them.
         /// </summary>
@@ -157,6 +175,16 @@ namespace CoreLib
         public string GetConfigurationID()
         {
             return configurationID;
+        }
+
+        public Task<string> GetConfigurationIDAsync()
+        {
+            return Task.FromResult(GetConfigurationID());
+        }
+
+        public bool IsTracingToFullRoute()
+        {
+            return IsTracingFullRoute;
         }
 
         /// <summary>
@@ -199,6 +227,137 @@ namespace CoreLib
         public ReferenceContext GetHost(int hostID)
         {
             return hosts.GetHostByHostID(hostID);
+        }
+
+        public IHost GetTargetHost()
+        {
+            return TargetHost;
+        }
+
+        /// <summary>
+        /// IDs the collector does not know give null entries.
+        /// </summary>
+        public IHost[] GetHosts(int[] hostIDs)
+        {
+            return hostIDs.Select(id => (IHost)hosts.GetHostByHostID(id)).ToArray();
+        }
+
+        /// <summary>
+        /// The ID of a found host (not the empty host) with this address, or -1.
+        /// </summary>
+        public int FindHostByIP(IPAddress ip)
+        {
+            ReferenceContext host = hosts.GetHostsCopy().FirstOrDefault(h => h.HostID > 0 && h.AllocateSolution(ip));
+            return host == null ? -1 : host.HostID;
+        }
+
+        /// <summary>
+        /// The target as typed, followed by the target's alias in brackets when it has one.
+        /// </summary>
+        public string GetOriginalTargetWithAlias()
+        {
+            if (TargetHost == null || string.IsNullOrEmpty(TargetHost.AliasName))
+                return OriginalTarget;
+            return $"{OriginalTarget} ({TargetHost.AliasName})";
+        }
+
+        /// <summary>
+        /// A host's alias is its user-given name.
+        /// </summary>
+        public void RenameHost(int hostID, string newName)
+        {
+            ReferenceContext host = hosts.GetHostByHostID(hostID);
+            if (host != null)
+                hosts.SetAliasName(host, newName);
+        }
+
+        public void ReResolveDnsName(int hostID)
+        {
+            ReferenceContext host = hosts.GetHostByHostID(hostID);
+            if (host != null)
+                hosts.ReResolveName(dnsResolver, host);
+        }
+
+        public bool HostHasAlert(int hostID)
+        {
+            return hostsWithAlert.TryGetValue(hostID, out bool hasAlert) && hasAlert;
+        }
+
+        public void SetHostHasAlert(int hostID, bool hasAlert)
+        {
+            if (HostHasAlert(hostID) == hasAlert)
+                return;
+            hostsWithAlert[hostID] = hasAlert;
+            HostHasAlertChanged?.Invoke(new HostHasAlertChangedArgs { HostID = hostID, HasAlert = hasAlert });
+        }
+
+        public IList<IComment> GetComments()
+        {
+            return entities.Comments.FindAll<IComment>(c => !c.Deleted);
+        }
+
+        /// <summary>
+        /// The comment nearest to the date, if it lies within maxDiffMinutes of it.
+        /// </summary>
+        public IComment GetComment(DateTime date, double maxDiffMinutes)
+        {
+            return entities.Comments.FindAll(c => !c.Deleted && Math.Abs((c.Date - date).TotalMinutes) <= maxDiffMinutes)
+                .OrderBy(c => Math.Abs((c.Date - date).Ticks)).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Create makes a new comment from the given date and text; Insert stores a comment made
+        /// elsewhere as it is; Update changes the text; Delete removes it. Subscribers get the
+        /// stored comment.
+        /// </summary>
+        public IComment UpdateComment(IComment comment, CommentAction action)
+        {
+            TreeNodeDictionary result;
+            switch (action)
+            {
+                case CommentAction.Create:
+                    result = entities.Comments.Add(comment.Date, comment.Contents);
+                    break;
+                case CommentAction.Insert:
+                    result = new TreeNodeDictionary(comment);
+                    entities.Comments.Merge(result);
+                    break;
+                case CommentAction.Update:
+                    result = entities.Comments.Update(comment.CommentID, comment.Contents);
+                    break;
+                default:
+                    result = entities.Comments.Delete(comment.CommentID);
+                    break;
+            }
+            if (result != null)
+                CommentsChanged?.Invoke(new CommentChangedArgs { Comment = result, Action = action });
+            return result;
+        }
+
+        /// <summary>
+        /// The average target latency of the complete samples in the range; lost probes do not
+        /// count. NaN when there is none.
+        /// </summary>
+        public float GetTargetHostAverageLatency(DateTime startTime, DateTime endTime)
+        {
+            List<float> latencies;
+            lock (entities)
+            {
+                latencies = entities.SampleSets.ShowStore
+                    .Where(s => s.IsComplete && s.TraceDatime >= startTime && s.TraceDatime <= endTime)
+                    .Select(s => s.AllocateSolution(TargetHost))
+                    .Where(l => l >= 0f)
+                    .ToList();
+            }
+            return latencies.Count == 0 ? float.NaN : latencies.Average();
+        }
+
+        /// <summary>
+        /// From the first to the last sample.
+        /// </summary>
+        public IDateTimeRange GetDataTemporals()
+        {
+            return new DateTimeRange(entities.NavigateCondition, entities.UpdateOutline);
         }
 
         /// <summary>
@@ -279,8 +438,10 @@ namespace CoreLib
 
         private void OnHostUpdated(ReferenceContext host, long updateNumber)
         {
+            var args = new ClientResolver(host) { CollectorID = CollectorID };
             if (hostEvents.TryGetValue(host.HostID, out BuilderHelper events))
-                events.RegisterPackage(new ClientResolver(host) { CollectorID = CollectorID });
+                events.RegisterPackage(args);
+            HostNameChanged?.Invoke(args);
         }
 
         private void OnSampleSetAdded(DirectoryHelper sampleSet, bool createdNewRoute)

@@ -27,6 +27,20 @@ function PacketResultReceived(p) {
     cs_PacketRequestCompleted(p);
 }";
 
+        // Hop 1 never answers; the target answers from hop 2 on.
+        private const string SilentFirstHopScript = @"
+function GetEventListAndStart() { return []; }
+function PacketResultReceived(p) {
+    p.SetSentNow();
+    if (p.Hop == 1 && !p.IsTargetProbe) {
+        p.SetDidTimeout();
+    } else {
+        p.SetReplyAddress(p.TargetAddress);
+        p.SetLatency(0.5);
+    }
+    cs_PacketRequestCompleted(p);
+}";
+
         private const string SilentScript = @"
 function GetEventListAndStart() { return []; }
 function PacketResultReceived(p) {
@@ -94,6 +108,24 @@ function PacketResultReceived(p) {
             Assert.Single(sample.NavigateCondition.Hosts);
             Assert.Same(collector.TargetHost, sample.NavigateCondition.Hosts[1]);
             Assert.Equal(LatencyValue.Lost, sample.HostLatencies[1]);
+        }
+
+        [Fact]
+        public void HopWithoutAnswerHoldsTheEmptyHostAndALostLatency()
+        {
+            var scheduler = new BitmapProvider(null, null);
+            var collector = NewCollector(scheduler, SilentFirstHopScript, "127.0.0.1");
+
+            collector.Start();
+            WaitForSamples(collector, 1);
+            collector.Close(false);
+            scheduler.Join();
+
+            var sample = collector.Entities.SampleSets.ShowStore.First(s => s.IsComplete);
+            Assert.Same(collector.Hosts.EmptyHost, sample.NavigateCondition.Hosts[1]);
+            Assert.Same(collector.TargetHost, sample.NavigateCondition.Hosts[2]);
+            Assert.Equal(LatencyValue.Lost, sample.HostLatencies[1]);
+            Assert.Equal(0.5f, sample.HostLatencies[2]);
         }
 
         [Fact]

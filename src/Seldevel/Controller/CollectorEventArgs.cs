@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using Seldevel.Model;
 
 namespace Seldevel.Controller
 {
@@ -35,5 +36,17 @@ namespace Seldevel.Controller
         string CollectorID { get; set; }
         int HostID { get; set; }
         IPAddress IPAddress { get; set; }
+    }
+
+    public interface IHostHasAlertChangedArgs
+    {
+        int HostID { get; set; }
+        bool HasAlert { get; set; }
+    }
+
+    public interface ICommentChangeArgs
+    {
+        IComment Comment { get; set; }
+        CommentAction Action { get; set; }
     }
 }

@@ -97,6 +97,14 @@ namespace Seldevel.Model
             return host;
         }
 
+        /// <summary>
+        /// Looks the host's name up again in the background.
+        /// </summary>
+        public void ReResolveName(ResourceFactory resolver, ReferenceContext host)
+        {
+            Task.Run(() => ResolveName(resolver, host));
+        }
+
         private void ResolveName(ResourceFactory resolver, ReferenceContext host)
         {
             string[] names = resolver.NavigateCondition(host.IPAddress, false);
