@@ -67,6 +67,8 @@ namespace CoreLib
             collectors.TryRemove(collectorID, out Action<PacketInformation> _);
             lock (scheduled)
                 scheduled.RemoveAll(e => e.CollectorID == collectorID);
+            foreach (var key in cutTraces.Keys.Where(k => k.StartsWith(collectorID + "|")).ToList())
+                cutTraces.TryRemove(key, out ushort _);
         }
 
         /// <summary>

@@ -1,0 +1,52 @@
+using System.Net;
+using System.Net.Sockets;
+using CoreLib;
+using Xunit;
+
+namespace CoreLib.Tests
+{
+    /// <summary>
+    /// Target strings resolved as a new trace resolves them, with a resolver that answers from a
+    /// fixed list instead of DNS.
+    /// </summary>
+    public class TraceTargetTests
+    {
+        private class FixedResolver : ResourceFactory
+        {
+            private readonly IPAddress[] addresses;
+
+            public FixedResolver(params IPAddress[] addresses)
+            {
+                this.addresses = addresses;
+            }
+
+            public string[] NavigateCondition(IPAddress address, bool uriPosition)
+            {
+                return new string[0];
+            }
+
+            public IPAddress[] UpdateOutline(string hostName, AddressFamily family)
+            {
+                return addresses;
+            }
+        }
+
+        [Fact]
+        public void TargetWithoutAddressIsReported()
+        {
+            var target = ConfigProvider.PrintAddin("nothing.invalid", true);
+
+            Assert.Throws<DeploymentQueue>(() => TreeNodeInvoker.AllocateSolution(new FixedResolver(), target));
+        }
+
+        [Fact]
+        public void ForcedVersionPicksThatFamily()
+        {
+            var target = ConfigProvider.PrintAddin("ipv6:host.test", true);
+            var resolver = new FixedResolver(IPAddress.Loopback, IPAddress.IPv6Loopback);
+
+            Assert.Equal(IPAddress.IPv6Loopback, TreeNodeInvoker.AllocateSolution(resolver, target));
+            Assert.Throws<DeploymentQueue>(() => TreeNodeInvoker.AllocateSolution(new FixedResolver(IPAddress.Loopback), target));
+        }
+    }
+}
