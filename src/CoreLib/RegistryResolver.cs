@@ -205,9 +205,9 @@ namespace CoreLib
 
             this.HasResponded = true;
             CloseDialog(stats.RangeStart, stats.RangeEnd);
-            // A new RouteHostStat is built from the argument and stored, so the stored stats are
-            // always this class's own object, never the caller's instance.
-            this.Stats = new RouteHostStat(stats).ExtractTemplate() as IRouteHostStat;
+            // A copy of the argument (a QueueManager) is stored, so the stored stats are always
+            // this class's own object, never the caller's instance.
+            this.Stats = ((QueueManager)stats).ExtractTemplate() as IRouteHostStat;
 
             return hasChange;
         }
