@@ -1,4 +1,3 @@
-using Seldevel.Types;
 using NGraphics;
 
 namespace CoreLib

@@ -698,14 +698,14 @@ namespace CoreLib
 
             // Only the top and bottom margin strips are tinted. The graph between them gets two
             // dashed vertical edges instead.
-            canvas.DrawRectangle(x - 1, 0, focusRect.Width + 1, jk.childUserData, null, new SolidBrush(FileStack.Join(StubToken.NavigateCondition(1929), 0.22f)));
-            canvas.DrawRectangle(x - 1, size.Height - jk.captionInstance, focusRect.Width + 1, jk.childUserData, null, new SolidBrush(FileStack.Join(StubToken.NavigateCondition(1929), 0.22f)));
+            canvas.DrawRectangle(x - 1, 0, focusRect.Width + 1, jk.childUserData, null, new SolidBrush(ConditionEventArgs.NavigateCondition(FileStack.Join(StubToken.NavigateCondition(1929), 0.22f))));
+            canvas.DrawRectangle(x - 1, size.Height - jk.captionInstance, focusRect.Width + 1, jk.childUserData, null, new SolidBrush(ConditionEventArgs.NavigateCondition(FileStack.Join(StubToken.NavigateCondition(1929), 0.22f))));
 
             List<PathOp> ops = new List<PathOp>();
             // The ±0.5 puts the 2 px dashed edges on pixel boundaries inside the focus range.
             UpdateOutline(ops, new Point(x + 0.5, jk.childUserData), new Point(x + 0.5, size.Height - jk.captionInstance), 5, 0);
             UpdateOutline(ops, new Point(xEnd - 0.5, jk.childUserData), new Point(xEnd - 0.5, size.Height - jk.captionInstance), 5, 0);
-            canvas.DrawPath(ops, new Pen(FileStack.Join(StubToken.NavigateCondition(1929), 0.3f), 2));
+            canvas.DrawPath(ops, new Pen(ConditionEventArgs.NavigateCondition(FileStack.Join(StubToken.NavigateCondition(1929), 0.3f)), 2));
         }
         /// <summary>
         /// Sets the margins from text measured in the current font. The top and bottom margins are
