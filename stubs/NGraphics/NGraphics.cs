@@ -79,14 +79,6 @@ namespace NGraphics
             A = alpha;
         }
 
-        public Color(byte red, byte green, byte blue, byte alpha)
-        {
-            R = red / 255.0;
-            G = green / 255.0;
-            B = blue / 255.0;
-            A = alpha / 255.0;
-        }
-
         public Color WithAlpha(double alpha)
         {
             return new Color(R, G, B, alpha);
