@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Seldevel.Controller;
-using Seldevel.Database;
 using Seldevel.Licensing;
 using Seldevel.Model;
 
