@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Seldevel.Controller;
 using Seldevel.Model;
-using Seldevel.Types;
 
 namespace CoreLib
 {

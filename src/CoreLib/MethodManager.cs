@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using Microsoft.Data.Sqlite;
 using Seldevel.Common;
+using Seldevel.Controller;
 using Seldevel.Persistence;
 
 namespace CoreLib

@@ -1,3 +1,5 @@
+using Seldevel.Model;
+
 namespace CoreLib
 {
     internal sealed class NetworkLayout

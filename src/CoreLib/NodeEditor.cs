@@ -17,6 +17,7 @@ using Microsoft.Data.Sqlite;
 using Seldevel;
 using Seldevel.Common;
 using Seldevel.Persistence;
+using CollectorMode = Seldevel.Controller.CollectorMode;
 
 namespace CoreLib
 {

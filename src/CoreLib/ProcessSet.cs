@@ -1,3 +1,5 @@
+using Seldevel.Controller;
+
 namespace CoreLib
 {
     internal sealed class ProcessSet

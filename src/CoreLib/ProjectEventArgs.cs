@@ -1,5 +1,3 @@
-using Seldevel.Module;
-using Seldevel.Types;
 
 namespace CoreLib
 {

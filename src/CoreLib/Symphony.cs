@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using Seldevel.Model;
 using Seldevel.Controller;
-using Seldevel.Utilities;
 using Remoting;
 using Newtonsoft.Json.Linq;
 using Jint.Native;

@@ -5,7 +5,6 @@ using AngleSharp;
 using AngleSharp.Html.Parser;
 using Jint;
 using Jint.Runtime.Interop;
-using Seldevel.Types;
 using Seldevel.ViewModel;
 
 namespace CoreLib

@@ -2,7 +2,6 @@ using Remoting;
 using Utils;
 using Seldevel.Controller;
 using Seldevel.Model;
-using Utils.Extensions;
 
 namespace Seldevel.Alerts
 {

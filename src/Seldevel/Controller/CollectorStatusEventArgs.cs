@@ -1,7 +1,6 @@
 using Remoting;
 using System;
 using Seldevel.Model;
-using Seldevel.ResolutionRequests;
 using Seldevel.Settings;
 
 namespace Seldevel.Controller

@@ -3,6 +3,7 @@ namespace Seldevel.Persistence
     using System;
     using System.Net;
     using CoreLib;
+    using Seldevel.Controller;
 
     /// <summary>
     /// A stored session as the master storage lists it (QueueSet is the stored form).

@@ -22,7 +22,7 @@ namespace Seldevel.Alerts.Actions
         }
 
         public delegate IImageCanvas CreatePlatformCanvasDelegate(Size size);
-        public delegate void PP2ExportPlatformInfoDelegate(out string machineInfo, out SymbolStack platform, 
+        public delegate void PP2ExportPlatformInfoDelegate(out string machineInfo, out Pp2Platform platform, 
             out string os, out string build);
 
         /// <summary>
