@@ -603,6 +603,9 @@ namespace Seldevel.Controller
         event Action<string> UINotice;
         string GetCsvString(bool wideFormat, string dateFormat, long focusDateStart, long focusDateEnd);
         void ProcessSampleSetAggregation(ProgressInfo progressInfo = null);
+        /// <summary>The server collector behind this contract; null through a client proxy.</summary>
+        CoreLib.ViewInvoker HardCollector => this as CoreLib.ViewInvoker;
+        CoreLib.ViewInvoker GetCollector() => HardCollector;
     }
 
     /// <summary>

@@ -443,7 +443,7 @@ namespace CoreLib
             bbeViewInvoker.BatchBuildServer += UncheckDialog;
             bbeViewInvoker.TraceHopEvent += NavigateCondition;
             bbeViewInvoker.HideSymbol += UpdateOutline;
-            bbeViewInvoker.InsertToolbar += AllocateSolution;
+            bbeViewInvoker.TraceCompleteEvent += AllocateSolution;
             bbeViewInvoker.UnregisterDrive += ClearSymbol;
             bbeViewInvoker.FindNode += DeleteActivity;
             bbeViewInvoker.ConfigurationChanged += Check;

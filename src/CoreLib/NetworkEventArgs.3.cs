@@ -199,7 +199,7 @@ namespace CoreLib
                 // keeps the one given by ShowStore.
                 if (IsPersistenceInitialized())
                 {
-                    var configInfo = snippet.AllocateSolution(collector.RegisterTextFile(), targetDescription);
+                    var configInfo = snippet.AllocateSolution(collector.SessionID, targetDescription);
                     configInfo.OriginalTarget = collector.RegisterPackage.OriginalTarget;
                     // The ad hoc server setting decides whether the new session is kept or treated
                     // as ad hoc.
@@ -312,7 +312,7 @@ namespace CoreLib
         {
             foreach (KeyValuePair<string, ViewInvoker> p in Collectors)
             {
-                if (ConditionDictionary.NavigateCondition(p.Value.RegisterTextFile(), sessionID))
+                if (ConditionDictionary.NavigateCondition(p.Value.SessionID, sessionID))
                 {
                     return p.Value;
                 }
@@ -385,7 +385,7 @@ namespace CoreLib
             ISessionSnapshot[] sessions = snippet.RegisterPackage();
             // The dictionary is keyed by session ID, so ToDictionary throws if two live collectors
             // share a session ID.
-            Dictionary<string, ViewInvoker> collReg = Collectors.Values.Concat(_outputProxyNodes.Values).ToDictionary(c => c.RegisterTextFile(), c => c.CloneFile());
+            Dictionary<string, ViewInvoker> collReg = Collectors.Values.Concat(_outputProxyNodes.Values).ToDictionary(c => c.SessionID, c => c);
             foreach (ISessionSnapshot session in sessions)
             {
                 // Running and paused collectors map to Active and Pause. Sessions with no live
@@ -477,7 +477,7 @@ namespace CoreLib
 
         public string[] GetRunningCollectorsIDs()
         {
-            return Collectors.Values.Where(c => c.Status == CollectorStatus.Running).Select(c => c.RegisterTextFile()).ToArray();
+            return Collectors.Values.Where(c => c.Status == CollectorStatus.Running).Select(c => c.SessionID).ToArray();
         }
 
         public Task<string> DeleteSessionAsync(string sessionID)
@@ -492,7 +492,7 @@ namespace CoreLib
                 throw new Exception("Internal Server Error");
             }
 
-            // This matches the session ID against CollectorID, not against RegisterTextFile(). The
+            // This matches the session ID against CollectorID, not against SessionID. The
             // stored session is deleted whether or not a collector matched.
             ViewInvoker? collector = Collectors.Values.FirstOrDefault(c => c.CollectorID == sessionID);
             if (collector != null)

@@ -50,7 +50,7 @@ namespace CoreLib
             // True only when no collector managed by this queue matches the snapshot, either by
             // its SessionID or by its CaptionInstance parsed as a Guid; strings that do not parse
             // never match.
-            return !Collectors.Values.Any(collector => collector.ManagedBy == CaptureActivity.QueueIndex && (Guid.TryParse(collector.SessionID, out var result) && result.ToString() == captionInstance.SessionID || Guid.TryParse(collector.CaptionInstance, out result) && result.ToString() == captionInstance.SessionID));
+            return !Collectors.Values.Any(collector => collector.axq == CaptureActivity.QueueIndex && (Guid.TryParse(collector.SessionID, out var result) && result.ToString() == captionInstance.SessionID || Guid.TryParse(collector.CollectorID, out result) && result.ToString() == captionInstance.SessionID));
         }
 
         private bool ExitBitmap(Seldevel.Persistence.ISquad captionInstance)
@@ -205,7 +205,7 @@ namespace CoreLib
             if (WaitForFirstTrace)
             {
                 // Waits without a time limit for the first trace event from the new collector.
-                await Observable.FromEvent<GroupScope, ITraceEventArgs>(handler => collector.InsertToolbar += handler, handler => collector.InsertToolbar -= handler).FirstOrDefaultAsync();
+                await Observable.FromEvent<GroupScope, ITraceEventArgs>(handler => collector.TraceCompleteEvent += handler, handler => collector.TraceCompleteEvent -= handler).FirstOrDefaultAsync();
             }
             return collector.CollectorID;
         }

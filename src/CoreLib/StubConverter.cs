@@ -194,7 +194,7 @@ namespace CoreLib
             // is positive. For example, 10 traces with extractTo 3 skips 7 of them.
             if (beginAt != null)
             {
-                traces = removeOpt.JoinDatabase(beginAt, extractTo);
+                traces = removeOpt.GetSamples(beginAt, extractTo);
 
                 if (extractTo > 0)
                 {
@@ -204,7 +204,7 @@ namespace CoreLib
             }
             else
             {
-                traces = removeOpt.JoinDatabase(extractTo);
+                traces = removeOpt.GetSamples(extractTo);
             }
 
             if (traces.Any())

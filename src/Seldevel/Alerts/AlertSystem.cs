@@ -440,7 +440,7 @@ namespace Seldevel.Alerts
                     // When the collector accepts the message (returns true), the exception is
                     // absorbed and the alert is returned unregistered. When it does not, or when
                     // there is no host or collector, the exception is rethrown.
-                    if (collector.DisposeToolbar($"There was an exception starting alert {alert.Name} on {host.FullDisplayName}: {ex.Message}"))
+                    if (collector.ReportException($"There was an exception starting alert {alert.Name} on {host.FullDisplayName}: {ex.Message}"))
                     { }
 
                     else

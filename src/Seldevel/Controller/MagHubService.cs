@@ -711,7 +711,7 @@ namespace Seldevel.Controller
                     ex => HandleContextException(ex));
 
             var announcementSubscription = _magnetoClient.MessageInboxObservable.OfType<BatchUpdateMessage>()
-                .Where(msg => msg.SessionID == cltr.CleanComponent)
+                .Where(msg => msg.SessionID == cltr.HubSessionID)
                 .SubscribeHandleExceptions(msg => SentinelMessageHandler(cltr, msg), ex => HandleContextException(ex));
 
             // Both relay subscriptions end when the collector raises ToggleStore.
@@ -816,7 +816,7 @@ namespace Seldevel.Controller
             // is detached first, so errors raised while closing are not reported as new bundles.
             _sentinelClient.SentinelSessionClosed += closeMsg =>
                 {
-                    if (closeMsg?.SessionID != cltr.CleanComponent)
+                    if (closeMsg?.SessionID != cltr.HubSessionID)
                         return;
                     cltr.UnregisterDrive -= handleCollectorException;
                     cltr.Close();
@@ -830,7 +830,7 @@ namespace Seldevel.Controller
 
             subscriptions.Add(_sentinelClient.MessageInboxObservable
                 .OfType<IMagnetoMessageForSession>()
-                .Where(cmd => cmd.SessionID == cltr.CleanComponent)
+                .Where(cmd => cmd.SessionID == cltr.HubSessionID)
                 .SubscribeHandleExceptions(
                     Observer.Create<IMagnetoMessageForSession>(
                         msg => MagnetoMessageHandler(cltr, msg),
@@ -867,7 +867,7 @@ namespace Seldevel.Controller
         public IEnumerable<BatchUpdateMessage> GetMessagesSentinelStateSync(ViewInvoker cltr)
         {
             var syncState = cltr.AttachConnection();
-            var syncStateSentinel = _sentinelClient.GetSyncStateForSession(cltr.CleanComponent);
+            var syncStateSentinel = _sentinelClient.GetSyncStateForSession(cltr.HubSessionID);
 
             // Exception bundles are sent only when the local bundle ID is ahead of the sent ID.
             // Each bundle goes in its own message.
@@ -879,7 +879,7 @@ namespace Seldevel.Controller
                     syncStateSentinel.LastExceptionBundleID = bundleMsgData.ObjectID;
                     yield return new BatchUpdateMessage
                     {
-                        SessionID = cltr.CleanComponent,
+                        SessionID = cltr.HubSessionID,
                         ExceptionBundles = new[] { bundleMsgData }
                     };
                 }
@@ -894,7 +894,7 @@ namespace Seldevel.Controller
                     syncStateSentinel.LastHostUpdateID = hostMd.ObjectID;
                     yield return new BatchUpdateMessage
                     {
-                        SessionID = cltr.CleanComponent,
+                        SessionID = cltr.HubSessionID,
                         HostUpdates = new[] { hostMd }
                     };
                 }
@@ -908,7 +908,7 @@ namespace Seldevel.Controller
                     syncStateSentinel.LastRouteID = routeMd.ObjectID;
                     yield return new BatchUpdateMessage
                     {
-                        SessionID = cltr.CleanComponent,
+                        SessionID = cltr.HubSessionID,
                         NewRoutes = new[] { routeMd }
                     };
                 }
@@ -922,7 +922,7 @@ namespace Seldevel.Controller
                     syncStateSentinel.LastCommentUpdateID = commentMd.ObjectID;
                     yield return new BatchUpdateMessage
                     {
-                        SessionID = cltr.CleanComponent,
+                        SessionID = cltr.HubSessionID,
                         CommentUpdates = new[] { commentMd }
                     };
                 }
@@ -952,7 +952,7 @@ namespace Seldevel.Controller
 
                     if (batch.SampleSetMessageData.Count >= 50)
                     {
-                        yield return MakeSentinelBatch(cltr.CleanComponent, ref batch);
+                        yield return MakeSentinelBatch(cltr.HubSessionID, ref batch);
                     }
                 }
 
@@ -961,7 +961,7 @@ namespace Seldevel.Controller
 
                 if (batch.SampleSetMessageData.Count > 10)
                 {
-                    yield return MakeSentinelBatch(cltr.CleanComponent, ref batch);
+                    yield return MakeSentinelBatch(cltr.HubSessionID, ref batch);
                 }
 
                 // After a flush at 861, MakeSentinelBatch has already emptied the list, so this
@@ -973,7 +973,7 @@ namespace Seldevel.Controller
                         syncStateSentinel.LastSampleSetID = s.ObjectID;
                         yield return new BatchUpdateMessage
                         {
-                            SessionID = cltr.CleanComponent,
+                            SessionID = cltr.HubSessionID,
                             NewSampleSets = new[] { s }
                         };
                     }

@@ -89,7 +89,7 @@ namespace Seldevel.Alerts.Actions
 			
 			var host = hardCollector.GetTargetHost();
 			String name = "ScreenShot";
-			string hostName = hardCollector.Host.PreferredName;
+			string hostName = hardCollector.TargetHost.PreferredName;
 			string separator = "_";
 			string timestampFormat = "yyy-MM-dd_HH.mm.ss";
 			string rawfileName, path;
