@@ -18,6 +18,11 @@ namespace CoreLib
         public const string OsTracerouteCommand = "OsTracerouteCommand";
 
         /// <summary>
+        /// Holds null: a screen's first load starts with no working state.
+        /// </summary>
+        public static object aen;
+
+        /// <summary>
         /// Generator types by ping type ID; the first one is the default.
         /// </summary>
         public static List<PacketGenInfo> PacketGenerators = new List<PacketGenInfo>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Seldevel.Model;
 
 namespace CoreLib
@@ -51,6 +52,23 @@ namespace CoreLib
         public static ContextEditor UpdateOutline(ContextEditor route)
         {
             return new ContextEditor(route.Hosts.Copy());
+        }
+
+        /// <summary>
+        /// The hop at which the host with this ID is on the route.
+        /// </summary>
+        public bool AllocateSolution(int hostID, out ushort hopNumber)
+        {
+            foreach (KeyValuePair<ushort, ReferenceContext> hop in Hosts)
+            {
+                if (hop.Value != null && hop.Value.HostID == hostID)
+                {
+                    hopNumber = hop.Key;
+                    return true;
+                }
+            }
+            hopNumber = 0;
+            return false;
         }
     }
 }

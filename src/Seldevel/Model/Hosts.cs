@@ -57,10 +57,10 @@ namespace Seldevel.Model
                 return hosts.Values.ToList();
         }
 
-        public List<ReferenceContext> GetHostsAfterUpdateNumber(long updateNumber)
+        public ReferenceContext[] GetHostsAfterUpdateNumber(long updateNumber)
         {
             lock (hosts)
-                return hosts.Values.Where(h => h.UpdateNumber > updateNumber).ToList();
+                return hosts.Values.Where(h => h.UpdateNumber > updateNumber).ToArray();
         }
 
         public void AddHostWithKnownID(ReferenceContext host)

@@ -49,7 +49,7 @@ namespace Seldevel.Alerts.Conditions
                 if (stats == null)
                     return float.NaN;
 
-                return stats.StatDefs.Average.Get(Stats, float.NaN);
+                return stats.StatDefs.Average[Stats, float.NaN];
             }
         }
 
@@ -58,7 +58,7 @@ namespace Seldevel.Alerts.Conditions
             get
             {
                 var stats = Stats;
-                return stats?.StatDefs.Jitter.Get(Stats, float.NaN) ?? float.NaN;
+                return stats?.StatDefs.Jitter[Stats, float.NaN] ?? float.NaN;
             }
         }
 
@@ -67,7 +67,7 @@ namespace Seldevel.Alerts.Conditions
             get
             {
                 var stats = Stats;
-                return stats?.StatDefs.TotalPacketCount.Get(Stats, 0) ?? 0;
+                return stats?.StatDefs.TotalPacketCount[Stats, 0] ?? 0;
             }
         }
 
@@ -76,7 +76,7 @@ namespace Seldevel.Alerts.Conditions
             get
             {
                 var stats = Stats;
-                return stats?.StatDefs.LostPacketCount.Get(Stats, 0) ?? 0;
+                return stats?.StatDefs.LostPacketCount[Stats, 0] ?? 0;
             }
 
         }
