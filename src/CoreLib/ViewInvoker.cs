@@ -297,7 +297,7 @@ namespace CoreLib
             configurationID = configID;
             configuration = settings;
             SetFinalHopOnly(settings.FinalHopOnly);
-            SendMagnetoCommand(new SetSettingsMessage { ConfigID = configID });
+            SendMagnetoCommand(new SetSettingsMessage { ConfigID = configID, ConfigJson = (server?.GetConfiguration(configID) as ServerConfiguration)?.Serialize(), GenericPacketType = settings.PingTypeID });
             ConfigurationChanged?.Invoke(new ConfigurationChangedArgs { CollectorID = CollectorID, ConfigurationID = configID });
         }
 

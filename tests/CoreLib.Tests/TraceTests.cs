@@ -137,5 +137,39 @@ function PacketResultReceived(p) {
             Assert.Equal(CollectorStatus.Closed, collector.Close(false));
             Assert.Equal(CollectorStatus.Closed, collector.Start());
         }
+
+        [Fact]
+        public void TraceStatsCountLostProbesAsPacketsButNotInTheLatencies()
+        {
+            var scheduler = new BitmapProvider(null, null);
+            var collector = NewCollector(scheduler, SilentFirstHopScript, "127.0.0.1");
+
+            collector.Start();
+            WaitForSamples(collector, 2);
+            collector.Close(false);
+            scheduler.Join();
+
+            int samples = collector.Entities.SampleSets.ShowStore.Count(s => s.IsComplete);
+            var stats = collector.GetTraceStats(DateTime.MinValue, DateTime.MaxValue, new SolutionConverter(true).CleanComponent());
+            var silentHop = stats.Stats.Single(s => s.HostID == collector.Hosts.EmptyHost.HostID);
+            var target = stats.Stats.Single(s => s.HostID == collector.TargetHost.HostID);
+            Assert.Equal(samples, silentHop.GetValue(silentHop.StatDefs.LostPacketCount));
+            Assert.True(float.IsNaN(silentHop.GetValue(silentHop.StatDefs.Average)));
+            Assert.Equal(samples, target.GetValue(target.StatDefs.TotalPacketCount));
+            Assert.Equal(0, target.GetValue(target.StatDefs.LostPacketCount));
+            Assert.Equal(0.5f, target.GetValue(target.StatDefs.Average));
+            Assert.Equal((ushort)2, target.GetValue(target.StatDefs.HostHopNumber));
+        }
+
+        [Fact]
+        public void CollectorLoadedFromAFileDoesNotStartBeforeItsImport()
+        {
+            var scheduler = new BitmapProvider(null, null);
+            var collector = NewCollector(scheduler, SilentScript, "127.0.0.1");
+            collector.RequiresImportToStart = true;
+
+            Assert.Equal(CollectorStatus.Uninitialized, collector.Start());
+            collector.Close(false);
+        }
     }
 }
