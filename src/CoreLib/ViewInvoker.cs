@@ -602,15 +602,23 @@ namespace CoreLib
         }
 
         /// <summary>
-        /// A session that persists locally stores each new route and sample.
+        /// A session that persists locally stores each new route and sample; a failed save is
+        /// reported (FindNode), the sample stays in memory.
         /// </summary>
         private void OnSampleSetAdded(DirectoryHelper sampleSet, bool createdNewRoute)
         {
             if (RegisterPackage != null && RegisterPackage.PersistenceMode == SessionPersistenceMode.PersistLocally)
             {
-                if (createdNewRoute)
-                    TestFile(sampleSet.NavigateCondition);
-                RegisterPackage.InsertToolbar(sampleSet, entities, hosts);
+                try
+                {
+                    if (createdNewRoute)
+                        TestFile(sampleSet.NavigateCondition);
+                    RegisterPackage.InsertToolbar(sampleSet, entities, hosts);
+                }
+                catch (Exception exception)
+                {
+                    FindNode?.Invoke(exception);
+                }
             }
             dataChanged.Post(true);
             SampleSetAdded?.Invoke(sampleSet, createdNewRoute);
@@ -636,7 +644,7 @@ namespace CoreLib
 
         /// <summary>
         /// Opens a stored session: attaches its storage, takes its IDs, loads its hosts (the
-        /// target is host 1) and the time range it covers.
+        /// target is host 1; Join tells they are loaded) and the time range it covers.
         /// </summary>
         public void UncheckDialog(ActionStack storage)
         {
@@ -653,6 +661,7 @@ namespace CoreLib
             ReferenceContext target = hosts.GetHostByHostID(1);
             if (target != null)
                 hosts.SetTargetHost(target);
+            Join?.Invoke(this, hosts);
             FirstStartedAt = first;
             StoppedAt = last;
             Status = CollectorStatus.Paused;
