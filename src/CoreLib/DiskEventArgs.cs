@@ -90,7 +90,7 @@ namespace CoreLib
 			UIThreadRunner = uiThreadRunner;
 			_controller = iplocProvider;
 			captionInstance = licenseService;
-			ColDefs = referenceFactory.AllocateSolution();
+			ColDefs = referenceFactory.Copy();
 			DefaultColDefs = referenceFactory;
 			TraceGraphViewModel = new ProjectHelper(this, referenceFactory, null, 1f);
 			TraceGraphViewModel.GetTargetHost = GetTargetHostImpl;
@@ -216,6 +216,14 @@ namespace CoreLib
 		public bool IsRunning
 		{
 			get { return collector != null && collector.GetStatus() == CollectorStatus.Running; }
+		}
+
+		/// <summary>
+		/// Gets a value indicating whether a collector is attached.
+		/// </summary>
+		public bool HasCollector
+		{
+			get { return collector != null; }
 		}
 
 		/// <summary>

@@ -437,7 +437,7 @@ namespace CoreLib
         /// </summary>
         private ViewInvoker ShowStore(CollectorMode captionInstance, string uriPosition = null, long variableHeader = 0L, string childUserData = null, string firstName = null, long syncObjectList = 0L)
         {
-            ViewInvoker bbeViewInvoker = new ViewInvoker(this, _imageProvider, base.Transport, captionInstance, uriPosition, variableHeader);
+            ViewInvoker bbeViewInvoker = new ViewInvoker(configID => SettingStorage.GetServerConfiguration(configID).Engine, _imageProvider, base.Transport, captionInstance, uriPosition, variableHeader);
             bbeViewInvoker.TraceInterval = DefaultTraceInterval;
             bbeViewInvoker.SetConfiguration(DefaultConfigurationID);
             bbeViewInvoker.BatchBuildServer += UncheckDialog;

@@ -73,7 +73,7 @@ namespace CoreLib
                 // The device tree and time range are applied to the collector's entities and hosts
                 // before ExtractTemplate binds the configuration to the collector.
                 configInfo.ToggleStore(collector.Entities, collector.Hosts, device);
-                configInfo.HideSymbol(collector.Entities, collector.Hosts, timeInterval.Start, timeInterval.End, 2);
+                configInfo.HideSymbol(collector.Entities, collector.Hosts, timeInterval.Start, timeInterval.End, 2, -1);
 
                 collector.ExtractTemplate(configInfo);
 
@@ -436,7 +436,7 @@ namespace CoreLib
             }
             else
             {
-                Task.Run(() => LicenseCreator.PrintAddin(this, deleteThreshold));
+                Task.Run(() => snippet.CloseDialog(deleteThreshold));
             }
         }
 
@@ -604,12 +604,12 @@ namespace CoreLib
             ServerSettings settings = SettingStorage.GetServerSettings();
             Logger.Info($"Updating Cloud Agent with new configuration received from server.");
 
-            // The license is saved and pushed to _eventSubscriber only when a license is returned for the new
-            // config. Otherwise the current settings stay as they are.
-            var fs = await LicenseCreator.PrintAddin(config);
+            // The agent link is saved and handed to _eventSubscriber only when Cloud Connect returns one
+            // for the new config. Otherwise the current settings stay as they are.
+            var fs = await _eventSubscriber.GetAutoSentinelLinkFromConfig(config);
             if (fs != null)
             {
-                settings.License.License = fs;
+                settings.CloudServerSettings.AgentLinkID = fs;
                 SettingStorage.SaveServerSettings(settings);
 
                 _eventSubscriber.TemplateInfoScope(fs);

@@ -139,7 +139,7 @@ namespace ScreenService
             args.Add("loadedData", request.WorkingStateData);
             args.Add("previouslyLoadedData", request.WorkingStateData);
             args.Add("requestParams", request.RequestParams ?? new ExpandoObject());
-            args.Add("initWorkingStateData", CoreLib.BitmapProvider.aen);
+            args.Add("initWorkingStateData", CoreLib.BitmapProvider.PacketGenerators);
             if (!request.ForAlerts)
             {
                 List<CoreLib.StreamInfo> netInterfaces = new List<CoreLib.StreamInfo>();

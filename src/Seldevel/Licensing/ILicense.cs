@@ -52,6 +52,7 @@ namespace Seldevel.Licensing
         string OveruseMessage { get; }
         bool CanContinueOveruse { get; }
         string[] DebugInfo { get; }
+        Seldevel.ExceptionManagement.ExceptionBundle ExceptionBundle { get; }
 
         void LockLicense();
         void Apply(LicenseStatusMode effectiveMode);
