@@ -46,6 +46,19 @@ namespace CoreLib
         public int NavigateCondition { get; set; }
 
         /// <summary>
+        /// Gives the hop key under which a trace of this route keeps the hop's latency; false and 0
+        /// when the route has no host at that hop.
+        /// </summary>
+        public bool AllocateSolution(int hopNumber, out ushort hop)
+        {
+            hop = (ushort)hopNumber;
+            if (hosts.ContainsKey(hop))
+                return true;
+            hop = 0;
+            return false;
+        }
+
+        /// <summary>
         /// A new, unfinished route with a copy of the given route's hosts.
         /// </summary>
         public static ContextEditor UpdateOutline(ContextEditor route)

@@ -32,7 +32,7 @@ namespace CoreLib
                 SerializedWorkingStateData = string.Empty;
 
             if (EditableSettings != null)
-                SerializedEditableSettings = EditableSettings.Serialize();
+                SerializedEditableSettings = EditableSettings.Serialize(false);
             else
                 SerializedEditableSettings = string.Empty;
         }

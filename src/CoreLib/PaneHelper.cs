@@ -88,7 +88,7 @@ namespace CoreLib
                 SerializedRequestParams = string.Empty;
 
             if (EditableSettings != null)
-                SerializedEditableSettings = EditableSettings.Serialize();
+                SerializedEditableSettings = EditableSettings.Serialize(false);
             else
                 SerializedEditableSettings = string.Empty;
         }

@@ -201,7 +201,7 @@ namespace CoreLib
                         for (int l = 0; l < c; l++)
                         {
                             int x = datasetEntity.SampleSetIndexEnd - l - startEnd;
-                            if (x >= 0 && x < ControlStream.NavigateCondition(latB))
+                            if (x >= 0 && x < (int)ControlStream.NavigateCondition(latB))
                             {
                                 float jitter = latB[x];
                                 if (!float.IsNaN(jitter))

@@ -33,9 +33,9 @@ namespace CoreLib
             foreach ( IComparer<RegistryResolver> comparer in _comparers )
             {
                 if ( _ascending )
-                    c = comparer.Compare( a?.lu, b?.lu );
+                    c = comparer.Compare( a?.collectorEvaluator, b?.collectorEvaluator );
                 else
-                    c = comparer.Compare( b?.lu, a?.lu );
+                    c = comparer.Compare( b?.collectorEvaluator, a?.collectorEvaluator );
 
                 if ( c != 0 )
                     break;

@@ -5,6 +5,7 @@ using AngleSharp;
 using AngleSharp.Html.Parser;
 using Jint;
 using Jint.Runtime.Interop;
+using AngleSharp.Dom;
 using Seldevel.ViewModel;
 
 namespace CoreLib
@@ -80,7 +81,7 @@ namespace CoreLib
 			}, false);
 			// Toggles one license entry: the first click fills its text and removes the marker
 			// class, the next clears it and puts the class back.
-			context.JSEngine.NavigateCondition(StubToken.NavigateCondition(2137), (className, el, content) =>
+			context.JSEngine.NavigateCondition(StubToken.NavigateCondition(2137), new Action<string, IElement, IElement>((className, el, content) =>
 			{
 				if (el.ClassList.Contains(StubToken.NavigateCondition(99069)))
 				{
@@ -96,7 +97,7 @@ namespace CoreLib
 				}
 				// Runs after every toggle so the changed text is shown.
 				context.InsertToolbar();
-			});
+			}));
 
 			context.NavigateCondition(doc);
 		}

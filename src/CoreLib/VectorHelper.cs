@@ -300,7 +300,7 @@ namespace CoreLib
             {
                 IsJitterEnabled = () => EffectiveMode == LicenseStatusMode.Professional && site.Appearance.ShowJitterGraphs && GetControlHeight() / (timeGraphs.Count + 1) >= site.Appearance.JitterHideHeight,
                 IsRouteGraphEnabled = () => EffectiveMode == LicenseStatusMode.Professional && site.Appearance.ShowRouteGraph && GetControlHeight() / (timeGraphs.Count + 1) >= site.Appearance.RouteHideHeight && ForSummary == false,
-                ns = EnableDirectory,
+                MaxLatencyProvider = EnableDirectory,
             };
             var collector = pingServer.GetCollectorByID(collectorId);
             if (collector == null)

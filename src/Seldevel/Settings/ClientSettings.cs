@@ -77,6 +77,31 @@ namespace Seldevel.Settings
 
 		[Setting(false)]
 		public Boolean DrawLineToShowMinMaxRange { get; set; }
+
+		/// <summary>
+		/// Latency scale of the time graphs in ms: a positive value is a fixed scale, -2 one scale
+		/// shared by all graphs, anything else each graph's own maximum.
+		/// </summary>
+		[Setting(-1)]
+		public Int32 ScaleSampleTimesMS { get; set; }
+
+		[Setting(true)]
+		public Boolean ShowRouteGraph { get; set; }
+
+		[Setting(true)]
+		public Boolean ShowJitterGraphs { get; set; }
+
+		/// <summary>
+		/// Graphs lower than this (in pixels) hide their route graph.
+		/// </summary>
+		[Setting(100)]
+		public Int32 RouteHideHeight { get; set; }
+
+		/// <summary>
+		/// Graphs lower than this (in pixels) hide their jitter graph.
+		/// </summary>
+		[Setting(100)]
+		public Int32 JitterHideHeight { get; set; }
 	}
 
 	/// <summary>

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    internal sealed class SymbolAttribute
+    {
+        internal static object captionInstance;
+    }
+}
