@@ -23,11 +23,18 @@ namespace Server
             transport.Start();
             Console.WriteLine("Remoting transport on 127.0.0.1:" + transport.Port);
 
+            // The exception log in the data folder; bundles that clients forward through the
+            // boundary-exception service are written to it.
+            var exceptionLog = new CoreLib.ControlTable(Path.Combine(dataFolder, "ExceptionLog.json"), path => { });
+            var boundaryExceptions = new CoreLib.MenuManager(transport);
+            boundaryExceptions.StrandedServerException += exceptionLog.NavigateCondition;
+
             var stop = new ManualResetEventSlim();
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
             Console.WriteLine("Running; Ctrl-C stops.");
             stop.Wait();
             transport.Dispose();
+            exceptionLog.Dispose();
             return 0;
         }
     }
