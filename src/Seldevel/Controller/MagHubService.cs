@@ -243,6 +243,15 @@ namespace Seldevel.Controller
             SetupSentinelClient(startConnections);
         }
 
+        /// <summary>
+        /// Takes an agent configuration link received from Cloud Connect into use through
+        /// UseMagHubConfigUrlRequest (stored in the settings, clients rebuilt and connected).
+        /// </summary>
+        public void TemplateInfoScope(string agentConfigUrl)
+        {
+            UseMagHubConfigUrlRequest(agentConfigUrl, false);
+        }
+
         void HandleContextException(Exception ex)
         {
             ContextException?.Invoke(ex);
@@ -792,7 +801,7 @@ namespace Seldevel.Controller
             // Collector exceptions are reported to the hub with a new persisted CloudID. If the
             // client is offline, the bundle is stored locally under that CloudID instead, and the
             // catch-up stream later sends it once the sent ID falls behind.
-            DomainScope handleCollectorException = ex =>
+            Action<Exception> handleCollectorException = ex =>
             {
                 if (_sentinelClient != null)
                 {
@@ -888,7 +897,7 @@ namespace Seldevel.Controller
             if (syncState.LastHostUpdateID > syncStateSentinel.LastHostUpdateID)
             {
                 var hostsToSend = cltr.Hosts.GetHostsAfterUpdateNumber(syncStateSentinel.LastHostUpdateID);
-                for (var j = 0; j < hostsToSend.Length; j++)
+                for (var j = 0; j < hostsToSend.Count; j++)
                 {
                     var hostMd = DirectoryOptions.NavigateCondition(hostsToSend[j]);
                     syncStateSentinel.LastHostUpdateID = hostMd.ObjectID;
@@ -1181,7 +1190,7 @@ namespace Seldevel.Controller
                         // A deleted comment becomes a Delete action. Otherwise it is an Update
                         // when the comment ID already exists, and an Insert when it does not.
                         var commentAction = comment.Deleted ? CommentAction.Delete :
-                            cltr.Entities.Comments.CloneFile(comment.CommentID) ? CommentAction.Update : CommentAction.Insert;
+                            cltr.Entities.Comments.Contains(comment.CommentID) ? CommentAction.Update : CommentAction.Insert;
                         var c = cltr.UpdateComment(comment, commentAction);
                         break;
                     }
