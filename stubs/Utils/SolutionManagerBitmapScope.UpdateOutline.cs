@@ -18,13 +18,5 @@ namespace Utils
 
             return new DateTime(date.Ticks - date.Ticks % intervalTicks, date.Kind);
         }
-
-        /// <summary>
-        /// The same, with the slot length as a TimeSpan.
-        /// </summary>
-        public static DateTime UpdateOutline(DateTime date, TimeSpan interval)
-        {
-            return UpdateOutline(date, interval.Ticks);
-        }
     }
 }
