@@ -792,6 +792,27 @@ namespace CoreLib
             canvas.DrawPath(ops, new Pen(Colors.LightGray, 1));
         }
         /// <summary>
+        /// Draws one header cell: the column caption, placed like the cell text below it. The
+        /// graph column also shows at its right edge the latency that edge stands for.
+        /// </summary>
+        protected virtual void Join(ICanvas canvas, Size size, SymbolEventArgs column, double maxLatency)
+        {
+            var referenceSize = canvas.MeasureText(StubToken.NavigateCondition(1967), jl).Size;
+            double padding = referenceSize.Height;
+            double top = padding + (size.Height - padding) / 3;
+            string text = column.Definition.Caption ?? string.Empty;
+            Size textSize = canvas.MeasureText(text, jl).Size;
+            double left = column.Definition.Align == ActivatorSet.variableHeader ? size.Width - textSize.Width - (padding / 2) : padding / 2;
+            canvas.DrawText(text, new Rect(left, top, size.Width, size.Height), jl, TextAlignment.Left, null, new SolidBrush(Colors.Black));
+
+            if (ResourceEditor.NavigateCondition(column.Definition) != null)
+            {
+                string maxText = LatencyValue.FormatRounded((float)maxLatency);
+                double maxLeft = size.Width - canvas.MeasureText(maxText, jl).Width - (padding / 2);
+                canvas.DrawText(maxText, new Rect(maxLeft, top, size.Width, size.Height), jl, TextAlignment.Left, null, new SolidBrush(Colors.Black));
+            }
+        }
+        /// <summary>
         /// Every row gets a white background. Rows other than the last also get a 3 px separator
         /// centred on the bottom edge.
         /// </summary>

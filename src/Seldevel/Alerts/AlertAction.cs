@@ -2,6 +2,7 @@ namespace Seldevel.Alerts;
 
 using System;
 using CoreLib;
+using Common;
 using Controller;
 using Licensing;
 using Model;
@@ -276,7 +277,7 @@ public abstract class AlertAction : SettingsBase
         // attachment type in front.
         if (ConditionDictionary.NavigateCondition(attachmentType, StubToken.NavigateCondition(6470)))
         {
-            filename = global::Utils.PluginServiceBitmapScope.NavigateCondition(
+            filename = PathSanitizer.Sanitize(
                 collector.TargetHost.PreferredName + StubToken.NavigateCondition(752) + DateTime.Now.ToString(StubToken.NavigateCondition(92475)),
                 StubToken.NavigateCondition(92514),
                 false);
@@ -286,7 +287,7 @@ public abstract class AlertAction : SettingsBase
             // Pieces are joined with the same separator token, then the whole name is passed
             // through the same helper as the first branch with a different second argument.
             filename = attachmentType + StubToken.NavigateCondition(752) + collector.TargetHost.PreferredName + StubToken.NavigateCondition(752) + DateTime.Now.ToString(StubToken.NavigateCondition(92475));
-            filename = global::Utils.PluginServiceBitmapScope.NavigateCondition(filename, StubToken.NavigateCondition(92574), false);
+            filename = PathSanitizer.Sanitize(filename, StubToken.NavigateCondition(92574), false);
         }
 
         return filename;

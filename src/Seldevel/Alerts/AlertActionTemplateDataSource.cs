@@ -224,11 +224,11 @@ namespace Seldevel.Alerts
             foreach (var trace in traces)
             {
                 var tFD = new TraceForDisplay(trace.TraceDatime);
-                foreach (KeyValuePair<ushort, RouteHost> host in routeHosts)
+                foreach (KeyValuePair<ushort, ReferenceContext> host in routeHosts)
                 {
-                    var firstHost = trace.NavigateCondition.Hosts.FirstOrDefault(s => host.Value.Matches(s.Value));
+                    var firstHost = trace.NavigateCondition.Hosts.FirstOrDefault(s => host.Value.AllocateSolution(s.Value));
                     string latency;
-                    if (firstHost.Equals(default(KeyValuePair<ushort, RouteHost>)))
+                    if (firstHost.Equals(default(KeyValuePair<ushort, ReferenceContext>)))
                     {
                         latency = "*";
                     }
@@ -285,7 +285,7 @@ namespace Seldevel.Alerts
                     // Unreachable alerts use a time window of AlertConditionQuantity seconds,
                     // capped at 500000 samples. Other conditions take the last
                     // AlertConditionQuantity samples.
-                    var timeRange = new TimeRange
+                    var timeRange = new ContextHelper
                     {
                         Start = utcNow.AddSeconds(this.AlertConditionQuantity * -1).Ticks,
                         End = utcNow.Ticks

@@ -623,7 +623,7 @@ namespace Seldevel.Alerts
                 {
                     // A host the collector does not currently know keeps its binding but starts no
                     // alert.
-                    EnsureRunningAlertsForHost(collector, host.GlobalContext);
+                    EnsureRunningAlertsForHost(collector, host);
                 }
             }
         }
@@ -641,7 +641,7 @@ namespace Seldevel.Alerts
                 var host = collector?.GetHost(hostID);
                 if (host != null)
                 {
-                    EnsureRunningAlertsForHost(collector, host.GlobalContext);
+                    EnsureRunningAlertsForHost(collector, host);
                 }
             }
         }

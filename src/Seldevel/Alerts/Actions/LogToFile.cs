@@ -114,7 +114,7 @@ namespace Seldevel.Alerts.Actions
                 {
                     dataSource.HopLatencies.Add(Math.Round(hopLatency.Value, 2).ToString());
                 }
-                else if (hopLatency.Value == ReferenceObject.DOES_NOT_RESPOND)
+                else if (hopLatency.Value == LatencyValue.Lost)
                 {
                     dataSource.HopLatencies.Add("--");
                 }
@@ -172,8 +172,8 @@ namespace Seldevel.Alerts.Actions
                 var logFilePath = GetTemplatedFilePath(dataSource);
                 var entryLines = GetTemplatedEntryLines(dataSource);
 
-                result["filePath"] = UTF8EncodingHost.UpdateScrollBar(logFilePath);
-                result["message"] = UTF8EncodingHost.UpdateScrollBar(String.Join(System.Environment.NewLine, entryLines));
+                result["filePath"] = WindowQueue.NavigateCondition(logFilePath);
+                result["message"] = WindowQueue.NavigateCondition(String.Join(System.Environment.NewLine, entryLines));
 
                 var stringList = new List<string>(entryLines);
                 // The test marker is added only to the lines written to the file, not to the
@@ -184,7 +184,7 @@ namespace Seldevel.Alerts.Actions
             }
             catch (Exception ex)
             {
-                result["message"] = UTF8EncodingHost.UpdateScrollBar(ex.Message);
+                result["message"] = WindowQueue.NavigateCondition(ex.Message);
             }
 
 

@@ -116,7 +116,7 @@ namespace Seldevel.Alerts.Actions
             // The test computes its own path and SaveImageFile computes another, so with a second
             // boundary between them the reported name can differ from the saved file.
             var outPath = GetFilePath();
-            result["filePath"] = UTF8EncodingHost.UpdateScrollBar(outPath);
+            result["filePath"] = WindowQueue.NavigateCondition(outPath);
 
             try
             {
@@ -124,7 +124,7 @@ namespace Seldevel.Alerts.Actions
             }
             catch (Exception ex)
             {
-                result["message"] = UTF8EncodingHost.UpdateScrollBar(ex.Message);
+                result["message"] = WindowQueue.NavigateCondition(ex.Message);
             }
 
             return result.ToString();
@@ -146,13 +146,13 @@ namespace Seldevel.Alerts.Actions
             // Blocks on the async calls because this runs synchronously within the action.
             var statDefs = pingServer.GetAllHostStatDefs().GetAwaiter().GetResult();
             var ent = pingServer.IsMagnetoEnabledAsync().GetAwaiter().GetResult();
-            var statDefLookup = new HostStatDefLookup(statDefs);
-            var entities = Magneto.Crosscut(NavigationLogRecords.HardCollector, licenseService.GetCurrent().EffectiveMode, 
-                ent, DeluxePlug.Failed);
+            var statDefLookup = new SolutionConverter(statDefs);
+            var entities = OptionsInfo.CreateAddins(StreamList.uriPosition, licenseService.GetCurrent().EffectiveMode, 
+                ent, null);
             entities.StatDefs = statDefLookup;
 
             var settings = DisplaySettings.GetDefaults();
-            var provider = new EntityHierarchyAccessor(pingServer, licenseService, 
+            var provider = new DiskEventArgs(pingServer, licenseService, 
                 settings, new Seldevel.Settings.GeneralSettings(),
                 entities, (action, timeDelay) => 
                 {
@@ -164,27 +164,27 @@ namespace Seldevel.Alerts.Actions
                 TriggerContextException(ex);
             };
 
-            provider.SetRange(collector, false);
+            provider.DeployGroup(collector, false);
 
-            var timeRange = provider.StoredTargetDeriveds();
+            var timeRange = provider.BatchBuildBuilder();
             // All focus and timegraph periods are set to the same window, ending at the newest
             // stored trace.
-            provider.hostSettings.DefaultFocusPeriod = ofLast;
-            provider.hostSettings.FocusPeriod = ofLast;
+            provider.Records.DefaultFocusPeriod = ofLast;
+            provider.Records.FocusPeriod = ofLast;
 
-            provider.hostSettings.TimeGraphPeriod = ofLast;
-            provider.hostSettings.TimeGraphRightTime = timeRange.End;
-            provider.hostSettings.MostRecentTrace = timeRange.End;
-            provider.hostSettings.OldestTrace = timeRange.Start;
+            provider.Records.TimeGraphPeriod = ofLast;
+            provider.Records.TimeGraphRightTime = timeRange.End;
+            provider.Records.MostRecentTrace = timeRange.End;
+            provider.Records.OldestTrace = timeRange.Start;
 
-            TimeGraphViewModel timegraph = null;
-            TraceGraphViewModel tracegraph = null;
+            DatabaseSet timegraph = null;
+            ProjectHelper tracegraph = null;
 
             try
             {
                 if (includeTimegraph)
                 {
-                    timegraph = provider.ViewIsometry(host);
+                    timegraph = provider.ShowMemory(host);
                     // One plotted point per pixel of width.
                     timegraph.PlotPointCount = (int)(sizeWidth);
                     timegraph.ShowStore(true);
@@ -193,16 +193,16 @@ namespace Seldevel.Alerts.Actions
                 if (includeTracegraph)
                 {
                     tracegraph = provider.TraceGraphViewModel;
-                    tracegraph.FindNode(timeRange.End);
+                    tracegraph.UnregisterDrive(timeRange.End);
                 }
-                var printer = new ExportOperationsModel(provider, tracegraph);
+                var printer = new DomainEditor(provider, tracegraph);
 
                 IImageCanvas canvas = null;
                 // Both graphs go through the combined draw path; the canvas is made by the
                 // callback, with a scale factor of 1.
                 if (includeTimegraph && includeTracegraph)
                 {
-                    printer.RemoveDrawEvent(sizeWidth, sizeHeight, entities, null, 
+                    printer.DeleteActivity(sizeWidth, sizeHeight, entities, null, 
                         (double w, double h) =>
                         {
                             var px = 1;
@@ -217,16 +217,16 @@ namespace Seldevel.Alerts.Actions
                 {
                     // A tracegraph-only image takes its height from the printer, not from
                     // TimegraphHeight.
-                    var availHeight = printer.Height();
+                    var availHeight = printer.ClearSymbol();
                     var size = new Size(sizeWidth, availHeight);
                     canvas = CreatePlatformCanvas(size);
-                    printer.DoSessionAction(canvas, size, entities, System.TimeSpan.Zero);
+                    printer.IncreaseReference(canvas, size, entities, DiskToken.captionInstance);
                 }
                 else if (includeTimegraph)
                 {
                     var size = new Size(sizeWidth, sizeHeight);
                     canvas = CreatePlatformCanvas(size);
-                    printer.SwitchVariableLRU(timegraph, canvas, size);
+                    printer.PrintMemory(timegraph, canvas, size);
                 }
 
                 // Null when neither graph is included, and then no file is written.
@@ -236,7 +236,7 @@ namespace Seldevel.Alerts.Actions
             {
                 // The finally block releases the view models even when rendering throws.
                 if (tracegraph != null)
-                    tracegraph.RefreshTimer();
+                    tracegraph.QuoteActivator();
                 if (timegraph != null)
                     timegraph.Dispose();
             }
@@ -260,9 +260,9 @@ namespace Seldevel.Alerts.Actions
             {
                 // The PNG is fully encoded in memory before it is copied to the file, though the
                 // file is created, and truncated if it exists, before encoding starts.
-                using (var memoryStream = new MemoryStream())
+                using (var memoryStream = new System.IO.MemoryStream())
                 {
-                    using (var fileStream = new FileStream(outPath, FileMode.Create))
+                    using (var fileStream = new System.IO.FileStream(outPath, FileMode.Create))
                     {
                         var image = canvas.GetImage();
                         image.SaveAsPng(memoryStream);

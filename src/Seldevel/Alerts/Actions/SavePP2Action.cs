@@ -8,6 +8,7 @@ using System.Dynamic;
 using System.IO;
 using System.Threading.Tasks;
 using Utils;
+using Seldevel.Common;
 using Seldevel.Model;
 using Seldevel.Settings;
 
@@ -99,7 +100,7 @@ namespace Seldevel.Alerts.Actions
 			rawfileName = name + hostName + separator + DateTime.Now.ToString(timestampFormat);
 			path = Path.Combine(PP2Path, rawfileName);
 
-			var filePath = PathUtils.EnsureExtension(RenderTemplateFilePath(path, dataSource), "", true);
+			var filePath = PathSanitizer.Sanitize(RenderTemplateFilePath(path, dataSource), "", true);
 			Directory.CreateDirectory(Path.GetDirectoryName(filePath));
 			return filePath;
 		}

@@ -65,9 +65,9 @@ namespace Seldevel.Alerts.Conditions
                 // at or before what is loaded.
                 if (Collector.Entities.SampleSets.Count < SamplesToExamine)
                 {
-                    if (startTime <= Collector.Entities.Start)
+                    if (startTime <= Collector.Entities.NavigateCondition)
                     {
-                        Collector.EnsureSampleRangeLoaded(Collector.Entities.Start.Subtract(TimeSpan.FromMinutes(5)), endTime, SamplesToExamine);
+                        Collector.EnsureSampleRangeLoaded(Collector.Entities.NavigateCondition.Subtract(TimeSpan.FromMinutes(5)), endTime, SamplesToExamine);
                     }
                 }
 

@@ -49,7 +49,7 @@ namespace Seldevel.Alerts.Conditions
                 if (stats == null)
                     return float.NaN;
 
-                return stats.StatDefs.Average.Get(Stats, float.NaN);
+                return stats.StatDefs.Average[Stats, float.NaN];
             }
         }
 
@@ -58,7 +58,7 @@ namespace Seldevel.Alerts.Conditions
             get
             {
                 var stats = Stats;
-                return stats?.StatDefs.Jitter.Get(Stats, float.NaN) ?? float.NaN;
+                return stats?.StatDefs.Jitter[Stats, float.NaN] ?? float.NaN;
             }
         }
 
@@ -67,7 +67,7 @@ namespace Seldevel.Alerts.Conditions
             get
             {
                 var stats = Stats;
-                return stats?.StatDefs.TotalPacketCount.Get(Stats, 0) ?? 0;
+                return stats?.StatDefs.TotalPacketCount[Stats, 0] ?? 0;
             }
         }
 
@@ -76,7 +76,7 @@ namespace Seldevel.Alerts.Conditions
             get
             {
                 var stats = Stats;
-                return stats?.StatDefs.LostPacketCount.Get(Stats, 0) ?? 0;
+                return stats?.StatDefs.LostPacketCount[Stats, 0] ?? 0;
             }
 
         }
@@ -158,7 +158,7 @@ namespace Seldevel.Alerts.Conditions
         /// </summary>
         public double CalculateValue(IRouteHostStat stats)
         {
-            foreach (StatisticsCalculationScript script in ModelExtensions.StatisticsCalculationScripts)
+            foreach (FunctionTable script in OptionsInfo.Functions)
             {
                 Engine.Execute(script.Settings.Value<string>("javascript"));
                 // Each script overwrites StatsNeeded, so only the last script's list is bound.
@@ -175,7 +175,7 @@ namespace Seldevel.Alerts.Conditions
                     Engine.SetValue(stat ?? "", value);
                 }
 
-                var calculatedValue = Engine.Invoke("CalculateValue", new object[] { new MethodCheckResult() });
+                var calculatedValue = Engine.Invoke("CalculateValue", new object[] { new DatabaseFactory() });
 
                 if (!(calculatedValue.IsObject() && calculatedValue.AsObject().HasOwnProperty(DefaultFunctions.Exception)))
                 {
