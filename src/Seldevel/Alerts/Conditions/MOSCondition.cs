@@ -158,7 +158,7 @@ namespace Seldevel.Alerts.Conditions
         /// </summary>
         public double CalculateValue(IRouteHostStat stats)
         {
-            foreach (StatisticsCalculationScript script in ModelExtensions.StatisticsCalculationScripts)
+            foreach (FunctionTable script in OptionsInfo.Functions)
             {
                 Engine.Execute(script.Settings.Value<string>("javascript"));
                 // Each script overwrites StatsNeeded, so only the last script's list is bound.
@@ -175,7 +175,7 @@ namespace Seldevel.Alerts.Conditions
                     Engine.SetValue(stat ?? "", value);
                 }
 
-                var calculatedValue = Engine.Invoke("CalculateValue", new object[] { new MethodCheckResult() });
+                var calculatedValue = Engine.Invoke("CalculateValue", new object[] { new DatabaseFactory() });
 
                 if (!(calculatedValue.IsObject() && calculatedValue.AsObject().HasOwnProperty(DefaultFunctions.Exception)))
                 {
