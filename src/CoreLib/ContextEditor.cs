@@ -47,19 +47,6 @@ namespace CoreLib
         public int NavigateCondition { get; set; }
 
         /// <summary>
-        /// Gives the hop key under which a trace of this route keeps the hop's latency; false and 0
-        /// when the route has no host at that hop.
-        /// </summary>
-        public bool AllocateSolution(int hopNumber, out ushort hop)
-        {
-            hop = (ushort)hopNumber;
-            if (hosts.ContainsKey(hop))
-                return true;
-            hop = 0;
-            return false;
-        }
-
-        /// <summary>
         /// A new, unfinished route with a copy of the given route's hosts.
         /// </summary>
         public static ContextEditor UpdateOutline(ContextEditor route)
@@ -68,7 +55,8 @@ namespace CoreLib
         }
 
         /// <summary>
-        /// The hop at which the host with this ID is on the route.
+        /// The hop at which the host with this ID is on the route (the key under which a trace of
+        /// this route keeps the host's latency); false and 0 when the host is not on it.
         /// </summary>
         public bool AllocateSolution(int hostID, out ushort hopNumber)
         {

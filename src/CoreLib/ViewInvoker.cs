@@ -62,7 +62,7 @@ namespace CoreLib
         public event NextTraceStartedHandler HideSymbol;
         public event GroupScope TraceCompleteEvent;
         public event SampleSetAddedHandler SampleSetAdded;
-        public event DomainScope UnregisterDrive;
+        public event Action<Exception> UnregisterDrive;
         public event Action<Exception> FindNode;
         public event MemoryStream ConfigurationChanged;
         public event MemoryTree TraceIntervalChanged;

@@ -57,10 +57,10 @@ namespace Seldevel.Model
                 return hosts.Values.ToList();
         }
 
-        public ReferenceContext[] GetHostsAfterUpdateNumber(long updateNumber)
+        public List<ReferenceContext> GetHostsAfterUpdateNumber(long updateNumber)
         {
             lock (hosts)
-                return hosts.Values.Where(h => h.UpdateNumber > updateNumber).ToArray();
+                return hosts.Values.Where(h => h.UpdateNumber > updateNumber).ToList();
         }
 
         public void AddHostWithKnownID(ReferenceContext host)
