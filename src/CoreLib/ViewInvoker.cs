@@ -676,15 +676,22 @@ namespace CoreLib
         }
 
         /// <summary>
-        /// Aggregates the session's stored samples from its first start (or first sample) until
-        /// now into buckets of the configuration's aggregation size.
+        /// Aggregates the session's stored samples into buckets of the configuration's
+        /// aggregation size, going on from where the aggregation got to (at first from the
+        /// session's first start, or first sample): each pass completes the session file holding
+        /// that time.
         /// </summary>
         public void ProcessSampleSetAggregation(ProgressInfo progressInfo = null)
         {
             if (AggregateRequests == null || (progressInfo != null && progressInfo.CancelTokenSource.IsCancellationRequested))
                 return;
-            DateTime start = FirstStartedAt != default(DateTime) ? FirstStartedAt : entities.NavigateCondition;
-            AggregateRequests.CleanComponent(SessionID, start, DateTime.UtcNow - start, entities, hosts, GetStatus);
+            DateTime from = FirstStartedAt != default(DateTime) ? FirstStartedAt : entities.NavigateCondition;
+            GroupEventArgs views = AggregateRequests.CloseDialog;
+            if (views != null)
+                lock (views)
+                    if (views.Count > 0 && views.Max(view => view.AggregationEnd) > from)
+                        from = views.Max(view => view.AggregationEnd);
+            AggregateRequests.CleanComponent(SessionID, from, configuration.AggregationBucketSize, entities, hosts, GetStatus);
         }
 
         /// <summary>
