@@ -375,7 +375,7 @@ namespace CoreLib {
 
             // This is the start of the first bucket not yet aggregated.
             DateTime cached = sessionView.AggregationEnd + sessionView.BucketSize;
-            DateTime sessionDataEnd = SolutionManagerBitmapScope.UpdateOutline(sessionDataProvider.CloseDialog.End, sessionView.BucketSize);
+            DateTime sessionDataEnd = SolutionManagerBitmapScope.UpdateOutline(sessionDataProvider.CloseDialog.End, sessionView.BucketSize.Ticks);
 
             if (isROsessionDb)
             {
@@ -418,7 +418,7 @@ namespace CoreLib {
                     }
                 }
                 // The end is rounded to bucket size so the loop below covers only whole buckets.
-                sessionDataEnd = SolutionManagerBitmapScope.UpdateOutline(sessionDataEnd, sessionView.BucketSize);
+                sessionDataEnd = SolutionManagerBitmapScope.UpdateOutline(sessionDataEnd, sessionView.BucketSize.Ticks);
             }
 
             // MinValue is the signal for "nothing aggregated". CleanComponent only records
@@ -517,6 +517,42 @@ namespace CoreLib {
         public GroupEventArgs RegisterPackage(long sessionId, TimeSpan bucketSize)
         {
             return RegisterPackage(sessionId, bucketSize, null);
+        }
+
+        /// <summary>
+        /// The session's view of the bucket size in the given file (in all its files when none is
+        /// given); a view not stored yet is created and starts with the file's first bucket, a stored
+        /// one goes on from the time its file reports.
+        /// </summary>
+        public GroupEventArgs RegisterPackage(long sessionId, TimeSpan bucketSize, AssemblyTree sessionDataProvider)
+        {
+            GroupEventArgs views = new GroupEventArgs();
+            List<AssemblyTree> sessionDbs = sessionDataProvider != null
+                ? new List<AssemblyTree> { sessionDataProvider }
+                : m_settingsDbRW.CopyDatabase(m_sessionInfo.SessionID, DateTime.MinValue, DateTime.MaxValue, false);
+            foreach (AssemblyTree sessionDb in sessionDbs ?? new List<AssemblyTree>())
+            {
+                lock (s_connectionToken[sessionDb.RegisterPackage])
+                {
+                    sessionDb.HideSymbol(conn =>
+                    {
+                        DateTime aggregationEnd = SolutionManagerBitmapScope.UpdateOutline(sessionDb.CloseDialog.Start, bucketSize.Ticks) - bucketSize;
+                        if (SelectGroup(conn, sessionId, bucketSize) == null)
+                        {
+                            using (SqliteCommand cmd = conn.CreateCommand())
+                            {
+                                Join(cmd, sessionId, bucketSize);
+                            }
+                        }
+                        else
+                        {
+                            ReadDatabaseTime(out aggregationEnd, conn);
+                        }
+                        views.Add(new ViewCollection { BucketSize = bucketSize, AggregationStart = sessionDb.CloseDialog.Start, AggregationEnd = aggregationEnd, DataBaseFolder = sessionDb.RegisterPackage });
+                    });
+                }
+            }
+            return views;
         }
 
         public int? SelectGroup(SqliteConnection conn, long sessionID, TimeSpan bucketSize)

@@ -568,10 +568,10 @@ namespace CoreLib
                 // Spans longer than an hour include the day in both ends of the label.
                 bool day = ((end - start) > TimeSpan.FromHours(1));
 
-                var startString = StoreEventArgs.ResourceScope.NavigateCondition(StoreEventArgs.RegisterPackage(start,
+                var startString = (string)(StoreEventArgs.RegisterPackage(start,
                     ((DateTime.Now - start) < TimeSpan.FromDays(1)), day));
 
-                var endString = StoreEventArgs.ResourceScope.NavigateCondition(StoreEventArgs.RegisterPackage(end,
+                var endString = (string)(StoreEventArgs.RegisterPackage(end,
                     ((DateTime.Now - end) < TimeSpan.FromDays(1)), day));
 
                 return MethodInvoker.NavigateCondition(new[] { Seldevel.Utils.TimeSpanParser.ToDisplayString(ViewPeriod), StubToken.NavigateCondition(3673), startString,
@@ -943,6 +943,14 @@ namespace CoreLib
         private Tuple<ContextHelper, PageService> SearchPane()
         {
             return this.CloseStream<Tuple<ContextHelper, PageService>>(this.EnablePage, TimeSpan.FromSeconds(6));
+        }
+
+        /// <summary>
+        /// Runs the work with a time limit; throws TimeoutException when it has not finished in time.
+        /// </summary>
+        private T CloseStream<T>(Func<T> work, TimeSpan timeout)
+        {
+            return Utils.ToolboxLoaderBitmapScope.NavigateCondition(work, timeout, CancellationToken.None).GetAwaiter().GetResult();
         }
 
         public void ShowStore(bool force)

@@ -174,7 +174,7 @@ namespace CoreLib
                 {
                     if (rangeDataSample == ordered.Last())
                     {
-                        DateTimeRange openRange = new DateTimeRange(ViewAttribute.NavigateCondition(rangeDataSample.AggregationEnd, rangeDataSample.BucketSize), Utils.SolutionManagerBitmapScope.UpdateOutline(DateTime.UtcNow, roundTo));
+                        DateTimeRange openRange = new DateTimeRange(ViewAttribute.NavigateCondition(rangeDataSample.AggregationEnd, rangeDataSample.BucketSize), Utils.SolutionManagerBitmapScope.UpdateOutline(DateTime.UtcNow, roundTo.Ticks));
                         if (!ToolboxService.NavigateCondition(openRange.Start, openRange.End))
                         {
                             ranges.Add(openRange);

@@ -1,10 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Microsoft.Data.Sqlite;
+using Newtonsoft.Json;
 using Seldevel.Common;
 using Seldevel.Controller;
+using Seldevel.ExceptionManagement;
+using Seldevel.Model;
 using Seldevel.Persistence;
+using Seldevel.Persistence.Sqlite;
 
 namespace CoreLib
 {
@@ -13,7 +18,7 @@ namespace CoreLib
     /// persistence mode and the session file that covers each point in time, one file per
     /// period of the master storage's scope.
     /// </summary>
-    public partial class MethodManager
+    public partial class MethodManager : ActionStack
     {
         private readonly NodeEditor owner;
         private readonly Action<Exception> errorHandler;
@@ -22,6 +27,12 @@ namespace CoreLib
         private AssemblyTree currentAssembly;
         private SessionPersistenceMode persistenceMode = SessionPersistenceMode.PersistLocally;
         private bool closed;
+        private DynamicDnsMode dynamicDnsMode;
+        private bool finalHopOnly;
+        private int adHocLoadCycles;
+        private bool loaded;
+        private ContextStream aggregator;
+        private readonly Dictionary<long, ExceptionBundle> exceptionBundles = new Dictionary<long, ExceptionBundle>();
 
         public MethodManager(NodeEditor owner, Action<Exception> errorHandler, AssemblyTree primaryAssembly, TreeNodeSettings masterStorage)
         {
@@ -102,7 +113,12 @@ namespace CoreLib
 
         public void ExtractTemplate(SessionPersistenceMode mode)
         {
+            SessionPersistenceMode oldMode = persistenceMode;
             persistenceMode = mode;
+            if (oldMode != mode)
+            {
+                NavigateCondition?.Invoke(new SessionPersistenceModeChangedEventArgs { OldMode = oldMode, NewMode = mode });
+            }
         }
 
         /// <summary>
@@ -172,6 +188,484 @@ namespace CoreLib
                     stream.CloneFile(false);
                 }
             }
+        }
+
+        public event DriveLayout NavigateCondition;
+
+        public event DynamicDnsModeChangedHandler UpdateOutline;
+
+        /// <summary>
+        /// Raised when stored data was loaded into a table (or a reload is asked for).
+        /// </summary>
+        public event Action AllocateSolution;
+
+        /// <summary>
+        /// Raised for each sample handed over for storage.
+        /// </summary>
+        public event Action<DirectoryHelper> RegisterPackage;
+
+        public DynamicDnsMode DynamicDnsMode
+        {
+            get { return dynamicDnsMode; }
+        }
+
+        public void PrintAddin(DynamicDnsMode mode)
+        {
+            DynamicDnsMode oldMode = dynamicDnsMode;
+            dynamicDnsMode = mode;
+            if (oldMode != mode)
+            {
+                UpdateOutline?.Invoke(new SessionDynamicDnsModeChangedEventArgs { OldMode = oldMode, NewMode = mode });
+            }
+        }
+
+        public bool FinalHopOnly
+        {
+            get { return finalHopOnly; }
+        }
+
+        public void RegisterTextFile(bool finalHop)
+        {
+            finalHopOnly = finalHop;
+        }
+
+        public int AdHocLoadCycles
+        {
+            get { return adHocLoadCycles; }
+        }
+
+        public void QuoteActivator(int cycles)
+        {
+            adHocLoadCycles = cycles;
+        }
+
+        /// <summary>
+        /// Set once the stored data of the session has been loaded (CleanComponent).
+        /// </summary>
+        public bool PrintMemory
+        {
+            get { return loaded; }
+        }
+
+        /// <summary>
+        /// Set while the session is not persisted locally: nothing of it is in the session files.
+        /// </summary>
+        public bool QuoteTemplate
+        {
+            get { return persistenceMode != SessionPersistenceMode.PersistLocally; }
+        }
+
+        public DomainTree AggregateSampleRequests
+        {
+            get { return aggregator ?? (aggregator = new ContextStream(primaryAssembly, errorHandler, this, masterStorage)); }
+        }
+
+        /// <summary>
+        /// Stores the whole table (hosts, routes, samples and comments not stored yet); with persist
+        /// set the session is switched to local persistence first. False when it is not persisted.
+        /// </summary>
+        public bool CloneFile(OptionsTable table, Hosts hosts, bool persist = true)
+        {
+            if (persist)
+            {
+                ExtractTemplate(SessionPersistenceMode.PersistLocally);
+            }
+            if (QuoteTemplate)
+            {
+                return false;
+            }
+            UnregisterDrive(hosts);
+            foreach (ContextEditor route in table.Routes.AllocateSolution.Where(r => r.DbID == 0))
+            {
+                EnableDirectory(route, table, hosts);
+            }
+            ReplaceStub(table, table.SampleSets.ShowStore.Where(x => x.DbID == 0).ToList());
+            foreach (TreeNodeDictionary comment in table.Comments.ToArray())
+            {
+                DeleteActivity(comment);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Loads every file of the session into the table, reporting progress per file.
+        /// </summary>
+        public void CleanComponent(OptionsTable table, Hosts hosts, ProgressInfo progress)
+        {
+            List<AssemblyTree> files = masterStorage.CopyDatabase(SessionID, DateTime.MinValue, DateTime.MaxValue, false) ?? new List<AssemblyTree>();
+            for (int i = 0; i < files.Count; i++)
+            {
+                ToggleStore(table, hosts, files[i]);
+                progress?.UpdateProgress((i + 1) * 100f / files.Count, files[i].FileName);
+            }
+            loaded = true;
+            AllocateSolution?.Invoke();
+        }
+
+        public void CloseDialog()
+        {
+            TestFile();
+        }
+
+        public void EnableDirectory(ContextEditor route, OptionsTable table, Hosts hosts)
+        {
+            foreach (ReferenceContext host in route.Hosts.GetHosts().Where(h => h.DbID == 0))
+            {
+                GenerateStub(host);
+            }
+            Persist(Utils.SolutionManagerBitmapScope.ExtractTemplate(DateTime.UtcNow), tree =>
+            {
+                RouteInsert insert = tree.ToggleStore<RouteInsert>();
+                insert.PopularityParam.Value = route.NavigateCondition;
+                insert.RouteIDParam.Value = route.RouteID;
+                route.DbID = insert.InsertToolbar();
+            });
+        }
+
+        /// <summary>
+        /// Stores one sample in the file chosen by the given time stamp.
+        /// </summary>
+        public void IncreaseTextFile(DirectoryHelper sample, OptionsTable table, Hosts hosts, long timeStamp)
+        {
+            if (sample.NavigateCondition != null && sample.NavigateCondition.DbID == 0)
+            {
+                EnableDirectory(sample.NavigateCondition, table, hosts);
+            }
+            RegisterPackage?.Invoke(sample);
+            Persist(timeStamp, tree =>
+            {
+                SampleSetInsert insert = tree.ToggleStore<SampleSetInsert>();
+                insert.RouteParam.Value = (int)sample.NavigateCondition.DbID;
+                insert.DateTimeParam.Value = Utils.SolutionManagerBitmapScope.ExtractTemplate(sample.TraceDatime);
+                insert.LatenciesParam.Value = EncodeLatencies(sample.HostLatencies);
+                sample.DbID = insert.InsertToolbar();
+            });
+        }
+
+        public void InsertToolbar(DirectoryHelper sample, OptionsTable table, Hosts hosts)
+        {
+            IncreaseTextFile(sample, table, hosts, Utils.SolutionManagerBitmapScope.ExtractTemplate(sample.TraceDatime));
+        }
+
+        public void ReplaceStub(OptionsTable table, List<DirectoryHelper> samples)
+        {
+            foreach (DirectoryHelper sample in samples)
+            {
+                InsertToolbar(sample, table, null);
+            }
+        }
+
+        /// <summary>
+        /// Loads the samples stored for the time window and returns the table's samples in it.
+        /// </summary>
+        public ArraySegment<DirectoryHelper> BatchBuildServer(OptionsTable table, Hosts hosts, DateTime start, DateTime end)
+        {
+            ClearSymbol(table, hosts, start, end);
+            table.SampleSets.ReplaceStub(start, end, out int startIndex, out int endIndex);
+            if (startIndex < 0)
+            {
+                return new ArraySegment<DirectoryHelper>(new DirectoryHelper[0]);
+            }
+            return new ArraySegment<DirectoryHelper>(table.SampleSets.ShowStore.ToArray(), startIndex, endIndex - startIndex + 1);
+        }
+
+        /// <summary>
+        /// The stored samples with row ids between the bounds, at most count of them.
+        /// </summary>
+        public DirectoryHelper[] BatchBuildServer(OptionsTable table, Hosts hosts, long fromID, long toID, int count)
+        {
+            List<DirectoryHelper> samples = new List<DirectoryHelper>();
+            foreach (AssemblyTree tree in masterStorage.CopyDatabase(SessionID, DateTime.MinValue, DateTime.MaxValue, false) ?? new List<AssemblyTree>())
+            {
+                tree.SelectGroup(connection =>
+                {
+                    ReferenceQueue query = tree.ToggleStore<ReferenceQueue>();
+                    query.SessionParam.Value = DbID;
+                    query.StartDbIDParam.Value = fromID;
+                    query.EndDbIDParam.Value = toID;
+                    query.LimitParam.Value = count - samples.Count;
+                    using (ActivatorDictionary reader = query.CloneFile())
+                    {
+                        samples.AddRange(ReadSamples(reader, table));
+                    }
+                });
+            }
+            return samples.Take(count).ToArray();
+        }
+
+        /// <summary>
+        /// Gives the time range the session's files cover (now for both when it has none).
+        /// </summary>
+        public void ToggleStore(OptionsTable table, Hosts hosts, out DateTime start, out DateTime end)
+        {
+            List<AssemblyTree> files = masterStorage.CopyDatabase(SessionID, DateTime.MinValue, DateTime.MaxValue, false);
+            start = end = DateTime.UtcNow;
+            if (files != null && files.Count > 0)
+            {
+                start = files.Min(f => f.CloseDialog.Start);
+                end = files.Max(f => f.CloseDialog.End);
+            }
+        }
+
+        /// <summary>
+        /// Loads all samples of one session file into the table.
+        /// </summary>
+        public void ToggleStore(OptionsTable table, Hosts hosts, AssemblyTree file)
+        {
+            LoadSamples(file, table, file.CloseDialog.Start, file.CloseDialog.End, 0, int.MaxValue);
+        }
+
+        public ContextEditor SelectGroup(OptionsTable table, Hosts hosts, long routeDbId)
+        {
+            return table.Routes.CleanComponent(routeDbId);
+        }
+
+        /// <summary>
+        /// The most used routes first, at most count of them.
+        /// </summary>
+        public List<ContextEditor> Join(OptionsTable table, Hosts hosts, int count)
+        {
+            return table.Routes.AllocateSolution.OrderByDescending(r => r.NavigateCondition).Take(count).ToList();
+        }
+
+        /// <summary>
+        /// Loads the window's samples, with extraBefore more samples ahead of the start and at most
+        /// maxSamples in all.
+        /// </summary>
+        public void HideSymbol(OptionsTable table, Hosts hosts, DateTime start, DateTime end, int extraBefore, int maxSamples)
+        {
+            foreach (AssemblyTree tree in masterStorage.CopyDatabase(SessionID, start, end, false) ?? new List<AssemblyTree>())
+            {
+                LoadSamples(tree, table, start, end, extraBefore, maxSamples);
+            }
+        }
+
+        /// <summary>
+        /// Stores the hosts not stored yet.
+        /// </summary>
+        public void UnregisterDrive(Hosts hosts)
+        {
+            foreach (ReferenceContext host in hosts.GetHostsCopy().Where(h => h.DbID == 0))
+            {
+                GenerateStub(host);
+            }
+        }
+
+        /// <summary>
+        /// The route of the last sample at or before the time.
+        /// </summary>
+        public ContextEditor FindNode(OptionsTable table, Hosts hosts, DateTime time)
+        {
+            int index = table.SampleSets.GenerateStub(time);
+            if (index < 0)
+            {
+                index = ~index - 1;
+            }
+            return index < 0 ? null : table.SampleSets.ShowStore[index].NavigateCondition;
+        }
+
+        public void ClearSymbol(OptionsTable table, Hosts hosts, DateTime start, DateTime end)
+        {
+            HideSymbol(table, hosts, start, end, 0, int.MaxValue);
+        }
+
+        /// <summary>
+        /// Stores a comment: a new one is inserted, a stored one (with its deleted flag) rewritten.
+        /// </summary>
+        public void DeleteActivity(TreeNodeDictionary comment)
+        {
+            Persist(Utils.SolutionManagerBitmapScope.ExtractTemplate(comment.Date), tree =>
+            {
+                if (comment.DbID == 0)
+                {
+                    CommentInsert insert = tree.ToggleStore<CommentInsert>();
+                    insert.SessionIDParam.Value = DbID;
+                    insert.ContentsParam.Value = comment.Contents;
+                    insert.DateParam.Value = Utils.SolutionManagerBitmapScope.ExtractTemplate(comment.Date);
+                    insert.CommentIDParam.Value = comment.CommentID;
+                    insert.UpdateNumberParam.Value = comment.UpdateNumber;
+                    comment.DbID = insert.IncreaseTextFile();
+                    return;
+                }
+                ViewConverter update = tree.ToggleStore<ViewConverter>();
+                update.IDParam.Value = comment.DbID;
+                update.CommentIDParam.Value = comment.CommentID;
+                update.ContentsParam.Value = comment.Contents;
+                update.UpdateNumberParam.Value = comment.UpdateNumber;
+                update.DeletedParam.Value = comment.Deleted ? 1 : 0;
+                update.DateParam.Value = Utils.SolutionManagerBitmapScope.ExtractTemplate(comment.Date);
+                update.ExtractTemplate();
+            });
+        }
+
+        /// <summary>
+        /// Deletes the session's stored data.
+        /// </summary>
+        public void HideDatabase()
+        {
+            owner.EnableDirectory(SessionID);
+        }
+
+        /// <summary>
+        /// Flushes the session's pending writes.
+        /// </summary>
+        public void DisposeToolbar()
+        {
+            DisableSymbol();
+        }
+
+        /// <summary>
+        /// Stores one host: inserted when new, else its row rewritten (names change on re-resolve).
+        /// </summary>
+        public void GenerateStub(ReferenceContext host)
+        {
+            Persist(Utils.SolutionManagerBitmapScope.ExtractTemplate(DateTime.UtcNow), tree =>
+            {
+                if (host.DbID == 0)
+                {
+                    HostInsert insert = tree.ToggleStore<HostInsert>();
+                    insert.IPParam.Value = Utils.ComponentFactoryBitmapScope.CloneFile(host.IPAddress);
+                    insert.DNSParam.Value = host.HostName ?? string.Empty;
+                    insert.DescriptionParam.Value = host.AliasName ?? string.Empty;
+                    insert.HostIDParam.Value = host.HostID;
+                    insert.UpdateNumber.Value = host.UpdateNumber;
+                    host.DbID = insert.IncreaseTextFile();
+                    return;
+                }
+                BitmapResolver update = tree.ToggleStore<BitmapResolver>();
+                update.IDParam.Value = host.DbID;
+                update.IPParam.Value = Utils.ComponentFactoryBitmapScope.CloneFile(host.IPAddress);
+                update.DNSParam.Value = host.HostName ?? string.Empty;
+                update.DescriptionParam.Value = host.AliasName ?? string.Empty;
+                update.HostIDParam.Value = host.HostID;
+                update.UpdateNumber.Value = host.UpdateNumber;
+                update.ExtractTemplate();
+            });
+        }
+
+        /// <summary>
+        /// Asks the listeners to reload the session's data.
+        /// </summary>
+        public void IncreaseReference()
+        {
+            AllocateSolution?.Invoke();
+        }
+
+        /// <summary>
+        /// Rewrites the rows of all stored hosts.
+        /// </summary>
+        public void CloseStream(Hosts hosts)
+        {
+            foreach (ReferenceContext host in hosts.GetHostsCopy().Where(h => h.DbID != 0))
+            {
+                GenerateStub(host);
+            }
+        }
+
+        /// <summary>
+        /// Keeps an exception bundle under its key and stores it as JSON text.
+        /// </summary>
+        public void EnablePage(long id, ExceptionBundle bundle)
+        {
+            lock (exceptionBundles)
+            {
+                exceptionBundles[id] = bundle;
+            }
+            string text = JsonConvert.SerializeObject(bundle);
+            Persist(Utils.SolutionManagerBitmapScope.ExtractTemplate(DateTime.UtcNow), tree =>
+            {
+                StoreFactory insert = tree.ToggleStore<StoreFactory>();
+                insert.CloudIDParam.Value = id;
+                insert.ExceptionBundleParam.Value = text;
+                insert.ExtractTemplate();
+            });
+        }
+
+        public List<ExceptionBundle> SearchPane()
+        {
+            lock (exceptionBundles)
+            {
+                return exceptionBundles.Values.ToList();
+            }
+        }
+
+        public void ShowStore()
+        {
+            lock (exceptionBundles)
+            {
+                exceptionBundles.Clear();
+            }
+        }
+
+        public void Check(long id)
+        {
+            lock (exceptionBundles)
+            {
+                exceptionBundles.Remove(id);
+            }
+        }
+
+        /// <summary>
+        /// Queues a write for the worker of the owner (only while the session is persisted locally);
+        /// the time stamp picks the session file.
+        /// </summary>
+        private void Persist(long timeStamp, Action<AssemblyTree> write)
+        {
+            if (!QuoteTemplate)
+            {
+                owner.SelectGroup(sessionId => write, SessionID, timeStamp);
+            }
+        }
+
+        private void LoadSamples(AssemblyTree tree, OptionsTable table, DateTime start, DateTime end, int extraBefore, int maxSamples)
+        {
+            tree.SelectGroup(connection =>
+            {
+                ActionResolver query = tree.ToggleStore<ActionResolver>();
+                query.SessionParam.Value = DbID;
+                query.StartTimeParam.Value = Utils.SolutionManagerBitmapScope.ExtractTemplate(start);
+                query.EndTimeParam.Value = Utils.SolutionManagerBitmapScope.ExtractTemplate(end);
+                query.ExtraSamplesBeforeParam.Value = extraBefore;
+                query.MaxSamplesToLoad.Value = maxSamples;
+                using (ActivatorDictionary reader = query.CloneFile())
+                {
+                    table.SampleSets.IncreaseReference(ReadSamples(reader, table));
+                }
+            });
+        }
+
+        /// <summary>
+        /// Sample rows in the columns the sample insert writes: row id, route row id, time, latencies.
+        /// Rows of routes the table does not hold are skipped.
+        /// </summary>
+        private static List<DirectoryHelper> ReadSamples(ActivatorDictionary reader, OptionsTable table)
+        {
+            List<DirectoryHelper> samples = new List<DirectoryHelper>();
+            while (reader.Read())
+            {
+                ContextEditor route = table.Routes.CleanComponent(reader.GetInt64(ActionResolver.SecondColumn));
+                if (route == null)
+                {
+                    continue;
+                }
+                DirectoryHelper sample = new DirectoryHelper(false, Utils.SolutionManagerBitmapScope.CloneFile(reader.GetInt64(ActionResolver.ThirdColumn)), TimeSpan.Zero, route);
+                sample.DbID = reader.GetInt64(ActionResolver.FirstColumn);
+                byte[] latencies = (byte[])reader.GetValue(ActionResolver.FourthColumn);
+                for (int i = 0; i + 6 <= latencies.Length; i += 6)
+                {
+                    sample.HostLatencies.UpdateOutline(BitConverter.ToUInt16(latencies, i), BitConverter.ToSingle(latencies, i + 2));
+                }
+                samples.Add(sample);
+            }
+            return samples;
+        }
+
+        /// <summary>
+        /// Six bytes a hop: the hop number, then its latency.
+        /// </summary>
+        private static byte[] EncodeLatencies(ActionTable latencies)
+        {
+            return latencies.SelectMany(x => BitConverter.GetBytes(x.Key).Concat(BitConverter.GetBytes(x.Value))).ToArray();
         }
     }
 }

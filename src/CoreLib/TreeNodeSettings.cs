@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading;
 using Microsoft.Data.Sqlite;
 using Seldevel.Common;
+using Seldevel.Controller;
 using Seldevel.Persistence;
 
 namespace CoreLib

@@ -57,6 +57,12 @@ namespace Seldevel.Model
                 return hosts.Values.ToList();
         }
 
+        public int[] GetHostDbIDs()
+        {
+            lock (hosts)
+                return hosts.Values.Select(h => h.DbID).ToArray();
+        }
+
         public List<ReferenceContext> GetHostsAfterUpdateNumber(long updateNumber)
         {
             lock (hosts)

@@ -1,0 +1,7 @@
+using System;
+
+namespace CoreLib {
+	internal sealed class MethodTree {
+		internal static Type captionInstance;
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace CoreLib {
+	internal sealed class ReferenceToken {
+		internal static bool NavigateCondition(DateTimeOffset captionInstance, DateTimeOffset uriPosition) {
+			return captionInstance < uriPosition;
+		}
+	}
+}
