@@ -4,6 +4,8 @@ using System.IO;
 using CoreLib;
 using Microsoft.Data.Sqlite;
 using Seldevel.Common;
+using Seldevel.Model;
+using Seldevel.Persistence;
 using Seldevel.Persistence.Sqlite;
 using SQLitePCL;
 using Xunit;
@@ -96,6 +98,23 @@ namespace CoreLib.Tests
             {
                 Assert.Null(editor.LegacyStorage);
                 Assert.Contains(errors, e => e is SqliteException && e.StackTrace.Contains(nameof(DriveDesigner)));
+            }
+        }
+
+        [Fact]
+        public void SessionNotPersistedLocallyStoresNothingUntilForced()
+        {
+            using (NodeEditor editor = Open())
+            {
+                MethodManager session = (MethodManager)editor.AllocateSolution("session-3", "host.example");
+                List<SessionPersistenceMode> modes = new List<SessionPersistenceMode>();
+                session.NavigateCondition += e => modes.Add(e.NewMode);
+                session.ExtractTemplate(SessionPersistenceMode.OnlyForcePersisted);
+                Assert.True(session.QuoteTemplate);
+                Assert.False(session.CloneFile(new OptionsTable(), new Hosts(), false));
+                Assert.True(session.CloneFile(new OptionsTable(), new Hosts()));
+                Assert.False(session.QuoteTemplate);
+                Assert.Equal(new[] { SessionPersistenceMode.OnlyForcePersisted, SessionPersistenceMode.PersistLocally }, modes);
             }
         }
     }
