@@ -71,9 +71,9 @@ namespace CoreLib
         List<ContextEditor> Join(OptionsTable captionInstance, Hosts uriPosition, int variableHeader);
         /// <summary>
         /// Takes two time bounds and two integer limits. Argument order matters, because adjacent
-        /// parameters share a type.
+        /// parameters share a type. The last limit defaults to no limit when the caller leaves it out.
         /// </summary>
-        void HideSymbol(OptionsTable captionInstance, Hosts uriPosition, DateTime variableHeader, DateTime childUserData, int firstName, int syncObjectList);
+        void HideSymbol(OptionsTable captionInstance, Hosts uriPosition, DateTime variableHeader, DateTime childUserData, int firstName, int syncObjectList = int.MaxValue);
         void UnregisterDrive(Hosts captionInstance);
         ContextEditor FindNode(OptionsTable captionInstance, Hosts uriPosition, DateTime variableHeader);
         /// <summary>

@@ -30,7 +30,7 @@ namespace CoreLib
         private DynamicDnsMode dynamicDnsMode;
         private bool finalHopOnly;
         private int adHocLoadCycles;
-        private bool loaded;
+        private bool stored;
         private ContextStream aggregator;
         private readonly Dictionary<long, ExceptionBundle> exceptionBundles = new Dictionary<long, ExceptionBundle>();
 
@@ -181,13 +181,7 @@ namespace CoreLib
         {
             closed = true;
             masterStorage.DatabaseCache?.ToggleStore(SessionID);
-            foreach (AssemblyTree tree in new[] { primaryAssembly, currentAssembly })
-            {
-                using (AssemblyTree.BitmapStream stream = tree.CleanComponent())
-                {
-                    stream.CloneFile(false);
-                }
-            }
+            CloseDialog();
         }
 
         public event DriveLayout NavigateCondition;
@@ -240,11 +234,11 @@ namespace CoreLib
         }
 
         /// <summary>
-        /// Set once the stored data of the session has been loaded (CleanComponent).
+        /// Set once a whole table has been handed over for storage (CloneFile, CleanComponent).
         /// </summary>
         public bool PrintMemory
         {
-            get { return loaded; }
+            get { return stored; }
         }
 
         /// <summary>
@@ -274,37 +268,50 @@ namespace CoreLib
             {
                 return false;
             }
+            CleanComponent(table, hosts, null);
+            return true;
+        }
+
+        /// <summary>
+        /// Imports the table into the session's storage: hosts, routes, then the samples not stored
+        /// yet (progress as a fraction, stopping when the progress is cancelled), then the comments.
+        /// </summary>
+        public void CleanComponent(OptionsTable table, Hosts hosts, ProgressInfo progress)
+        {
             UnregisterDrive(hosts);
             foreach (ContextEditor route in table.Routes.AllocateSolution.Where(r => r.DbID == 0))
             {
                 EnableDirectory(route, table, hosts);
             }
-            ReplaceStub(table, table.SampleSets.ShowStore.Where(x => x.DbID == 0).ToList());
+            List<DirectoryHelper> samples = table.SampleSets.ShowStore.Where(x => x.DbID == 0).ToList();
+            for (int i = 0; i < samples.Count; i++)
+            {
+                if (progress != null && progress.CancelTokenSource.IsCancellationRequested)
+                {
+                    return;
+                }
+                InsertToolbar(samples[i], table, hosts);
+                progress?.UpdateProgress((i + 1f) / samples.Count, string.Empty);
+            }
             foreach (TreeNodeDictionary comment in table.Comments.ToArray())
             {
                 DeleteActivity(comment);
             }
-            return true;
+            stored = true;
         }
 
         /// <summary>
-        /// Loads every file of the session into the table, reporting progress per file.
+        /// Releases the session's open files; a later write opens them again.
         /// </summary>
-        public void CleanComponent(OptionsTable table, Hosts hosts, ProgressInfo progress)
-        {
-            List<AssemblyTree> files = masterStorage.CopyDatabase(SessionID, DateTime.MinValue, DateTime.MaxValue, false) ?? new List<AssemblyTree>();
-            for (int i = 0; i < files.Count; i++)
-            {
-                ToggleStore(table, hosts, files[i]);
-                progress?.UpdateProgress((i + 1) * 100f / files.Count, files[i].FileName);
-            }
-            loaded = true;
-            AllocateSolution?.Invoke();
-        }
-
         public void CloseDialog()
         {
-            TestFile();
+            foreach (AssemblyTree tree in new[] { primaryAssembly, currentAssembly })
+            {
+                using (AssemblyTree.BitmapStream stream = tree.CleanComponent())
+                {
+                    stream.CloneFile(false);
+                }
+            }
         }
 
         public void EnableDirectory(ContextEditor route, OptionsTable table, Hosts hosts)
@@ -360,7 +367,7 @@ namespace CoreLib
         /// </summary>
         public ArraySegment<DirectoryHelper> BatchBuildServer(OptionsTable table, Hosts hosts, DateTime start, DateTime end)
         {
-            ClearSymbol(table, hosts, start, end);
+            HideSymbol(table, hosts, start, end, 0, int.MaxValue);
             table.SampleSets.ReplaceStub(start, end, out int startIndex, out int endIndex);
             if (startIndex < 0)
             {
@@ -415,6 +422,10 @@ namespace CoreLib
             LoadSamples(file, table, file.CloseDialog.Start, file.CloseDialog.End, 0, int.MaxValue);
         }
 
+        /// <summary>
+        /// The table's route stored under the row id (the fallback when no route has the id as its
+        /// route id).
+        /// </summary>
         public ContextEditor SelectGroup(OptionsTable table, Hosts hosts, long routeDbId)
         {
             return table.Routes.CleanComponent(routeDbId);
@@ -464,9 +475,16 @@ namespace CoreLib
             return index < 0 ? null : table.SampleSets.ShowStore[index].NavigateCondition;
         }
 
+        /// <summary>
+        /// Drops the table's samples of the time range from memory (the stored ones stay in the files).
+        /// </summary>
         public void ClearSymbol(OptionsTable table, Hosts hosts, DateTime start, DateTime end)
         {
-            HideSymbol(table, hosts, start, end, 0, int.MaxValue);
+            table.SampleSets.ReplaceStub(start, end, out int startIndex, out int endIndex);
+            if (startIndex >= 0)
+            {
+                table.SampleSets.PrintMemory(startIndex, endIndex - startIndex + 1);
+            }
         }
 
         /// <summary>
@@ -544,7 +562,8 @@ namespace CoreLib
         }
 
         /// <summary>
-        /// Asks the listeners to reload the session's data.
+        /// Tells the listeners the session's data is now in storage (after an import), so they read
+        /// it from there.
         /// </summary>
         public void IncreaseReference()
         {
@@ -597,12 +616,18 @@ namespace CoreLib
             }
         }
 
-        public void Check(long id)
+        /// <summary>
+        /// Stores the id of the last sample set the hub has taken from this session.
+        /// </summary>
+        public void Check(long lastSampleSetId)
         {
-            lock (exceptionBundles)
+            Persist(Utils.SolutionManagerBitmapScope.ExtractTemplate(DateTime.UtcNow), tree =>
             {
-                exceptionBundles.Remove(id);
-            }
+                QueueLoader update = tree.ToggleStore<QueueLoader>();
+                update.IDParam.Value = DbID;
+                update.LastHubSampleSetIDParam.Value = lastSampleSetId;
+                update.ExtractTemplate();
+            });
         }
 
         /// <summary>
