@@ -316,17 +316,26 @@ namespace CoreLib
 
         public void EnableDirectory(ContextEditor route, OptionsTable table, Hosts hosts)
         {
+            Persist(Utils.SolutionManagerBitmapScope.ExtractTemplate(DateTime.UtcNow), tree => WriteRoute(tree, route));
+        }
+
+        /// <summary>
+        /// Runs on the worker: inserts the route (and its hosts not stored yet) unless it has a row.
+        /// </summary>
+        private static void WriteRoute(AssemblyTree tree, ContextEditor route)
+        {
+            if (route.DbID != 0)
+            {
+                return;
+            }
             foreach (ReferenceContext host in route.Hosts.GetHosts().Where(h => h.DbID == 0))
             {
-                GenerateStub(host);
+                WriteHost(tree, host);
             }
-            Persist(Utils.SolutionManagerBitmapScope.ExtractTemplate(DateTime.UtcNow), tree =>
-            {
-                RouteInsert insert = tree.ToggleStore<RouteInsert>();
-                insert.PopularityParam.Value = route.NavigateCondition;
-                insert.RouteIDParam.Value = route.RouteID;
-                route.DbID = insert.InsertToolbar();
-            });
+            RouteInsert insert = tree.ToggleStore<RouteInsert>();
+            insert.PopularityParam.Value = route.NavigateCondition;
+            insert.RouteIDParam.Value = route.RouteID;
+            route.DbID = insert.InsertToolbar();
         }
 
         /// <summary>
@@ -334,13 +343,10 @@ namespace CoreLib
         /// </summary>
         public void IncreaseTextFile(DirectoryHelper sample, OptionsTable table, Hosts hosts, long timeStamp)
         {
-            if (sample.NavigateCondition != null && sample.NavigateCondition.DbID == 0)
-            {
-                EnableDirectory(sample.NavigateCondition, table, hosts);
-            }
             RegisterPackage?.Invoke(sample);
             Persist(timeStamp, tree =>
             {
+                WriteRoute(tree, sample.NavigateCondition);
                 SampleSetInsert insert = tree.ToggleStore<SampleSetInsert>();
                 insert.RouteParam.Value = (int)sample.NavigateCondition.DbID;
                 insert.DateTimeParam.Value = Utils.SolutionManagerBitmapScope.ExtractTemplate(sample.TraceDatime);
@@ -537,28 +543,30 @@ namespace CoreLib
         /// </summary>
         public void GenerateStub(ReferenceContext host)
         {
-            Persist(Utils.SolutionManagerBitmapScope.ExtractTemplate(DateTime.UtcNow), tree =>
+            Persist(Utils.SolutionManagerBitmapScope.ExtractTemplate(DateTime.UtcNow), tree => WriteHost(tree, host));
+        }
+
+        private static void WriteHost(AssemblyTree tree, ReferenceContext host)
+        {
+            if (host.DbID == 0)
             {
-                if (host.DbID == 0)
-                {
-                    HostInsert insert = tree.ToggleStore<HostInsert>();
-                    insert.IPParam.Value = Utils.ComponentFactoryBitmapScope.CloneFile(host.IPAddress);
-                    insert.DNSParam.Value = host.HostName ?? string.Empty;
-                    insert.DescriptionParam.Value = host.AliasName ?? string.Empty;
-                    insert.HostIDParam.Value = host.HostID;
-                    insert.UpdateNumber.Value = host.UpdateNumber;
-                    host.DbID = insert.IncreaseTextFile();
-                    return;
-                }
-                BitmapResolver update = tree.ToggleStore<BitmapResolver>();
-                update.IDParam.Value = host.DbID;
-                update.IPParam.Value = Utils.ComponentFactoryBitmapScope.CloneFile(host.IPAddress);
-                update.DNSParam.Value = host.HostName ?? string.Empty;
-                update.DescriptionParam.Value = host.AliasName ?? string.Empty;
-                update.HostIDParam.Value = host.HostID;
-                update.UpdateNumber.Value = host.UpdateNumber;
-                update.ExtractTemplate();
-            });
+                HostInsert insert = tree.ToggleStore<HostInsert>();
+                insert.IPParam.Value = Utils.ComponentFactoryBitmapScope.CloneFile(host.IPAddress);
+                insert.DNSParam.Value = host.HostName ?? string.Empty;
+                insert.DescriptionParam.Value = host.AliasName ?? string.Empty;
+                insert.HostIDParam.Value = host.HostID;
+                insert.UpdateNumber.Value = host.UpdateNumber;
+                host.DbID = insert.IncreaseTextFile();
+                return;
+            }
+            BitmapResolver update = tree.ToggleStore<BitmapResolver>();
+            update.IDParam.Value = host.DbID;
+            update.IPParam.Value = Utils.ComponentFactoryBitmapScope.CloneFile(host.IPAddress);
+            update.DNSParam.Value = host.HostName ?? string.Empty;
+            update.DescriptionParam.Value = host.AliasName ?? string.Empty;
+            update.HostIDParam.Value = host.HostID;
+            update.UpdateNumber.Value = host.UpdateNumber;
+            update.ExtractTemplate();
         }
 
         /// <summary>
@@ -631,15 +639,11 @@ namespace CoreLib
         }
 
         /// <summary>
-        /// Queues a write for the worker of the owner (only while the session is persisted locally);
-        /// the time stamp picks the session file.
+        /// Queues a write for the worker of the owner; the time stamp picks the session file.
         /// </summary>
         private void Persist(long timeStamp, Action<AssemblyTree> write)
         {
-            if (!QuoteTemplate)
-            {
-                owner.SelectGroup(sessionId => write, SessionID, timeStamp);
-            }
+            owner.SelectGroup(sessionId => write, SessionID, timeStamp);
         }
 
         private void LoadSamples(AssemblyTree tree, OptionsTable table, DateTime start, DateTime end, int extraBefore, int maxSamples)
