@@ -33,6 +33,7 @@ namespace CoreLib
         private bool stored;
         private ContextStream aggregator;
         private readonly Dictionary<long, ExceptionBundle> exceptionBundles = new Dictionary<long, ExceptionBundle>();
+        private readonly Dictionary<long, ContextEditor> storedRoutes = new Dictionary<long, ContextEditor>();
 
         public MethodManager(NodeEditor owner, Action<Exception> errorHandler, AssemblyTree primaryAssembly, TreeNodeSettings masterStorage)
         {
@@ -320,9 +321,10 @@ namespace CoreLib
         }
 
         /// <summary>
-        /// Runs on the worker: inserts the route (and its hosts not stored yet) unless it has a row.
+        /// Runs on the worker: inserts the route (and its hosts not stored yet) unless it has a row;
+        /// the route is kept by its row id, so samples read back find it.
         /// </summary>
-        private static void WriteRoute(AssemblyTree tree, ContextEditor route)
+        private void WriteRoute(AssemblyTree tree, ContextEditor route)
         {
             if (route.DbID != 0)
             {
@@ -336,6 +338,10 @@ namespace CoreLib
             insert.PopularityParam.Value = route.NavigateCondition;
             insert.RouteIDParam.Value = route.RouteID;
             route.DbID = insert.InsertToolbar();
+            lock (storedRoutes)
+            {
+                storedRoutes[route.DbID] = route;
+            }
         }
 
         /// <summary>
@@ -665,21 +671,29 @@ namespace CoreLib
 
         /// <summary>
         /// Sample rows in the columns the sample insert writes: row id, route row id, time, latencies.
-        /// Rows of routes the table does not hold are skipped.
+        /// The route is the table's or one this session stored; rows of other routes are skipped.
         /// </summary>
-        private static List<DirectoryHelper> ReadSamples(ActivatorDictionary reader, OptionsTable table)
+        private List<DirectoryHelper> ReadSamples(ActivatorDictionary reader, OptionsTable table)
         {
             List<DirectoryHelper> samples = new List<DirectoryHelper>();
             while (reader.Read())
             {
-                ContextEditor route = table.Routes.CleanComponent(reader.GetInt64(ActionResolver.SecondColumn));
+                long routeDbId = reader.GetInt64(ActionResolver.SecondColumn);
+                ContextEditor route = table.Routes.CleanComponent(routeDbId);
+                if (route == null)
+                {
+                    lock (storedRoutes)
+                    {
+                        storedRoutes.TryGetValue(routeDbId, out route);
+                    }
+                }
                 if (route == null)
                 {
                     continue;
                 }
                 DirectoryHelper sample = new DirectoryHelper(false, Utils.SolutionManagerBitmapScope.CloneFile(reader.GetInt64(ActionResolver.ThirdColumn)), TimeSpan.Zero, route);
                 sample.DbID = reader.GetInt64(ActionResolver.FirstColumn);
-                byte[] latencies = (byte[])reader.GetValue(ActionResolver.FourthColumn);
+                byte[] latencies = reader.GetValue(ActionResolver.FourthColumn) as byte[] ?? new byte[0];
                 for (int i = 0; i + 6 <= latencies.Length; i += 6)
                 {
                     sample.HostLatencies.UpdateOutline(BitConverter.ToUInt16(latencies, i), BitConverter.ToSingle(latencies, i + 2));
