@@ -249,8 +249,8 @@ namespace Seldevel.Alerts.Actions
             {
                 // A route counts as changed whenever its ID differs from the last logged one; the
                 // first entry always prints the route because lastRouteID starts at -1.
-                dataSource.RouteChanged = sampleSet.SampleSet.RouteID != lastRouteID;
-                lastRouteID = sampleSet.SampleSet.RouteID;
+                dataSource.RouteChanged = sampleSet.NavigateCondition.RouteID != lastRouteID;
+                lastRouteID = sampleSet.NavigateCondition.RouteID;
             }
 
             var logFilePath = GetTemplatedFilePath(dataSource);
