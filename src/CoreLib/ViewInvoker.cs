@@ -144,7 +144,8 @@ namespace CoreLib
         public DomainTree AggregateRequests { get; set; }
 
         /// <summary>
-        /// A collector loaded from a sample file stays paused until the samples are imported.
+        /// A collector loaded from a sample file stays paused until the samples are imported:
+        /// starting it throws RequiresImportToStartException.
         /// </summary>
         public bool RequiresImportToStart { get; set; }
 
@@ -514,8 +515,10 @@ namespace CoreLib
             bool firstTime;
             lock (statusLock)
             {
-                if (status == CollectorStatus.Closed || status == CollectorStatus.Running || RequiresImportToStart)
+                if (status == CollectorStatus.Closed || status == CollectorStatus.Running)
                     return status;
+                if (RequiresImportToStart)
+                    throw new RequiresImportToStartException();
                 firstTime = FirstStartedAt == default(DateTime);
                 if (firstTime)
                     FirstStartedAt = DateTime.UtcNow;
@@ -732,15 +735,18 @@ namespace CoreLib
         }
 
         /// <summary>
-        /// Stores all of the session's data now and keeps storing what comes; progress goes to
-        /// the server's progress info of that loader ID, if any.
+        /// Imports the session: stores all of its data now (and what comes later) and aggregates
+        /// it; a collector loaded from a file can start after that. Progress goes to the server's
+        /// progress info of that loader ID, if any.
         /// </summary>
         public void PersistEntities(string progressLoaderID)
         {
-            ProgressInfo progress = progressLoaderID == null ? null : server?.ClearTreeNode(progressLoaderID);
+            ProgressInfo progress = (progressLoaderID == null ? null : server?.ClearTreeNode(progressLoaderID)) ?? new ProgressInfo(transport);
             lock (entities)
-                RegisterPackage.CleanComponent(entities, hosts, progress ?? new ProgressInfo(transport));
+                RegisterPackage.CleanComponent(entities, hosts, progress);
             RegisterPackage.ExtractTemplate(SessionPersistenceMode.PersistLocally);
+            ProcessSampleSetAggregation(progress);
+            RequiresImportToStart = false;
         }
 
         /// <summary>

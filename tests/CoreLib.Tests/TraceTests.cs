@@ -168,7 +168,8 @@ function PacketResultReceived(p) {
             var collector = NewCollector(scheduler, SilentScript, "127.0.0.1");
             collector.RequiresImportToStart = true;
 
-            Assert.Equal(CollectorStatus.Uninitialized, collector.Start());
+            Assert.Throws<RequiresImportToStartException>(() => collector.Start());
+            Assert.Equal(CollectorStatus.Uninitialized, collector.GetStatus());
             collector.Close(false);
         }
     }
