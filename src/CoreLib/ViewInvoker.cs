@@ -794,7 +794,7 @@ namespace CoreLib
             lock (entities)
             {
                 int index = entities.SampleSets.GenerateStub(startTime);
-                if ((index < 0 ? ~index : index) >= extraSamplesBefore && entities.SampleSets.Count > 0)
+                if (entities.NavigateCondition <= startTime && (index < 0 ? ~index : index) >= extraSamplesBefore)
                     return;
                 RegisterPackage.HideSymbol(entities, hosts, startTime, endTime, extraSamplesBefore, maxSamplesToLoad);
             }
