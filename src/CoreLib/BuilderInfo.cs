@@ -3,12 +3,12 @@ namespace CoreLib
     internal sealed class BuilderInfo
     {
         /// <summary>
-        /// Throws InvalidCastException unless the object is a ToolbarList; null passes.
+        /// Throws InvalidCastException unless the object is a SentinelConnectionChangedHandler; null passes.
         /// </summary>
-        internal static ToolbarList NavigateCondition(object captionInstance)
+        internal static SentinelConnectionChangedHandler NavigateCondition(object captionInstance)
         {
 
-            return (ToolbarList)captionInstance;
+            return (SentinelConnectionChangedHandler)captionInstance;
         }
     }
 }

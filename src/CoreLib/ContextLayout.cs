@@ -3,12 +3,12 @@ namespace CoreLib
     internal sealed class ContextLayout
     {
         /// <summary>
-        /// Throws InvalidCastException unless the object is a NodeToken; null passes.
+        /// Throws InvalidCastException unless the object is a SentinelOfflineNotificationHandler; null passes.
         /// </summary>
-        internal static NodeToken NavigateCondition(object captionInstance)
+        internal static SentinelOfflineNotificationHandler NavigateCondition(object captionInstance)
         {
 
-            return (NodeToken)captionInstance;
+            return (SentinelOfflineNotificationHandler)captionInstance;
         }
     }
 }

@@ -3,12 +3,12 @@ namespace CoreLib
     internal sealed class DeviceStack
     {
         /// <summary>
-        /// Throws InvalidCastException unless the object is a PathHelper; null passes.
+        /// Throws InvalidCastException unless the object is a MagnetoSentinelOnlineStatusChangedHandler; null passes.
         /// </summary>
-        internal static PathHelper NavigateCondition(object captionInstance)
+        internal static MagnetoSentinelOnlineStatusChangedHandler NavigateCondition(object captionInstance)
         {
 
-            return (PathHelper)captionInstance;
+            return (MagnetoSentinelOnlineStatusChangedHandler)captionInstance;
         }
     }
 }

@@ -3,8 +3,8 @@ namespace CoreLib {
 		/// <summary>
 		/// A direct cast throws InvalidCastException when the object has another type.
 		/// </summary>
-		internal static OptionsTree NavigateCondition(object captionInstance) {
-			return (OptionsTree)captionInstance;
+		internal static ExceptionHandler NavigateCondition(object captionInstance) {
+			return (ExceptionHandler)captionInstance;
 		}
 	}
 }

@@ -3,8 +3,8 @@ namespace CoreLib {
 		/// <summary>
 		/// A direct cast throws InvalidCastException when the object has another type.
 		/// </summary>
-		internal static ViewOptions NavigateCondition(object captionInstance) {
-			return (ViewOptions)captionInstance;
+		internal static SentinelClientConnectionChangedHandler NavigateCondition(object captionInstance) {
+			return (SentinelClientConnectionChangedHandler)captionInstance;
 		}
 	}
 }

@@ -3,8 +3,8 @@ namespace CoreLib {
 		/// <summary>
 		/// A direct cast throws InvalidCastException when the object has another type.
 		/// </summary>
-		internal static PluginStack NavigateCondition(object captionInstance) {
-			return (PluginStack)captionInstance;
+		internal static AggregationProcessStateHandler NavigateCondition(object captionInstance) {
+			return (AggregationProcessStateHandler)captionInstance;
 		}
 	}
 }

@@ -51,7 +51,7 @@ namespace CoreLib
         /// <summary>
         /// Event that is triggered when Status of Aggregation Process changes on CurCore.
         /// </summary>
-        public event PluginStack AggregationProcessStateChanged
+        public event AggregationProcessStateHandler AggregationProcessStateChanged
         {
 
             // Each event pairs add and remove with the same server-side event key, so that
@@ -63,7 +63,7 @@ namespace CoreLib
         /// <summary>
         /// Event that is triggered when updated Session Persistence is.. persisted
         /// </summary>
-        public event MenuList SessionPersistenceUpdated
+        public event SessionPersistenceUpdateHandler SessionPersistenceUpdated
         {
             add { SubscribeEvent(value, StubToken.NavigateCondition(84085)); }
             remove { UnsubscribeEvent(value, StubToken.NavigateCondition(84085)); }
@@ -73,7 +73,7 @@ namespace CoreLib
         /// Event triggered when the squad list is updated on the host.
         /// Relays the squadGuid of the squad that is to be reloaded.
         /// </summary>
-        public event TreeNodeContext SquadListUpdated
+        public event RefreshHandler SquadListUpdated
         {
             add { SubscribeEvent(value, StubToken.NavigateCondition(84136)); }
             remove { UnsubscribeEvent(value, StubToken.NavigateCondition(84136)); }
@@ -83,7 +83,7 @@ namespace CoreLib
         /// Event triggered when the a new squad was started externally.
         /// Relays the squadGuid and squadDescription.
         /// </summary>
-        public event MethodInfo SquadStartedRunning
+        public event RunningSquadHandler SquadStartedRunning
         {
             add { SubscribeEvent(value, StubToken.NavigateCondition(84169)); }
             remove { UnsubscribeEvent(value, StubToken.NavigateCondition(84169)); }
@@ -101,7 +101,7 @@ namespace CoreLib
         /// <summary>
         /// Event that is triggered when updated Sentinel Summary is.. persisted
         /// </summary>
-        public event VectorCollection ExtractTemplate
+        public event NotifyHandler ExtractTemplate
         {
             add { SubscribeEvent(value, StubToken.NavigateCondition(84251)); }
             remove { UnsubscribeEvent(value, StubToken.NavigateCondition(84251)); }
@@ -147,7 +147,7 @@ namespace CoreLib
         /// <summary>
         /// Event that is triggered when a change occurs to the Sentinel Connection context.
         /// </summary>
-        public event ToolbarList SentinelConnectionChanged
+        public event SentinelConnectionChangedHandler SentinelConnectionChanged
         {
             add { SubscribeEvent(value, StubToken.NavigateCondition(84454)); }
             remove { UnsubscribeEvent(value, StubToken.NavigateCondition(84454)); }
@@ -157,7 +157,7 @@ namespace CoreLib
         /// Event that is triggered when the Magneto Sentinel Online status has a potential to change
         /// Significant Polling Data Update Events
         /// </summary>
-        public event PathHelper MagnetoSentinelOnlineStatusChanged
+        public event MagnetoSentinelOnlineStatusChangedHandler MagnetoSentinelOnlineStatusChanged
         {
             add { SubscribeEvent(value, StubToken.NavigateCondition(84505)); }
             remove { UnsubscribeEvent(value, StubToken.NavigateCondition(84505)); }
@@ -167,7 +167,7 @@ namespace CoreLib
         /// Event that is triggered when Magneto cannot update update Sentinel Information because it is unable to reach it
         /// Significant Polling Data Update Events
         /// </summary>
-        public event NodeToken SentinelOfflineNotification
+        public event SentinelOfflineNotificationHandler SentinelOfflineNotification
         {
             add { SubscribeEvent(value, StubToken.NavigateCondition(84574)); }
             remove { UnsubscribeEvent(value, StubToken.NavigateCondition(84574)); }
@@ -194,7 +194,7 @@ namespace CoreLib
         /// <summary>
         /// Event that is triggered when a change occurs to the sentinel client connection context.
         /// </summary>
-        public event ViewOptions SentinelClientConnectionChanged
+        public event SentinelClientConnectionChangedHandler SentinelClientConnectionChanged
         {
             add { SubscribeEvent(value, StubToken.NavigateCondition(84739)); }
             remove { UnsubscribeEvent(value, StubToken.NavigateCondition(84739)); }
@@ -231,7 +231,7 @@ namespace CoreLib
         /// <summary>
         /// Event that is triggered when CloudConnect Agent Enablement changes.
         /// </summary>
-        public event TreeNodeResolver AgentEnablementChanged {
+        public event AgentEnablementChangedHandler AgentEnablementChanged {
              add { SubscribeEvent(value, StubToken.NavigateCondition(84955)); }
              remove { UnsubscribeEvent(value, StubToken.NavigateCondition(84955)); }
         }
@@ -239,7 +239,7 @@ namespace CoreLib
         /// <summary>
         /// Event triggered when an exception occurs while processing a CloudConnect Message
         /// </summary>
-        public event OptionsTree CloudConnectExceptionEvent
+        public event ExceptionHandler CloudConnectExceptionEvent
         {
             add { SubscribeEvent(value, StubToken.NavigateCondition(85000)); }
             remove { UnsubscribeEvent(value, StubToken.NavigateCondition(85000)); }
