@@ -1,12 +1,10 @@
 using System;
 using CoreLib;
 using System.Dynamic;
+using Jint;
 using Jint.Native;
 using MetaUI;
-using Seldevel.Alerts.Deployed;
 using Seldevel.Model;
-using Seldevel.Scanning;
-using Seldevel.Scanning.Device;
 using Seldevel.Scripting;
 using Seldevel.Settings;
 
@@ -21,7 +19,7 @@ namespace Seldevel.Alerts.Actions
 		public ScriptedAlertAction()
 		{
 			// One engine per action, so script globals persist across start, alerts and stop.
-			Engine = new Engine(null, new Type[] { typeof(Seldevel.Scripting.ScriptCoreLib) }, false);
+			Engine = new DeploymentEventArgs(null, new Type[] { typeof(Seldevel.Scripting.ScriptCoreLib) }, false).JintEngine;
 		}
 
 		public override string TypeID { get { return "scriptedalertaction.seldevel.digital"; } }

@@ -107,5 +107,12 @@ namespace Seldevel.Alerts.Actions
                 TriggerContextException(new AlertException(ex.Message, ex));
             }
         }
+
+        /// <summary>
+        /// Node of the template variables (see AssistantDictionary); the code uses none of its members.
+        /// </summary>
+        internal class TemplateVariableNode
+        {
+        }
     }
 }
