@@ -351,7 +351,7 @@ namespace CoreLib
             EffectiveMode = effectiveMode;
             SessionID = summary.ConfigurationID;
             
-            ColDefs = graphColumnDefinition.AllocateSolution();
+            ColDefs = graphColumnDefinition.Copy();
             DefaultColDefs = graphColumnDefinition;
 
             // Fire-and-forget load of a row for every host already in the summary. Failures are
@@ -1143,7 +1143,7 @@ namespace CoreLib
             var hop = (ushort)(traceEvent?.StatDefs?.HostHopNumber[traceEvent, 0] ?? 0);
             if (server.host != null)
             {
-                sourceHasChanged = serverResultsTable.NavigateCondition(hop, server.ConfigurationID, server.host);
+                sourceHasChanged = serverResultsTable.NavigateCondition(hop, server.collectorConnected, server.host);
             }
 
             if (traceEvent != null)
@@ -1195,7 +1195,7 @@ namespace CoreLib
 
                 foreach (var searchField in searchValues)
                 {
-                    BuilderToken bkpSearcher = ColDefs.RegisterPackage(searchField);
+                    BuilderToken bkpSearcher = ColDefs.FindByName(searchField);
                     if (bkpSearcher != null && bkpcomparer != bkpSearcher) {
                         comparers.Add(bkpSearcher);
                     }
@@ -1203,7 +1203,7 @@ namespace CoreLib
 
                 comparers.Add(new PartitionSettings());
                 // Listeners are told only when the sort reports a change.
-                if (_graphs.BatchBuildServer(new LineToken(comparers, sortAscending))) {
+                if (_graphs.BatchBuildServer(new SummaryItemComparer(comparers, sortAscending))) {
                     LayeringContext?.Invoke(this);
                 }
             }

@@ -40,7 +40,7 @@ namespace Seldevel.Model
     /// A summary: hosts gathered from several collectors, with their events forwarded.
     /// TreeNodeHelper serves it; SummaryProxy reaches it from a client.
     /// </summary>
-    public interface ISummary
+    public interface ISummary : System.IDisposable
     {
         event GroupScope TraceHopEvent;
         event HostNameResolvedHandler HostNameResolved;
