@@ -1,5 +1,8 @@
+using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
 using CoreLib;
 using Xunit;
 
@@ -47,6 +50,39 @@ namespace CoreLib.Tests
 
             Assert.Equal(IPAddress.IPv6Loopback, TreeNodeInvoker.AllocateSolution(resolver, target));
             Assert.Throws<DeploymentQueue>(() => TreeNodeInvoker.AllocateSolution(new FixedResolver(IPAddress.Loopback), target));
+        }
+
+        private class WaitingReverseResolver : ResourceFactory
+        {
+            public readonly ManualResetEventSlim Release = new ManualResetEventSlim(false);
+            public int Lookups;
+
+            public string[] NavigateCondition(IPAddress address, bool uriPosition)
+            {
+                Interlocked.Increment(ref Lookups);
+                Release.Wait(TimeSpan.FromSeconds(10));
+                return new[] { "first.test", "second.test" };
+            }
+
+            public IPAddress[] UpdateOutline(string hostName, AddressFamily family)
+            {
+                return new IPAddress[0];
+            }
+        }
+
+        [Fact]
+        public async Task ReverseLookupIsSharedWhileItRuns()
+        {
+            var resolver = new WaitingReverseResolver();
+            var address = IPAddress.Parse("127.0.0.42");
+
+            var first = SelectionResolver.NavigateCondition(resolver, address);
+            var second = SelectionResolver.NavigateCondition(resolver, address);
+            resolver.Release.Set();
+
+            Assert.Same(first, second);
+            Assert.Equal("first.test", await first);
+            Assert.Equal(1, resolver.Lookups);
         }
     }
 }
