@@ -21,6 +21,7 @@ namespace CoreLib.Tests
         {
             Directory.CreateDirectory(_dir);
             NodeEditor.childUserData = _dir;
+            NodeEditor.HideDatabase = new SQLitePCL.SQLite3Provider_e_sqlite3();
         }
 
         public void Dispose()
@@ -28,9 +29,9 @@ namespace CoreLib.Tests
             try { Directory.Delete(_dir, true); } catch (IOException) { }
         }
 
-        private static BuilderManager OpenStore()
+        private BuilderManager OpenStore()
         {
-            return new BuilderManager(new AssemblyTree("alerts.db", "alerts", true, AssistantResolver.captionInstance), ex => throw ex);
+            return new BuilderManager(new AssemblyTree("alerts.db", _dir, true, AssistantResolver.captionInstance), ex => throw ex);
         }
 
         /// <summary>Records each run; stands for an action in the alert under test.</summary>
