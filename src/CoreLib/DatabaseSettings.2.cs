@@ -1,4 +1,4 @@
-using GroupHelper;
+using static CoreLib.GroupHelper;
 
 namespace CoreLib
 {
@@ -7,7 +7,7 @@ namespace CoreLib
         /// <summary>
         /// A null array throws NullReferenceException; an empty array returns 0.
         /// </summary>
-        internal static nuint NavigateCondition(AssemblyLoader[] captionInstance)
+        internal static nuint NavigateCondition(NetworkInterfaceAddresses[] captionInstance)
         {
 
             return (nuint)captionInstance.Length;

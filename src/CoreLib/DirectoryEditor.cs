@@ -1,4 +1,4 @@
-using Network;
+using static CoreLib.Network;
 
 namespace CoreLib
 {

@@ -135,7 +135,7 @@ namespace CoreLib
             }
         }
 
-        private class NetworkInterfaceAddresses
+        internal class NetworkInterfaceAddresses
         {
             public NetworkInterface NetworkInterface { get; set; }
 

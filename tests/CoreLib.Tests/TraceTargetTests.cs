@@ -1,4 +1,5 @@
 using System.Net;
+using System.Threading;
 using System.Net.Sockets;
 using CoreLib;
 using Xunit;
@@ -47,6 +48,39 @@ namespace CoreLib.Tests
 
             Assert.Equal(IPAddress.IPv6Loopback, TreeNodeInvoker.AllocateSolution(resolver, target));
             Assert.Throws<DeploymentQueue>(() => TreeNodeInvoker.AllocateSolution(new FixedResolver(IPAddress.Loopback), target));
+        }
+
+        private class BlockingReverseResolver : ResourceFactory
+        {
+            public readonly ManualResetEventSlim Release = new ManualResetEventSlim();
+            public int Calls;
+
+            public string[] NavigateCondition(IPAddress address, bool uriPosition)
+            {
+                Interlocked.Increment(ref Calls);
+                Release.Wait();
+                return new[] { "first.test", "second.test" };
+            }
+
+            public IPAddress[] UpdateOutline(string hostName, AddressFamily family)
+            {
+                return new IPAddress[0];
+            }
+        }
+
+        [Fact]
+        public void ReverseLookupRunningIsShared()
+        {
+            var resolver = new BlockingReverseResolver();
+            var address = IPAddress.Parse("127.0.0.77");
+
+            var first = SelectionResolver.NavigateCondition(resolver, address);
+            var second = SelectionResolver.NavigateCondition(resolver, address);
+            resolver.Release.Set();
+
+            Assert.Same(first, second);
+            Assert.Equal("first.test", first.Result);
+            Assert.Equal(1, resolver.Calls);
         }
     }
 }
