@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using ProjectHelper;
+using static CoreLib.ProjectHelper;
 
 namespace CoreLib {
 	internal sealed class DomainToken {

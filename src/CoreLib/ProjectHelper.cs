@@ -11,7 +11,7 @@ namespace CoreLib
     /// the collector reports for the focus window of the tab's GroupSet, with each hop's stats.
     /// DiskEventArgs feeds it hop and name events; DomainEditor draws its rows.
     /// </summary>
-    public class ProjectHelper
+    public partial class ProjectHelper
     {
         /// <summary>
         /// Tolerance (ms) below which two latencies count as unchanged.
