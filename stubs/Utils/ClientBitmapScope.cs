@@ -1,4 +1,4 @@
-// Replaces Utils.ClientBitmapScope (bounded worker pool): queued work runs on at most maxThreads named background threads, which end after idleTimeout without work.
+// Replaces Utils.ClientBitmapScope (named worker pool): queued work runs on up to a set number of its own threads; only the members callers use.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -6,113 +6,118 @@ using System.Threading.Tasks;
 
 namespace Utils
 {
+    /// <summary>
+    /// Runs queued work on at most maxThreads background threads named name. A thread left
+    /// without work for idleTimeout ends; a new one starts when work comes again.
+    /// </summary>
     public class ClientBitmapScope : IDisposable
     {
-        private readonly string name;
-        private readonly int maxThreads;
-        private readonly TimeSpan idleTimeout;
-        // Each item runs its work when called with true and cancels its task when called with false.
-        private readonly Queue<Action<bool>> work = new Queue<Action<bool>>();
-        private int threads;
-        private int idle;
-        private bool disposed;
+        private readonly string _name;
+        private readonly int _maxThreads;
+        private readonly TimeSpan _idleTimeout;
+        private readonly object _sync = new object();
+        // Each entry runs its work when called with true and cancels its task when called with false.
+        private readonly Queue<Action<bool>> _queue = new Queue<Action<bool>>();
+        private int _threads;
+        private int _idle;
+        private bool _disposed;
 
         public ClientBitmapScope(string name, int maxThreads, TimeSpan idleTimeout)
         {
-            this.name = name;
-            this.maxThreads = maxThreads;
-            this.idleTimeout = idleTimeout;
+            _name = name;
+            _maxThreads = Math.Max(1, maxThreads);
+            _idleTimeout = idleTimeout;
         }
 
         /// <summary>
-        /// Queues the function; the task ends with its result or its exception, or is cancelled
-        /// when the scope is disposed before the function started.
+        /// Queues work; the task ends with its result or its exception.
         /// </summary>
-        public Task<T> RegisterPackage<T>(Func<T> function)
+        public Task<T> RegisterPackage<T>(Func<T> work)
         {
             var completion = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
-            lock (work)
+            Action<bool> entry = run =>
             {
-                if (disposed)
+                if (!run)
                 {
-                    throw new ObjectDisposedException(name);
+                    completion.TrySetCanceled();
+                    return;
                 }
-                work.Enqueue(run =>
+                try
                 {
-                    if (!run)
-                    {
-                        completion.TrySetCanceled();
-                        return;
-                    }
-                    try
-                    {
-                        completion.TrySetResult(function());
-                    }
-                    catch (Exception ex)
-                    {
-                        completion.TrySetException(ex);
-                    }
-                });
-                if (work.Count > idle && threads < maxThreads)
-                {
-                    threads++;
-                    new Thread(Run) { Name = name, IsBackground = true }.Start();
+                    completion.TrySetResult(work());
                 }
-                Monitor.Pulse(work);
+                catch (Exception ex)
+                {
+                    completion.TrySetException(ex);
+                }
+            };
+
+            lock (_sync)
+            {
+                if (_disposed)
+                    throw new ObjectDisposedException(_name);
+
+                _queue.Enqueue(entry);
+                if (_queue.Count <= _idle)
+                {
+                    Monitor.Pulse(_sync);
+                }
+                else if (_threads < _maxThreads)
+                {
+                    _threads++;
+                    var thread = new Thread(Work) { IsBackground = true, Name = _name };
+                    thread.Start();
+                }
             }
             return completion.Task;
         }
 
-        private void Run()
+        private void Work()
         {
             while (true)
             {
-                Action<bool> item;
-                lock (work)
+                Action<bool> entry;
+                lock (_sync)
                 {
-                    while (work.Count == 0)
+                    while (_queue.Count == 0)
                     {
-                        if (disposed)
+                        if (_disposed)
                         {
-                            threads--;
+                            _threads--;
                             return;
                         }
-                        idle++;
-                        bool woken = Monitor.Wait(work, idleTimeout);
-                        idle--;
-                        if (!woken && work.Count == 0)
+                        _idle++;
+                        bool woken = Monitor.Wait(_sync, _idleTimeout);
+                        _idle--;
+                        if (!woken && _queue.Count == 0)
                         {
-                            threads--;
+                            _threads--;
                             return;
                         }
                     }
-                    item = work.Dequeue();
+                    entry = _queue.Dequeue();
                 }
-                item(true);
+                entry(true);
             }
         }
 
         /// <summary>
-        /// Work already running finishes; work not started yet is cancelled.
+        /// Work not yet started is cancelled; work already running finishes.
         /// </summary>
         public void Dispose()
         {
-            Action<bool>[] pending;
-            lock (work)
+            List<Action<bool>> pending;
+            lock (_sync)
             {
-                if (disposed)
-                {
+                if (_disposed)
                     return;
-                }
-                disposed = true;
-                pending = work.ToArray();
-                work.Clear();
-                Monitor.PulseAll(work);
+                _disposed = true;
+                pending = new List<Action<bool>>(_queue);
+                _queue.Clear();
+                Monitor.PulseAll(_sync);
             }
-            foreach (var item in pending)
-            {
-                item(false);
-            }
+            foreach (var entry in pending)
+                entry(false);
         }
     }
 }

@@ -1,6 +1,8 @@
+using System;
 using System.Net;
-using System.Threading;
 using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
 using CoreLib;
 using Xunit;
 
@@ -50,15 +52,15 @@ namespace CoreLib.Tests
             Assert.Throws<DeploymentQueue>(() => TreeNodeInvoker.AllocateSolution(new FixedResolver(IPAddress.Loopback), target));
         }
 
-        private class BlockingReverseResolver : ResourceFactory
+        private class WaitingReverseResolver : ResourceFactory
         {
-            public readonly ManualResetEventSlim Release = new ManualResetEventSlim();
-            public int Calls;
+            public readonly ManualResetEventSlim Release = new ManualResetEventSlim(false);
+            public int Lookups;
 
             public string[] NavigateCondition(IPAddress address, bool uriPosition)
             {
-                Interlocked.Increment(ref Calls);
-                Release.Wait();
+                Interlocked.Increment(ref Lookups);
+                Release.Wait(TimeSpan.FromSeconds(10));
                 return new[] { "first.test", "second.test" };
             }
 
@@ -69,18 +71,18 @@ namespace CoreLib.Tests
         }
 
         [Fact]
-        public void ReverseLookupRunningIsShared()
+        public async Task ReverseLookupIsSharedWhileItRuns()
         {
-            var resolver = new BlockingReverseResolver();
-            var address = IPAddress.Parse("127.0.0.77");
+            var resolver = new WaitingReverseResolver();
+            var address = IPAddress.Parse("127.0.0.42");
 
             var first = SelectionResolver.NavigateCondition(resolver, address);
             var second = SelectionResolver.NavigateCondition(resolver, address);
             resolver.Release.Set();
 
             Assert.Same(first, second);
-            Assert.Equal("first.test", first.Result);
-            Assert.Equal(1, resolver.Calls);
+            Assert.Equal("first.test", await first);
+            Assert.Equal(1, resolver.Lookups);
         }
     }
 }
