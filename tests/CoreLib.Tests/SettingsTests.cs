@@ -1,15 +1,36 @@
 using System;
 using System.IO;
 using System.Linq;
+using CoreLib;
 using MetaUI;
+using Remoting;
+using Seldevel.Alerts;
+using Seldevel.Common;
+using Seldevel.Controller;
+using Seldevel.ImportExport;
 using Seldevel.Licensing;
 using Seldevel.Settings;
+using Seldevel.Settings.Server;
+using Seldevel.ViewModel;
 using Xunit;
 
 namespace CoreLib.Tests
 {
+    [Collection("PingServer")]
     public class SettingsTests : IDisposable
     {
+        class TestProfile : QueueLayout
+        {
+            public string Folder;
+            public MenuItemService AboutInfo => new MenuItemService("1.0", "test", DateTime.UtcNow);
+            public string AppDataFolder => Folder;
+            public string NavigateCondition => Folder;
+            public ProductOS ProductOS => ProductOS.NotSpecified;
+            public string UpdateOutline => Folder;
+            public string AllocateSolution => "machine";
+            public Pp2Platform PP2Platform => default(Pp2Platform);
+        }
+
         private readonly string _folder;
 
         public SettingsTests()
@@ -26,6 +47,43 @@ namespace CoreLib.Tests
         private SettingStorage Open()
         {
             return new SettingStorage(_folder, (path, required) => null);
+        }
+
+        /// <summary>
+        /// The settings as the start opens them: resource files from beside the program.
+        /// </summary>
+        private SettingStorage OpenWithResources()
+        {
+            return new SettingStorage(_folder, (path, required) =>
+            {
+                var file = Path.Combine(AppContext.BaseDirectory, path);
+                if (File.Exists(file))
+                    return File.ReadAllText(file);
+                if (required)
+                    throw new FileNotFoundException(file);
+                return null;
+            });
+        }
+
+        /// <summary>
+        /// Runs the action against the ping server and alert system joined over one transport the
+        /// way the start joins them.
+        /// </summary>
+        private void WithPingServer(Action<SettingStorage, NetworkEventArgs, LineInfo, TcpServerTransport> action)
+        {
+            RemoteHelper.Init(ConstructType.ServerAndClient);
+            StubLoader.UpdateOutline(new TestProfile { Folder = _folder });
+            var settings = OpenWithResources();
+            settings.EnsureDefaultSettingsCreated(LicenseStatusMode.Professional);
+            var licence = new LineInfo(new LicenseStateStore(Path.Combine(_folder, "licence")));
+            using (var transport = new TcpServerTransport(0))
+            using (var server = new NetworkEventArgs(StubLoader.ProductInfo, transport, settings, new DeploymentSite(), () => { }))
+            {
+                transport.Start();
+                server.GetCurrentLicense = () => (DatabaseScope)licence.GetCurrent();
+                new AlertSystem(null, server, licence, transport);
+                action(settings, server, licence, transport);
+            }
         }
 
         [Fact]
@@ -109,6 +167,52 @@ namespace CoreLib.Tests
             Assert.All(target.Configurations, c => Assert.IsType<ServerConfiguration>(c));
             Assert.Equal(source.Configurations.Select(c => c.ID), target.Configurations.Select(c => c.ID));
             Assert.Equal("Renamed", target.Configurations[1].Name);
+        }
+
+        [Fact]
+        public void TraceIntervalAndSmtpChangesSavedThroughTheServicesSurviveARestart()
+        {
+            WithPingServer((settings, server, licence, transport) =>
+            {
+                using (var client = new TcpClientTransport(transport.Port))
+                {
+                    var pingServer = new Remotable(server.ContractID, client);
+                    var meta = MetaSettings.Deserialize(pingServer.DoRemoteFunction<IMetaStuff>(nameof(NetworkEventArgs.GetSettingMetaUI), "global").Settings);
+                    meta.GetSetting(Paths.PingserverConfigurations).Children[0][Paths.PingService]["TraceInterval"].SetValue(TimeSpan.FromSeconds(10));
+                    pingServer.DoRemoteFunction(nameof(NetworkEventArgs.SaveMetaSettings), meta);
+
+                    var email = new MetaSettings(new EmailSettings { SmtpServer = "smtp.example.test", UseSmtpAuth = true, SmtpServerPassword = "pa55word" });
+                    new Remotable("", client).DoRemoteFunction(nameof(AlertSystem.SaveEmailSettings), email);
+                }
+            });
+
+            var restarted = Open();
+            Assert.Equal(TimeSpan.FromSeconds(10), restarted.GetServerConfiguration().Engine.TraceInterval);
+            Assert.Equal("smtp.example.test", restarted.GetServerSettings().EmailSettings.SmtpServer);
+            Assert.Equal("pa55word", restarted.GetServerSettings().EmailSettings.SmtpServerPassword);
+            Assert.DoesNotContain("pa55word", File.ReadAllText(restarted.SettingsFileServerPath));
+        }
+
+        [Fact]
+        public void SettingsScreenLoadsTheTreeAddsAConfigurationAndSavesBothSides()
+        {
+            WithPingServer((settings, server, licence, transport) =>
+            {
+                var screen = new SettingsViewModel(() => licence.GetCurrent(), server, settings);
+                screen.Load();
+                var defaultID = settings.GetServerSettings().DefaultConfigID;
+                Assert.NotNull(screen.SearchConfigForID(Paths.ClientConfigurations, defaultID));
+
+                var id = screen.CreateNewConfig();
+                screen.SearchConfigForID(Paths.PingserverConfigurations, id)[Paths.UserDisplayName].SetValue("Second");
+                screen.SearchConfigForID(Paths.PingserverConfigurations, defaultID)[Paths.PingService]["TraceInterval"].SetValue(TimeSpan.FromSeconds(5));
+                screen.Save();
+            });
+
+            var restarted = Open();
+            Assert.Equal(new[] { "Default config", "Second" }, restarted.GetServerSettings().Configurations.Select(c => c.Name));
+            Assert.Equal(TimeSpan.FromSeconds(5), restarted.GetServerConfiguration().Engine.TraceInterval);
+            Assert.Equal(restarted.GetServerSettings().Configurations.Select(c => c.ID), restarted.GetClientSettings().Configurations.Select(c => c.ID));
         }
     }
 }
