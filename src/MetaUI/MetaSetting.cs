@@ -318,7 +318,7 @@ namespace MetaUI
                         }
                     }
                 }              
-                else if(type == typeof(System.Collections.Generic.IDictionary<string, object>))
+                else if(value is System.Collections.Generic.IDictionary<string, object>)
                 {
                     foreach (KeyValuePair<string, object> child in (value as System.Collections.Generic.IDictionary<string, object>))
                     {

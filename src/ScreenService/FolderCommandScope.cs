@@ -39,7 +39,8 @@ namespace ScreenService
 			{
 				return File.ReadAllBytes(file);
 			}
-			return base.ExtractTemplate(path);
+			// A path naming no bundle is a missing file: null, which the caller reports.
+			return EnableDirectory(path).Length > 0 ? base.ExtractTemplate(path) : null;
 		}
 
 		/// <summary>

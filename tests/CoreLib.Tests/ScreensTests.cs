@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Dynamic;
 using System.IO;
 using CoreLib;
+using Remoting;
 using ScreenService;
 using Seldevel.ScriptedDOMPage;
 using Xunit;
@@ -58,6 +60,74 @@ namespace CoreLib.Tests
 			InvalidOperationException ex = Assert.Throws<InvalidOperationException>(() => Render("bad.htm", null));
 
 			Assert.Contains("missingFunction();", ex.Message);
+		}
+
+		// The screen service as the start creates it, reached through its client proxy.
+		private void WithService(Action<ActivityType> use)
+		{
+			ContractHelper.Init(ConstructType.ServerAndClient, new[] { typeof(ScreenServer).Assembly });
+			using (TcpServerTransport transport = new TcpServerTransport(0))
+			{
+				transport.Start();
+				new ScreenServer(new FolderCommandScope(folder), transport);
+				using (TcpClientTransport client = new TcpClientTransport(transport.Port))
+				{
+					use(new ActivityType("ScreenService", client));
+				}
+			}
+		}
+
+		// Sets the page's settings and counts the clicks the requests carry in the working state.
+		private void WriteClickPage()
+		{
+			File.WriteAllText(Path.Combine(folder, "click.htm"), Open + " setMetaData({ name: 'demo' }); "
+				+ "loadedData.clicks = (loadedData.clicks || 0) + (requestParams.action == 'click' ? 1 : 0); "
+				+ Host(7276) + "('<p>' + loadedData.clicks + '</p>'); " + Close);
+		}
+
+		[Fact]
+		public void PageCarriesTheSettingsItsScriptSet()
+		{
+			WriteClickPage();
+			WithService(screens =>
+			{
+				IScreenResponse page = screens.GetPage(new PaneHelper { Page = "click.htm" });
+
+				Assert.Equal("<p>0</p>", page.HTML);
+				Assert.Equal("demo", page.EditableSettings["name"].ValueStr);
+			});
+		}
+
+		[Fact]
+		public void ActionOnThePageChangesIt()
+		{
+			WriteClickPage();
+			WithService(screens =>
+			{
+				IScreenResponse page = screens.GetPage(new PaneHelper { Page = "click.htm" });
+				PaneHelper action = new PaneHelper { Page = "click.htm", WorkingStateData = page.WorkingStateData, RequestParams = new ExpandoObject() };
+				((IDictionary<string, object>)action.RequestParams)["action"] = "click";
+
+				Assert.Equal("<p>1</p>", screens.DoAction(action).HTML);
+			});
+		}
+
+		[Fact]
+		public void MissingPageGetsTheLoadersError()
+		{
+			WithService(screens => Assert.Throws<StreamSite>(() => screens.GetPage(new PaneHelper { Page = "missing.htm" })));
+		}
+
+		[Fact]
+		public void StringAndBinaryResourcesAreServed()
+		{
+			File.WriteAllBytes(Path.Combine(folder, "logo.png"), new byte[] { 137, 80, 78, 71 });
+			File.WriteAllText(Path.Combine(folder, "texts.json"), "\uFEFF{ \"title\": \"Screens\" }");
+			WithService(screens =>
+			{
+				Assert.Equal(new byte[] { 137, 80, 78, 71 }, screens.GetBinaryResource("logo.png"));
+				Assert.Equal("{ \"title\": \"Screens\" }", screens.GetStringResource("texts.json"));
+			});
 		}
 
 		[Fact]
