@@ -27,7 +27,7 @@ namespace Server
             Directory.SetCurrentDirectory(dataFolder);
             Console.WriteLine("Data folder: " + dataFolder);
 
-            ContractHelper.Init(ConstructType.ServerAndClient, new[] { typeof(CoreLib.LatencyValue).Assembly });
+            Seldevel.Common.RemoteHelper.Init(ConstructType.ServerAndClient);
             var transport = new TcpServerTransport(port);
             transport.Start();
             Console.WriteLine("Remoting transport on 127.0.0.1:" + transport.Port);
