@@ -55,6 +55,7 @@ namespace CoreLib
 				hostId = value;
 			}
 		}
+		[Newtonsoft.Json.JsonIgnore]
 		public SolutionConverter StatDefs
 		{
 			get
