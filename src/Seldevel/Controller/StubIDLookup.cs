@@ -41,7 +41,7 @@ namespace Seldevel.Controller
         public const string ITargetHop_GetTargetHost = "GetTargetHost";
         public const string ITargetHop_IsTracingFullRouteChanged = "IsTracingFullRouteChanged";
         public const string ITargetHop_IsTracingToFullRoute = "IsTracingToFullRoute";
-        public const string ITargetHop_RequiresEntireRoute = "RequiresEntireRoute";
+        public const string ITargetHop_RequiresEntireRoute = "RequiresEntireDataAggregation";
         public const string ITargetHop_TraceIntervalChanged = "TraceIntervalChanged";
         public const string ITracing_AdjustRoute = "AdjustRoute";
         public const string ITracing_GetTraceInterval = "GetTraceInterval";
