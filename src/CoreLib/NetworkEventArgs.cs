@@ -162,7 +162,66 @@ namespace CoreLib
             _eventSubscriber.MagnetoConnectionEstablished += ClearPath;
             _eventSubscriber.MagnetoConnectionRejected += DeployMenuItem;
             _eventSubscriber.SentinelConnectionRejected += SymbolSite;
+            _eventSubscriber.LndRequest += StartLndRequest;
+            _eventSubscriber.LndStop += stop => StopLndRequest(stop.RequestGuid);
+            _eventSubscriber.LndDataFromSentinel += RelayLndData;
             Task.Factory.StartNew(ShowMemory, TaskCreationOptions.LongRunning);
+        }
+
+        /// <summary>
+        /// A viewer's LAN discovery request on this agent: the first request of a run starts a
+        /// discovery controller from _getToolboxStream; a repeated one (the viewer's refresh)
+        /// restarts its inactivity window. A run that times out is stopped.
+        /// </summary>
+        private void StartLndRequest(MagHubShared.Messaging.Messages.MagnetoMessages.LndRequestMessage request)
+        {
+            lock (_notificationHandlers)
+            {
+                PageProvider provider;
+                if (_notificationHandlers.TryGetValue(request.RequestGuid, out provider))
+                {
+                    provider.RegisterPackage();
+                    return;
+                }
+                provider = new PageProvider(request, _eventSubscriber.SentinelClient, _getToolboxStream());
+                provider.NavigateCondition += () => StopLndRequest(request.RequestGuid);
+                _notificationHandlers.Add(request.RequestGuid, provider);
+            }
+        }
+
+        private void StopLndRequest(string requestGuid)
+        {
+            PageProvider provider;
+            lock (_notificationHandlers)
+            {
+                if (!_notificationHandlers.TryGetValue(requestGuid, out provider))
+                {
+                    return;
+                }
+                _notificationHandlers.Remove(requestGuid);
+            }
+            provider.Dispose();
+        }
+
+        /// <summary>
+        /// Devices an agent found for this viewer go to the clients one event per device.
+        /// </summary>
+        private void RelayLndData(MagHubShared.Messaging.Messages.SentinelMessages.LndDataMessage data)
+        {
+            foreach (var device in data.LndDevices)
+            {
+                SentinelLndDeviceDataReceived?.Invoke(new SentinelLndDeviceDataArgs
+                {
+                    SentinelID = data.SentinelID,
+                    IP = device.IP,
+                    Hostname = device.Hostname,
+                    MacAddress = device.MacAddress,
+                    MacVendorInfo = device.MacVendorInfo,
+                    ResponseLatency = device.ResponseLatency,
+                    Descriptions = device.Descriptions,
+                    DiscoveryProtocols = device.DiscoveryProtocols
+                });
+            }
         }
 
         public bool IsPersistenceInitialized()

@@ -132,6 +132,7 @@ namespace MagHubShared.Messaging.Messages.MagnetoMessages
 
     public class LndStopMessage
     {
+        public string RequestGuid { get; set; }
     }
 }
 
