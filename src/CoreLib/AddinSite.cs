@@ -69,8 +69,9 @@ namespace CoreLib
 
             public LineDictionary(IPAddress address)
             {
-                this.Length = 16;          // SizeOf(struct)
-                this.Family = 2;             // AF_INET
+                // Linux's sockaddr has no length byte: its 16-bit family field takes both bytes.
+                this.Length = Linux ? (byte)AF_INET : (byte)16;          // SizeOf(struct)
+                this.Family = Linux ? (byte)0 : (byte)2;             // AF_INET
                 this.Port = 0;                            // (unused)
 
                 // Only a 4-byte IPv4 address fits here. ByValArray marshalling expects exactly
@@ -99,7 +100,12 @@ namespace CoreLib
             public EditorEditor(IPAddress address)
             {
                 this.Length = 28; // SizeOf(struct)
-                if (PackageLoader.RegisterPackage)
+                if (Linux)
+                {
+                    this.Length = 10; // AF_INET6 Linux, in the 16-bit family field
+                    this.Family = 0;
+                }
+                else if (PackageLoader.RegisterPackage)
                     this.Family = AF_INET6;  // AF_INET6
                 else
                     this.Family = 23;   // AF_INET6 WIN
@@ -243,7 +249,8 @@ namespace CoreLib
             IPAddress NavigateCondition();
         }
 
-        const int NI_NAMEREQD = 4;
+        static readonly bool Linux = RuntimeInformation.IsOSPlatform(OSPlatform.Linux);
+        static readonly int NI_NAMEREQD = Linux ? 8 : 4;
         const int AF_INET6 = 0x0000001e;
         const int AF_INET = 2;
 
