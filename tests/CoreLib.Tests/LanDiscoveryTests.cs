@@ -7,11 +7,18 @@ using System.Net.NetworkInformation;
 using System.Threading;
 using System.Threading.Tasks;
 using CoreLib;
+using MagHubClient;
+using Remoting;
+using Seldevel.Common;
+using Seldevel.Licensing;
 using Seldevel.NetworkDiscovery;
+using Seldevel.Settings;
 using Xunit;
 
 namespace CoreLib.Tests
 {
+    // The remote-path test swaps the process-wide product profile, as PingServerTests does.
+    [Collection("Product profile")]
     public class LanDiscoveryTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "lnd-" + Guid.NewGuid().ToString("N"));
@@ -57,6 +64,18 @@ namespace CoreLib.Tests
             public string[] NavigateCondition(IPAddress address, bool flag) { return new[] { "loopback-host" }; }
 
             public void Dispose() { }
+        }
+
+        private class TestProfile : QueueLayout
+        {
+            public string Folder;
+            public MenuItemService AboutInfo => new MenuItemService("1.0", "test", DateTime.UtcNow);
+            public string AppDataFolder => Folder;
+            public string NavigateCondition => Folder;
+            public ProductOS ProductOS => ProductOS.NotSpecified;
+            public string UpdateOutline => Folder;
+            public string AllocateSolution => "machine";
+            public Pp2Platform PP2Platform => default(Pp2Platform);
         }
 
         private static async Task<T> Within<T>(TaskCompletionSource<T> done)
@@ -154,6 +173,25 @@ namespace CoreLib.Tests
             Assert.False(controller.IsRunning);
             Assert.Single(errors);
             Assert.Equal(0, started);
+        }
+
+        [Fact]
+        public async Task RemoteDiscovery_OnAnAgentLink_RunsToTheHubStandInAndEndsTheRun()
+        {
+            StubLoader.UpdateOutline(new TestProfile { Folder = folder });
+            var settings = new SettingStorage(folder, null);
+            settings.EnsureDefaultSettingsCreated(LicenseStatusMode.Professional);
+            using (var transport = new TcpServerTransport(0))
+            using (var server = new NetworkEventArgs(StubLoader.ProductInfo, transport, settings, new DeploymentSite(), () => { }))
+            {
+                server.UseMagHubConfigUrl("maghub://hub.invalid/sentinel/agent1/key2", false);
+                var controller = new ToolboxStream(() => new LoopbackAnswers(), () => new ArpTableReader(arpTable), () => new FixedNames());
+
+                var error = await Assert.ThrowsAsync<MagHubNotConnectedException>(() => controller.CleanComponent(server, 1));
+
+                Assert.Equal(MagHubClientBase.NotConnectedMessage, error.Message);
+                Assert.False(controller.IsRunning);
+            }
         }
     }
 }

@@ -12,6 +12,7 @@ using Xunit;
 
 namespace CoreLib.Tests
 {
+    [Collection("Product profile")]
     public class PingServerTests : IDisposable
     {
         class TestProfile : QueueLayout
