@@ -18,7 +18,7 @@ using Xunit;
 namespace CoreLib.Tests
 {
     // The remote-path test swaps the process-wide product profile, as PingServerTests does.
-    [Collection("Product profile")]
+    [Collection("PingServer")]
     public class LanDiscoveryTests : IDisposable
     {
         private readonly string folder = Path.Combine(Path.GetTempPath(), "lnd-" + Guid.NewGuid().ToString("N"));

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace CoreLib.Tests
 {
-    [Collection("Product profile")]
+    [Collection("PingServer")]
     public class PingServerTests : IDisposable
     {
         class TestProfile : QueueLayout
