@@ -48,6 +48,11 @@ namespace Server
 
             var settings = new SettingStorage(dataFolder, ReadResourceFile);
             settings.EnsureDefaultSettingsCreated(licenseService.GetCurrent().EffectiveMode);
+            // Cloud Connect (licence activation, agent links): the refusing stand-in on this machine.
+            var cloudConnect = new CloudConnect.CloudConnectStandIn();
+            var serverSettings = settings.GetServerSettings();
+            serverSettings.CloudServerSettings.CloudConnectUrl = cloudConnect.Url;
+            settings.SaveServerSettings(serverSettings);
 
             var storage = NodeEditor.PrintMemory<SQLitePCL.SQLite3Provider_e_sqlite3>(() => settings.GetServerSettings().FlexStoragePeriod, dataFolder, false, null, logError);
 
@@ -73,6 +78,7 @@ namespace Server
             storage.Dispose();
             transport.Dispose();
             licenseServer.Dispose();
+            cloudConnect.Dispose();
             exceptionLog.Dispose();
             return 0;
         }
