@@ -304,7 +304,8 @@ namespace Remoting
 
     /// <summary>
     /// Writes a service that has a surrogate type as that surrogate (with its type name), so the
-    /// receiver builds a proxy to the service.
+    /// receiver builds a proxy to the service; a data class with a surrogate type travels as that
+    /// surrogate (the read-only snapshot of it).
     /// </summary>
     internal sealed class SurrogateConverter : JsonConverter
     {
@@ -314,8 +315,6 @@ namespace Remoting
 
         internal static Type SurrogateTypeOf(Type type)
         {
-            if (!typeof(RemotableService).IsAssignableFrom(type))
-                return null;
             return type.GetCustomAttribute<HasSurrogateTypeAttribute>(true)?.SurrogateType;
         }
 
@@ -330,6 +329,23 @@ namespace Remoting
                         && m.GetParameters()[0].ParameterType.IsAssignableFrom(serviceType))
                         return m.Invoke(null, new[] { service });
                 }
+            }
+            if (!(service is RemotableService))
+            {
+                // A data class without a conversion travels as its surrogate built from it, or
+                // with the properties both types share copied over.
+                var ctor = surrogateType.GetConstructor(new[] { serviceType });
+                if (ctor != null)
+                    return ctor.Invoke(new[] { service });
+                var copy = Activator.CreateInstance(surrogateType);
+                foreach (var p in surrogateType.GetProperties(BindingFlags.Public | BindingFlags.Instance))
+                {
+                    var from = serviceType.GetProperty(p.Name, BindingFlags.Public | BindingFlags.Instance);
+                    if (p.CanWrite && p.GetIndexParameters().Length == 0 && from != null && from.CanRead
+                        && from.GetIndexParameters().Length == 0 && p.PropertyType.IsAssignableFrom(from.PropertyType))
+                        p.SetValue(copy, from.GetValue(service));
+                }
+                return copy;
             }
             var proxy = Activator.CreateInstance(surrogateType);
             if (proxy is Remotable r)

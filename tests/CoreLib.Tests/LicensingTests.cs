@@ -154,6 +154,10 @@ namespace CoreLib.Tests
 
                     Assert.Equal(service.GetCurrent().ID, snapshot.ID);
                     Assert.Equal(LicenseStatusMode.Professional, snapshot.EffectiveMode);
+
+                    // The licence itself crosses as its surrogate, the read-only snapshot.
+                    var current = await client.InvokeAsync(service.ContractID, "GetCurrent", new object[0]);
+                    Assert.Equal(service.GetCurrent().ID, Assert.IsType<RemoteLicense>(current).ID);
                 }
             }
         }
