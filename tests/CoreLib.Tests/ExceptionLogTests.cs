@@ -59,6 +59,19 @@ namespace CoreLib.Tests
             return bundles;
         }
 
+        ExceptionLogState ReadState()
+        {
+            try
+            {
+                return JsonConvert.DeserializeObject<ExceptionLogState>(File.ReadAllText(logPath));
+            }
+            catch (IOException)
+            {
+                // The log's worker holds the file while it writes.
+                return null;
+            }
+        }
+
         [Fact]
         public void PostedExceptionIsWrittenToTheLogAndReadBack()
         {
@@ -121,6 +134,33 @@ namespace CoreLib.Tests
             var ex = new OptionsContext("Sentinel Exception", "{not json");
 
             Assert.Equal(typeof(Exception).FullName, ex.Bundle.ExceptionType);
+        }
+
+        [Fact]
+        public void BundlesAClientForwardsReachTheLogAndARepeatIsAnotherOccurrence()
+        {
+            Seldevel.Common.RemoteHelper.Init(ConstructType.ServerAndClient);
+            var server = new TcpServerTransport(0);
+            server.Start();
+            using (server)
+            using (var client = new TcpClientTransport(server.Port))
+            {
+                // As the start joins them: the boundary service's bundles go to the log.
+                var service = new MenuManager(server);
+                service.StrandedServerException += log.NavigateCondition;
+                var proxy = new Remotable(service.ContractID, client);
+
+                proxy.DoRemoteFunction("NavigateCondition", new ExceptionBundle(Thrown("support ticket")));
+                proxy.DoRemoteFunction("NavigateCondition", new ExceptionBundle(Thrown("support ticket")));
+
+                var deadline = DateTime.UtcNow.AddSeconds(10);
+                ExceptionLogState state;
+                while ((state = ReadState())?.Occurrences.Sum(o => o.OccurrenceTimestamps.Count) != 2 && DateTime.UtcNow < deadline)
+                    Thread.Sleep(20);
+                var bundle = Assert.Single(state.Bundles);
+                Assert.True(bundle.WasServiceBoundaryException);
+                Assert.Equal(2, Assert.Single(state.Occurrences).OccurrenceTimestamps.Count);
+            }
         }
 
         [Fact]
