@@ -303,9 +303,8 @@ namespace Remoting
     }
 
     /// <summary>
-    /// Writes a service that has a surrogate type as that surrogate (with its type name), so the
-    /// receiver builds a proxy to the service; a data class with a surrogate type travels as that
-    /// surrogate (the read-only snapshot of it).
+    /// Writes a value that has a surrogate type as that surrogate (with its type name): a service
+    /// travels as a proxy to it, a data object as its plain copy.
     /// </summary>
     internal sealed class SurrogateConverter : JsonConverter
     {
