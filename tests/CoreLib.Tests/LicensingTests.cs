@@ -161,5 +161,31 @@ namespace CoreLib.Tests
                 }
             }
         }
+
+        [Fact]
+        public async Task KeyAClientEntersGoesToTheStandInAndTheModeStays()
+        {
+            ContractHelper.Init(ConstructType.ServerAndClient, new[] { typeof(LineInfo).Assembly });
+            using (var server = new LicenseServerStandIn())
+            using (var transport = new TcpServerTransport(0))
+            {
+                CommandTable.childUserData = server.Url;
+                transport.Start();
+                var service = new LineInfo(new LicenseStateStore(dataFolder), transport);
+                service.RequestInterval = TimeSpan.Zero;
+                var decided = service.ValidateLicense();
+                service.ApplyLicense(decided.ID, LicenseStatusMode.None);
+
+                using (var client = new TcpClientTransport(transport.Port))
+                {
+                    var proxy = new Remotable(service.ContractID, client);
+                    var keyed = await proxy.DoRemoteFunctionAsync<ILicense>("ValidateLicenseKey", "AEBAA-AAAAA-AAAAA-AAAAE", "user", null, null);
+
+                    Assert.Equal(1, server.RequestCount);
+                    Assert.Equal(InvalidReason.ServerCheckRequired, keyed.InvalidReason);
+                    Assert.Equal(LicenseStatusMode.Professional, proxy.DoRemoteFunction<ILicense>("GetCurrent").EffectiveMode);
+                }
+            }
+        }
     }
 }
