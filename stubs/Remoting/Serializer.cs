@@ -283,7 +283,43 @@ namespace Remoting
                 // A proxy travels as its settable state only; its getters may call the remote side.
                 props = props.Where(p => p.Writable).ToList();
             }
+            foreach (var p in props)
+            {
+                // A number, enum or other primitive held as object keeps its own type across.
+                if (p.PropertyType == typeof(object) && p.Converter == null)
+                    p.Converter = new BoxedValueConverter();
+            }
             return props;
+        }
+    }
+
+    /// <summary>
+    /// Writes a primitive or enum held in an object-typed member with its type name, so the
+    /// receiver gets the same type back (JSON alone turns them into long, double or string).
+    /// </summary>
+    internal sealed class BoxedValueConverter : JsonConverter
+    {
+        public override bool CanConvert(Type objectType) => objectType == typeof(object);
+
+        static bool IsBoxed(Type t) => t.IsPrimitive || t.IsEnum || t == typeof(decimal) || t == typeof(DateTime);
+
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+        {
+            if (value == null || !IsBoxed(value.GetType()))
+            {
+                serializer.Serialize(writer, value, typeof(object));
+                return;
+            }
+            serializer.SerializationBinder.BindToName(value.GetType(), out var asm, out var name);
+            new JObject { ["$boxed"] = name + ", " + asm, ["value"] = JToken.FromObject(value) }.WriteTo(writer);
+        }
+
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        {
+            var token = JToken.ReadFrom(reader);
+            if (token is JObject o && o["$boxed"] != null)
+                return o["value"].ToObject(ContractHelper.Resolve((string)o["$boxed"]));
+            return token.ToObject(typeof(object), serializer);
         }
     }
 
