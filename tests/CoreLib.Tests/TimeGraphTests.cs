@@ -1,5 +1,10 @@
 using System;
+using System.Linq;
+using System.Net;
+using System.Threading;
 using CoreLib;
+using Seldevel.Controller;
+using Seldevel.PacketGenerator;
 using Xunit;
 
 namespace CoreLib.Tests
@@ -60,6 +65,41 @@ namespace CoreLib.Tests
             var none = cache.UpdateOutline(period, 100, false, false,
                 T0.AddMinutes(2), T0.AddMinutes(8), T0.AddHours(-1), T0.AddHours(1), Minute);
             Assert.True(none.UpdateOutline());
+        }
+
+        [Fact]
+        public void HostSamplesAreBucketedByPeriodSlot()
+        {
+            // Every probe of the loopback script answers in 12.3456 ms.
+            var scheduler = new BitmapProvider(null, null);
+            scheduler.SetGenerator("BucketTest", new JavascriptPacketGen { GetEngineJavascriptCode = () => @"
+function GetEventListAndStart() { return []; }
+function PacketResultReceived(p) {
+    p.SetSentNow();
+    p.SetReplyAddress(p.TargetAddress);
+    p.SetLatency(12.3456);
+    cs_PacketRequestCompleted(p);
+}" });
+            var settings = new CollectorSettings { PingTypeID = "BucketTest", Timeout = TimeSpan.FromSeconds(1), PacketSize = 56 };
+            var collector = new ViewInvoker(id => settings, scheduler, null, CollectorMode.Local, null, 0L);
+            collector.TraceInterval = TimeSpan.FromMilliseconds(100);
+            collector.SetConfiguration("test");
+            collector.ResolveStream("127.0.0.2", IPAddress.Parse("127.0.0.2"), "");
+            collector.Start();
+            var deadline = DateTime.UtcNow.AddSeconds(20);
+            while (collector.Entities.SampleSets.ShowStore.Count(s => s.IsComplete) < 12 && DateTime.UtcNow < deadline)
+                Thread.Sleep(50);
+            collector.Close(false);
+            scheduler.Join();
+            var range = collector.GetDataTemporals();
+            var samples = collector.Entities.SampleSets.ShowStore.Count(s => s.IsComplete);
+
+            var buckets = collector.GetDataPointBuckets(collector.TargetHost.HostID, range.Start, range.End.AddSeconds(1), TimeSpan.TicksPerSecond, true).Points;
+
+            Assert.InRange(buckets.Count, 2, samples);
+            Assert.Equal(samples, buckets.Sum(b => b.LatencyCount));
+            Assert.All(buckets, b => Assert.Equal(12.3456f, b.AverageLatency, 3));
+            Assert.Equal(buckets.Count, buckets.Select(b => b.UnitNumber).Distinct().Count());
         }
     }
 }
