@@ -15,11 +15,12 @@ using Xunit;
 namespace CoreLib.Tests
 {
     /// <summary>
-    /// Summaries a client gathers over the transport from the ping server, shown by the summary
-    /// view model, and the hop-grid columns of its rows.
+    /// The client view models over the ping server as the start joins it: the summary of hosts a
+    /// client gathers over the transport, a trace tab, the time graph of a host, the hop-grid
+    /// columns and the screenshot image.
     /// </summary>
     [Collection("PingServer")]
-    public class SummaryTests : IDisposable
+    public class ViewModelTests : IDisposable
     {
         class TestProfile : QueueLayout
         {
@@ -38,8 +39,9 @@ namespace CoreLib.Tests
         readonly NetworkEventArgs server;
         readonly NodeEditor storage;
         readonly TcpClientTransport client;
+        readonly LineInfo licence;
 
-        public SummaryTests()
+        public ViewModelTests()
         {
             Seldevel.Common.RemoteHelper.Init(ConstructType.ServerAndClient);
             Directory.CreateDirectory(folder);
@@ -52,6 +54,7 @@ namespace CoreLib.Tests
             storage = NodeEditor.PrintMemory<SQLitePCL.SQLite3Provider_e_sqlite3>(() => settings.GetServerSettings().FlexStoragePeriod, folder, false, null, ex => { });
             server = new NetworkEventArgs(StubLoader.ProductInfo, transport, settings, storage, () => { });
             client = new TcpClientTransport(transport.Port);
+            licence = new LineInfo(new LicenseStateStore(Path.Combine(folder, "licence")));
         }
 
         public void Dispose()
@@ -109,6 +112,77 @@ namespace CoreLib.Tests
             Assert.Null(model.RemoveClient("no such trace", 1).Result);
             Assert.Empty(model.BatchBuildServer());
             Assert.Empty(summary.Hosts);
+        }
+
+        static bool TracedASecond(ICollector collector)
+        {
+            var range = collector.GetDataTemporals();
+            return range.End > DateTime.MinValue && range.End - range.Start > TimeSpan.FromSeconds(1);
+        }
+
+        DiskEventArgs TraceTab(out string collectorID)
+        {
+            var columns = OptionsInfo.CreateAddins(StreamList.uriPosition, licence.GetCurrent().EffectiveMode, false, new SolutionConverter(server.GetAllHostStatDefs().Result));
+            var tab = new DiskEventArgs(server, licence, DisplaySettings.GetDefaults(), new GeneralSettings(), columns, (action, timeout) => action());
+            collectorID = server.CreateNewTrace("127.0.0.1", IPAddress.Loopback, "localhost", string.Empty, TimeSpan.FromMilliseconds(200), null, false);
+            return tab;
+        }
+
+        [Fact]
+        public void TraceTabStartsAndPausesItsCollectorOverTheTransportAndExportsCsv()
+        {
+            var tab = TraceTab(out var collectorID);
+            tab.DeployGroup(new Remotable(server.ContractID, client).DoRemoteFunction<ICollector>(nameof(NetworkEventArgs.GetCollectorByID), collectorID));
+
+            tab.AttachConnection();
+            Assert.Equal(CollectorStatus.Running, tab.Status);
+            Assert.True(WaitFor(() => server.GetCollectorByID(collectorID).GetDataTemporals().End > DateTime.MinValue));
+            tab.RemoveMemory();
+            Assert.Equal(CollectorStatus.Paused, tab.Status);
+
+            var csv = new System.IO.MemoryStream();
+            tab.DeployMenuItem(csv, true, "yyyy-MM-dd HH:mm:ss", 0, 0);
+            Assert.True(System.Text.Encoding.UTF8.GetString(csv.ToArray()).Split('\n', StringSplitOptions.RemoveEmptyEntries).Length > 1);
+        }
+
+        [Fact]
+        public void TimeGraphOfAHostGivesBucketsAndALatencyScale()
+        {
+            var tab = TraceTab(out var collectorID);
+            var collector = server.GetCollectorByID(collectorID);
+            tab.DeployGroup(collector);
+            tab.AttachConnection();
+            Assert.True(WaitFor(() => TracedASecond(collector)));
+            tab.RemoveMemory();
+
+            var graph = tab.ShowMemory(tab.TargetHost);
+            var range = tab.BatchBuildBuilder();
+            graph.OldestPossibleTime = range.Start;
+            graph.MostRecentTime = range.End;
+            graph.PlotPointCount = 20;
+            graph.ViewPeriod = range.End - range.Start;
+            graph.ViewRightTime = range.End;
+            graph.ShowStore(true);
+
+            Assert.Contains(graph.TestFile(), point => point.HasData);
+            Assert.True(graph.MaxLatency > 0);
+            Assert.NotEmpty(graph.ListToolbox(DisplaySettings.GetDefaults(), 300).LatencyHeights);
+        }
+
+        [Fact]
+        public void ScreenshotImageOfATraceIsWrittenToAFile()
+        {
+            var collectorID = server.CreateNewTrace("127.0.0.1", IPAddress.Loopback, "localhost", string.Empty, TimeSpan.FromMilliseconds(200), null, true);
+            var collector = server.GetCollectorByID(collectorID);
+            Assert.True(WaitFor(() => TracedASecond(collector)));
+            var file = Path.Combine(folder, "trace.png");
+
+            var canvas = new Seldevel.Alerts.Actions.SaveImage { CreatePlatformCanvas = size => new NGraphics.ImageCanvas(size) }
+                .GetScreenshot(TimeSpan.FromMinutes(1), 400, 150, server, licence, collector, collector.TargetHost, true, true, file);
+            using (var stream = File.Create(file))
+                canvas.GetImage().SaveAsPng(stream);
+
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, File.ReadAllBytes(file).Take(4).ToArray());
         }
 
         [Fact]
