@@ -87,17 +87,23 @@ function PacketResultReceived(p) {
             collector.ResolveStream("127.0.0.2", IPAddress.Parse("127.0.0.2"), "");
             collector.Start();
             var deadline = DateTime.UtcNow.AddSeconds(20);
-            while (collector.Entities.SampleSets.ShowStore.Count(s => s.IsComplete) < 12 && DateTime.UtcNow < deadline)
+            while (DateTime.UtcNow < deadline)
+            {
+                lock (collector.Entities)
+                    if (collector.Entities.SampleSets.ShowStore.Count(s => s.IsComplete) >= 12)
+                        break;
                 Thread.Sleep(50);
+            }
             collector.Close(false);
             scheduler.Join();
             var range = collector.GetDataTemporals();
-            var samples = collector.Entities.SampleSets.ShowStore.Count(s => s.IsComplete);
+            var complete = collector.Entities.SampleSets.ShowStore.Count(s => s.IsComplete);
 
             var buckets = collector.GetDataPointBuckets(collector.TargetHost.HostID, range.Start, range.End.AddSeconds(1), TimeSpan.TicksPerSecond, true).Points;
 
-            Assert.InRange(buckets.Count, 2, samples);
-            Assert.Equal(samples, buckets.Sum(b => b.LatencyCount));
+            // A last trace still incomplete at the close counts with the latency it has.
+            Assert.InRange(buckets.Count, 2, complete);
+            Assert.InRange(buckets.Sum(b => b.LatencyCount), complete, collector.Entities.SampleSets.ShowStore.Count);
             Assert.All(buckets, b => Assert.Equal(12.3456f, b.AverageLatency, 3));
             Assert.Equal(buckets.Count, buckets.Select(b => b.UnitNumber).Distinct().Count());
         }
