@@ -30,6 +30,7 @@ namespace CoreLib
     /// its collector ID, which CollectorProxy reads as its contract ID. Its session storage
     /// (RegisterPackage) is attached by the ping server once the session is stored.
     /// </summary>
+    [HasSurrogateType(typeof(CollectorProxy))]
     public class ViewInvoker : RemotableService, ICollector
     {
         private readonly NetworkEventArgs server;

@@ -303,8 +303,8 @@ namespace Remoting
     }
 
     /// <summary>
-    /// Writes a service that has a surrogate type as that surrogate (with its type name), so the
-    /// receiver builds a proxy to the service.
+    /// Writes a value that has a surrogate type as that surrogate (with its type name): a service
+    /// travels as a proxy to it, a data object as its plain copy.
     /// </summary>
     internal sealed class SurrogateConverter : JsonConverter
     {
@@ -314,8 +314,6 @@ namespace Remoting
 
         internal static Type SurrogateTypeOf(Type type)
         {
-            if (!typeof(RemotableService).IsAssignableFrom(type))
-                return null;
             return type.GetCustomAttribute<HasSurrogateTypeAttribute>(true)?.SurrogateType;
         }
 
