@@ -33,7 +33,7 @@ namespace CoreLib.Tests
 
         public PingServerTests()
         {
-            ContractHelper.Init(ConstructType.ServerAndClient, new[] { typeof(NetworkEventArgs).Assembly });
+            Seldevel.Common.RemoteHelper.Init(ConstructType.ServerAndClient);
             Directory.CreateDirectory(folder);
             StubLoader.UpdateOutline(new TestProfile { Folder = folder });
             transport = new TcpServerTransport(0);
@@ -81,9 +81,31 @@ namespace CoreLib.Tests
                 Assert.Equal(collectorID, (await running.Task.WaitAsync(TimeSpan.FromSeconds(10))).CollectorID);
                 Assert.Equal(1, server.RunningCollectorCount());
 
-                server.GetCollectorByID(collectorID).Close(false);
+                // The collector reaches the client as its proxy, which pauses and closes it.
+                var collector = proxy.DoRemoteFunction<CollectorProxy>(nameof(NetworkEventArgs.GetCollectorByID), collectorID);
+                collector.SetTransport(client);
+                Assert.Equal(collectorID, collector.CollectorID);
+                Assert.Equal(CollectorStatus.Paused, collector.Pause());
+                Assert.Equal(CollectorStatus.Closed, collector.Close(false));
                 await closed.Task.WaitAsync(TimeSpan.FromSeconds(10));
                 Assert.False(server.ContainsCollectorKey(collectorID));
+            }
+        }
+
+        [Fact]
+        public void ClientSavesSettingsThroughTheServer()
+        {
+            using (var client = new TcpClientTransport(transport.Port))
+            {
+                var proxy = new Remotable(server.ContractID, client);
+                var stuff = proxy.DoRemoteFunction<IMetaStuff>(nameof(NetworkEventArgs.GetSettingMetaUI), (string)null);
+                var settings = MetaUI.MetaSettings.Deserialize(stuff.Settings);
+                settings.Root[nameof(ServerSettings.NumberOfPeriodsToKeep)].SetValue(3);
+
+                proxy.DoRemoteFunction(nameof(NetworkEventArgs.SaveMetaSettings), settings);
+
+                Assert.Equal(3, NetworkEventArgs.SettingStorage.GetServerSettings().NumberOfPeriodsToKeep);
+                Assert.Equal(server.GetDefaultConfigID(), NetworkEventArgs.SettingStorage.GetServerSettings().DefaultConfigID);
             }
         }
 
