@@ -52,6 +52,19 @@ namespace CoreLib.Tests
             Assert.Throws<DeploymentQueue>(() => TreeNodeInvoker.AllocateSolution(new FixedResolver(IPAddress.Loopback), target));
         }
 
+        [Fact]
+        public void BatchReportsUnresolvableTargetAndCreatesNoTrace()
+        {
+            var batch = new BuilderStack(new FixedResolver(), new[] { "nothing.invalid" }, null, TimeSpan.FromSeconds(1), null);
+            Exception reported = null;
+            batch.AllocateSolution += (message, e) => reported = e;
+
+            Assert.True(batch.RegisterTextFile().Wait(TimeSpan.FromSeconds(10)));
+
+            Assert.IsType<DeploymentQueue>(reported.InnerException);
+            Assert.Contains("nothing.invalid", reported.Message);
+        }
+
         private class WaitingReverseResolver : ResourceFactory
         {
             public readonly ManualResetEventSlim Release = new ManualResetEventSlim(false);
