@@ -7,11 +7,13 @@ using Remoting;
 using Seldevel.Controller;
 using Seldevel.ImportExport;
 using Seldevel.Licensing;
+using Seldevel.Persistence;
 using Seldevel.Settings;
 using Xunit;
 
 namespace CoreLib.Tests
 {
+    [Collection("SessionStorage")]
     public class PingServerTests : IDisposable
     {
         class TestProfile : QueueLayout
@@ -106,6 +108,24 @@ namespace CoreLib.Tests
 
                 Assert.Equal(3, NetworkEventArgs.SettingStorage.GetServerSettings().NumberOfPeriodsToKeep);
                 Assert.Equal(server.GetDefaultConfigID(), NetworkEventArgs.SettingStorage.GetServerSettings().DefaultConfigID);
+            }
+        }
+
+        [Fact]
+        public void TraceOverTheSessionStorageGetsAFileInTheCurrentPeriodFolder()
+        {
+            var dataFolder = Path.Combine(folder, "data");
+            using (var storage = NodeEditor.PrintMemory<SQLitePCL.SQLite3Provider_e_sqlite3>(() => NetworkEventArgs.SettingStorage.GetServerSettings().FlexStoragePeriod, dataFolder, false, null, e => { }))
+            using (var storageTransport = new TcpServerTransport(0))
+            using (var storedServer = new NetworkEventArgs(StubLoader.ProductInfo, storageTransport, NetworkEventArgs.SettingStorage, storage, () => { }))
+            {
+                var collectorID = storedServer.CreateNewTrace("127.0.0.1", IPAddress.Loopback, "", null, TimeSpan.Zero, null, false);
+
+                var session = (MethodManager)NodeEditor.QuoteActivator[storedServer.GetCollectorByID(collectorID).SessionID];
+                var periodFolder = NodeEditor.EnablePage(DateTime.UtcNow, (TreeNodeSettings.XmlFileScope)NetworkEventArgs.SettingStorage.GetServerSettings().FlexStoragePeriod, out string label, false);
+                Assert.True(File.Exists(session.captionInstance.PrintAddin));
+                Assert.Equal(periodFolder, Path.GetDirectoryName(session.captionInstance.PrintAddin));
+                Assert.StartsWith(dataFolder, periodFolder);
             }
         }
 

@@ -12,6 +12,7 @@ using Xunit;
 
 namespace CoreLib.Tests
 {
+    [Collection("SessionStorage")]
     public class SessionStorageTests : IDisposable
     {
         private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "i8-storage-" + Guid.NewGuid().ToString("N"));
