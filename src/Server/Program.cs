@@ -27,7 +27,7 @@ namespace Server
             Directory.SetCurrentDirectory(dataFolder);
             Console.WriteLine("Data folder: " + dataFolder);
 
-            ContractHelper.Init(ConstructType.ServerAndClient, new[] { typeof(CoreLib.LatencyValue).Assembly });
+            Seldevel.Common.RemoteHelper.Init(ConstructType.ServerAndClient);
             var transport = new TcpServerTransport(port);
             transport.Start();
             Console.WriteLine("Remoting transport on 127.0.0.1:" + transport.Port);
@@ -48,6 +48,11 @@ namespace Server
 
             var settings = new SettingStorage(dataFolder, ReadResourceFile);
             settings.EnsureDefaultSettingsCreated(licenseService.GetCurrent().EffectiveMode);
+            // Cloud Connect (licence activation, agent links): the refusing stand-in on this machine.
+            var cloudConnect = new CloudConnect.CloudConnectStandIn();
+            var serverSettings = settings.GetServerSettings();
+            serverSettings.CloudServerSettings.CloudConnectUrl = cloudConnect.Url;
+            settings.SaveServerSettings(serverSettings);
 
             var storage = NodeEditor.PrintMemory<SQLitePCL.SQLite3Provider_e_sqlite3>(() => settings.GetServerSettings().FlexStoragePeriod, dataFolder, false, null, logError);
 
@@ -73,6 +78,7 @@ namespace Server
             storage.Dispose();
             transport.Dispose();
             licenseServer.Dispose();
+            cloudConnect.Dispose();
             exceptionLog.Dispose();
             return 0;
         }

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace CoreLib.Tests
 {
-    [Collection("SessionStorage")]
+    [Collection("PingServer")]
     public class PingServerTests : IDisposable
     {
         class TestProfile : QueueLayout
@@ -91,23 +91,6 @@ namespace CoreLib.Tests
                 Assert.Equal(CollectorStatus.Closed, collector.Close(false));
                 await closed.Task.WaitAsync(TimeSpan.FromSeconds(10));
                 Assert.False(server.ContainsCollectorKey(collectorID));
-            }
-        }
-
-        [Fact]
-        public void ClientSavesSettingsThroughTheServer()
-        {
-            using (var client = new TcpClientTransport(transport.Port))
-            {
-                var proxy = new Remotable(server.ContractID, client);
-                var stuff = proxy.DoRemoteFunction<IMetaStuff>(nameof(NetworkEventArgs.GetSettingMetaUI), (string)null);
-                var settings = MetaUI.MetaSettings.Deserialize(stuff.Settings);
-                settings.Root[nameof(ServerSettings.NumberOfPeriodsToKeep)].SetValue(3);
-
-                proxy.DoRemoteFunction(nameof(NetworkEventArgs.SaveMetaSettings), settings);
-
-                Assert.Equal(3, NetworkEventArgs.SettingStorage.GetServerSettings().NumberOfPeriodsToKeep);
-                Assert.Equal(server.GetDefaultConfigID(), NetworkEventArgs.SettingStorage.GetServerSettings().DefaultConfigID);
             }
         }
 

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace CoreLib.Tests
 {
-    [Collection("SessionStorage")]
+    [Collection("PingServer")]
     public class SessionStorageTests : IDisposable
     {
         private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "i8-storage-" + Guid.NewGuid().ToString("N"));
