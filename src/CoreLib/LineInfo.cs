@@ -199,7 +199,7 @@ namespace CoreLib
             }
         }
 
-        private void EnableDirectory()
+        public void EnableDirectory()
         {
             var localLicense = ValidateLicense();
             ApplyLicense(localLicense.ID, localLicense.EffectiveMode);

@@ -44,6 +44,9 @@ namespace Server
             CommandTable.childUserData = licenseServer.Url;
             var licenseService = new LineInfo(new LicenseStateStore(dataFolder), transport);
             Presentation.Current = new Presentation(licenseService);
+            licenseService.AllocateSolution += logError;
+            // Decides the licence from the stored state (trial, key, free) and applies it.
+            licenseService.EnableDirectory();
             Console.WriteLine("Licence mode: " + licenseService.GetCurrent().EffectiveMode);
 
             var settings = new SettingStorage(dataFolder, ReadResourceFile);
@@ -66,6 +69,7 @@ namespace Server
 
             var alertSystem = new AlertSystem(new BuilderManager(new AssemblyTree("Alerts.db", dataFolder, true, AssistantResolver.captionInstance), logError), pingServer, licenseService, transport);
             RegisterAlertTypes(alertSystem);
+            alertSystem.ContextException += logError;
             Console.WriteLine("Alert system started");
 
             var screens = new ScreenService.ScreenServer(new ScreenService.FolderCommandScope(), transport);
