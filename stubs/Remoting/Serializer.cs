@@ -329,6 +329,23 @@ namespace Remoting
                         return m.Invoke(null, new[] { service });
                 }
             }
+            if (!(service is RemotableService))
+            {
+                // A data class without a conversion travels as its surrogate built from it, or
+                // with the properties both types share copied over.
+                var ctor = surrogateType.GetConstructor(new[] { serviceType });
+                if (ctor != null)
+                    return ctor.Invoke(new[] { service });
+                var copy = Activator.CreateInstance(surrogateType);
+                foreach (var p in surrogateType.GetProperties(BindingFlags.Public | BindingFlags.Instance))
+                {
+                    var from = serviceType.GetProperty(p.Name, BindingFlags.Public | BindingFlags.Instance);
+                    if (p.CanWrite && p.GetIndexParameters().Length == 0 && from != null && from.CanRead
+                        && from.GetIndexParameters().Length == 0 && p.PropertyType.IsAssignableFrom(from.PropertyType))
+                        p.SetValue(copy, from.GetValue(service));
+                }
+                return copy;
+            }
             var proxy = Activator.CreateInstance(surrogateType);
             if (proxy is Remotable r)
                 r.ContractID = ((RemotableService)service).ContractID;

@@ -154,6 +154,36 @@ namespace CoreLib.Tests
 
                     Assert.Equal(service.GetCurrent().ID, snapshot.ID);
                     Assert.Equal(LicenseStatusMode.Professional, snapshot.EffectiveMode);
+
+                    // The licence itself crosses as its surrogate, the read-only snapshot.
+                    var current = await client.InvokeAsync(service.ContractID, "GetCurrent", new object[0]);
+                    Assert.Equal(service.GetCurrent().ID, Assert.IsType<RemoteLicense>(current).ID);
+                }
+            }
+        }
+
+        [Fact]
+        public async Task KeyAClientEntersGoesToTheStandInAndTheModeStays()
+        {
+            ContractHelper.Init(ConstructType.ServerAndClient, new[] { typeof(LineInfo).Assembly });
+            using (var server = new LicenseServerStandIn())
+            using (var transport = new TcpServerTransport(0))
+            {
+                CommandTable.childUserData = server.Url;
+                transport.Start();
+                var service = new LineInfo(new LicenseStateStore(dataFolder), transport);
+                service.RequestInterval = TimeSpan.Zero;
+                var decided = service.ValidateLicense();
+                service.ApplyLicense(decided.ID, LicenseStatusMode.None);
+
+                using (var client = new TcpClientTransport(transport.Port))
+                {
+                    var proxy = new Remotable(service.ContractID, client);
+                    var keyed = await proxy.DoRemoteFunctionAsync<ILicense>("ValidateLicenseKey", "AEBAA-AAAAA-AAAAA-AAAAE", "user", null, null);
+
+                    Assert.Equal(1, server.RequestCount);
+                    Assert.Equal(InvalidReason.ServerCheckRequired, keyed.InvalidReason);
+                    Assert.Equal(LicenseStatusMode.Professional, proxy.DoRemoteFunction<ILicense>("GetCurrent").EffectiveMode);
                 }
             }
         }
