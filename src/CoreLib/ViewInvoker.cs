@@ -346,13 +346,15 @@ namespace CoreLib
         }
 
         /// <summary>
-        /// Sets the target: the description as typed, its address and host name.
+        /// Sets the target: the description as typed, its address and host name; the new target
+        /// host is reported like any created host (SelectGroup).
         /// </summary>
         public void ResolveStream(string targetDescription, IPAddress targetIP, string targetHostname)
         {
             originalTarget = targetDescription;
             var target = new ReferenceContext(1, targetHostname ?? string.Empty, targetIP);
             hosts.SetTargetHost(target);
+            SelectGroup?.Invoke(this, target);
             TargetHostChanged?.Invoke(new TargetHostChangedArgs { CollectorID = CollectorID, HostID = target.HostID, IPAddress = targetIP });
         }
 

@@ -1,4 +1,5 @@
 using MetaUI;
+using Newtonsoft.Json;
 using Seldevel.Utils;
 using System;
 using System.Linq;
@@ -9,6 +10,7 @@ namespace Seldevel.Alerts
 	/// Named triggers with fixed integer values that decide when an action fires, relative to the
 	/// condition's state.
 	/// </summary>
+	[JsonConverter(typeof(ValueConverter))]
 	public class ConditionStateTrigger : Enumeration
 	{
 		private ConditionStateTrigger(int value, string displayName) : base(value, displayName)
@@ -31,6 +33,20 @@ namespace Seldevel.Alerts
 		{
 			// AlwaysNotifyAction is left out of this list, yet GetFromValue(5) still resolves it.
 			return GetAll<ConditionStateTrigger>().Where(c => c != ConditionStateTrigger.AlwaysNotifyAction).ToArray();
+		}
+
+		/// <summary>
+		/// Written as its number and read back as the one instance with that number, so a trigger
+		/// that crossed the transport still compares equal (==) to the static fields.
+		/// </summary>
+		private sealed class ValueConverter : JsonConverter
+		{
+			public override bool CanConvert(Type objectType) => objectType == typeof(ConditionStateTrigger);
+
+			public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) => writer.WriteValue(((ConditionStateTrigger)value).Value);
+
+			public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+				=> reader.TokenType == JsonToken.Null ? null : GetFromValue(Convert.ToInt32(reader.Value));
 		}
 	}
 }
