@@ -4,17 +4,53 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using CoreLib;
 using Newtonsoft.Json.Linq;
+using Remoting;
 using Seldevel.Alerts;
+using Seldevel.Alerts.Actions;
 using Seldevel.Alerts.Conditions;
+using Seldevel.Common;
+using Seldevel.Controller;
+using Seldevel.ImportExport;
+using Seldevel.Licensing;
 using Seldevel.Model;
+using Seldevel.PacketGenerator;
+using Seldevel.Settings;
 using Xunit;
 
 namespace CoreLib.Tests
 {
+    [Collection("PingServer")]
     public class AlertsTests : IDisposable
     {
+        class TestProfile : QueueLayout
+        {
+            public string Folder;
+            public MenuItemService AboutInfo => new MenuItemService("1.0", "test", DateTime.UtcNow);
+            public string AppDataFolder => Folder;
+            public string NavigateCondition => Folder;
+            public ProductOS ProductOS => ProductOS.NotSpecified;
+            public string UpdateOutline => Folder;
+            public string AllocateSolution => "machine";
+            public Pp2Platform PP2Platform => default(Pp2Platform);
+        }
+
+        // Every probe is answered by its target after 0.25 ms.
+        private const string LoopbackScript = @"
+function GetEventListAndStart() { return []; }
+function PacketResultReceived(p) {
+    p.SetSentNow();
+    p.SetReplyAddress(p.TargetAddress);
+    p.SetLatency(0.25);
+    cs_PacketRequestCompleted(p);
+}";
+
+        private const string SampleCountType = "B869D69F-5AB3-414E-9295-74008C0F3EEB";
+
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "alerts-" + Guid.NewGuid().ToString("N"));
 
         public AlertsTests()
@@ -124,6 +160,146 @@ namespace CoreLib.Tests
             Assert.Equal(AlertEvaluationState.Passed, condition.CurrentConditionState);
             condition.NewSample(1f, t0.AddSeconds(600));
             Assert.Equal(AlertEvaluationState.Failed, condition.CurrentConditionState);
+        }
+
+        /// <summary>
+        /// Session storage, ping server and alert system joined over one transport the way the
+        /// start joins them; the probes are answered by LoopbackScript.
+        /// </summary>
+        private void WithStart(Action<NetworkEventArgs, AlertSystem, TcpServerTransport> action)
+        {
+            RemoteHelper.Init(ConstructType.ServerAndClient);
+            StubLoader.UpdateOutline(new TestProfile { Folder = _dir });
+            var settings = new SettingStorage(_dir, null);
+            settings.EnsureDefaultSettingsCreated(LicenseStatusMode.Professional);
+            var licence = new LineInfo(new LicenseStateStore(Path.Combine(_dir, "licence")));
+            var errors = new List<Exception>();
+            using (var storage = NodeEditor.PrintMemory<SQLitePCL.SQLite3Provider_e_sqlite3>(() => 30, _dir, false, null, ex => { }))
+            using (var transport = new TcpServerTransport(0))
+            using (var server = new NetworkEventArgs(StubLoader.ProductInfo, transport, settings, storage, () => { }))
+            {
+                transport.Start();
+                server.GetCurrentLicense = () => (DatabaseScope)licence.GetCurrent();
+                server.InsertToolbar.SetGenerator(settings.GetServerConfiguration().Engine.PingTypeID ?? BitmapProvider.PacketGenerators[0].ID, new JavascriptPacketGen { GetEngineJavascriptCode = () => LoopbackScript });
+                var alerts = new AlertSystem(OpenStore(), server, licence, transport);
+                alerts.RegisterConditionFactory<LatencySampleCountCondition>(SampleCountType, "Latency Sample Count");
+                foreach (var type in new AlertAction[] { new LogToFile(), new WebRestCall(), new AddComment() })
+                    alerts.AlertActions.Add(type.TypeID, new AlertActionType { ID = type.TypeID, Name = type.TypeName, Constructor = () => (AlertAction)Activator.CreateInstance(type.GetType()) });
+                alerts.ContextException += ex => { lock (errors) errors.Add(ex); };
+                action(server, alerts, transport);
+            }
+            Assert.Empty(errors);
+        }
+
+        private static void WaitUntil(Func<bool> done)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(20);
+            while (!done() && DateTime.UtcNow < deadline)
+                Thread.Sleep(100);
+            Assert.True(done());
+        }
+
+        /// <summary>
+        /// An alert on 127.0.0.1 whose condition fails on every sample over 0.1 ms, with the
+        /// given actions; IDs are given, as new rows cannot learn theirs (see README).
+        /// </summary>
+        private static AlertComponentConfigBundle LoopbackAlert(params AlertActionConfig[] actions)
+        {
+            var bundle = new AlertComponentConfigBundle
+            {
+                AlertConfig = new AlertConfig { ID = 1, Name = "loopback" },
+                ConditionConfig = new AlertConditionConfig { ID = 1, Name = "over", ConditionType = SampleCountType, ConfigData = JObject.FromObject(new { SamplesToExamine = 1, SamplesOver = 1, OverMS = 0.1 }) }
+            };
+            bundle.ActionConfigs.AddRange(actions);
+            return bundle;
+        }
+
+        [Fact]
+        public void AlertSavedByAClient_FiresOnALoopbackTrace_ItsActionsWorkAndTheLogRecordsThem()
+        {
+            var logFile = Path.Combine(_dir, "out", "alert.log");
+            var hits = new List<string>();
+            var http = new System.Net.HttpListener();
+            var restPort = FreePort();
+            http.Prefixes.Add("http://127.0.0.1:" + restPort + "/");
+            http.Start();
+            Task.Run(() =>
+            {
+                while (http.IsListening)
+                {
+                    var context = http.GetContext();
+                    lock (hits) hits.Add(context.Request.HttpMethod + " " + context.Request.Url.PathAndQuery + " " + new StreamReader(context.Request.InputStream).ReadToEnd());
+                    context.Response.Close();
+                }
+            });
+            var fail = ConditionStateTrigger.EachTimeAlertConditionsFail;
+            WithStart((server, alerts, transport) =>
+            {
+                using (var client = new TcpClientTransport(transport.Port))
+                {
+                    var remote = new RemoteAlertSystem("", client);
+                    remote.SaveAlertConfigs(new[] { LoopbackAlert(
+                        new AlertActionConfig { ID = 1, ActionType = "LogToFile", StateTrigger = fail, ConfigData = JObject.FromObject(new { LogFile = logFile, EntryTemplate = "{{AlertName}} {{Host.PreferredName}}" }) },
+                        new AlertActionConfig { ID = 2, ActionType = "restCall", StateTrigger = fail, ConfigData = JObject.FromObject(new { RestAddress = "http://127.0.0.1:" + restPort + "/alert?host={{Host.PreferredName}}", RestMethod = "POST", Body = "alert={{AlertName}}" }) },
+                        new AlertActionConfig { ID = 3, ActionType = "AddComment", StateTrigger = fail, ConfigData = JObject.FromObject(new { Comment = "latency alert" }) }) });
+                    Assert.Null(remote.AddMaskToAlert(1, 1, "127.0.0.1/32"));
+                    var collectorID = new Remotable(server.ContractID, client).DoRemoteFunction<string>(nameof(NetworkEventArgs.CreateNewTrace),
+                        "127.0.0.1", IPAddress.Loopback, "localhost", null, TimeSpan.FromSeconds(1), null, true);
+                    var collector = server.GetCollectorByID(collectorID);
+
+                    WaitUntil(() => remote.GetAlertLogEntries().Select(e => e.AlertActionType).Distinct().Count() == 3 && File.Exists(logFile) && hits.Count > 0);
+                    Assert.All(remote.GetAlertLogEntries(), e => Assert.Equal(ConditionTriggeredState.FailUnchanged, e.ConditionState));
+                    Assert.Contains("loopback localhost", File.ReadAllLines(logFile));
+                    lock (hits) Assert.Equal("POST /alert?host=localhost alert=loopback", hits[0]);
+                    Assert.Contains(collector.GetComments(), c => c.Contents == "latency alert");
+
+                    // TestAlert runs one action at once on the target named.
+                    var test = new AddComment { TestComment = "on demand" };
+                    Assert.Null(new Remotable("", client).DoRemoteFunction<string>(nameof(AlertSystem.TestAlert), test, new Alert(), new AlertTarget { SessionID = collector.SessionID, HostID = collector.TargetHost.HostID }));
+                    Assert.Contains(collector.GetComments(), c => c.Contents == "on demand");
+                }
+            });
+            http.Stop();
+        }
+
+        [Fact]
+        public void SavedAlertSurvivesARestartAndDeletingItRemovesItsRows()
+        {
+            WithStart((server, alerts, transport) =>
+            {
+                alerts.SaveAlertConfigs(new[] { LoopbackAlert(new AlertActionConfig { ID = 1, ActionType = "AddComment", StateTrigger = ConditionStateTrigger.EachTimeAlertConditionsFail, ConfigData = JObject.FromObject(new { Comment = "latency alert" }) }) });
+                alerts.AddMaskToAlert(1, 1, "127.0.0.1/32");
+            });
+            WithStart((server, alerts, transport) =>
+            {
+                Assert.Equal(1, alerts.GetAlertConfigCount());
+                var collector = server.GetCollectorByID(server.CreateNewTrace("127.0.0.1", IPAddress.Loopback, "localhost", null, TimeSpan.FromSeconds(1), null, true));
+                WaitUntil(() => collector.GetComments().Count > 0);
+
+                alerts.DeleteAlertByID(1);
+                var rows = OpenStore().IncreaseTextFile();
+                Assert.Empty(rows.AlertConfigs);
+                Assert.Empty(rows.HostMaskAlertBindings);
+            });
+        }
+
+        [Fact]
+        public void NewAlertRefusesAnEmptyConditionTypeAndAnUnknownActionType()
+        {
+            WithStart((server, alerts, transport) =>
+            {
+                Assert.Equal("No condition type specified when trying to register a condition.", Assert.Throws<ArgumentException>(() => alerts.CreateNewAlert("LogToFile", "")).Message);
+                Assert.StartsWith("Cannot create action of type none. Must be one of the following: LogToFile, restCall, AddComment", Assert.Throws<ArgumentException>(() => alerts.CreateNewAlert("none", SampleCountType)).Message);
+            });
+        }
+
+        private static int FreePort()
+        {
+            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
     }
 }
