@@ -293,6 +293,71 @@ function PacketResultReceived(p) {
             });
         }
 
+        /// <summary>
+        /// A collector that traced 127.0.0.1 through LoopbackScript (0.25 ms) until it holds the
+        /// given number of complete samples, 200 ms apart.
+        /// </summary>
+        private static ViewInvoker TracedLoopback(int samples, string target = "127.0.0.1")
+        {
+            var scheduler = new BitmapProvider(null, null);
+            scheduler.SetGenerator("script", new JavascriptPacketGen { GetEngineJavascriptCode = () => LoopbackScript });
+            var settings = new CollectorSettings { PingTypeID = "script", Timeout = TimeSpan.FromSeconds(1), PacketSize = 56 };
+            var collector = new ViewInvoker(id => settings, scheduler, null, CollectorMode.Local, null, 0L);
+            collector.TraceInterval = TimeSpan.FromMilliseconds(200);
+            collector.SetConfiguration("test");
+            collector.ResolveStream(target, IPAddress.Parse(target), "");
+            collector.Start();
+            WaitUntil(() => collector.Entities.SampleSets.ShowStore.Count(s => s.IsComplete) >= samples);
+            collector.Close(false);
+            scheduler.Join();
+            return collector;
+        }
+
+        /// <summary>The condition's state after it read the newest complete sample of the target.</summary>
+        private static AlertEvaluationState Evaluate(AlertCondition condition, ViewInvoker collector)
+        {
+            condition.Init(null, new AlertConditionConfig(), collector, collector.TargetHost, null, new Jint.Engine());
+            condition.NewSample(0.25f, collector.Entities.SampleSets.ShowStore.Last(s => s.IsComplete).TraceDatime);
+            return condition.CurrentConditionState;
+        }
+
+        [Fact]
+        public void LatencySampleCount_FailsWhenEnoughOfTheNewestSamplesAreOverTheThreshold()
+        {
+            var collector = TracedLoopback(3);
+            Assert.Equal(AlertEvaluationState.Failed, Evaluate(new LatencySampleCountCondition { SamplesToExamine = 3, SamplesOver = 2, OverMS = 0.2f }, collector));
+            Assert.Equal(AlertEvaluationState.Passed, Evaluate(new LatencySampleCountCondition { SamplesToExamine = 3, SamplesOver = 2, OverMS = 0.3f }, collector));
+        }
+
+        [Fact]
+        public void LatencyOverTime_FailsWhenTheTimeOverTheThresholdPassesItsShareOfTheWindow()
+        {
+            // 60 s at 1 % allows 0.6 s over; five samples 0.2 s apart over 0.2 ms give 1 s.
+            var collector = TracedLoopback(5);
+            Assert.Equal(AlertEvaluationState.Failed, Evaluate(new LatencyOverTimeCondition { SecondsToExamine = 60, PercentOver = 1, OverMS = 0.2f }, collector));
+            Assert.Equal(AlertEvaluationState.Passed, Evaluate(new LatencyOverTimeCondition { SecondsToExamine = 60, PercentOver = 1, OverMS = 0.3f }, collector));
+        }
+
+        [Fact]
+        public void RouteHasIP_FailsWhenTheRouteHoldsTheAddressOrAHostInsideTheMask()
+        {
+            var collector = TracedLoopback(1);
+            Assert.Equal(AlertEvaluationState.Failed, Evaluate(new RouteHasIPCondition { UserEnteredIP = "127.0.0.1" }, collector));
+            Assert.Equal(AlertEvaluationState.Failed, Evaluate(new RouteHasIPCondition { UserEnteredIP = "192.0.2.1", AlertIPMask = "127.0.0.0/8" }, collector));
+            Assert.Equal(AlertEvaluationState.Passed, Evaluate(new RouteHasIPCondition { UserEnteredIP = "192.0.2.1", AlertIPMask = "10.0.0.0/8" }, collector));
+        }
+
+        [Fact]
+        public void RouteChanged_FailsOnANewHostOutsideTheMask()
+        {
+            var collector = TracedLoopback(1);
+            var otherRoute = TracedLoopback(1, "127.0.0.2").Entities.SampleSets.ShowStore.First(s => s.IsComplete).NavigateCondition;
+            // The first route seen is only remembered.
+            Assert.Equal(AlertEvaluationState.Passed, Evaluate(new RouteChangedCondition(), collector));
+            Assert.Equal(AlertEvaluationState.Failed, Evaluate(new RouteChangedCondition { PreviousRoute = otherRoute }, collector));
+            Assert.Equal(AlertEvaluationState.Passed, Evaluate(new RouteChangedCondition { PreviousRoute = otherRoute, RouteMask = "127.0.0.0/8" }, collector));
+        }
+
         private static int FreePort()
         {
             var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
