@@ -358,6 +358,24 @@ function PacketResultReceived(p) {
             Assert.Equal(AlertEvaluationState.Passed, Evaluate(new RouteChangedCondition { PreviousRoute = otherRoute, RouteMask = "127.0.0.0/8" }, collector));
         }
 
+        [Fact]
+        public void MOS_FailsWhenTheTimeBelowTheScorePassesItsShareOfTheWindow()
+        {
+            // The score comes from the custom function's CalculateValue: here a fixed 4.2.
+            var function = new FunctionTable(JObject.FromObject(new { javascript = "function CalculateValue(r) { return 4.2; }", stats = new string[0] }));
+            OptionsInfo.AddFunction(function);
+            try
+            {
+                var collector = TracedLoopback(5);
+                Assert.Equal(AlertEvaluationState.Failed, Evaluate(new MOSCondition { MOS = 4.5f, SecondsToExamine = 60, PercentOver = 1 }, collector));
+                Assert.Equal(AlertEvaluationState.Passed, Evaluate(new MOSCondition { MOS = 4.0f, SecondsToExamine = 60, PercentOver = 1 }, collector));
+            }
+            finally
+            {
+                OptionsInfo.Functions.Remove(function);
+            }
+        }
+
         private static int FreePort()
         {
             var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
