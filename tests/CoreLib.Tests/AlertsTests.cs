@@ -257,6 +257,7 @@ function PacketResultReceived(p) {
                     var test = new AddComment { TestComment = "on demand" };
                     Assert.Null(new Remotable("", client).DoRemoteFunction<string>(nameof(AlertSystem.TestAlert), test, new Alert(), new AlertTarget { SessionID = collector.SessionID, HostID = collector.TargetHost.HostID }));
                     Assert.Contains(collector.GetComments(), c => c.Contents == "on demand");
+                    Assert.Equal(new[] { "Latency Sample Count" }, new Remotable("", client).DoRemoteFunction<IEnumerable<AlertConditionType>>(nameof(AlertSystem.GetRegisteredConditionsAsync)).Select(t => t.Name));
                 }
             });
             http.Stop();

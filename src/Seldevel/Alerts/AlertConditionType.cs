@@ -1,6 +1,7 @@
 namespace Seldevel.Alerts;
 
 using System;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 /// <summary>
@@ -21,8 +22,10 @@ public class AlertConditionType
     public JObject Package;
 
     /// <summary>
-    /// The constructor to call if an AlertCondition with this type is needed.
+    /// The constructor to call if an AlertCondition with this type is needed; it stays on the
+    /// server, so the registered types can be listed to a client.
     /// </summary>
+    [JsonIgnore]
     public Func<AlertCondition> Constructor;
 
     /// <summary>

@@ -928,7 +928,7 @@ namespace Seldevel.Alerts
 
         public Task<IEnumerable<AlertConditionType>> GetRegisteredConditionsAsync()
         {
-            return Task.FromResult(AlertConditions.Values.AsEnumerable());
+            return Task.FromResult(AlertConditions.Values.ToList().AsEnumerable());
         }
     }
 }
