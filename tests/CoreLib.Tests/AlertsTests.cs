@@ -308,7 +308,7 @@ function PacketResultReceived(p) {
             collector.SetConfiguration("test");
             collector.ResolveStream(target, IPAddress.Parse(target), "");
             collector.Start();
-            WaitUntil(() => collector.Entities.SampleSets.ShowStore.Count(s => s.IsComplete) >= samples);
+            WaitUntil(() => { lock (collector.Entities) return collector.Entities.SampleSets.ShowStore.Count(s => s.IsComplete) >= samples; });
             collector.Close(false);
             scheduler.Join();
             return collector;
