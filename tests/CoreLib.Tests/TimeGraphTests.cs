@@ -104,7 +104,9 @@ function PacketResultReceived(p) {
             // A last trace still incomplete at the close counts with the latency it has.
             Assert.InRange(buckets.Count, 2, complete);
             Assert.InRange(buckets.Sum(b => b.LatencyCount), complete, collector.Entities.SampleSets.ShowStore.Count);
-            Assert.All(buckets, b => Assert.Equal(12.3456f, b.AverageLatency, 3));
+            // Buckets come newest first; the newest may hold the trace in flight at the close, whose
+            // latency is not measured yet.
+            Assert.All(buckets.Skip(1), b => Assert.Equal(12.3456f, b.AverageLatency, 3));
             Assert.Equal(buckets.Count, buckets.Select(b => b.UnitNumber).Distinct().Count());
         }
     }
