@@ -187,7 +187,8 @@ namespace CoreLib
                         targetDescription = collector.TargetHost.IPAddress.ToString();
                 }
 
-                collector.RegisterPackage.OriginalTarget = targetDescription;
+                // The session storage is attached below; until then the bare target is kept here.
+                string originalTarget = targetDescription;
                 // From here on, targetDescription includes the alias, e.g. "host1 (Lab)".
                 // OriginalTarget keeps the bare name.
                 if (!string.IsNullOrEmpty(collector.TargetHost.AliasName))
@@ -200,7 +201,7 @@ namespace CoreLib
                 if (IsPersistenceInitialized())
                 {
                     var configInfo = snippet.AllocateSolution(collector.SessionID, targetDescription);
-                    configInfo.OriginalTarget = collector.RegisterPackage.OriginalTarget;
+                    configInfo.OriginalTarget = originalTarget;
                     // The ad hoc server setting decides whether the new session is kept or treated
                     // as ad hoc.
                     SessionPersistenceMode persistenceMode = SettingStorage.GetServerSettings().AdHocSettings.StartNewSessionsAdHocMode ? SessionPersistenceMode.AdHoc : SessionPersistenceMode.PersistLocally;
