@@ -3,11 +3,19 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
+using System.Threading.Tasks;
 using CoreLib;
+using ICSharpCode.SharpZipLib.Zip;
+using Microsoft.Data.Sqlite;
+using Newtonsoft.Json.Linq;
+using Remoting;
 using Seldevel.Controller;
 using Seldevel.ImportExport;
+using Seldevel.Licensing;
 using Seldevel.Model;
 using Seldevel.PacketGenerator;
+using Seldevel.Persistence;
+using Seldevel.Settings;
 using Xunit;
 
 namespace CoreLib.Tests
@@ -16,8 +24,71 @@ namespace CoreLib.Tests
     /// A loopback trace written to .pp2 by StubConverter and read into a new collector by
     /// SolutionSet, as the ping server's SavePP2 and LoadPP2 do.
     /// </summary>
-    public class ExportImportRoundTripTests
+    public class ExportImportRoundTripTests : IDisposable
     {
+        class TestProfile : QueueLayout
+        {
+            public string Folder;
+            public MenuItemService AboutInfo => new MenuItemService("1.0", "test", DateTime.UtcNow);
+            public string AppDataFolder => Folder;
+            public string NavigateCondition => Folder;
+            public Seldevel.Common.ProductOS ProductOS => Seldevel.Common.ProductOS.NotSpecified;
+            public string UpdateOutline => Folder;
+            public string AllocateSolution => "machine";
+            public Pp2Platform PP2Platform => default(Pp2Platform);
+        }
+
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid().ToString("N"));
+        private readonly System.Collections.Generic.List<IDisposable> parts = new System.Collections.Generic.List<IDisposable>();
+        private LineInfo licence;
+
+        public void Dispose()
+        {
+            for (int i = parts.Count - 1; i >= 0; i--)
+                parts[i].Dispose();
+            SqliteConnection.ClearAllPools();
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
+        }
+
+        /// <summary>
+        /// A ping server as the start joins it: settings, the SQLite session storage (or the
+        /// in-memory agent when withStorage is off) and the licence.
+        /// </summary>
+        private NetworkEventArgs Server(bool withStorage)
+        {
+            ContractHelper.Init(ConstructType.ServerAndClient, new[] { typeof(NetworkEventArgs).Assembly });
+            Directory.CreateDirectory(folder);
+            StubLoader.UpdateOutline(new TestProfile { Folder = folder });
+            var transport = new TcpServerTransport(0);
+            transport.Start();
+            parts.Add(transport);
+            licence = licence ?? new LineInfo(new LicenseStateStore(Path.Combine(folder, "licence")));
+            var settings = new SettingStorage(folder, null);
+            settings.EnsureDefaultSettingsCreated(licence.GetCurrent().EffectiveMode);
+            DeploymentManager agent = new DeploymentSite();
+            if (withStorage)
+            {
+                var storage = NodeEditor.PrintMemory<SQLitePCL.SQLite3Provider_e_sqlite3>(() => settings.GetServerSettings().FlexStoragePeriod, folder, false, null, null);
+                parts.Add(storage);
+                agent = storage;
+            }
+            var server = new NetworkEventArgs(StubLoader.ProductInfo, transport, settings, agent, () => { });
+            parts.Add(server);
+            server.GetCurrentLicense = () => (DatabaseScope)licence.GetCurrent();
+            server.EffectiveMode = () => licence.GetCurrent().EffectiveMode;
+            return server;
+        }
+
+        private static ViewInvoker Traced(NetworkEventArgs server, string address)
+        {
+            string id = server.CreateNewTrace(address, IPAddress.Parse(address), null, null, TimeSpan.FromMilliseconds(200), null, true);
+            var collector = (ViewInvoker)server.GetCollectorByID(id);
+            var deadline = DateTime.UtcNow.AddSeconds(20);
+            while (collector.Entities.SampleSets.ShowStore.Count(s => s.IsComplete) < 3 && DateTime.UtcNow < deadline)
+                Thread.Sleep(50);
+            return collector;
+        }
         private const string PingType = "JavascriptExportTest";
 
         // Hop 1 answers from 127.0.0.1, the target from itself; 12.3456 ms keeps a fraction.
@@ -87,6 +158,65 @@ function PacketResultReceived(p) {
                     Assert.Equal(expected[i].HostLatencies[hop], actual[i].HostLatencies[hop], 3);
                 }
             }
+        }
+
+        [Fact]
+        public async Task PingServerLoadsItsExportAsNewCollectorWithSameRouteAndSamples()
+        {
+            var server = Server(true);
+            var source = Traced(server, "127.0.0.1");
+
+            byte[] pp2 = await server.SavePP2(source.CollectorID, default(DateTime), default(DateTime), -1, licence.GetCurrent());
+            var loaded = (ViewInvoker)server.GetCollectorByID(server.LoadPP2(pp2, null, -1, false, null, null));
+
+            Assert.NotEqual(source.CollectorID, loaded.CollectorID);
+            Assert.Equal(IPAddress.Loopback, loaded.TargetHost.IPAddress);
+            var actual = loaded.Entities.SampleSets.ShowStore.ToList();
+            var expected = source.Entities.SampleSets.ShowStore.Where(s => s.IsComplete).Take(actual.Count).ToList();
+            Assert.True(actual.Count >= 3);
+            for (int i = 0; i < actual.Count; i++)
+            {
+                Assert.True(Math.Abs((expected[i].TraceDatime - actual[i].TraceDatime).TotalMilliseconds) < 1);
+                Assert.Equal(expected[i].NavigateCondition.Hosts.Select(h => h.Value.IPAddress), actual[i].NavigateCondition.Hosts.Select(h => h.Value.IPAddress));
+            }
+        }
+
+        [Fact]
+        public async Task WorkspaceOfTwoTracesSavedAsPackageImportsIntoNewSquad()
+        {
+            var server = Server(true);
+            var squad = new Squad { Guid = Guid.NewGuid(), Description = "two traces" };
+            var sessions = new[] { Traced(server, "127.0.0.1"), Traced(server, "127.0.0.2") };
+            var layout = new JObject { ["Sessions"] = new JArray(sessions.Select(c => c.SessionID)) };
+            string package = Path.Combine(folder, "workspace.zip");
+
+            await TreeNodeCollection.NavigateCondition(server, squad, layout, package, licence.GetCurrent());
+
+            // The package holds the workspace and one loadable .pp2 per session.
+            using (var zip = new ZipFile(package))
+            {
+                Assert.Equal(3, TextFileSerializer.RegisterPackage(zip).Count());
+                foreach (var session in sessions)
+                {
+                    var entry = TextFileSerializer.RegisterPackage(zip).Single(e => e.Name.StartsWith(session.SessionID));
+                    var copy = Load(new BitmapProvider(null, null), TextFileSerializer.NavigateCondition(zip, entry), null);
+                    Assert.Equal(session.TargetHost.IPAddress, copy.Hosts.TargetHost.IPAddress);
+                    Assert.NotEmpty(copy.Entities.SampleSets.ShowStore);
+                }
+            }
+
+            // Imported on a second server without session storage (the squad store's SQL is a
+            // hidden string).
+            var other = Server(false);
+            var errors = new System.Collections.Generic.List<Exception>();
+            var import = await ImportWorkspaceAdapter.DetermineImportType(other, package, false, errors.Add);
+            var result = await import.ImportTask.Value;
+
+            Assert.Empty(errors);
+            Assert.NotEqual(squad.Guid, result.NewSquad.Guid);
+            Assert.Same(result.NewSquad, other.GetRunningSquad());
+            Assert.Equal("two traces", result.NewSquad.Description);
+            Assert.Equal(result.NewSquad.Guid.ToString(), result.WorkspaceState.SquadGuid);
         }
 
         [Fact]

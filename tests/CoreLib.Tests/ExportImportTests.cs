@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Threading.Tasks;
 using CoreLib;
 using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
@@ -34,6 +35,22 @@ namespace CoreLib.Tests
                     Assert.Equal(2, System.Linq.Enumerable.Count(TextFileSerializer.RegisterPackage(zip)));
                     Assert.Throws<ArgumentException>(() => TextFileSerializer.UpdateOutline(zip, "other.json"));
                 }
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public async Task FileThatIsNotAPackageIsRefusedBeforeASquadStarts()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".zip");
+            File.WriteAllText(path, "not a package");
+            try
+            {
+                // The server is never reached: the zip is opened before the new squad is started.
+                await Assert.ThrowsAsync<ZipException>(() => ImportWorkspaceAdapter.DetermineImportType(null, path, false, null));
             }
             finally
             {
