@@ -22,7 +22,8 @@ namespace CoreLib.Tests
 {
     /// <summary>
     /// A loopback trace written to .pp2 by StubConverter and read into a new collector by
-    /// SolutionSet, as the ping server's SavePP2 and LoadPP2 do.
+    /// SolutionSet, directly and through the ping server's SavePP2 and LoadPP2; and a workspace
+    /// package saved by TreeNodeCollection and imported by ImportWorkspaceAdapter.
     /// </summary>
     public class ExportImportRoundTripTests : IDisposable
     {
@@ -66,6 +67,13 @@ namespace CoreLib.Tests
             licence = licence ?? new LineInfo(new LicenseStateStore(Path.Combine(folder, "licence")));
             var settings = new SettingStorage(folder, null);
             settings.EnsureDefaultSettingsCreated(licence.GetCurrent().EffectiveMode);
+            // The traces answer through the loopback script instead of ICMP sockets.
+            lock (BitmapProvider.PacketGenerators)
+            {
+                if (!BitmapProvider.PacketGenerators.Any(g => g.ID == PingType))
+                    BitmapProvider.PacketGenerators.Add(new PacketGenInfo(PingType, info => new ProcessCollection(), info => new JavascriptPacketGen { GetEngineJavascriptCode = () => LoopbackScript }));
+            }
+            settings.GetServerConfiguration().Engine.PingTypeID = PingType;
             DeploymentManager agent = new DeploymentSite();
             if (withStorage)
             {
@@ -164,16 +172,17 @@ function PacketResultReceived(p) {
         public async Task PingServerLoadsItsExportAsNewCollectorWithSameRouteAndSamples()
         {
             var server = Server(true);
-            var source = Traced(server, "127.0.0.1");
+            var source = Traced(server, "127.0.0.2");
 
             byte[] pp2 = await server.SavePP2(source.CollectorID, default(DateTime), default(DateTime), -1, licence.GetCurrent());
             var loaded = (ViewInvoker)server.GetCollectorByID(server.LoadPP2(pp2, null, -1, false, null, null));
 
             Assert.NotEqual(source.CollectorID, loaded.CollectorID);
-            Assert.Equal(IPAddress.Loopback, loaded.TargetHost.IPAddress);
+            Assert.Equal(IPAddress.Parse("127.0.0.2"), loaded.TargetHost.IPAddress);
             var actual = loaded.Entities.SampleSets.ShowStore.ToList();
             var expected = source.Entities.SampleSets.ShowStore.Where(s => s.IsComplete).Take(actual.Count).ToList();
             Assert.True(actual.Count >= 3);
+            Assert.Equal(new[] { IPAddress.Loopback, IPAddress.Parse("127.0.0.2") }, actual[0].NavigateCondition.Hosts.Select(h => h.Value.IPAddress));
             for (int i = 0; i < actual.Count; i++)
             {
                 Assert.True(Math.Abs((expected[i].TraceDatime - actual[i].TraceDatime).TotalMilliseconds) < 1);
@@ -186,7 +195,7 @@ function PacketResultReceived(p) {
         {
             var server = Server(true);
             var squad = new Squad { Guid = Guid.NewGuid(), Description = "two traces" };
-            var sessions = new[] { Traced(server, "127.0.0.1"), Traced(server, "127.0.0.2") };
+            var sessions = new[] { Traced(server, "127.0.0.2"), Traced(server, "127.0.0.3") };
             var layout = new JObject { ["Sessions"] = new JArray(sessions.Select(c => c.SessionID)) };
             string package = Path.Combine(folder, "workspace.zip");
 
