@@ -27,7 +27,7 @@ namespace Server
             Directory.SetCurrentDirectory(dataFolder);
             Console.WriteLine("Data folder: " + dataFolder);
 
-            ContractHelper.Init(ConstructType.ServerAndClient, new[] { typeof(CoreLib.LatencyValue).Assembly });
+            Seldevel.Common.RemoteHelper.Init(ConstructType.ServerAndClient);
             var transport = new TcpServerTransport(port);
             transport.Start();
             Console.WriteLine("Remoting transport on 127.0.0.1:" + transport.Port);
@@ -44,10 +44,18 @@ namespace Server
             CommandTable.childUserData = licenseServer.Url;
             var licenseService = new LineInfo(new LicenseStateStore(dataFolder), transport);
             Presentation.Current = new Presentation(licenseService);
+            licenseService.AllocateSolution += logError;
+            // Decides the licence from the stored state (trial, key, free) and applies it.
+            licenseService.EnableDirectory();
             Console.WriteLine("Licence mode: " + licenseService.GetCurrent().EffectiveMode);
 
             var settings = new SettingStorage(dataFolder, ReadResourceFile);
             settings.EnsureDefaultSettingsCreated(licenseService.GetCurrent().EffectiveMode);
+            // Cloud Connect (licence activation, agent links): the refusing stand-in on this machine.
+            var cloudConnect = new CloudConnect.CloudConnectStandIn();
+            var serverSettings = settings.GetServerSettings();
+            serverSettings.CloudServerSettings.CloudConnectUrl = cloudConnect.Url;
+            settings.SaveServerSettings(serverSettings);
 
             var storage = NodeEditor.PrintMemory<SQLitePCL.SQLite3Provider_e_sqlite3>(() => settings.GetServerSettings().FlexStoragePeriod, dataFolder, false, null, logError);
 
@@ -61,6 +69,7 @@ namespace Server
 
             var alertSystem = new AlertSystem(new BuilderManager(new AssemblyTree("Alerts.db", dataFolder, true, AssistantResolver.captionInstance), logError), pingServer, licenseService, transport);
             RegisterAlertTypes(alertSystem);
+            alertSystem.ContextException += logError;
             Console.WriteLine("Alert system started");
 
             var screens = new ScreenService.ScreenServer(new ScreenService.FolderCommandScope(), transport);
@@ -73,6 +82,7 @@ namespace Server
             storage.Dispose();
             transport.Dispose();
             licenseServer.Dispose();
+            cloudConnect.Dispose();
             exceptionLog.Dispose();
             return 0;
         }

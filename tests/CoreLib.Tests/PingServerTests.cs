@@ -7,11 +7,13 @@ using Remoting;
 using Seldevel.Controller;
 using Seldevel.ImportExport;
 using Seldevel.Licensing;
+using Seldevel.Persistence;
 using Seldevel.Settings;
 using Xunit;
 
 namespace CoreLib.Tests
 {
+    [Collection("PingServer")]
     public class PingServerTests : IDisposable
     {
         class TestProfile : QueueLayout
@@ -33,7 +35,7 @@ namespace CoreLib.Tests
 
         public PingServerTests()
         {
-            ContractHelper.Init(ConstructType.ServerAndClient, new[] { typeof(NetworkEventArgs).Assembly });
+            Seldevel.Common.RemoteHelper.Init(ConstructType.ServerAndClient);
             Directory.CreateDirectory(folder);
             StubLoader.UpdateOutline(new TestProfile { Folder = folder });
             transport = new TcpServerTransport(0);
@@ -81,9 +83,32 @@ namespace CoreLib.Tests
                 Assert.Equal(collectorID, (await running.Task.WaitAsync(TimeSpan.FromSeconds(10))).CollectorID);
                 Assert.Equal(1, server.RunningCollectorCount());
 
-                server.GetCollectorByID(collectorID).Close(false);
+                // The collector reaches the client as its proxy, which pauses and closes it.
+                var collector = proxy.DoRemoteFunction<CollectorProxy>(nameof(NetworkEventArgs.GetCollectorByID), collectorID);
+                collector.SetTransport(client);
+                Assert.Equal(collectorID, collector.CollectorID);
+                Assert.Equal(CollectorStatus.Paused, collector.Pause());
+                Assert.Equal(CollectorStatus.Closed, collector.Close(false));
                 await closed.Task.WaitAsync(TimeSpan.FromSeconds(10));
                 Assert.False(server.ContainsCollectorKey(collectorID));
+            }
+        }
+
+        [Fact]
+        public void TraceOverTheSessionStorageGetsAFileInTheCurrentPeriodFolder()
+        {
+            var dataFolder = Path.Combine(folder, "data");
+            using (var storage = NodeEditor.PrintMemory<SQLitePCL.SQLite3Provider_e_sqlite3>(() => NetworkEventArgs.SettingStorage.GetServerSettings().FlexStoragePeriod, dataFolder, false, null, e => { }))
+            using (var storageTransport = new TcpServerTransport(0))
+            using (var storedServer = new NetworkEventArgs(StubLoader.ProductInfo, storageTransport, NetworkEventArgs.SettingStorage, storage, () => { }))
+            {
+                var collectorID = storedServer.CreateNewTrace("127.0.0.1", IPAddress.Loopback, "", null, TimeSpan.Zero, null, false);
+
+                var session = (MethodManager)NodeEditor.QuoteActivator[storedServer.GetCollectorByID(collectorID).SessionID];
+                var periodFolder = NodeEditor.EnablePage(DateTime.UtcNow, (TreeNodeSettings.XmlFileScope)NetworkEventArgs.SettingStorage.GetServerSettings().FlexStoragePeriod, out string label, false);
+                Assert.True(File.Exists(session.captionInstance.PrintAddin));
+                Assert.Equal(periodFolder, Path.GetDirectoryName(session.captionInstance.PrintAddin));
+                Assert.StartsWith(dataFolder, periodFolder);
             }
         }
 
