@@ -25,6 +25,7 @@ namespace CoreLib.Tests
     /// SolutionSet, directly and through the ping server's SavePP2 and LoadPP2; and a workspace
     /// package saved by TreeNodeCollection and imported by ImportWorkspaceAdapter.
     /// </summary>
+    [Collection("PingServer")]
     public class ExportImportRoundTripTests : IDisposable
     {
         class TestProfile : QueueLayout
