@@ -11,6 +11,10 @@ using Seldevel.Persistence;
 using Seldevel.Settings;
 using Xunit;
 
+// The parts keep process-wide state (data folder, product profile, settings store, SQLite pool), as
+// the start joins them once; the test classes therefore run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace CoreLib.Tests
 {
     [Collection("PingServer")]
