@@ -67,7 +67,8 @@ namespace Server
             pingServer.DisposeToolbar(() => new ToolboxStream(() => new PingSender(), () => new ArpTableReader(), () => AddinSite.Instance));
             Console.WriteLine("Ping server started");
 
-            var alertSystem = new AlertSystem(new BuilderManager(new AssemblyTree("Alerts.db", dataFolder, true, AssistantResolver.captionInstance), logError), pingServer, licenseService, transport);
+            // The alert store is the one the session storage keeps on its master file.
+            var alertSystem = new AlertSystem(((TreeNodeSettings)storage.MasterStorage).AlertStorage, pingServer, licenseService, transport);
             RegisterAlertTypes(alertSystem);
             alertSystem.ContextException += logError;
             Console.WriteLine("Alert system started");

@@ -181,7 +181,7 @@ function PacketResultReceived(p) {
                 transport.Start();
                 server.GetCurrentLicense = () => (DatabaseScope)licence.GetCurrent();
                 server.InsertToolbar.SetGenerator(settings.GetServerConfiguration().Engine.PingTypeID ?? BitmapProvider.PacketGenerators[0].ID, new JavascriptPacketGen { GetEngineJavascriptCode = () => LoopbackScript });
-                var alerts = new AlertSystem(OpenStore(), server, licence, transport);
+                var alerts = new AlertSystem(((TreeNodeSettings)storage.MasterStorage).AlertStorage, server, licence, transport);
                 alerts.RegisterConditionFactory<LatencySampleCountCondition>(SampleCountType, "Latency Sample Count");
                 foreach (var type in new AlertAction[] { new LogToFile(), new WebRestCall(), new AddComment() })
                     alerts.AlertActions.Add(type.TypeID, new AlertActionType { ID = type.TypeID, Name = type.TypeName, Constructor = () => (AlertAction)Activator.CreateInstance(type.GetType()) });
@@ -278,7 +278,8 @@ function PacketResultReceived(p) {
                 WaitUntil(() => collector.GetComments().Count > 0);
 
                 alerts.DeleteAlertByID(1);
-                var rows = OpenStore().IncreaseTextFile();
+                // The alert store the start uses lives on the storage's master file.
+                var rows = new BuilderManager(new AssemblyTree(TreeNodeSettings.yc, string.Empty, true, AssistantResolver.variableHeader), ex => throw ex).IncreaseTextFile();
                 Assert.Empty(rows.AlertConfigs);
                 Assert.Empty(rows.HostMaskAlertBindings);
             });
