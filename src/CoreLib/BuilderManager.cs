@@ -751,12 +751,13 @@ REPLACE INTO
                     cmd.Parameters.Clear();
 
                     // Log cleanup
-                    cmd.CommandText = $@"DELETE FROM AlertLogEntry WHERE ID IN (SELECT ID FROM AlertLogEntry ORDER BY ID DESC LIMIT -1 OFFSET {maximumLogEntries});";
-                    // In SQLite, LIMIT -1 means no limit, so every row after the newest
-                    // maximumLogEntries rows is deleted. For example, with 105 rows and a limit of
-                    // 100, the 5 oldest go. A limit of 0 or less removes every row, including the
-                    // one just inserted. The value is an int, so only a number can enter the SQL
-                    // text.
+                    cmd.CommandText = $@"DELETE FROM AlertLogEntry WHERE ID IN (SELECT ID FROM AlertLogEntry LIMIT -1 OFFSET {maximumLogEntries});";
+                    // In SQLite, LIMIT -1 means no limit, so every row after the first
+                    // maximumLogEntries rows of the subquery is deleted. For example, with 105
+                    // rows and a limit of 100, 5 rows go. There is no ORDER BY, so the order of
+                    // the subquery decides which rows are kept. A limit of 0 or less removes every
+                    // row, including the one just inserted. The value is an int, so only a number
+                    // can enter the SQL text.
                     int rowsAffectedCleaniupResult = cmd.ExecuteNonQuery();
                 }
             });
