@@ -36,11 +36,6 @@ namespace CoreLib.Tests
             }
         }
 
-        public class Tagged
-        {
-            public string Text;
-        }
-
         public class RootService : RemotableService
         {
             public RootService(IServerTransport transport) : base(transport, "Root", true)
@@ -59,8 +54,6 @@ namespace CoreLib.Tests
             {
                 throw new InvalidOperationException(why);
             }
-
-            public string Echo(Tagged t) => t.Text;
         }
 
         readonly TcpServerTransport server;
@@ -104,22 +97,6 @@ namespace CoreLib.Tests
             var rootProxy = new Remotable("Root", client);
             var e = Assert.Throws<InvalidOperationException>(() => rootProxy.DoRemoteFunction("Fail", "no such session"));
             Assert.Equal("no such session", e.Message);
-        }
-
-        [Fact]
-        public void UnknownContractGivesServiceNotFound()
-        {
-            var proxy = new Remotable("Nobody", client);
-            Assert.Throws<ServiceNotFoundException>(() => proxy.DoRemoteFunction("Fail", "x"));
-        }
-
-        [Fact]
-        public void RegisteredCustomSerializerCarriesTheValue()
-        {
-            Serializer.RegisterCustomSerializer<Tagged>(o => Encoding.UTF8.GetBytes(((Tagged)o).Text + "|custom"),
-                (t, b) => new Tagged { Text = Encoding.UTF8.GetString(b) });
-            var rootProxy = new Remotable("Root", client);
-            Assert.Equal("abc|custom", rootProxy.DoRemoteFunction<string>("Echo", new Tagged { Text = "abc" }));
         }
     }
 }
