@@ -91,7 +91,7 @@ namespace Server
         /// <summary>
         /// The settings' resource files (MetaUI references and templates) are read from beside the program.
         /// </summary>
-        static string ReadResourceFile(string path, bool required)
+        public static string ReadResourceFile(string path, bool required)
         {
             var file = Path.Combine(AppContext.BaseDirectory, path);
             if (File.Exists(file))

@@ -27,17 +27,6 @@ namespace CoreLib.Tests
     [Collection("PingServer")]
     public class AlertsTests : IDisposable
     {
-        class TestProfile : QueueLayout
-        {
-            public string Folder;
-            public MenuItemService AboutInfo => new MenuItemService("1.0", "test", DateTime.UtcNow);
-            public string AppDataFolder => Folder;
-            public string NavigateCondition => Folder;
-            public ProductOS ProductOS => ProductOS.NotSpecified;
-            public string UpdateOutline => Folder;
-            public string AllocateSolution => "machine";
-            public Pp2Platform PP2Platform => default(Pp2Platform);
-        }
 
         // Every probe is answered by its target after 0.25 ms.
         private const string LoopbackScript = @"

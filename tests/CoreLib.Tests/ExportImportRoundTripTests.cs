@@ -28,17 +28,6 @@ namespace CoreLib.Tests
     [Collection("PingServer")]
     public class ExportImportRoundTripTests : IDisposable
     {
-        class TestProfile : QueueLayout
-        {
-            public string Folder;
-            public MenuItemService AboutInfo => new MenuItemService("1.0", "test", DateTime.UtcNow);
-            public string AppDataFolder => Folder;
-            public string NavigateCondition => Folder;
-            public Seldevel.Common.ProductOS ProductOS => Seldevel.Common.ProductOS.NotSpecified;
-            public string UpdateOutline => Folder;
-            public string AllocateSolution => "machine";
-            public Pp2Platform PP2Platform => default(Pp2Platform);
-        }
 
         private readonly string folder = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid().ToString("N"));
         private readonly System.Collections.Generic.List<IDisposable> parts = new System.Collections.Generic.List<IDisposable>();

@@ -66,17 +66,6 @@ namespace CoreLib.Tests
             public void Dispose() { }
         }
 
-        private class TestProfile : QueueLayout
-        {
-            public string Folder;
-            public MenuItemService AboutInfo => new MenuItemService("1.0", "test", DateTime.UtcNow);
-            public string AppDataFolder => Folder;
-            public string NavigateCondition => Folder;
-            public ProductOS ProductOS => ProductOS.NotSpecified;
-            public string UpdateOutline => Folder;
-            public string AllocateSolution => "machine";
-            public Pp2Platform PP2Platform => default(Pp2Platform);
-        }
 
         private static async Task<T> Within<T>(TaskCompletionSource<T> done)
         {

@@ -20,17 +20,6 @@ namespace CoreLib.Tests
     [Collection("PingServer")]
     public class PingServerTests : IDisposable
     {
-        class TestProfile : QueueLayout
-        {
-            public string Folder;
-            public MenuItemService AboutInfo => new MenuItemService("1.0", "test", DateTime.UtcNow);
-            public string AppDataFolder => Folder;
-            public string NavigateCondition => Folder;
-            public Seldevel.Common.ProductOS ProductOS => Seldevel.Common.ProductOS.NotSpecified;
-            public string UpdateOutline => Folder;
-            public string AllocateSolution => "machine";
-            public Pp2Platform PP2Platform => default(Pp2Platform);
-        }
 
         readonly string folder = Path.Combine(Path.GetTempPath(), "ping-" + Guid.NewGuid().ToString("N"));
         readonly TcpServerTransport transport;

@@ -19,17 +19,6 @@ namespace CoreLib.Tests
     [Collection("PingServer")]
     public class SettingsTests : IDisposable
     {
-        class TestProfile : QueueLayout
-        {
-            public string Folder;
-            public MenuItemService AboutInfo => new MenuItemService("1.0", "test", DateTime.UtcNow);
-            public string AppDataFolder => Folder;
-            public string NavigateCondition => Folder;
-            public ProductOS ProductOS => ProductOS.NotSpecified;
-            public string UpdateOutline => Folder;
-            public string AllocateSolution => "machine";
-            public Pp2Platform PP2Platform => default(Pp2Platform);
-        }
 
         private readonly string _folder;
 
@@ -54,15 +43,7 @@ namespace CoreLib.Tests
         /// </summary>
         private SettingStorage OpenWithResources()
         {
-            return new SettingStorage(_folder, (path, required) =>
-            {
-                var file = Path.Combine(AppContext.BaseDirectory, path);
-                if (File.Exists(file))
-                    return File.ReadAllText(file);
-                if (required)
-                    throw new FileNotFoundException(file);
-                return null;
-            });
+            return new SettingStorage(_folder, Server.Program.ReadResourceFile);
         }
 
         /// <summary>
